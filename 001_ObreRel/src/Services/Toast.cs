@@ -1,0 +1,13 @@
+namespace ObreRel.Services
+{
+    public static class Toast
+    {
+        public static void ShortMessage(string message)
+        {
+        }
+
+        public static void LongMessage(string message)
+        {
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using System;
+using System.Threading.Tasks;
+using ObreRel.ViewModel;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+// page that lists task attachments
+namespace ObreRel.View
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class AttachmentsTaskPages : ContentPage
+    {
+        public AttachmentsTaskPages()
+        {
+            InitializeComponent();
+            ViewAtachments();
+        }
+
+        async void ViewAtachments()
+        {
+            try
+            {
+
+                var lbl = this.BindingContext as ToAndByUserTasksVM;
+                if (lbl is null) { return; }
+                lbl.IsLoading = true;
+                await lbl.LoadAttachments();
+                SessionsList.ItemsSource = ToAndByUserTasksVM.LoadTaskAttachment;
+                lbl.IsLoading = false;
+
+            }
+
+            catch (Exception exc)
+            {
+                await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", exc.Message, "OK");
+            }
+
+        }
+
+        private void SessionsList_Refreshing(object sender, EventArgs e)
+        {
+            ViewAtachments();
+            if (SessionsList.IsRefreshing == true)
+            {
+                SessionsList.EndRefresh();
+            }
+        }
+    }
+}

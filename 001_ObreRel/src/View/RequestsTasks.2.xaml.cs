@@ -1,0 +1,42 @@
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using ObreRel.Model;
+using ObreRel.CustomCell;
+using ObreRel.ViewModel;
+using ObreRel.Services;
+using ObreRel.Infrastructure;
+using ObreRel.Managers;
+
+namespace ObreRel.View
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class RequestsTasks : ContentPage
+    {
+        public RequestsTasks()
+		{	
+			InitializeComponent ();
+           
+        }
+
+        private void RequestList_ItemTapped(object sender, ItemTappedEventArgs e)
+        {
+        }
+
+        private void RequestList_Refreshing(object sender, EventArgs e)
+        {
+            loadNotifiy.IsVisible = false;
+            loadNotifiy.IsRunning = false;
+
+            (BindingContext as ToAndByUserTasksVM).RefreshingMyReq = false;
+            
+
+        }   
+
+        private void SearchBar_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            (BindingContext as ToAndByUserTasksVM).FilterRequest = e.NewTextValue;
+        }
+
+    }
+}
