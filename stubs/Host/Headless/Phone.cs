@@ -1,0 +1,638 @@
+// Stand-in for the phone (Android's MainActivity with the Forms platform): sets up headless
+// Xamarin.Forms, plays the renderer's part (IsPlatformEnabled, Appearing/Disappearing, alert and
+// action-sheet dialogs) and lets a user or a test drive the app by names: type, tap, pick, item,
+// answer, back. Render() gives the page as the user would see it, as text.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace Host.Headless
+{
+    /// <summary>A user's mistake (no such name, nothing to answer...): the app is not touched.</summary>
+    public class PhoneException : Exception
+    {
+        public PhoneException(string message) : base(message) { }
+    }
+
+    /// <summary>An alert, action sheet or prompt the app is waiting on.</summary>
+    public class Dialog
+    {
+        public Page Page;
+        public string Kind;
+        public string Title;
+        public string Message;
+        public string Accept;
+        public string Cancel;
+        public string Destruction;
+        public List<string> Buttons = new List<string>();
+        internal Action<string> answer;
+
+        public override string ToString()
+        {
+            var all = new List<string>(Buttons);
+            if (Destruction != null) all.Add(Destruction);
+            if (Accept != null) all.Add(Accept);
+            if (Cancel != null) all.Add(Cancel);
+            return Kind + ": " + (Title ?? "") + (string.IsNullOrEmpty(Message) ? "" : " — " + Message) + " " + string.Join(" ", all.Select(b => "[" + b + "]"));
+        }
+    }
+
+    public partial class Phone
+    {
+        /// <summary>The Phone that Start() set up (Forms' state is one per process).</summary>
+        public static Phone Current { get; private set; }
+
+        public string DataFolder { get; }
+        public MainLoop Loop { get; } = new MainLoop();
+        public Application App { get; private set; }
+
+        /// <summary>How long the app may stay silent while work is still running before a command counts as done.</summary>
+        public TimeSpan Quiet { get; set; } = TimeSpan.FromSeconds(3);
+        /// <summary>The longest a command waits for the app.</summary>
+        public TimeSpan MaxWait { get; set; } = TimeSpan.FromSeconds(30);
+
+        /// <summary>Errors the app left unhandled, and what the Phone prints (opened files...).</summary>
+        public List<string> Log { get; } = new List<string>();
+        public event Action<string> Logged;
+
+        readonly List<Dialog> dialogs = new List<Dialog>();
+        List<Page> visible = new List<Page>();
+        readonly Func<Application> createApp;
+
+        /// <summary>Registers the device services and package hooks (the app's own platform project).</summary>
+        partial void SetUpDevice();
+
+        /// <summary>The next file, photo or recording the pickers return (the QR scanner: the file's text).</summary>
+        public partial void File(string path);
+
+        /// <summary>Delivers a push payload (JSON) to the app's notification handlers.</summary>
+        public partial void Push(string json);
+
+        /// <summary>Switches the network on or off.</summary>
+        public partial void Net(bool on);
+
+        public Phone(string dataFolder, Func<Application> createApp)
+        {
+            DataFolder = Path.GetFullPath(dataFolder);
+            this.createApp = createApp;
+            Loop.Error += ex => Write("app error: " + Describe(ex));
+            Loop.AfterWork = Refresh;
+        }
+
+        public void Write(string text)
+        {
+            lock (Log)
+                Log.Add(text);
+            Logged?.Invoke(text);
+        }
+
+        static string Describe(Exception ex)
+        {
+            while ((ex is AggregateException || ex is System.Reflection.TargetInvocationException) && ex.InnerException != null)
+                ex = ex.InnerException;
+            return ex.GetType().Name + ": " + ex.Message + Environment.NewLine + ex.StackTrace;
+        }
+
+        /// <summary>Sets up headless Forms, creates the app and sends it start.</summary>
+        public void Start()
+        {
+            Directory.CreateDirectory(DataFolder);
+            if (Current != null)
+                MessagingCenter.Unsubscribe<Page, AlertArguments>(Current, Page.AlertSignalName);
+            if (Current != null)
+                MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(Current, Page.ActionSheetSignalName);
+            if (Current != null)
+                MessagingCenter.Unsubscribe<Page, PromptArguments>(Current, Page.PromptSignalName);
+            Current = this;
+
+            Device.PlatformServices = new PlatformServices(Loop, DataFolder);
+            Device.Info = new DeviceInfo();
+            Device.SetIdiom(TargetIdiom.Phone);
+            DependencyService.Register<ISystemResourcesProvider, SystemResources>();
+            PropertiesFile.FilePath = Path.Combine(DataFolder, "properties.json");
+            DependencyService.Register<IDeserializer, PropertiesFile>();
+
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, a) => AddDialog(new Dialog
+            {
+                Page = page, Kind = "alert", Title = a.Title, Message = a.Message, Accept = a.Accept, Cancel = a.Cancel,
+                answer = text => a.SetResult(a.Accept != null && string.Equals(text, a.Accept, StringComparison.OrdinalIgnoreCase)),
+            }));
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, a) => AddDialog(new Dialog
+            {
+                Page = page, Kind = "sheet", Title = a.Title, Cancel = a.Cancel, Destruction = a.Destruction,
+                Buttons = (a.Buttons ?? Enumerable.Empty<string>()).Where(b => b != null).ToList(),
+                answer = text => a.SetResult(text),
+            }));
+            MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, a) => AddDialog(new Dialog
+            {
+                Page = page, Kind = "prompt", Title = a.Title, Message = a.Message, Accept = a.Accept, Cancel = a.Cancel,
+                answer = text => a.SetResult(string.Equals(text, a.Cancel, StringComparison.OrdinalIgnoreCase) ? null : text),
+            }));
+
+            SetUpDevice();
+
+            Act(() =>
+            {
+                App = createApp();
+                App.DescendantAdded += (s, e) => EnablePlatform(e.Element);
+                App.SendStart();
+            });
+        }
+
+        void AddDialog(Dialog dialog)
+        {
+            lock (dialogs)
+                dialogs.Add(dialog);
+        }
+
+        /// <summary>The alerts, action sheets and prompts waiting for an answer, oldest first.</summary>
+        public IReadOnlyList<Dialog> Dialogs
+        {
+            get { lock (dialogs) return dialogs.ToList(); }
+        }
+
+        /// <summary>Runs an action on the app's thread, then lets the app finish what it started.</summary>
+        public void Act(Action action)
+        {
+            Loop.Run(action);
+            Settle();
+        }
+
+        /// <summary>Lets the app finish what it is doing (network replies, timers, navigation).</summary>
+        public void Settle() => Loop.Settle(() => Dialogs.Count > 0, Quiet, MaxWait);
+
+        /// <summary>Lets time pass on the phone (timers, messages from the server).</summary>
+        public void Wait(TimeSpan time) => Loop.Pump(time);
+
+        // ---- the renderer's part ----
+
+        static void EnablePlatform(Element element)
+        {
+            if (element is VisualElement ve && !ve.IsPlatformEnabled)
+                ve.IsPlatformEnabled = true;
+        }
+
+        /// <summary>The pages on screen, outermost first: top modal (else MainPage) and the pages it shows.</summary>
+        public IReadOnlyList<Page> VisiblePages => Chain(false);
+
+        /// <summary>The innermost page on screen.</summary>
+        public Page CurrentPage => Chain(false).LastOrDefault(p => !(p is IPageContainer<Page>) && !(p is MasterDetailPage)) ?? Chain(false).LastOrDefault();
+
+        Page Top()
+        {
+            var main = App?.MainPage;
+            if (main == null)
+                return null;
+            var modals = main.Navigation.ModalStack;
+            return modals.Count > 0 ? modals[modals.Count - 1] : main;
+        }
+
+        List<Page> Chain(bool withMenu)
+        {
+            var chain = new List<Page>();
+            Collect(Top(), chain, withMenu);
+            return chain;
+        }
+
+        static void Collect(Page page, List<Page> chain, bool withMenu)
+        {
+            if (page == null)
+                return;
+            chain.Add(page);
+            if (page is MasterDetailPage md)
+            {
+                Collect(md.Detail, chain, withMenu);
+                if (withMenu || md.IsPresented)
+                    Collect(md.Master, chain, withMenu);
+            }
+            else if (page is FlyoutPage fp)
+            {
+                Collect(fp.Detail, chain, withMenu);
+                if (withMenu || fp.IsPresented)
+                    Collect(fp.Flyout, chain, withMenu);
+            }
+            else if (page is IPageContainer<Page> container)
+                Collect(container.CurrentPage, chain, withMenu);
+        }
+
+        /// <summary>
+        /// What a renderer does when pages come and go: enables the platform on what is shown and
+        /// sends Disappearing to pages that left the screen and Appearing to pages that came on it.
+        /// </summary>
+        void Refresh()
+        {
+            if (App == null)
+                return;
+            var chain = Chain(false);
+            foreach (var page in chain)
+                foreach (var element in Tree(page))
+                    EnablePlatform(element);
+            var gone = visible.Where(p => !chain.Contains(p)).Reverse().ToList();
+            var come = chain.Where(p => !visible.Contains(p)).ToList();
+            visible = chain;
+            foreach (var page in gone)
+                page.SendDisappearing();
+            foreach (var page in come)
+                page.SendAppearing();
+        }
+
+        static IEnumerable<Element> Tree(Element element)
+        {
+            yield return element;
+            if (element is Page && !(element is ContentPage))
+                yield break;
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+                foreach (var e in Tree(child))
+                    yield return e;
+        }
+
+        // ---- commands ----
+
+        void NoDialog()
+        {
+            var open = Dialogs;
+            if (open.Count > 0)
+                throw new PhoneException("an alert is open, answer it first: " + open[open.Count - 1]);
+        }
+
+        /// <summary>Types text into an entry, editor or search bar (focus, text, unfocus).</summary>
+        public void Type(string name, string text)
+        {
+            NoDialog();
+            var node = Find(name, n => n.Element is InputView, "an entry");
+            var view = (VisualElement)node.Element;
+            Act(() =>
+            {
+                ((IVisualElementController)view).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+                ((InputView)view).Text = text;
+                ((IVisualElementController)view).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            });
+        }
+
+        /// <summary>
+        /// Taps a button, a view with a tap gesture, a toolbar item, a row's context item
+        /// ("NAME@ROW"), a tab, or "menu" (the side menu); on an entry it is the keyboard's Done,
+        /// on a search bar its search key, on a list the pull to refresh.
+        /// </summary>
+        public void Tap(string name)
+        {
+            NoDialog();
+            if (string.Equals(name, "menu", StringComparison.OrdinalIgnoreCase) && Chain(false).FirstOrDefault(p => p is MasterDetailPage || p is FlyoutPage) is Page menuPage
+                && Nodes(true).All(n => n.Name != name))
+            {
+                Act(() =>
+                {
+                    if (menuPage is MasterDetailPage md) md.IsPresented = !md.IsPresented;
+                    else if (menuPage is FlyoutPage fp) fp.IsPresented = !fp.IsPresented;
+                });
+                return;
+            }
+            var node = Find(name, n => n.Tappable, "something to tap");
+            if (node.Element is VisualElement ve && !ve.IsEnabled)
+                throw new PhoneException(node.Label + " is disabled");
+            Act(() =>
+            {
+                switch (node.Element)
+                {
+                    case Button button:
+                        ((IButtonController)button).SendClicked();
+                        break;
+                    case MenuItem item:
+                        ((IMenuItemController)item).Activate();
+                        break;
+                    case Page tab when tab.Parent is MultiPage<Page> tabs:
+                        tabs.CurrentPage = tab;
+                        break;
+                    case Entry entry:
+                        entry.SendCompleted();
+                        break;
+                    case SearchBar search:
+                        ((ISearchBarController)search).OnSearchButtonPressed();
+                        break;
+                    case ListView list:
+                        list.BeginRefresh();
+                        break;
+                    case View view:
+                        foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                            tap.SendTapped(view);
+                        break;
+                }
+            });
+        }
+
+        /// <summary>Chooses a value: picker item (text or index), date, time, switch/checkbox (on/off), slider, rating.</summary>
+        public void Pick(string name, string value)
+        {
+            NoDialog();
+            var node = Find(name, n => n.Pickable, "a picker, date, time, switch, slider or checkbox");
+            var e = node.Element;
+            Act(() =>
+            {
+                switch (e)
+                {
+                    case Picker picker:
+                        var index = picker.Items.ToList().FindIndex(i => string.Equals(i, value, StringComparison.OrdinalIgnoreCase));
+                        if (index < 0 && !int.TryParse(value, out index))
+                            throw new PhoneException(node.Label + " has no item " + value + ": " + string.Join(", ", picker.Items));
+                        picker.SelectedIndex = index;
+                        break;
+                    case DatePicker date:
+                        date.Date = DateTime.Parse(value, CultureInfo.InvariantCulture);
+                        break;
+                    case TimePicker time:
+                        time.Time = TimeSpan.Parse(value, CultureInfo.InvariantCulture);
+                        break;
+                    case Switch sw:
+                        sw.IsToggled = On(value);
+                        break;
+                    case CheckBox check:
+                        check.IsChecked = On(value);
+                        break;
+                    case Slider slider:
+                        slider.Value = double.Parse(value, CultureInfo.InvariantCulture);
+                        break;
+                    case Stepper stepper:
+                        stepper.Value = double.Parse(value, CultureInfo.InvariantCulture);
+                        break;
+                    default:
+                        PickOther(e, value);
+                        break;
+                }
+            });
+        }
+
+        static bool On(string value)
+        {
+            switch (value.Trim().ToLowerInvariant())
+            {
+                case "on": case "true": case "1": case "yes": case "checked": return true;
+                case "off": case "false": case "0": case "no": case "unchecked": return false;
+                default: throw new PhoneException("say on or off, not " + value);
+            }
+        }
+
+        /// <summary>Controls of the package stand-ins: a checkbox toggles as a user's touch does, a rating selects.</summary>
+        static void PickOther(Element e, string value)
+        {
+            var type = e.GetType();
+            var toggle = type.GetMethod("Toggle", System.Type.EmptyTypes);
+            var checkedProperty = type.GetProperty("Checked");
+            if (checkedProperty != null && checkedProperty.PropertyType == typeof(bool))
+            {
+                var want = On(value);
+                if ((bool)checkedProperty.GetValue(e) == want)
+                    return;
+                if (toggle != null)
+                    toggle.Invoke(e, null);
+                else
+                    checkedProperty.SetValue(e, want);
+                return;
+            }
+            var select = type.GetMethods().FirstOrDefault(m => m.Name == "Select" && m.GetParameters().Length == 1);
+            if (select != null)
+            {
+                select.Invoke(e, new[] { Convert.ChangeType(value, select.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) });
+                return;
+            }
+            throw new PhoneException("cannot pick on " + type.Name);
+        }
+
+        /// <summary>Taps row INDEX of a list (rows numbered as Render shows them, across groups).</summary>
+        public void Item(string name, int index)
+        {
+            NoDialog();
+            var node = Find(name, n => n.Element is ListView, "a list");
+            var list = (ListView)node.Element;
+            var rows = Rows(list);
+            if (index < 0 || index >= rows.Count)
+                throw new PhoneException(node.Label + " has " + rows.Count + " rows");
+            var row = rows[index];
+            Act(() =>
+            {
+                if (row.Group >= 0)
+                    list.NotifyRowTapped(row.Group, row.InGroup, row.Cell);
+                else
+                    list.NotifyRowTapped(row.InGroup, row.Cell);
+            });
+        }
+
+        /// <summary>Answers the newest alert, action sheet or prompt with one of its buttons (a prompt: with text).</summary>
+        public void Answer(string text)
+        {
+            Dialog dialog;
+            lock (dialogs)
+                dialog = dialogs.LastOrDefault();
+            if (dialog == null)
+                throw new PhoneException("no alert is open");
+            if (dialog.Kind != "prompt")
+            {
+                var buttons = new[] { dialog.Accept, dialog.Cancel, dialog.Destruction }.Concat(dialog.Buttons).Where(b => b != null);
+                var match = buttons.FirstOrDefault(b => string.Equals(b, text, StringComparison.OrdinalIgnoreCase));
+                if (match == null)
+                    throw new PhoneException("the " + dialog.Kind + " has no button " + text + ": " + dialog);
+                text = match;
+            }
+            lock (dialogs)
+                dialogs.Remove(dialog);
+            Act(() => dialog.answer(text));
+        }
+
+        /// <summary>The back key: the top page handles it (closes a modal, pops a page, closes the menu).</summary>
+        public void Back()
+        {
+            var dialog = Dialogs.LastOrDefault();
+            if (dialog != null)
+            {
+                // the back key cancels an open dialog
+                lock (dialogs)
+                    dialogs.Remove(dialog);
+                Act(() => dialog.answer(dialog.Kind == "prompt" ? dialog.Cancel : dialog.Kind == "sheet" ? dialog.Cancel : dialog.Cancel));
+                return;
+            }
+            var top = Top();
+            var handled = false;
+            Act(() => handled = top != null && top.SendBackButtonPressed());
+            if (!handled)
+                Write("(back leaves the app)");
+        }
+
+        public void Sleep() => Act(() => App.SendSleep());
+
+        public void Resume() => Act(() => App.SendResume());
+
+        // ---- reading the screen ----
+
+        /// <summary>One thing on screen: a control, a row's control or a toolbar/context item.</summary>
+        public class Node
+        {
+            public Element Element;
+            public string Kind;
+            public string Name;
+            public string Handle;
+            public string Text;
+            public string Value;
+            public int Row = -1;
+            public ListView List;
+            public bool Tappable;
+            public bool Pickable;
+            public bool InMenu;
+            public string Label => Name ?? Handle ?? Kind;
+        }
+
+        public class Row
+        {
+            public int Group = -1;
+            public int InGroup;
+            public Cell Cell;
+            public string GroupTitle;
+        }
+
+        /// <summary>The rows of a list, realised as the platform would (group headers are not rows).</summary>
+        public static List<Row> Rows(ListView list)
+        {
+            var rows = new List<Row>();
+            var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            if (list.IsGroupingEnabled)
+            {
+                for (var g = 0; g < items.Count; g++)
+                {
+                    var group = items.GetGroup(g);
+                    var title = group.Name ?? CellText(group.HeaderContent) ?? group.BindingContext?.ToString();
+                    for (var i = 0; i < group.Count; i++)
+                        rows.Add(new Row { Group = g, InGroup = i, Cell = group[i], GroupTitle = title });
+                }
+            }
+            else
+            {
+                for (var i = 0; i < items.Count; i++)
+                    rows.Add(new Row { InGroup = i, Cell = items[i] });
+            }
+            return rows;
+        }
+
+        static string CellText(Cell cell)
+        {
+            switch (cell)
+            {
+                case TextCell text: return text.Text;
+                case ViewCell view when view.View != null:
+                    var label = view.View is Label l ? l : view.View.LogicalChildren.OfType<Label>().FirstOrDefault();
+                    return label?.Text;
+                default: return null;
+            }
+        }
+
+        /// <summary>Finds a control by x:Name (NAME@ROW inside a list row), handle (kind#n) or text.</summary>
+        public Element Find(string name) => Find(name, n => true, "anything").Element;
+
+        Node Find(string name, Func<Node, bool> fits, string what)
+        {
+            var row = -1;
+            var at = name.LastIndexOf('@');
+            if (at > 0 && int.TryParse(name.Substring(at + 1), out var r))
+            {
+                row = r;
+                name = name.Substring(0, at);
+            }
+            var nodes = Nodes(true).Where(n => row < 0 || n.Row == row).ToList();
+            var found =
+                nodes.FirstOrDefault(n => fits(n) && n.Handle == name) ??
+                nodes.FirstOrDefault(n => fits(n) && n.Name == name) ??
+                nodes.FirstOrDefault(n => fits(n) && string.Equals(n.Name, name, StringComparison.OrdinalIgnoreCase)) ??
+                nodes.FirstOrDefault(n => fits(n) && string.Equals(n.Text?.Trim(), name.Trim(), StringComparison.OrdinalIgnoreCase));
+            if (found != null)
+                return found;
+            var other = nodes.FirstOrDefault(n => n.Handle == name || n.Name == name || string.Equals(n.Text?.Trim(), name.Trim(), StringComparison.OrdinalIgnoreCase));
+            if (other != null)
+                throw new PhoneException(other.Label + " is a " + other.Kind + ", not " + what);
+            throw new PhoneException("no " + name + (row >= 0 ? "@" + row : "") + " on this page");
+        }
+
+        /// <summary>Everything on screen (with the side menu even when closed, for finding).</summary>
+        public List<Node> Nodes(bool withMenu = false)
+        {
+            var walk = new Walk();
+            foreach (var page in Chain(withMenu))
+            {
+                walk.Page(page, IsMenu(page));
+            }
+            return walk.Nodes;
+        }
+
+        /// <summary>The screen as text: pages, controls with x:Name and value, list rows, toolbar, open dialogs.</summary>
+        public string Render()
+        {
+            var text = new System.Text.StringBuilder();
+            var chain = Chain(false);
+            if (chain.Count == 0)
+                return "(no page)\n";
+            var modals = App.MainPage.Navigation.ModalStack.Count;
+            var walk = new Walk();
+            foreach (var page in chain)
+            {
+                walk.Page(page, IsMenu(page));
+            }
+            var header = string.Join(" > ", chain.Where(p => !IsMenu(p)).Select(PageLabel));
+            text.Append("== ").Append(header).Append(modals > 0 ? "  (modal " + modals + ")" : "").Append(" ==\n");
+            foreach (var page in chain)
+            {
+                if (page is NavigationPage nav && nav.Navigation.NavigationStack.Count > 1)
+                    text.Append("stack: ").Append(string.Join(" > ", nav.Navigation.NavigationStack.Select(PageLabel))).Append('\n');
+                if (page is MultiPage<Page> tabs)
+                    text.Append("tabs: ").Append(string.Join(" | ", tabs.Children.Select(t => t == tabs.CurrentPage ? "*" + TabTitle(t) + "*" : TabTitle(t)))).Append('\n');
+                if (page is MasterDetailPage md && !md.IsPresented || page is FlyoutPage fp && !fp.IsPresented)
+                    text.Append("menu: closed (tap menu)\n");
+                if (page is MasterDetailPage md1 && md1.IsPresented || page is FlyoutPage fp1 && fp1.IsPresented)
+                    text.Append("menu: open (lines marked menu; tap menu closes it)\n");
+            }
+            foreach (var node in walk.Nodes)
+            {
+                if (node.Row >= 0 || node.Kind == "toolbar" || node.Kind == "tab")
+                    continue;
+                text.Append(node.InMenu ? "menu " : "").Append(Line(node)).Append('\n');
+                if (node.Element is ListView list)
+                    foreach (var line in walk.RowLines(list))
+                        text.Append("  ").Append(line).Append('\n');
+            }
+            var toolbar = walk.Nodes.Where(n => n.Kind == "toolbar").ToList();
+            if (toolbar.Count > 0)
+                text.Append("toolbar: ").Append(string.Join(" ", toolbar.Select(n => "[" + (n.Text ?? n.Handle) + "]"))).Append('\n');
+            foreach (var dialog in Dialogs)
+                text.Append(dialog).Append('\n');
+            return text.ToString();
+        }
+
+        static bool IsMenu(Page page) => page.Parent is MasterDetailPage md && md.Master == page || page.Parent is FlyoutPage fp && fp.Flyout == page;
+
+        static string TabTitle(Page page)
+        {
+            if (!string.IsNullOrEmpty(page.Title))
+                return page.Title;
+            return page is NavigationPage nav && nav.CurrentPage != null ? TabTitle(nav.CurrentPage) : page.GetType().Name;
+        }
+
+        static string PageLabel(Page page)
+        {
+            var type = page.GetType().Name;
+            return string.IsNullOrWhiteSpace(page.Title) ? type : type + " \"" + page.Title + "\"";
+        }
+
+        internal static string Line(Node n)
+        {
+            var label = n.Name != null ? n.Kind + " " + n.Name : n.Handle ?? n.Kind;
+            var line = label + ":";
+            if (n.Text != null)
+                line += " \"" + n.Text + "\"";
+            if (n.Value != null)
+                line += " " + n.Value;
+            if (n.Element is VisualElement ve && !ve.IsEnabled)
+                line += " (disabled)";
+            return line;
+        }
+    }
+}
