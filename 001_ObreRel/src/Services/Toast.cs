@@ -1,4 +1,4 @@
-namespace ObreRel.Services
+namespace ObreRel.UiCustom
 {
     public static class Toast
     {

@@ -3,7 +3,7 @@
  * account id and Receiver otherwise.
  */
 using Xamarin.Forms;
-using ObreRel.Helper.Utilities;
+using static ObreRel.Helper.Utilities;
 using ObreRel.Model;
 
 namespace ObreRel.UiCustom

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 using ObreRel.ViewModel;
 using ObreRel.UiCustom;
-using ObreRel.Helper.Utilities;
 using ObreRel.Helper;
 using ObreRel.SQLite;
 using ObreRel.DataSource;
@@ -152,9 +151,9 @@ namespace ObreRel.View
             loadNotifiy.IsVisible = true;
             try
             {
-                if (!((sql.EmptyData()) || (!SQlLiteMobileUser.IsActivated)))
+                if (!((sql.EmptyData()) || (!Utilities.SQlLiteMobileUser.IsActivated)))
                 {
-                    ObreRel.ViewModel.ToAndByUserTasksVM.UserID = SQlLiteMobileUser.Accid;
+                    ObreRel.ViewModel.ToAndByUserTasksVM.UserID = Utilities.SQlLiteMobileUser.Accid;
                     var vm = this.BindingContext as ToAndByUserTasksVM;
                     if (vm != null)
                     {
@@ -179,9 +178,9 @@ namespace ObreRel.View
 
                 try
                 {
-                    if (!(sql.EmptyData() || (!SQlLiteMobileUser.IsActivated)))
+                    if (!(sql.EmptyData() || (!Utilities.SQlLiteMobileUser.IsActivated)))
                     {
-                        ObreRel.ViewModel.ToAndByUserTasksVM.UserID = SQlLiteMobileUser.Accid;
+                        ObreRel.ViewModel.ToAndByUserTasksVM.UserID = Utilities.SQlLiteMobileUser.Accid;
                         var vm = this.BindingContext as ToAndByUserTasksVM;
                         if (vm != null)
                         {

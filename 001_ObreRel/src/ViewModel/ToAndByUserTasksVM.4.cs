@@ -10,7 +10,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using ObreRel.DataSource;
 using ObreRel.Helper;
-using ObreRel.Helper.Utilities;
+using static ObreRel.Helper.Utilities;
 using ObreRel.Model;
 using ObreRel.View;
 using Xamarin.Forms;

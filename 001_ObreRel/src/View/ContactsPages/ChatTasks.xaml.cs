@@ -1,5 +1,4 @@
 using ObreRel.Helper;
-using ObreRel.Helper.Utilities;
 using ObreRel.Model;
 using ObreRel.UiCustom;
 using ObreRel.ViewModel;
@@ -44,7 +43,7 @@ namespace ObreRel.View.ContactsPages
             {
                 loadNotifiy.IsRunning = true;
                 loadNotifiy.IsVisible = true;
-                if (!sql.EmptyData() && SQlLiteMobileUser.IsActivated && BindingContext is SignalRClient)
+                if (!sql.EmptyData() && Utilities.SQlLiteMobileUser.IsActivated && BindingContext is SignalRClient)
                 {
                     ToTaskListView.ItemsSource = vmmm;
                     loadNotifiy.IsRunning = false;

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using ObreRel.Helper.Utilities;
+using ObreRel.Helper;
 using ObreRel.SQLite;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -54,9 +54,9 @@ namespace ObreRel.View.ContactsPages
             {
                
 
-                if (!sql.EmptyData() && SQlLiteMobileUser.IsActivated)
+                if (!sql.EmptyData() && Utilities.SQlLiteMobileUser.IsActivated)
                 {
-                    ViewModel.ToAndByUserTasksVM.UserID = SQlLiteMobileUser.Accid;
+                    ViewModel.ToAndByUserTasksVM.UserID = Utilities.SQlLiteMobileUser.Accid;
 
 
                     ViewModel.ToAndByUserTasksVM HomeVM = this.BindingContext as ViewModel.ToAndByUserTasksVM;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using ObreRel.Helper.Utilities;
+using static ObreRel.Helper.Utilities;
 using ObreRel.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

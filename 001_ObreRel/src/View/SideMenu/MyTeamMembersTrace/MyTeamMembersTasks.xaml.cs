@@ -7,7 +7,7 @@ using ObreRel.View.Helpers;
 using ObreRel.Helpers;
 using System.Threading.Tasks;
 using ObreRel.SQLite;
-using ObreRel.Helper.Utilities;
+using ObreRel.Helper;
 
 namespace ObreRel.View.SideMenu.MyTeamMembersTrace
 {
@@ -86,9 +86,9 @@ namespace ObreRel.View.SideMenu.MyTeamMembersTrace
 
                 if (!sql.EmptyData()) { }
                 else { return; }
-                if (SQlLiteMobileUser.IsActivated)
+                if (Utilities.SQlLiteMobileUser.IsActivated)
                 {
-                    ToAndByUserTasksVM.UserID = SQlLiteMobileUser.Accid;
+                    ToAndByUserTasksVM.UserID = Utilities.SQlLiteMobileUser.Accid;
 
                 }
                 else { return; }
