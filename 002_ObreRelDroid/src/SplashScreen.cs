@@ -16,7 +16,7 @@ namespace ObreRel.Droid
     {
         protected override void OnCreate(Bundle savedInstanceState)
         {
-            base.OnResume();
+            base.OnCreate(savedInstanceState);
             // Starts the main activity at once; the splash theme is shown only while this activity
             // is being created.
             StartActivity(typeof(MainActivity));   

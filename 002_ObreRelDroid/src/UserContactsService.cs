@@ -6,6 +6,8 @@ using ObreRel.Model;
 using ObreRel.Services;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(ObreRel.Droid.UserContactsService))]
+
 
 namespace ObreRel.Droid
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using ObreRel.Droid.Renderer;
+using ObreRel.UiCustom;
 
 using Android.Views;
 using Android.Graphics;
@@ -11,11 +12,11 @@ using Android.Widget;
 using Android.Content.Res;
 using Android.Text;
 
-[assembly: ExportRenderer(typeof(Editor), typeof(CustomEntryTextDroid))]
+[assembly: ExportRenderer(typeof(CustomEditorText), typeof(CustomEntryTextDroid))]
 namespace ObreRel.Droid.Renderer
 {
   /// <summary>
-  /// Exported for every Editor, so all editors in the app lose their underline and get black hint
+  /// Exported for CustomEditorText, so those editors lose their underline and get black hint
   /// text.
   /// </summary>
   public class CustomEntryTextDroid : EditorRenderer

@@ -1,14 +1,15 @@
 using Xamarin.Forms.Platform.Android;
 using ObreRel.Droid.Renderer;
 using Xamarin.Forms;
+using ObreRel.UiCustom;
 using Android.Text.Util;
 
 
-[assembly: ExportRenderer(typeof(Label), typeof(HyperlinkLabelRenderer))]
+[assembly: ExportRenderer(typeof(HyperlinkLabel), typeof(HyperlinkLabelRenderer))]
 namespace ObreRel.Droid.Renderer
 {
     /// <summary>
-    /// Exported for every Label, so any URL, email, phone number or address in label text becomes
+    /// Exported for HyperlinkLabel, so any URL, email, phone number or address in its text becomes
     /// clickable.
     /// </summary>
     public class HyperlinkLabelRenderer : LabelRenderer

@@ -1,5 +1,5 @@
 using Android.Content;
-using Android.Support.V4.App;
+using AndroidX.Fragment.App;
 using Android.Views;
 using System.ComponentModel;
 using ObreRel;

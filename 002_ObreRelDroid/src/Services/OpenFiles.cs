@@ -23,13 +23,15 @@ namespace ObreRel.Droid.Services
             try
             {
                 Intent intent = new Intent();
-                // Starting from the application context needs the NewTask flag; SetFlags replaces
-                // all flags with only NoHistory.
-                intent.SetFlags(ActivityFlags.NoHistory);
+                // Starting from the application context needs the NewTask flag; the file is shared
+                // through the app's FileProvider, as a raw file path is refused on API 24+.
+                intent.SetFlags(ActivityFlags.NoHistory | ActivityFlags.NewTask | ActivityFlags.GrantReadUriPermission);
                 intent.SetAction("android.intent.action.VIEW");
+                var context = Android.App.Application.Context;
+                var uri = AndroidX.Core.Content.FileProvider.GetUriForFile(context, context.PackageName + ".fileprovider", new Java.IO.File(path));
                 // The wildcard type leaves the choice of app to the system rather than using
                 // getMimeType.
-                intent.SetDataAndType(Android.Net.Uri.Parse(path), "*/*");
+                intent.SetDataAndType(uri, "*/*");
                 Android.App.Application.Context.StartActivity(intent);
             }
             catch (ActivityNotFoundException)
