@@ -18,6 +18,7 @@ using ObreRel.SQLite;
 using ObreRel.UiCustom;
 using ObreRel.ViewModel;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace ObreRel.View.GroupChat
 {
