@@ -1,0 +1,37 @@
+using System;
+using SQLite;
+
+namespace ObreRel.Model
+{
+    /// <summary>
+    /// A task of one of the current user's team members, keyed by the server's Id.
+    /// </summary>
+    public class TaskOfTeamMember
+    {
+        [PrimaryKey]
+        public int Id { get; set; }
+        public int? TaskId { get; set; }
+        public int? UserId { get; set; }
+        public string Title { get; set; }
+        public DateTime? Assigneddate { get; set; }
+        public float? Ameter { get; set; }
+        public float? Rate { get; set; }
+        public bool? IsRated { get; set; }
+        public string ColorRate { get; set; }
+        public GroupTaskType? GroupTaskType { get; set; }
+        /// <summary>
+        /// To-do state: 2 checked (done), 4 unchecked.
+        /// </summary>
+        public int? State { get; set; }
+        public string RDays { get; set; }
+        public bool IsOffline { get; set; }
+        public SeenState? SeenState { get; set; }
+        public string Seen { get; set; }
+        public string SeenColor { get; set; }
+        public string ColorHex { get; set; }
+        public bool? IsSelected { get; set; }
+        public string ImgSelected { get; set; }
+        public bool IsEnabled { get; set; }
+        public bool IsEnable { get; set; }
+    }
+}
