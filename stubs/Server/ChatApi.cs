@@ -1,0 +1,7 @@
+namespace ObreRelServer
+{
+    public static partial class Api
+    {
+        static void ChatRoutes() { }
+    }
+}
