@@ -9,7 +9,7 @@ namespace ObreRel.ViewCells
     /// Lays its visible children out in equal cells, left to right, wrapping to a new row when the
     /// width is used up. Every cell takes the size of the largest child.
     /// </summary>
-    public class WrapLayout : Layout<View>
+    public class WrapLayout : Layout<Xamarin.Forms.View>
     {
         Dictionary<Size, LayoutData> layoutDataCache = new Dictionary<Size, LayoutData>();
 
@@ -56,7 +56,7 @@ namespace ObreRel.ViewCells
             double yChild = y;
             int row = 0;
             int column = 0;
-            foreach (View child in Children.Where(c => c.IsVisible))
+            foreach (Xamarin.Forms.View child in Children.Where(c => c.IsVisible))
             {
                 LayoutChildIntoBoundingRegion(child, new Rectangle(new Point(xChild, yChild), layoutData.CellSize));
                 if (++column == layoutData.Columns)
@@ -83,7 +83,7 @@ namespace ObreRel.ViewCells
 
             int visibleChildCount = 0;
             Size maxChildSize = new Size();
-            foreach (View child in Children.Where(c => c.IsVisible))
+            foreach (Xamarin.Forms.View child in Children.Where(c => c.IsVisible))
             {
                 visibleChildCount++;
                 SizeRequest childSizeRequest = child.Measure(double.PositiveInfinity, double.PositiveInfinity);
