@@ -61,6 +61,7 @@ namespace Host.Headless
         public event Action<string> Logged;
 
         readonly List<Dialog> dialogs = new List<Dialog>();
+        readonly List<(string text, Action open)> notices = new List<(string, Action)>();
         List<Page> visible = new List<Page>();
         readonly Func<Application> createApp;
 
@@ -142,6 +143,36 @@ namespace Host.Headless
                 App.DescendantAdded += (s, e) => EnablePlatform(e.Element);
                 App.SendStart();
             });
+        }
+
+        /// <summary>Puts a notification in the phone's tray; tapping it (notification#N or its text) runs open.</summary>
+        public void AddNotice(string text, Action open)
+        {
+            lock (notices)
+                notices.Add((text, open));
+        }
+
+        /// <summary>The notifications in the tray, as Render numbers them (notification#1 first).</summary>
+        public IReadOnlyList<string> Notices
+        {
+            get { lock (notices) return notices.Select(n => n.text).ToList(); }
+        }
+
+        bool TapNotice(string name)
+        {
+            (string text, Action open) notice;
+            lock (notices)
+            {
+                var i = notices.FindIndex(n => string.Equals(n.text, name, StringComparison.OrdinalIgnoreCase));
+                if (i < 0 && name.StartsWith("notification#") && int.TryParse(name.Substring(13), out var n1))
+                    i = n1 - 1;
+                if (i < 0 || i >= notices.Count)
+                    return false;
+                notice = notices[i];
+                notices.RemoveAt(i);
+            }
+            Act(notice.open);
+            return true;
         }
 
         void AddDialog(Dialog dialog)
@@ -292,6 +323,8 @@ namespace Host.Headless
                 });
                 return;
             }
+            if (Nodes(true).All(n => n.Name != name && n.Handle != name) && TapNotice(name))
+                return;
             var node = Find(name, n => n.Tappable, "something to tap");
             if (node.Element is VisualElement ve && !ve.IsEnabled)
                 throw new PhoneException(node.Label + " is disabled");
@@ -602,6 +635,9 @@ namespace Host.Headless
             var toolbar = walk.Nodes.Where(n => n.Kind == "toolbar").ToList();
             if (toolbar.Count > 0)
                 text.Append("toolbar: ").Append(string.Join(" ", toolbar.Select(n => "[" + (n.Text ?? n.Handle) + "]"))).Append('\n');
+            var number = 0;
+            foreach (var notice in Notices)
+                text.Append("notification#").Append(++number).Append(": ").Append(notice).Append('\n');
             foreach (var dialog in Dialogs)
                 text.Append(dialog).Append('\n');
             return text.ToString();
