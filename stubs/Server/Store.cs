@@ -22,15 +22,16 @@ namespace ObreRelServer
     {
         public int Id, OwnerId, CompanyId, State = 3, GroupTaskType = 1, Priority;
         public string Title, Description; public DateTime? Start, End, EndRepeat;
-        public bool? Repeated; public string RepeatPeriod; // as the app sent it (name or number)
+        public bool? Repeated; public int? RepeatPeriod; // TaskRepeatedPeriod: 1 daily, 2 weekly, 3 monthly, 4 yearly
         public DateTime Created; public bool Deleted; public int? FromTaskId; public DateTime? LastRepeat;
     }
 
     public class Assignment
     {
         public int Id, TaskId, UserId, ById; public float Ameter; public float? Rate;
-        public DateTime Assigned; public DateTime? Finished; public string SeenState = "SentToNetworkOwner";
+        public DateTime Assigned; public DateTime? Finished; public int SeenState = 2; // SeenState: 2 sent, 3 in the assignee's list, 4 opened by the assignee
         public bool Deleted; public bool Pending; // Pending: waits for the approval of the member's manager
+        public DateTime Changed;
     }
 
     public class Todo { public int Id, TaskId; public int? UserId; public string Title; public DateTime? Remind; public Dictionary<int, int> States = new(); }
