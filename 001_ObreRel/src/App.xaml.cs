@@ -9,7 +9,6 @@
  * Current_ConnectivityChanged, once connected, replays offline chats, tasks, approvals, to-dos and
  * ratings to the server one category after another.
  */
-using Android.Content.Res;
 using Com.OneSignal;
 using Com.OneSignal.Abstractions;
 using Microsoft.AppCenter;
@@ -21,7 +20,6 @@ using Plugin.Connectivity.Abstractions;
 using Plugin.Media.Abstractions;
 using Plugin.Multilingual;
 using Plugin.Permissions;
-using PCLStorage;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -32,8 +30,6 @@ using System.Net.Http;
 using ObreRel.DataSource;
 using ObreRel.Helper;
 using ObreRel.Model;
-using ObreRel.Model.EndPoints.Register.Output;
-using ObreRel.Resources;
 using ObreRel.SQLite;
 using ObreRel.View;
 using ObreRel.View.ContactsPages;
@@ -42,7 +38,6 @@ using ObreRel.View.ToUserTaskDetails;
 using ObreRel.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ObreRel.Model.EndPoints.TasksOfOwn;
 using Plugin.Permissions.Abstractions;
 using Microsoft.AspNet.SignalR.Client;
 

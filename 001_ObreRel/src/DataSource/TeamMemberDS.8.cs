@@ -7,7 +7,6 @@ using ObreRel.Helper;
 using ObreRel.Model;
 using ObreRel.SQLite;
 using Plugin.Connectivity;
-using ObreRel.Resources;
 
 namespace ObreRel.DataSource
 {

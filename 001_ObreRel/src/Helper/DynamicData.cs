@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using ObreRel.Resources;
 using Xamarin.Forms;
 
 namespace ObreRel.Helper

@@ -1,6 +1,5 @@
 using System;
 using SQLite;
-using ObreRel.ViewPageModels;
 
 namespace ObreRel.Model
 {

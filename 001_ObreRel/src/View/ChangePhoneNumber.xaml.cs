@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using ObreRel.SQLite;
 using ObreRel.Helper;
 using ObreRel.DataSource;
-using ObreRel.DataModel;
 using ObreRel.View;
 using System.Threading.Tasks;
 

@@ -4,18 +4,15 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Threading.Tasks;
-using SignalRChat;
 using Microsoft.AspNet.SignalR.Client;
 using ObreRel.Helper;
 using ObreRel.Model;
 using ObreRel.SQLite;
 using Newtonsoft.Json;
 using Plugin.FilePicker;
-using ObreRel.Translation;
 using Plugin.Connectivity;
 using AsNum.XFControls;
 using ObreRel.Model.CompanyRegisterSettings;
-using TaskManagerT;
 using ObreRel.View.SideMenu;
 
 namespace ObreRel.View {

@@ -17,13 +17,11 @@ using Plugin.Media.Abstractions;
 using Plugin.Connectivity;
 using Plugin.SimpleAudioPlayer;
 using ObreRel.SQLite;
-using ObreRel.ViewModels;
 using Plugin.FilePicker;
 using Plugin.FilePicker.Abstractions;
 using Plugin.AudioRecorder;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
-using PCLStorage;
 
 namespace ObreRel.View
 {

@@ -5,7 +5,6 @@ using ObreRel.DataSource;
 using ObreRel.Model;
 using ObreRel.SQLite;
 using ObreRel.ViewModel;
-using ObreRel.ViewModel.TeamMember;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -2,11 +2,8 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ObreRel.Model;
-using ObreRel.CustomCell;
 using ObreRel.ViewModel;
 using ObreRel.Services;
-using ObreRel.Infrastructure;
-using ObreRel.Managers;
 
 namespace ObreRel.View
 {

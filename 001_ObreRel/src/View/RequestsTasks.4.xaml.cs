@@ -3,7 +3,6 @@ using System.Net.Http.Headers;
 using AsNum.XFControls;
 using SQLite;
 using ObreRel.Helpers;
-using ObreRel.Interface;
 using ObreRel.Model;
 using ObreRel.ViewModel;
 using Xamarin.Forms;

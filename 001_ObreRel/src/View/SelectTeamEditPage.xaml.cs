@@ -6,7 +6,6 @@ using System;
 using System.Threading.Tasks;
 using ObreRel.ViewModel;
 using ObreRel.Model;
-using ObreRel.DataService;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

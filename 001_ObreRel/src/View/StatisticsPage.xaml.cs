@@ -9,9 +9,7 @@ using ObreRel.Model;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using ObreRel.Model.CompanyRegisterSettings;
-using ObreRel.DAL;
 using ImageCircle.Forms.Plugin.Abstractions;
-using ObreRel.Model.PriviewImage;
 
 namespace ObreRel.View
 {

@@ -18,7 +18,6 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using ObreRel.ContentPage1;
 using ObreRel.DataSource;
 using ObreRel.Helper;
 using ObreRel.SQLite;

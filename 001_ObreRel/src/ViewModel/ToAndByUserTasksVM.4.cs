@@ -1,7 +1,6 @@
 using Plugin.Connectivity;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using SQLite.Net;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -14,7 +13,6 @@ using static ObreRel.Helper.Utilities;
 using ObreRel.Model;
 using ObreRel.View;
 using Xamarin.Forms;
-using static ObreRel.Helper.Convertors;
 using static ObreRel.Model.HelpModel;
 namespace ObreRel.ViewModel
 {

@@ -16,7 +16,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using ImageCircle.Forms.Plugin.Abstractions;
 using Microsoft.AspNet.SignalR.Client;
-using PCLStorage;
 using Plugin.AudioRecorder;
 using Plugin.FilePicker;
 using Plugin.FilePicker.Abstractions;

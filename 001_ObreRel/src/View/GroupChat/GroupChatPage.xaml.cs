@@ -12,7 +12,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using ObreRel.Helper;
-using ObreRel.med;
 using ObreRel.Model;
 using ObreRel.SQLite;
 using ObreRel.UiCustom;

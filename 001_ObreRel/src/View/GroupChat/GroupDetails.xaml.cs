@@ -1,4 +1,3 @@
-using PCLStorage;
 using System;
 using ObreRel.Helper;
 using ObreRel.Helpers;
@@ -6,9 +5,7 @@ using ObreRel.ViewModel;
 using Xamarin.Forms;
 using Rg.Plugins.Popup.Services;
 using Message = ObreRel.Model.Message;
-using ObreRel.View.UserDetails;
 using ObreRel.Model;
-using ObreRel.View.Project;
 
 namespace ObreRel.View.GroupChat
 {

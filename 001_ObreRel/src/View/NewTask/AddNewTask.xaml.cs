@@ -6,7 +6,6 @@
  */
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using PCLStorage;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
-using PCLStorage;
 using Plugin.FilePicker;
 using Plugin.Media;
 using Plugin.Media.Abstractions;

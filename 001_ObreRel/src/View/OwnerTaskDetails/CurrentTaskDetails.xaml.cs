@@ -4,16 +4,12 @@ namespace ObreRel.View.OwnerTaskDetails
     using System.Collections.Generic;
     using System;
     using System.Threading.Tasks;
-    using ObreRel.Controls.XFControls;
-    using ObreRel.Method.Methods;
     using Plugin.Multilingual;
     using System.Globalization;
     using ObreRel.ViewModel;
 
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
-    using ObreRel.View.Auth;
-    using ObreRel.Method;
     using Plugin.SimpleAudioPlayer;
     using Plugin.AudioRecorder;
     using Plugin.Media;

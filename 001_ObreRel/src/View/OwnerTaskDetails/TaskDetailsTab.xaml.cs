@@ -4,11 +4,7 @@
  */
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ObreRel.Localization;
-using ObreRel.Interface;
 using ObreRel.View;
-using ObreRel.View.OwnerProduct;
-using ObreRel.View.OwnerTasks;
 
 namespace ObreRel.View.OwnerTaskDetails
 {

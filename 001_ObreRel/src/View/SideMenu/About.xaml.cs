@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using ObreRel.Helpers;
 using ObreRel.Model;
-using ObreRel.View.Authentification;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

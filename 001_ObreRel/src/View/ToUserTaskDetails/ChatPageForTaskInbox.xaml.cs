@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using ImageCircle.Forms.Plugin.Abstractions;
-using PCLStorage;
 using Microsoft.AspNet.SignalR.Client;
 using ObreRel.Helper;
 using System.Net.Http;

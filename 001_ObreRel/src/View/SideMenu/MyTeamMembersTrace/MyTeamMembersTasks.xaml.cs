@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ObreRel.ViewModel;
-using ObreRel.View.Helpers;
 using ObreRel.Helpers;
 using System.Threading.Tasks;
 using ObreRel.SQLite;
