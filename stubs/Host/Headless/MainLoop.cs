@@ -67,9 +67,22 @@ namespace Host.Headless
             var old = Current;
             threadId = Environment.CurrentManagedThreadId;
             SetSynchronizationContext(this);
+            PhoneException userError = null;
             try
             {
                 action();
+            }
+            catch (PhoneException ex)
+            {
+                userError = ex;
+            }
+            catch (Exception ex)
+            {
+                Error?.Invoke(ex);
+            }
+            try
+            {
+                AfterWork?.Invoke();
             }
             catch (Exception ex)
             {
@@ -77,9 +90,10 @@ namespace Host.Headless
             }
             finally
             {
-                AfterWork?.Invoke();
                 SetSynchronizationContext(old);
             }
+            if (userError != null)
+                throw userError;
         }
 
         bool RunOne()

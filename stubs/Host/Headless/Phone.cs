@@ -259,10 +259,17 @@ namespace Host.Headless
         {
             if (App == null)
                 return;
-            var chain = Chain(false);
-            foreach (var page in chain)
+            // a phone builds the side menu and every tab with the page, so all of them are live
+            foreach (var page in Chain(true))
+            {
                 foreach (var element in Tree(page))
                     EnablePlatform(element);
+                if (page is MultiPage<Page> tabs)
+                    foreach (var tab in tabs.Children)
+                        foreach (var element in Tree(tab))
+                            EnablePlatform(element);
+            }
+            var chain = Chain(false);
             var gone = visible.Where(p => !chain.Contains(p)).Reverse().ToList();
             var come = chain.Where(p => !visible.Contains(p)).ToList();
             visible = chain;
