@@ -1,14 +1,19 @@
 using System;
 using SQLite;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace ObreRel.Model
 {
     /// <summary>
     /// A task assigned to the current user (the inbox), keyed by the server's Id. The same server
-    /// row also fills TaskOfTeamMember.
+    /// row also fills TaskOfTeamMember. IsSelected raises PropertyChanged, as a shown to-do check
+    /// is flipped in code.
     /// </summary>
-    public class TaskOfCurUser
+    public class TaskOfCurUser : INotifyPropertyChanged
     {
+        private bool? isSelected;
+
         [PrimaryKey]
         public int Id { get; set; }
         public int? TaskId { get; set; }
@@ -38,8 +43,28 @@ namespace ObreRel.Model
         public string Seen { get; set; }
         public string SeenColor { get; set; }
         public string ColorHex { get; set; }
-        public bool IsVisible { get; set; }
+        /// <summary>
+        /// The inbox row is shown while this is true; a new row starts visible.
+        /// </summary>
+        public bool IsVisible { get; set; } = true;
         public bool IsGroup { get; set; }
-        public bool? IsSelected { get; set; }
+        public bool? IsSelected
+        {
+            get { return isSelected; }
+            set
+            {
+                isSelected = value;
+                this.OnPropertyChanged("IsSelected");
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+                handler(this, new PropertyChangedEventArgs(propertyName));
+        }
     }
 }

@@ -13,10 +13,7 @@ namespace ObreRel.Model
         public int? TaskId { get; set; }
         public int? UserId { get; set; }
         public string Title { get; set; }
-        public string OwnerName { get; set; }
-        public string UserName { get; set; }
         public DateTime? Assigneddate { get; set; }
-        public float? Ameter { get; set; }
         public string TaskState { get; set; }
         public string ColorHex { get; set; }
     }

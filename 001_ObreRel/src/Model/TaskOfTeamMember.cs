@@ -1,13 +1,19 @@
 using System;
 using SQLite;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace ObreRel.Model
 {
     /// <summary>
-    /// A task of one of the current user's team members, keyed by the server's Id.
+    /// A task of one of the current user's team members, keyed by the server's Id. IsSelected and
+    /// ImgSelected raise PropertyChanged, as a shown to-do check is flipped in code.
     /// </summary>
-    public class TaskOfTeamMember
+    public class TaskOfTeamMember : INotifyPropertyChanged
     {
+        private bool? isSelected;
+        private string imgSelected;
+
         [PrimaryKey]
         public int Id { get; set; }
         public int? TaskId { get; set; }
@@ -29,9 +35,32 @@ namespace ObreRel.Model
         public string Seen { get; set; }
         public string SeenColor { get; set; }
         public string ColorHex { get; set; }
-        public bool? IsSelected { get; set; }
-        public string ImgSelected { get; set; }
-        public bool IsEnabled { get; set; }
-        public bool IsEnable { get; set; }
+        public bool? IsSelected
+        {
+            get { return isSelected; }
+            set
+            {
+                isSelected = value;
+                this.OnPropertyChanged("IsSelected");
+            }
+        }
+        public string ImgSelected
+        {
+            get { return imgSelected; }
+            set
+            {
+                imgSelected = value;
+                this.OnPropertyChanged("ImgSelected");
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+                handler(this, new PropertyChangedEventArgs(propertyName));
+        }
     }
 }

@@ -1,13 +1,18 @@
 using System;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace ObreRel.Model
 {
     /// <summary>
     /// A member of the current user's team as the server lists it. Selected and IsPin are local:
-    /// they are set on the choosing pages.
+    /// they are set on the choosing pages, so Selected and ImgSelected raise PropertyChanged.
     /// </summary>
-    public class TeamMember
+    public class TeamMember : INotifyPropertyChanged
     {
+        private bool selected;
+        private string imgSelected;
+
         public int AccId { get; set; }
         public string ArName { get; set; }
         public string EnglishName { get; set; }
@@ -15,9 +20,34 @@ namespace ObreRel.Model
         /// Picture as a URL or as base64 text.
         /// </summary>
         public string Pic { get; set; }
-        public bool Selected { get; set; }
+        public bool Selected
+        {
+            get { return selected; }
+            set
+            {
+                selected = value;
+                this.OnPropertyChanged("Selected");
+            }
+        }
         public bool IsPin { get; set; }
-        public string ImgSelected { get; set; }
+        public string ImgSelected
+        {
+            get { return imgSelected; }
+            set
+            {
+                imgSelected = value;
+                this.OnPropertyChanged("ImgSelected");
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+                handler(this, new PropertyChangedEventArgs(propertyName));
+        }
     }
 
     /// <summary>
