@@ -35,7 +35,7 @@ namespace Host.Headless
 
         public partial void File(string path) => Stubs.HostFiles.Give(path);
 
-        /// <summary>The push arrives (the received handler runs) and waits in the tray until it is tapped (opened).</summary>
+        /// <summary>The push arrives (the received handler runs) and waits in the tray until it is tapped.</summary>
         public partial void Push(string json)
         {
             OSNotification notification = null;
@@ -43,7 +43,13 @@ namespace Host.Headless
             if (notification == null)
                 return;
             var text = notification.payload.title + (string.IsNullOrEmpty(notification.payload.body) ? "" : " — " + notification.payload.body);
-            AddNotice(text, () => OneSignal.Current.Open(notification));
+            // Tapping it opens it and launches the app from the notification, as Android does:
+            // the opened handler runs, then the app's start.
+            AddNotice(text, () =>
+            {
+                OneSignal.Current.Open(notification);
+                App.SendStart();
+            });
         }
 
         public partial void Net(bool on) => Act(() => CrossConnectivity.SetConnected(on));
