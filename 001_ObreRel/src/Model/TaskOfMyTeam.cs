@@ -14,6 +14,7 @@ namespace ObreRel.Model
         public int? UserId { get; set; }
         public string Title { get; set; }
         public DateTime? Assigneddate { get; set; }
+        public float? Ameter { get; set; }
         public string TaskState { get; set; }
         public string ColorHex { get; set; }
     }
