@@ -49,7 +49,7 @@ namespace ObreRelServer
             return c;
         }
 
-        static object MessageRow(Store s, Message m)
+        public static object MessageRow(Store s, Message m)
         {
             var c = s.Chats.First(x => x.Id == m.ChatId);
             int type = EnumOf(m.MsgType, MsgTypeNames) ?? 1;

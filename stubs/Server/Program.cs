@@ -3,6 +3,7 @@
 // State lives in memory; what a real server sends by SMS is printed on the console.
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using ObreRelServer.SignalR;
 
 namespace ObreRelServer
 {
@@ -34,6 +35,13 @@ namespace ObreRelServer
                 var file = store.GetFile("/" + path);
                 return file == null ? Results.NotFound() : Results.File(file, Api.ContentType(path));
             });
+
+            // The live channel (/signalr): who a token is, who is in a chat, and the pushes of chat messages.
+            SignalRServer.UserOfToken = token => { lock (store.Lock) return store.Users.FirstOrDefault(u => u.Token == token)?.Id; };
+            SignalRServer.UsersOfChat = chatId => { lock (store.Lock) return store.Chats.FirstOrDefault(c => c.Id == chatId)?.Members.ToList() ?? new List<int>(); };
+            Api.MessageAdded = (m, c) => SignalRServer.NewMessage(c.Members.Where(u => u != m.From).ToList(), Api.MessageRow(store, m));
+            Api.MessageChanged = (m, c) => { if (m.Deleted) SignalRServer.MessageDeleted(c.Members.ToList(), Api.MessageRow(store, m)); };
+            SignalRServer.Map(app);
             return app;
         }
     }
