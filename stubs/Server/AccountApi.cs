@@ -89,8 +89,8 @@ namespace ObreRelServer
             if (c == null) return Reply.Fail("The manager code is not correct", "كود المدير غير صحيح");
             var u = NewUser(r, c, phone, r.Str("Password"), 2);
             u.ManagerId = manager?.Id ?? c.OwnerId;
-            u.Name = phone; u.ArName = phone; u.JobTitle = r.Str("Position"); u.Email = r.Str("Email");
-            u.Branch = r.Str("Branch"); u.Department = r.Str("Department");
+            // The page sends the member's name in both Branch and Department.
+            u.Name = r.Str("Branch", "Department") ?? phone; u.ArName = u.Name; u.JobTitle = r.Str("Position"); u.Email = r.Str("Email");
             if (FromBase64(r.Str("Logo")) is byte[] pic) u.PicPath = Keep(r.S, "ProfilePictures", $"/{u.Id}.jpg", pic);
             Console.WriteLine($"[staff] {u.Phone} joined {c.EnName} under account {u.ManagerId}, member code {u.MemberCode}");
             return Reply.Ok("", "Account created, the activation code was sent by SMS", "تم إنشاء الحساب، وتم إرسال كود التفعيل برسالة");
@@ -119,7 +119,6 @@ namespace ObreRelServer
             var u = r.S.Users.FirstOrDefault(x => x.Phone == phone);
             if (u == null) return Reply.Fail("This phone number is not registered", "رقم الهاتف غير مسجل");
             u.Password = r.S.NewCode(6);
-            u.Token = null;
             Store.Sms(u.Phone, "ObreRel new password: " + u.Password);
             return Reply.Ok("", "A new password was sent to your phone", "تم إرسال كلمة مرور جديدة إلى هاتفك");
         }
@@ -262,7 +261,7 @@ namespace ObreRelServer
                 CountryId = (int?)c.CountryId, CountryEnNAME = country.En, CountryArName = country.Ar, CategoryId = (int?)c.CategoryId,
                 NumberOfEmployee = (int?)c.NumberOfEmployee, AdminActivated = true, AccessToken = u.Token, IsActivated = u.IsActivated,
                 CompanyCode = c.Code, Accid = u.Id, AccountType = u.AccountType, MobileKey = u.MobileKey, MobileType = u.MobileType,
-                MemberCode = u.MemberCode, ManagerId = (int?)u.ManagerId, BranchName = u.Branch, DepartmentEnName = u.Department, DepartmentArName = u.Department,
+                MemberCode = u.MemberCode, ManagerId = (int?)u.ManagerId,
                 Email = u.Email, HREmail = c.HREmail, PackageID = (int?)c.PackageID, IsLeader = (bool?)s.Users.Any(x => x.ManagerId == u.Id),
                 CompanyArName = c.ArName, CompanyEnName = c.EnName, JobTitleStr = u.JobTitle, IsAutomatedDailyReport = (bool?)c.IsAutomatedDailyReport,
                 OrderId = s.Orders.LastOrDefault(o => o.CompanyId == c.Id)?.Id,

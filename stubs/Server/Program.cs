@@ -27,7 +27,6 @@ namespace ObreRelServer
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             var app = builder.Build();
             store = store ?? new Store();
-            Store.Current = store;
 
             app.MapMethods("/api/{**path}", new[] { "GET", "POST" }, (HttpContext ctx, string path) => Api.Handle(ctx, store, "api/" + path));
             app.MapGet("/Uploads/{**path}", (string path) =>

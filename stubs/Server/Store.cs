@@ -13,7 +13,7 @@ namespace ObreRelServer
     public class User
     {
         public int Id, CompanyId, AccountType, ManagerId; // AccountType 1 = owner, 2 = staff
-        public string Phone, Password, Name, ArName, JobTitle, Email, PicPath, Branch, Department;
+        public string Phone, Password, Name, ArName, JobTitle, Email, PicPath;
         public bool IsActivated; public string ActivationCode, MemberCode, MobileKey, Token;
         public int? MobileType; public DateTime LastAction;
     }
@@ -62,7 +62,6 @@ namespace ObreRelServer
 
     public class Store
     {
-        public static Store Current;
         public readonly object Lock = new();
         int lastId;
         readonly Random random = new();
