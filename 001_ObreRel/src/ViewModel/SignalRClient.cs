@@ -1,0 +1,665 @@
+/*
+ * View model of the private chat (ChatPage), the two task chats (ChatPageForTaskSent,
+ * ChatPageForTaskInbox), the task picker of a chat (ChatTasks) and the live connection of those
+ * pages and of TaskManagerWeb. A page holds two instances: the XAML one is its BindingContext and
+ * loads, lists and sends the messages through ChatDS; the one built with the hub address keeps
+ * the SignalR connection, the status and typing labels. Messages go to the server by REST; the
+ * server pushes them to the other side over the hub ("addMessage"), where the open conversation
+ * is loaded again and the page is asked to scroll. Typing state and the web portal's QR login go
+ * over the hub. Offline, sent messages are kept in SQLite with IsOffline set, and the App sends
+ * them when the network comes back.
+ */
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Microsoft.AspNet.SignalR.Client;
+using Plugin.Connectivity;
+using Plugin.SimpleAudioPlayer;
+using ObreRel.DataSource;
+using ObreRel.Helper;
+using ObreRel.Model;
+using ObreRel.Services;
+using ObreRel.SQLite;
+using ObreRel.View.ContactsPages;
+using ObreRel.View.ToUserTaskDetails;
+using Xamarin.Forms;
+
+namespace ObreRel.ViewModel
+{
+    public class SignalRClient : INotifyPropertyChanged
+    {
+        /// <summary>
+        /// The chat partner and, for task chats, the task. Pages and notifications set them before
+        /// a chat opens; LoadChat and LoadChatTask set SendToID to the partner they load.
+        /// </summary>
+        public static int SendToID;
+        public static int TaskID;
+        /// <summary>
+        /// Server id of the open conversation (0 until it has a message); sent with the typing
+        /// state.
+        /// </summary>
+        public static int chatid;
+        /// <summary>
+        /// True while a task chat is open, false for a private chat.
+        /// </summary>
+        public static bool chatTask;
+        public static bool SentScreen;
+        public static bool InboxScreen;
+        /// <summary>
+        /// Set by a page that is leaving before it closes the connection, so the close handler
+        /// does not start the connection again.
+        /// </summary>
+        public static bool isdisAppering;
+
+        /// <summary>
+        /// The instance whose connection was started last; Connection_Closed closes it.
+        /// </summary>
+        static SignalRClient connected;
+        /// <summary>
+        /// The instance that loaded the open conversation; pushed messages reload it.
+        /// </summary>
+        static SignalRClient chatVM;
+
+        private HubConnection hubConnection;
+        private IHubProxy hubProxy;
+        private ChatDS chatDS = new ChatDS();
+        private SQlLiteDataSource sql = SQlLiteDataSource.SQlLiteDataSourceTon;
+
+        private ObservableCollection<MessageDetials> chatlist;
+        private string chatMessage;
+        private bool isLoading;
+        private bool isVisible;
+        private string connectionText;
+        private Color connectionColor;
+        private bool connectionView;
+        private string writing;
+        private string filterTM;
+        private object itemSelected;
+
+        public ChatPage Page;
+        public ChatPageForTaskSent PageSent;
+        public ChatPageForTaskInbox PageInbox;
+        /// <summary>
+        /// Server id of the conversation this instance shows; 0 until it has a message.
+        /// </summary>
+        public int CurrChatID;
+
+        public SignalRClient()
+        {
+            Chatlist = new ObservableCollection<MessageDetials>();
+            SendMessage = new Command(ApplySendMessage);
+            SendTaskMessage = new Command(ApplySendTaskMessage);
+            Record = new Command(() => { });
+            Play = new Command(PlayVoice);
+            ViewAttach = new Command(OpenAttachment);
+            ViewImage = new Command(OpenAttachment);
+            DeletePR = new Command(ApplyDelete);
+            DeleteTask = new Command(ApplyDelete);
+            SHowTeamMemberTaskDetails = new Command(ApplyShowTask);
+        }
+
+        /// <summary>
+        /// url is the hub script address (".../signalr/hubs"); the connection itself is at its
+        /// parent, ".../signalr". The user's access token goes with every request.
+        /// </summary>
+        public SignalRClient(string url) : this()
+        {
+            hubConnection = new HubConnection(url.Substring(0, url.LastIndexOf("/hubs")),
+                new Dictionary<string, string> { { "token", Utilities.SQlLiteMobileUser.AccessToken } }, false);
+            hubProxy = hubConnection.CreateHubProxy("ChatHub");
+            hubProxy.On<MessageDetials>("addMessage", msg => Device.BeginInvokeOnMainThread(() => chatVM?.MessageReceived(msg)));
+            hubProxy.On<MessageDetials>("deleteMessage", msg => Device.BeginInvokeOnMainThread(() => chatVM?.MessageReceived(msg)));
+            hubProxy.On<int, int, int>("typing", (from, chat, state) => Device.BeginInvokeOnMainThread(() =>
+            {
+                if (from == SendToID)
+                {
+                    Writing = state == 1 ? "typing..." : "";
+                }
+            }));
+            hubConnection.StateChanged += change => Device.BeginInvokeOnMainThread(() => ShowState(change.NewState));
+            hubConnection.Closed += Closed;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+                handler(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        #region Connection
+        public ConnectionState ConnectionState
+        {
+            get { return hubConnection.State; }
+        }
+
+        public bool IsConnectedOrConnecting
+        {
+            get { return hubConnection.State != ConnectionState.Disconnected; }
+        }
+
+        public Task Start()
+        {
+            connected = this;
+            return hubConnection.Start();
+        }
+
+        /// <summary>
+        /// Closes the connection started last (pages leaving, the app going to sleep).
+        /// </summary>
+        public static void Connection_Closed()
+        {
+            if (connected != null && connected.hubConnection.State != ConnectionState.Disconnected)
+            {
+                connected.hubConnection.Stop();
+            }
+        }
+
+        /// <summary>
+        /// A close that is not caused by a page leaving or the app sleeping is a lost connection:
+        /// it is started again after a pause.
+        /// </summary>
+        private void Closed()
+        {
+            if (!isdisAppering && !App.isSleep && connected == this)
+            {
+                Task.Delay(TimeSpan.FromSeconds(5)).ContinueWith(t =>
+                {
+                    if (!isdisAppering && !App.isSleep && connected == this && hubConnection.State == ConnectionState.Disconnected)
+                    {
+                        hubConnection.Start();
+                    }
+                });
+            }
+        }
+
+        private void ShowState(ConnectionState state)
+        {
+            switch (state)
+            {
+                case ConnectionState.Connecting:
+                    ConnectionText = "Connecting...";
+                    ConnectionColor = Color.Orange;
+                    break;
+                case ConnectionState.Connected:
+                    ConnectionText = "Connected";
+                    ConnectionColor = Color.Green;
+                    break;
+                case ConnectionState.Reconnecting:
+                    ConnectionText = "Reconnecting...";
+                    ConnectionColor = Color.Orange;
+                    break;
+                default:
+                    ConnectionText = "Disconnected";
+                    ConnectionColor = Color.Red;
+                    Writing = "";
+                    break;
+            }
+            ConnectionView = state != ConnectionState.Connected;
+            OnPropertyChanged("ConnectionState");
+            OnPropertyChanged("IsConnectedOrConnecting");
+        }
+
+        /// <summary>
+        /// state 1: the user is typing in chat chatId; 2: stopped.
+        /// </summary>
+        public void Typing(int chatId, int state)
+        {
+            if (hubConnection.State == ConnectionState.Connected)
+            {
+                hubProxy.Invoke("Typing", chatId, state, SendToID);
+            }
+        }
+
+        /// <summary>
+        /// Logs the web portal session shown as this QR code in as the current user.
+        /// </summary>
+        public void QRLogin(string code)
+        {
+            hubProxy.Invoke("QRLogin", code);
+        }
+
+        /// <summary>
+        /// A pushed message (new or deleted) of the open conversation reloads it.
+        /// </summary>
+        private async void MessageReceived(MessageDetials msg)
+        {
+            try
+            {
+                if (msg.ChatFrom != SendToID && msg.ChatTo != SendToID)
+                {
+                    return;
+                }
+                if (chatTask && msg.ChatType == ChatType.TaskPRV && msg.TaskId == TaskID)
+                {
+                    await LoadChatTask(SendToID);
+                }
+                else if (!chatTask && msg.ChatType == ChatType.PRV)
+                {
+                    await LoadChat(SendToID);
+                }
+                else
+                {
+                    return;
+                }
+                MessagingCenter.Send(this, "scroll");
+            }
+            catch (Exception ex)
+            {
+            }
+        }
+        #endregion
+
+        #region Bindable
+        public ObservableCollection<MessageDetials> Chatlist
+        {
+            get { return chatlist; }
+            set
+            {
+                chatlist = value;
+                OnPropertyChanged("Chatlist");
+            }
+        }
+        public string ChatMessage
+        {
+            get { return chatMessage; }
+            set
+            {
+                chatMessage = value;
+                OnPropertyChanged("ChatMessage");
+            }
+        }
+        public bool IsLoading
+        {
+            get { return isLoading; }
+            set
+            {
+                isLoading = value;
+                OnPropertyChanged("IsLoading");
+            }
+        }
+        public bool IsVisible
+        {
+            get { return isVisible; }
+            set
+            {
+                isVisible = value;
+                OnPropertyChanged("IsVisible");
+            }
+        }
+        public string ConnectionText
+        {
+            get { return connectionText; }
+            set
+            {
+                connectionText = value;
+                OnPropertyChanged("ConnectionText");
+            }
+        }
+        public Color ConnectionColor
+        {
+            get { return connectionColor; }
+            set
+            {
+                connectionColor = value;
+                OnPropertyChanged("ConnectionColor");
+            }
+        }
+        public bool ConnectionView
+        {
+            get { return connectionView; }
+            set
+            {
+                connectionView = value;
+                OnPropertyChanged("ConnectionView");
+            }
+        }
+        /// <summary>
+        /// "typing..." while the chat partner types.
+        /// </summary>
+        public string Writing
+        {
+            get { return writing; }
+            set
+            {
+                writing = value;
+                OnPropertyChanged("Writing");
+            }
+        }
+        public string FilterTM
+        {
+            get { return filterTM; }
+            set
+            {
+                filterTM = value;
+                OnPropertyChanged("FilterTM");
+            }
+        }
+        /// <summary>
+        /// The task picked on ChatTasks: it is sent into the open private chat as a task message
+        /// and the picker closes.
+        /// </summary>
+        public object ItemSelected
+        {
+            get { return itemSelected; }
+            set
+            {
+                itemSelected = value;
+                OnPropertyChanged("ItemSelected");
+                if (value is TaskOfTeamMember task)
+                {
+                    AttachTask(task);
+                }
+            }
+        }
+
+        public ICommand SendMessage { get; set; }
+        public ICommand SendTaskMessage { get; set; }
+        /// <summary>
+        /// The page's own tap handler on the record image records and sends the voice note.
+        /// </summary>
+        public ICommand Record { get; set; }
+        public ICommand Play { get; set; }
+        public ICommand ViewAttach { get; set; }
+        public ICommand ViewImage { get; set; }
+        public ICommand DeletePR { get; set; }
+        public ICommand DeleteTask { get; set; }
+        public ICommand SHowTeamMemberTaskDetails { get; set; }
+        #endregion
+
+        #region Load
+        /// <summary>
+        /// Loads the private chat with sendTo from the server (stored in SQLite on the way), or
+        /// from SQLite when offline.
+        /// </summary>
+        public async Task LoadChat(int sendTo)
+        {
+            SendToID = sendTo;
+            chatTask = false;
+            chatVM = this;
+            IsLoading = IsVisible = true;
+            try
+            {
+                List<MessageDetials> list = null;
+                if (CrossConnectivity.Current.IsConnected)
+                {
+                    list = await chatDS.GetChatList(sendTo);
+                }
+                Chatlist = new ObservableCollection<MessageDetials>(list ?? sql.GetPRIVMessages(Utilities.SQlLiteMobileUser.Accid, sendTo));
+                CurrChatID = chatid = Chatlist.Select(t => t.ChatId).FirstOrDefault(t => t != 0);
+            }
+            finally
+            {
+                IsLoading = IsVisible = false;
+            }
+        }
+
+        /// <summary>
+        /// Loads the chat with sendTo about the task TaskID.
+        /// </summary>
+        public async Task LoadChatTask(int sendTo)
+        {
+            SendToID = sendTo;
+            chatTask = true;
+            chatVM = this;
+            IsLoading = IsVisible = true;
+            try
+            {
+                List<MessageDetials> list = null;
+                if (CrossConnectivity.Current.IsConnected)
+                {
+                    list = await chatDS.GetChatTaskList(sendTo, TaskID);
+                }
+                Chatlist = new ObservableCollection<MessageDetials>(list ?? sql.GetTaskPRIVMessages(Utilities.SQlLiteMobileUser.Accid, sendTo, TaskID));
+                CurrChatID = chatid = Chatlist.Select(t => t.ChatId).FirstOrDefault(t => t != 0);
+            }
+            finally
+            {
+                IsLoading = IsVisible = false;
+            }
+        }
+        #endregion
+
+        #region Send
+        private async void ApplySendMessage()
+        {
+            if (!string.IsNullOrWhiteSpace(ChatMessage))
+            {
+                await Send(MsgType.Text, ChatMessage, "", ChatType.PRV, null);
+            }
+        }
+
+        private async void ApplySendTaskMessage()
+        {
+            if (!string.IsNullOrWhiteSpace(ChatMessage))
+            {
+                await Send(MsgType.Text, ChatMessage, "", ChatType.TaskPRV, TaskID);
+            }
+        }
+
+        public async Task SendImage(string base64)
+        {
+            await Send(MsgType.Image, "", base64, ChatType.PRV, null);
+        }
+
+        public async Task SendTaskImage(string base64)
+        {
+            await Send(MsgType.Image, "", base64, ChatType.TaskPRV, TaskID);
+        }
+
+        private async void AttachTask(TaskOfTeamMember task)
+        {
+            await (chatVM ?? this).Send(MsgType.Task, task.Title, "", ChatType.PRV, task.TaskId);
+            await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.Navigation.PopAsync();
+        }
+
+        /// <summary>
+        /// Sends one message to SendToID in this conversation and adds what the server echoes;
+        /// offline it is stored for the App to send later and shown at once.
+        /// </summary>
+        private async Task Send(MsgType type, string text, string img, ChatType chatType, int? taskId)
+        {
+            ChatMessage = "";
+            try
+            {
+                ChatDS.group = false;
+                if (CrossConnectivity.Current.IsConnected)
+                {
+                    var sent = await chatDS.AddNewMessage(false, SendToID, type, text, CurrChatID, img, taskId, chatType);
+                    if (sent == null)
+                    {
+                        await ShowMessage(chatDS.fullresult.ArabicMessage + "\n" + chatDS.fullresult.EnglishMessage);
+                        return;
+                    }
+                    AddSent(sent);
+                }
+                else
+                {
+                    var msg = new MessageDetials
+                    {
+                        ChatFrom = Utilities.SQlLiteMobileUser.Accid,
+                        ChatTo = SendToID,
+                        ChatId = CurrChatID,
+                        ChatType = chatType,
+                        TaskId = taskId,
+                        MsgType = type,
+                        Message = text,
+                        Value = text,
+                        ImgFile = img,
+                        MsgDate = DateTime.Now,
+                        IsText = type == MsgType.Text,
+                        IsImage = type == MsgType.Image,
+                        IsTask = type == MsgType.Task,
+                        IsOffline = true
+                    };
+                    sql.AddMessage(msg);
+                    Chatlist.Add(msg);
+                }
+                MessagingCenter.Send(this, "scroll");
+            }
+            catch (Exception ex)
+            {
+                await ShowMessage(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Sends a file (attachment or voice note) to sendTo in chat chatId.
+        /// </summary>
+        public async Task SendAttach(byte[] data, int chatId, string fileName, MsgType type, int sendTo)
+        {
+            try
+            {
+                if (CrossConnectivity.Current.IsConnected)
+                {
+                    var sent = await chatDS.AddAttach(data, chatId, fileName, type, sendTo);
+                    if (sent == null)
+                    {
+                        await ShowMessage(chatDS.fullresult.ArabicMessage + "\n" + chatDS.fullresult.EnglishMessage);
+                        return;
+                    }
+                    AddSent(sent);
+                }
+                else
+                {
+                    var msg = new MessageDetials
+                    {
+                        ChatFrom = Utilities.SQlLiteMobileUser.Accid,
+                        ChatTo = sendTo,
+                        ChatId = chatId,
+                        ChatType = chatTask ? ChatType.TaskPRV : ChatType.PRV,
+                        TaskId = chatTask ? TaskID : (int?)null,
+                        MsgType = type,
+                        Value = fileName,
+                        Stream = data,
+                        MsgDate = DateTime.Now,
+                        IsFile = type == MsgType.Attachment,
+                        IsVoice = type == MsgType.Voice,
+                        IsOffline = true
+                    };
+                    sql.AddMessage(msg);
+                    Chatlist.Add(msg);
+                }
+                MessagingCenter.Send(this, "scroll");
+            }
+            catch (Exception ex)
+            {
+                await ShowMessage(ex.Message);
+            }
+        }
+
+        private void AddSent(IEnumerable<MessageDetials> sent)
+        {
+            foreach (var msg in sent)
+            {
+                Chatlist.Add(msg);
+                CurrChatID = chatid = msg.ChatId;
+            }
+        }
+        #endregion
+
+        #region Message commands
+        /// <summary>
+        /// Deletes a message on the server and loads the conversation again, which shows it as
+        /// deleted.
+        /// </summary>
+        private async void ApplyDelete(object obj)
+        {
+            try
+            {
+                var msg = (MessageDetials)obj;
+                await chatDS.DeleteChatMessage(msg.ChatId, msg.ChatMsgId);
+                if (!chatDS.fullresult.Success)
+                {
+                    await ShowMessage(chatDS.fullresult.ArabicMessage + "\n" + chatDS.fullresult.EnglishMessage);
+                    return;
+                }
+                if (chatTask)
+                {
+                    await LoadChatTask(SendToID);
+                }
+                else
+                {
+                    await LoadChat(SendToID);
+                }
+            }
+            catch (Exception ex)
+            {
+                await ShowMessage(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// A task message opens the partner's task, when it is one of the team's tasks kept here.
+        /// </summary>
+        private void ApplyShowTask(object obj)
+        {
+            var msg = (MessageDetials)obj;
+            var task = sql.GetOneTaskOfTeamMember(SendToID, msg.TaskId ?? 0);
+            if (task != null)
+            {
+                new ToAndByUserTasksVM().GoToTMTaskDetails(task);
+            }
+        }
+
+        /// <summary>
+        /// Plays a voice note from its local file or its server address.
+        /// </summary>
+        internal static async void PlayVoice(object obj)
+        {
+            try
+            {
+                var msg = (MessageDetials)obj;
+                Stream stream;
+                if (msg.Value.StartsWith("http"))
+                {
+                    using (var client = new HttpClient())
+                    {
+                        stream = new MemoryStream(await client.GetByteArrayAsync(msg.Value));
+                    }
+                }
+                else
+                {
+                    stream = File.OpenRead(msg.Value);
+                }
+                CrossSimpleAudioPlayer.Current.Load(stream);
+                CrossSimpleAudioPlayer.Current.Play();
+            }
+            catch (Exception ex)
+            {
+                await ShowMessage(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Opens an attachment or image: a local file with the device's viewer, an address in the
+        /// browser.
+        /// </summary>
+        internal static void OpenAttachment(object obj)
+        {
+            var msg = (MessageDetials)obj;
+            if (msg.Value.StartsWith("http"))
+            {
+                Device.OpenUri(new Uri(msg.Value));
+            }
+            else
+            {
+                DependencyService.Get<IOpenFiles>().OpenAnyfile(msg.Value);
+            }
+        }
+
+        internal static Task ShowMessage(string message)
+        {
+            return ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", message, "OK");
+        }
+        #endregion
+    }
+}
