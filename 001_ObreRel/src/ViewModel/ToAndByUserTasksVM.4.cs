@@ -192,7 +192,7 @@ namespace ObreRel.ViewModel
                             string msgToShow = ToAndByUserTasksVM.WScaller.fullresult.ArabicMessage + "\n" + ToAndByUserTasksVM.WScaller.fullresult.EnglishMessage;
                             IsLoading = false;
                             await ((RootPage)App.CustomePage ?? (RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", msgToShow, "OK");
-                            await ((RootPage)App.CustomePage ?? (RootPage)Application.Current.MainPage).Detail.Navigation.PopAsync();
+                            await ((RootPage)App.CustomePage ?? (RootPage)Application.Current.MainPage).Detail.Navigation.PopModalAsync();
                         }
                     }
                 }

@@ -23,7 +23,7 @@ namespace ObreRel.ViewModel
         /// the server reports success. Without a connection it records the approval locally and
         /// removes the task at once.
         /// </summary>
-        public async void Approved(Object obj)
+        public async void ApprovedCommand(Object obj)
         {
             try
             {
