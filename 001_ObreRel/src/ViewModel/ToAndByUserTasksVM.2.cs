@@ -11,10 +11,7 @@ using ObreRel.DataSource;
 using ObreRel.Model;
 using ObreRel.SQLite;
 using ObreRel.View.ContactsPages;
-using ObreRel.View.ManagerPages;
-using ObreRel.View.Popup;
 using Xamarin.Forms;
-using static ObreRel.View.Popup.sndPopupInfo;
 
 namespace ObreRel.ViewModel
 {

@@ -1,4 +1,3 @@
-using PCLStorage;
 using Plugin.Connectivity;
 using Plugin.SimpleAudioPlayer;
 using System;

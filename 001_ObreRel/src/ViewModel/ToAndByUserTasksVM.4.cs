@@ -1,7 +1,6 @@
 using Plugin.Connectivity;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using SQLite.Net;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using PCLStorage;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using System;
