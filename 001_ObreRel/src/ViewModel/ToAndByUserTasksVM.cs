@@ -750,8 +750,7 @@ namespace ObreRel.ViewModel
             }
             if (data != null && data.Count > 0)
             {
-                FillDetails(data[0].Id, data[0].Title, data[0].Decription, data[0].Owner, data[0].UserId, data[0].TaskId, data[0].From, data[0].To,
-                    data[0].Ameter, data[0].Rate, data[0].Priority, data[0].TaskRepeatedPeriod, data[0].GroupTaskType, data[0].SoundDescriptionsbytes);
+                FillDetails(data[0]);
             }
             else
             {
@@ -772,28 +771,23 @@ namespace ObreRel.ViewModel
         {
             screen = 1;
             IsEnabledTM = isEnabledTM;
-            if (CrossConnectivity.Current.IsConnected)
+            teamMember = sql.GetOneTaskOfTeamMember(uid, tid);
+            var data = await AssigneeTaskDetails();
+            if (data != null)
             {
-                try
-                {
-                    var fresh = await new TeamMemberDS().GetUserTaskMemberDeatail(tid, uid);
-                    if (fresh != null && fresh.Count > 0 && sql.FindIDTeamTaskDetails(tid, uid) == null)
-                        sql.AddTeamTaskDetails(fresh[0]);
-                }
-                catch (Exception)
-                {
-                }
+                FillDetails(data);
             }
-            var cached = sql.GetTeamTaskDetails(tid, uid);
-            var elements = cached == null ? null : cached.FirstOrDefault();
-            if (elements == null)
-                return;
-            teamMember = elements;
-            Repeated = elements.Repeated ?? false;
-            EndRepeat = elements.EndTimeForRepeat ?? DateTime.Now;
-            RateView = (elements.Ameter ?? 0) >= 100;
-            FillDetails(elements.Id, elements.Title, elements.Decription, elements.Owner, elements.UserId, elements.TaskId, elements.From, elements.To,
-                elements.Ameter, elements.Rate, elements.Priority, elements.TaskRepeatedPeriod, elements.GroupTaskType, elements.SoundDescriptionsbytes);
+            else if (teamMember != null)
+            {
+                Id = teamMember.Id;
+                TaskTitle = teamMember.Title;
+                TaskId = teamMember.TaskId;
+                UserId = teamMember.UserId;
+                Ameter = teamMember.Ameter;
+                Rate = teamMember.Rate ?? 0f;
+                taskType = teamMember.GroupTaskType ?? 0;
+            }
+            RateView = (Ameter ?? 0) >= 100;
         }
 
         /// <summary>
@@ -801,46 +795,65 @@ namespace ObreRel.ViewModel
         /// </summary>
         public async Task LoadTaskDetailsMyTeam()
         {
-            TaskOfMyTeam elements = null;
-            if (!sql.EmptyMyTeamTaskDetails(tid, uid))
-                elements = sql.GetMyTeamTaskDetails(tid, uid).FirstOrDefault();
-            if (elements == null && CrossConnectivity.Current.IsConnected)
+            var data = await AssigneeTaskDetails();
+            if (data != null)
             {
-                await new TeamMemberDS().GetMyTeamTasks();
-                var cached = sql.GetMyTeamTaskDetails(tid, uid);
-                elements = cached == null ? null : cached.FirstOrDefault();
+                FillDetails(data);
+                return;
             }
+            var cached = sql.GetMyTeamTaskDetails(tid, uid);
+            var elements = cached == null ? null : cached.FirstOrDefault();
             if (elements == null)
                 return;
-            FillDetails(elements.Id, elements.Title, elements.Decription, elements.Owner, elements.UserId, elements.TaskId, elements.From, elements.To,
-                elements.Ameter, elements.Rate, elements.Priority, elements.TaskRepeatedPeriod, elements.GroupTaskType, elements.SoundDescriptionsbytes);
+            Id = elements.Id;
+            TaskTitle = elements.Title;
+            TaskId = elements.TaskId;
+            UserId = elements.UserId;
+            Ameter = elements.Ameter;
         }
 
-        void FillDetails(int? id, string title, string description, int? owner, int? user, int? task, DateTime? f, DateTime? t,
-            float? meter, float? rateValue, int? prio, TaskRepeatedPeriod? period, GroupTaskType? groupTaskType, byte[] sound)
+        /// <summary>
+        /// The whole task as one assignee holds it (tid, uid), from the server; null offline.
+        /// </summary>
+        async Task<TaskOfCurUser> AssigneeTaskDetails()
         {
-            Id = id;
-            TaskTitle = title;
-            TaskDesciption = description;
-            OwnerId = owner;
-            UserId = user;
-            TaskId = task;
-            Ameter = meter;
-            Rate = rateValue ?? 0f;
-            Priority = prio.HasValue ? (Priority)prio.Value : default(Priority?);
-            TaskRepeatedPeriod = period;
-            taskType = groupTaskType ?? 0;
-            if (f.HasValue)
+            if (!CrossConnectivity.Current.IsConnected)
+                return null;
+            try
             {
-                From = f.Value.ToLocalTime();
-                FromTime = f.Value.ToLocalTime().TimeOfDay;
+                var data = await new TeamMemberDS().GetUserTaskDeatail(tid, uid);
+                return data == null ? null : data.FirstOrDefault();
             }
-            if (t.HasValue)
+            catch (Exception)
             {
-                To = t.Value.ToLocalTime();
-                ToTime = t.Value.ToLocalTime().TimeOfDay;
+                return null;
             }
-            SoundDescriptions = sound;
+        }
+
+        void FillDetails(TaskOfCurUser elements)
+        {
+            Id = elements.Id;
+            TaskTitle = elements.Title;
+            TaskDesciption = elements.Decription;
+            OwnerId = elements.Owner;
+            UserId = elements.UserId;
+            TaskId = elements.TaskId;
+            Ameter = elements.Ameter;
+            Rate = elements.IsRated == true ? elements.Rate : 0f;
+            Priority = elements.Priority.HasValue ? (Priority)elements.Priority.Value : default(Priority?);
+            TaskRepeatedPeriod = elements.TaskRepeatedPeriod;
+            taskType = elements.GroupTaskType ?? 0;
+            if (elements.From.HasValue)
+            {
+                From = elements.From.Value.ToLocalTime();
+                FromTime = elements.From.Value.ToLocalTime().TimeOfDay;
+            }
+            if (elements.To.HasValue)
+            {
+                To = elements.To.Value.ToLocalTime();
+                ToTime = elements.To.Value.ToLocalTime().TimeOfDay;
+            }
+            SoundDescriptions = elements.SoundDescriptionsbytes;
         }
 
         public async Task LoadToDoTasksToUser()
@@ -874,13 +887,8 @@ namespace ObreRel.ViewModel
             ToDoItems.Clear();
             foreach (var item in sql.GetTodoSent(tid) ?? new List<ToDoSent>())
             {
-                if (item.IsDelete)
-                    continue;
-                item.IsLable = true;
-                item.IsEdit = false;
-                item.IsEnable = true;
-                item.ImageSource = "edit.png";
-                ToDoItems.Add(item);
+                if (!item.IsDelete)
+                    ToDoItems.Add(item);
             }
             IsFull = ToDoItems.Count > 0;
             IsEmpty = !IsFull;
@@ -972,14 +980,15 @@ namespace ObreRel.ViewModel
 
         public async Task LoadTeamMemberTasksTraceSorting()
         {
+            // The team list carries no priority, so that choice keeps the list as shown.
             await Task.Run(() =>
             {
-                if (Sort.Equals(AppResources.Priority))
-                    newListTrace = TeamMemberTaskTrace.OrderByDescending(t => t.Priority).ToList();
-                else if (Sort.Equals(AppResources.Date))
-                    newListTrace = TeamMemberTaskTrace.OrderByDescending(t => t.From).ToList();
+                if (Sort.Equals(AppResources.Date))
+                    newListTrace = TeamMemberTaskTrace.OrderByDescending(t => t.Assigneddate).ToList();
                 else if (Sort.Equals(AppResources.Progress))
                     newListTrace = TeamMemberTaskTrace.OrderByDescending(t => t.Ameter).ToList();
+                else
+                    newListTrace = TeamMemberTaskTrace.ToList();
             });
         }
 
@@ -1147,6 +1156,10 @@ namespace ObreRel.ViewModel
                 teamMemebrsOfTask.Remove(chosen);
             member.Selected = chosen == null;
             member.ImgSelected = member.Selected ? "checkedbox.png" : "emptyunch.png";
+            // The row is put back so its cell shows the new tick.
+            var index = TeamMemebrs.IndexOf(member);
+            if (index >= 0)
+                TeamMemebrs[index] = member;
         }
 
         /// <summary>
@@ -1191,17 +1204,18 @@ namespace ObreRel.ViewModel
         /// Copy icon of a team task: the new-task pages open filled with its title, priority,
         /// repeat and to-dos.
         /// </summary>
-        void ApplyCopyTask(object obj)
+        async void ApplyCopyTask(object obj)
         {
             var task = (TaskOfMyTeam)obj;
             IsCopy = true;
             titles = task.Title;
-            var priorities = new[] { AppResources.Normal, AppResources.Important, AppResources.Critical };
-            PRIORITY = task.Priority.HasValue && task.Priority.Value >= 0 && task.Priority.Value < priorities.Length ? priorities[(int)task.Priority.Value] : null;
-            IsRepeated = task.Repeated ?? false;
             tid = task.TaskId ?? 0;
             uid = task.UserId ?? 0;
-            Root.Detail.Navigation.PushAsync(new AddNewTask());
+            var details = await AssigneeTaskDetails();
+            var priorities = new[] { AppResources.Normal, AppResources.Important, AppResources.Critical };
+            PRIORITY = details != null && details.Priority.HasValue && details.Priority.Value >= 0 && details.Priority.Value < priorities.Length ? priorities[details.Priority.Value] : null;
+            IsRepeated = details != null && details.TaskRepeatedPeriod.HasValue;
+            await Root.Detail.Navigation.PushAsync(new AddNewTask());
         }
 
         /// <summary>
@@ -1304,20 +1318,19 @@ namespace ObreRel.ViewModel
         }
 
         /// <summary>
-        /// First tap opens the to-do for editing, the second saves the new text.
+        /// Renames the tapped to-do to the text written in the to-do box.
         /// </summary>
         async void ApplyEditTodo(object obj)
         {
             try
             {
                 var todo = (ToDoSent)obj;
-                if (!todo.IsEdit)
+                if (string.IsNullOrWhiteSpace(NewTodoText))
                 {
-                    todo.IsEdit = true;
-                    todo.IsLable = false;
-                    todo.ImageSource = "save.png";
+                    await Root.Detail.DisplayAlert("Task Manager", "Please write the new ToDo text first", "OK");
                     return;
                 }
+                todo.Title = NewTodoText;
                 if (CrossConnectivity.Current.IsConnected)
                 {
                     var teamMemberDS = new TeamMemberDS();
@@ -1331,9 +1344,10 @@ namespace ObreRel.ViewModel
                     sql.UpdateSentTodoOffline(todo.Id, todo.Title, true);
                     await Root.Detail.DisplayAlert("Task Manager", "Your ToDo is Changed offline \n تم التعديل", "OK");
                 }
-                todo.IsEdit = false;
-                todo.IsLable = true;
-                todo.ImageSource = "edit.png";
+                NewTodoText = "";
+                var index = ToDoItems.IndexOf(todo);
+                if (index >= 0)
+                    ToDoItems[index] = todo;
             }
             catch (Exception ex)
             {
