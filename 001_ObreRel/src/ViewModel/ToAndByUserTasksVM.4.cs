@@ -13,7 +13,6 @@ using static ObreRel.Helper.Utilities;
 using ObreRel.Model;
 using ObreRel.View;
 using Xamarin.Forms;
-using static ObreRel.Helper.Convertors;
 using static ObreRel.Model.HelpModel;
 namespace ObreRel.ViewModel
 {

@@ -12,12 +12,12 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using ObreRel.Helper;
-using ObreRel.med;
 using ObreRel.Model;
 using ObreRel.SQLite;
 using ObreRel.UiCustom;
 using ObreRel.ViewModel;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace ObreRel.View.GroupChat
 {
