@@ -613,7 +613,8 @@ namespace ObreRel.ViewModel
                 {
                     list = await chatDS.GetChatGroupList(groupId, ChatType.Group, null);
                 }
-                Chatlist = new ObservableCollection<MessageDetials>(list ?? sql.GetGroupMessages(groupId, ChatType.Group));
+                // An empty chat comes as one row with ChatMsgId -1 that only carries the chat's id.
+                Chatlist = new ObservableCollection<MessageDetials>((list ?? sql.GetGroupMessages(groupId, ChatType.Group)).Where(t => t.ChatMsgId != -1));
             }
             finally
             {

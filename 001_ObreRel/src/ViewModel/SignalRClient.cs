@@ -118,7 +118,7 @@ namespace ObreRel.ViewModel
             hubProxy.On<MessageDetials>("deleteMessage", msg => Device.BeginInvokeOnMainThread(() => chatVM?.MessageReceived(msg)));
             hubProxy.On<int, int, int>("typing", (from, chat, state) => Device.BeginInvokeOnMainThread(() =>
             {
-                if (from == SendToID)
+                if (from == SendToID && (chat == chatid || chat == 0))
                 {
                     Writing = state == 1 ? "typing..." : "";
                 }
@@ -234,21 +234,20 @@ namespace ObreRel.ViewModel
         {
             try
             {
-                if (msg.ChatFrom != SendToID && msg.ChatTo != SendToID)
+                // Until the conversation has an id, a message from the partner of the same kind is
+                // taken as one of it.
+                if (CurrChatID != 0 ? msg.ChatId != CurrChatID
+                    : msg.ChatFrom != SendToID || msg.ChatType != (chatTask ? ChatType.TaskPRV : ChatType.PRV))
                 {
                     return;
                 }
-                if (chatTask && msg.ChatType == ChatType.TaskPRV && msg.TaskId == TaskID)
+                if (chatTask)
                 {
                     await LoadChatTask(SendToID);
                 }
-                else if (!chatTask && msg.ChatType == ChatType.PRV)
-                {
-                    await LoadChat(SendToID);
-                }
                 else
                 {
-                    return;
+                    await LoadChat(SendToID);
                 }
                 MessagingCenter.Send(this, "scroll");
             }
@@ -393,8 +392,10 @@ namespace ObreRel.ViewModel
                 {
                     list = await chatDS.GetChatList(sendTo);
                 }
-                Chatlist = new ObservableCollection<MessageDetials>(list ?? sql.GetPRIVMessages(Utilities.SQlLiteMobileUser.Accid, sendTo));
-                CurrChatID = chatid = Chatlist.Select(t => t.ChatId).FirstOrDefault(t => t != 0);
+                var messages = list ?? sql.GetPRIVMessages(Utilities.SQlLiteMobileUser.Accid, sendTo);
+                // An empty chat comes as one row with ChatMsgId -1 that only carries the chat's id.
+                CurrChatID = chatid = messages.Select(t => t.ChatId).FirstOrDefault(t => t != 0);
+                Chatlist = new ObservableCollection<MessageDetials>(messages.Where(t => t.ChatMsgId != -1));
             }
             finally
             {
@@ -418,8 +419,10 @@ namespace ObreRel.ViewModel
                 {
                     list = await chatDS.GetChatTaskList(sendTo, TaskID);
                 }
-                Chatlist = new ObservableCollection<MessageDetials>(list ?? sql.GetTaskPRIVMessages(Utilities.SQlLiteMobileUser.Accid, sendTo, TaskID));
-                CurrChatID = chatid = Chatlist.Select(t => t.ChatId).FirstOrDefault(t => t != 0);
+                var messages = list ?? sql.GetTaskPRIVMessages(Utilities.SQlLiteMobileUser.Accid, sendTo, TaskID);
+                // An empty chat comes as one row with ChatMsgId -1 that only carries the chat's id.
+                CurrChatID = chatid = messages.Select(t => t.ChatId).FirstOrDefault(t => t != 0);
+                Chatlist = new ObservableCollection<MessageDetials>(messages.Where(t => t.ChatMsgId != -1));
             }
             finally
             {
