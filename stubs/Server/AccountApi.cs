@@ -35,7 +35,9 @@ namespace ObreRelServer
             var u = r.S.Users.FirstOrDefault(x => x.Phone == phone);
             if (u == null) return Reply.Fail("This phone number is not registered", "رقم الهاتف غير مسجل");
             if (u.Password != pass) return Reply.Fail("Wrong password", "كلمة المرور غير صحيحة");
-            if (r.Has("MobileKey") || r.Has("Key")) u.MobileKey = r.Str("MobileKey", "Key");
+            // "key" is the phone in one of the app's login bodies and the device key (beside userPhoneNumber) in another.
+            var device = r.Has("userPhoneNumber") ? r.Str("Key") : r.Str("MobileKey");
+            if (!string.IsNullOrEmpty(device)) u.MobileKey = device;
             if (r.IntN("MobileType", "Type") is int mt) u.MobileType = mt;
             u.Token = r.S.NewToken();
             Console.WriteLine($"[login] {u.Phone} (account {u.Id})");
