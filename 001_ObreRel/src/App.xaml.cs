@@ -885,7 +885,7 @@ namespace ObreRel
                     var DelList = sql.GetDeletedTaskSentOffline().ToList();
                     foreach (var a in DelList)
                     {
-                        await teamMemberDS.ChangeISDeltedTask((int)a.TaskId);
+                        await teamMemberDS.RemoveTaskOfOwner((int)a.TaskId);
                         sql.DeleteSentTask(a);
                     }
 
@@ -949,7 +949,7 @@ namespace ObreRel
                     var EditTask = sql.GetTodoTeamOffline().ToList();
                     foreach (var a in EditTask)
                     {
-                        await teamMemberDS.UpdateTodoState(a.Id, (int)a.UserId, (int)a.State);
+                        await teamMemberDS.UpdateTodo(a.Id, (int)a.UserId, (int)a.State);
                         sql.UpdateTeamTodoPerTask((int)a.Id, (int)a.State, false);
                     }
 
@@ -959,7 +959,7 @@ namespace ObreRel
                     var EditTask = sql.GetTodoInboxOffline().ToList();
                     foreach (var a in EditTask)
                     {
-                        await teamMemberDS.UpdateTodoState(a.Id, (int)a.UserId, (int)a.State);
+                        await teamMemberDS.UpdateTodo(a.Id, (int)a.UserId, (int)a.State);
                         sql.UpdateInboxTodoOffline((int)a.Id, (int)a.State, false);
                     }
 
@@ -971,7 +971,7 @@ namespace ObreRel
                     var EditTask = sql.GetTodoTeamOfflineForAdd().ToList();
                     foreach (var a in EditTask)
                     {
-                        await teamMemberDS.AddNewToDoToUser((int)a.TaskId, (int)a.UserId, a.Title);
+                        await teamMemberDS.AddToDoToTask((int)a.TaskId, a.Title, (int)a.UserId);
                         sql.DeleteTeamTodoForAdd(a);
                     }
 
@@ -984,7 +984,7 @@ namespace ObreRel
                     var TaskList = sql.GetTeamOfflineDetails().ToList();
                     foreach (var task in TaskList)
                     {
-                        await teamMemberDS.UpdateTaskAmeter((GroupTaskType)((int?)task.GroupTaskType ?? 1), (int)task.Ameter.Value, task.TaskId.Value, task.UserId.Value, task.Rate.Value);
+                        await teamMemberDS.UpdateTaskAmeterOfMemeber((GroupTaskType)((int?)task.GroupTaskType ?? 1), task.TaskId.Value, task.UserId.Value, (int)task.Ameter.Value, task.Rate.Value);
 
                         sql.EditAmeterOfflineTeam((GroupTaskType)((int?)task.GroupTaskType ?? 1), (int)task.Ameter.Value, task.TaskId.Value, task.UserId.Value, task.Rate.Value, false);
                     }
@@ -995,7 +995,7 @@ namespace ObreRel
                     var TaskList = sql.GetInboxOfflineDetails().ToList();
                     foreach (var task in TaskList)
                     {
-                        await teamMemberDS.UpdateTaskAmeter((GroupTaskType)((int?)task.GroupTaskType ?? 1), (int)task.Ameter.Value, task.TaskId.Value, task.UserId.Value, task.Rate.Value);
+                        await teamMemberDS.UpdateTaskAmeterOfMemeber((GroupTaskType)((int?)task.GroupTaskType ?? 1), task.TaskId.Value, task.UserId.Value, (int)task.Ameter.Value, task.Rate.Value);
 
                         sql.EditAmeterOfflineInbox((int)task.Ameter.Value, task.TaskId.Value, task.UserId.Value, task.Rate.Value, false);
                     }

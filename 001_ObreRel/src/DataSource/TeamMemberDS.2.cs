@@ -569,7 +569,7 @@ namespace ObreRel.DataSource
         /// This syncs a task's to-do list into the local database and returns the server list. It
         /// returns null on server failure.
         /// </summary>
-        public async Task<List<ToDoTeamMembers>> GetUserTodoList(int id, int userid)
+        public async Task<List<ToDoTeamMembers>> GetTeamMemberTaskTodoList(int id, int userid)
         {
             List<ToDoTeamMembers> myData = null;
             SQlLiteDataSource data = SQlLiteDataSource.SQlLiteDataSourceTon;

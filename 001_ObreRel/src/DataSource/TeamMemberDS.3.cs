@@ -220,7 +220,7 @@ namespace ObreRel.DataSource
         /// Fetches the to-dos of user userid within task id, and syncs them into the local inbox
         /// table.
         /// </summary>
-        public async Task<List<ToDoInbox>> GetUserTodoList(int id,int userid)
+        public async Task<List<ToDoInbox>> GetUserTaskTodoList(int id,int userid)
         {
             try
             {

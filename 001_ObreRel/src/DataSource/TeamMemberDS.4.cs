@@ -9,14 +9,11 @@ namespace ObreRel.DataSource
 	using Newtonsoft.Json.Linq;
 	using Plugin.Connectivity;
 	using Plugin.Connectivity.Abstractions;
-	using SignalRChat;
-	using ObreRel.Extensions;
 	using ObreRel.Helper;
 	using ObreRel.Model;
 	using ObreRel.SQLite;
 	using ZXing;
 	using ZXing.Net.Mobile.Forms;
-	using static ObreRel.Helper.SharedObreRelEnumes;
 	public partial class TeamMemberDS
 	{
 		/// <summary>

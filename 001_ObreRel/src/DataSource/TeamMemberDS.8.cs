@@ -7,7 +7,6 @@ using ObreRel.Helper;
 using ObreRel.Model;
 using ObreRel.SQLite;
 using Plugin.Connectivity;
-using ObreRel.Resources;
 
 namespace ObreRel.DataSource
 {
@@ -452,7 +451,7 @@ namespace ObreRel.DataSource
         }
 
         /// <summary>
-        /// Loads the current user's tasks for tid and caches them in a separate table from the
+        /// Loads the current user's tasks for tid and caches them in the inbox table, apart from the
         /// team-member tasks.
         /// </summary>
         public async Task<List<TaskOfCurUser>> GetTaskByID(int tid)
@@ -478,15 +477,12 @@ namespace ObreRel.DataSource
                             {
                                 foreach (var item in tasks)
                                 {
-                                    if (sqlite.FindIDCur(item.Id) == null)
+                                    if (sqlite.FindIDInboxTasks(item.Id) == null)
                                     {
                                         if (item.SeenState == SeenState.Localwaiting)
                                         {
-                                            // The Localwaiting glyph depends on
-                                            // DataService.Favicon. When it is true, an icon-font
-                                            // entity string is stored. Otherwise a plain timer
-                                            // character is used.
-                                            item.Seen = DataService.Favicon?"&#xf013;":"⏲";
+                                            // The Localwaiting glyph is a plain timer character.
+                                            item.Seen = "⏲";
                                             item.SeenColor = "#000";
                                         }
                                         if (item.SeenState == SeenState.SentToNetworkOwner)
@@ -505,7 +501,7 @@ namespace ObreRel.DataSource
                                             item.SeenColor = "#2196F3";
                                         }
 
-                                        sqlite.AddTasksByName(item);
+                                        sqlite.AddInboxTasks(item);
                                     }
                                     else
                                     {
@@ -514,7 +510,7 @@ namespace ObreRel.DataSource
                                         // for the same state.
                                         if (item.SeenState == SeenState.Localwaiting)
                                         {
-                                            item.Seen = DataService.Favicon ? "&#xf013;" : "⏲";
+                                            item.Seen = "⏲";
                                             item.SeenColor = "#2196F3";
                                         }
                                         if (item.SeenState == SeenState.SentToNetworkOwner)
@@ -533,17 +529,16 @@ namespace ObreRel.DataSource
                                             item.SeenColor = "#2196F3";
                                         }
 
-                                        sqlite.UpdateTasksByName(item);
+                                        sqlite.UpdateAllInboxTask(item);
                                     }
                                 }
-                                // Pruning covers every cached current-user task, not just those
-                                // for this tid. Any local row missing from this response is
-                                // removed, whatever its tid.
-                                foreach (var item in sqlite.GetTaskByID())
+                                // Pruning covers the cached current-user rows of this tid. Any of
+                                // them missing from this response is removed.
+                                foreach (var item in sqlite.GetTaskOfInboxCurUser().Where(t => t.TaskId == tid).ToList())
                                 {
                                     if (!tasks.Any(t => t.Id == item.Id))
                                     {
-                                        sqlite.ClearTasksByName(item);
+                                        sqlite.DeleteInboxTask(item);
                                     }
                                 }
                             }

@@ -155,7 +155,7 @@ namespace ObreRel.View
                         }
                         else if (TaskType.Equals("2"))
                         {
-                            TM.GetTaskOfCurUserNotification(tID);
+                            TM.GetTaskByID(tID);
                             TaskOfCurUser objCurUser = sql.GetOneTaskOfInboxCurUser(tID);
                             // For by-user tasks, uid is the signed-in account.
                             ToAndByUserTasksVM.uid = Helper.Utilities.SQlLiteMobileUser.Accid;//cur user id
@@ -344,7 +344,7 @@ namespace ObreRel.View
                             {
                                 // The task is fetched first so that GetOneTaskOfInboxCurUser can
                                 // read it from SQLite.
-                                await TM.GetTaskOfCurUserNotification(tID);
+                                await TM.GetTaskByID(tID);
                                 TaskOfCurUser objCurUser = sql.GetOneTaskOfInboxCurUser(tID);
                                 // For tasks created by the current user, the user id is the
                                 // signed-in account, not the notification's UserId.

@@ -187,7 +187,7 @@ namespace ObreRel.ViewModel
                         }
                         todomodel.IsSelected = !todomodel.IsSelected;
 
-                        await teamMemberDS.UpdateTodoState(todomodel.Id, uid, todomodel.State.Value);
+                        await teamMemberDS.UpdateTodo(todomodel.Id, uid, todomodel.State.Value);
                     }
                 }
                 catch
@@ -232,7 +232,7 @@ namespace ObreRel.ViewModel
                         {
                             if (CrossConnectivity.Current.IsConnected)
                             {
-                                await teamMemberDS.UpdateTaskAmeter(taskType, (int)Ameter.Value, tid, uid, Rate.Value);
+                                await teamMemberDS.UpdateTaskAmeterOfMemeber(taskType, tid, uid, (int)Ameter.Value, Rate.Value);
                                 // The local inbox and team rows are updated even if the server
                                 // reports failure. Only a success shows a message.
                                 sql.UpdateInboxTask(tid, (int)Ameter.Value);

@@ -38,7 +38,7 @@ namespace ObreRel.ViewModel
                         // The attachment is removed from the server first, then from the list on
                         // screen and from the local store. The message shown afterwards comes from
                         // the server reply, in both Arabic and English.
-                        await teamMemberDS.DeleteAttachment(attach.TaskAttchmentId);
+                        await teamMemberDS.DeleteAttachments(attach.TaskAttchmentId);
                         LoadTaskAttachment.Remove(attach);
                         sql.ClearAttatchTask(attach);
                         await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", teamMemberDS.fullresult.ArabicMessage + "\n" + teamMemberDS.fullresult.EnglishMessage, "Yes");
@@ -210,7 +210,7 @@ namespace ObreRel.ViewModel
                     }
                     else
                     {
-                        result = await teamMemberDS.GetTasksOfCurUser(TasksList);
+                        result = await teamMemberDS.GetInboxTask(TasksList);
                     }
                 }
                 else
@@ -344,7 +344,7 @@ namespace ObreRel.ViewModel
                     {
                         if (CrossConnectivity.Current.IsConnected)
                         {
-                            teamMemberDS.GetTasksOfCurUser(TasksList);
+                            teamMemberDS.GetInboxTask(TasksList);
                         }
                     }
                     catch (Exception ex)

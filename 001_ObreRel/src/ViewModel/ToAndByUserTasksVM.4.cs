@@ -239,7 +239,7 @@ namespace ObreRel.ViewModel
 
                         // The server gets the state chosen above. The message is shown only when
                         // the server reports success.
-                        await teamMemberDS.UpdateTodoState(todoItem.Id, uid, todoItem.State.Value);
+                        await teamMemberDS.UpdateTodo(todoItem.Id, uid, todoItem.State.Value);
                         if (teamMemberDS.fullresult.Success)
                         {
                             if (App.CustomePage != null)

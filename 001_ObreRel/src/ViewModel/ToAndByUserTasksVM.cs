@@ -101,7 +101,7 @@ namespace ObreRel.ViewModel
                     {
                         // Offline with an empty cache, data stays null and the list is left
                         // cleared.
-                        data = await teamMemberDS.GetCreatedTasksByUser(3);
+                        data = await teamMemberDS.GetsentTask();
                     }
 
                 }
@@ -160,7 +160,7 @@ namespace ObreRel.ViewModel
                 {
                     if (CrossConnectivity.Current.IsConnected)
                     {
-                        data = await teamMemberDS.GetNotifications();
+                        data = await teamMemberDS.GetNotificationPanel();
                     }
                 }
                 else
@@ -217,7 +217,7 @@ namespace ObreRel.ViewModel
                 {
                     if (CrossConnectivity.Current.IsConnected)
                     {
-                        teamMemberDS.GetNotifications();
+                        teamMemberDS.GetNotificationPanel();
                     }
                 });
             }

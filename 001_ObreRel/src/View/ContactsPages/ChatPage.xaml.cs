@@ -440,7 +440,7 @@ namespace ObreRel.View.ContactsPages
 					{
 						TeamMemberDS sh = new TeamMemberDS();
 						ToAndByUserTasksVM.ChatTask = true;
-						var listOftask = await sh.GetTasksOfTeamMemebr(SentToID, "Chat");
+						var listOftask = await sh.GetTaskOfTeamMemebr(SentToID);
 						if (listOftask.Count > 0)
 						{
 							await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.Navigation.PushAsync(new ChatTasks(listOftask, SentToID));

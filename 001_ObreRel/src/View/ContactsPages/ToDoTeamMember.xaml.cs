@@ -92,7 +92,7 @@ namespace ObreRel.View.ContactsPages
                     }
                     if (CrossConnectivity.Current.IsConnected)
                     {
-                        await teamMemberDS.UpdateTodoState(ToData.Id, ToAndByUserTasksVM.uid, (int)ToData.State);
+                        await teamMemberDS.UpdateTodo(ToData.Id, ToAndByUserTasksVM.uid, (int)ToData.State);
                         if (WScaller.fullresult.Success)
                         {
                             await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", WScaller.fullresult.ArabicMessage + "\n" + WScaller.fullresult.EnglishMessage, "OK");
@@ -133,7 +133,7 @@ namespace ObreRel.View.ContactsPages
                             ToData.State = 2;
                             ToData.IsSelected = true;
                         }
-                        await teamMemberDS.UpdateTodoState(ToData.Id, ToAndByUserTasksVM.uid, (int)ToData.State);
+                        await teamMemberDS.UpdateTodo(ToData.Id, ToAndByUserTasksVM.uid, (int)ToData.State);
                         if (WScaller.fullresult.Success)
                         {
                             await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", WScaller.fullresult.ArabicMessage + "\n" + WScaller.fullresult.EnglishMessage, "OK");

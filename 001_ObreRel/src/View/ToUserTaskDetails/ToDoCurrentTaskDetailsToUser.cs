@@ -87,7 +87,7 @@ namespace ObreRel.View.ToUserTaskDetails
 
                     if (CrossConnectivity.Current.IsConnected)
                     {
-                        await ds.UpdateTodoState(item.Id, ToAndByUserTasksVM.uid, (int)item.State);
+                        await ds.UpdateTodo(item.Id, ToAndByUserTasksVM.uid, (int)item.State);
 
                         if (ds.fullresult.Success)
                         {
