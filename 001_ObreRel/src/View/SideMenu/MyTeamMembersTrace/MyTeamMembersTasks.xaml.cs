@@ -3,11 +3,10 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ObreRel.ViewModel;
-using ObreRel.View.Helpers;
 using ObreRel.Helpers;
 using System.Threading.Tasks;
 using ObreRel.SQLite;
-using ObreRel.Helper.Utilities;
+using ObreRel.Helper;
 
 namespace ObreRel.View.SideMenu.MyTeamMembersTrace
 {
@@ -86,9 +85,9 @@ namespace ObreRel.View.SideMenu.MyTeamMembersTrace
 
                 if (!sql.EmptyData()) { }
                 else { return; }
-                if (SQlLiteMobileUser.IsActivated)
+                if (Utilities.SQlLiteMobileUser.IsActivated)
                 {
-                    ToAndByUserTasksVM.UserID = SQlLiteMobileUser.Accid;
+                    ToAndByUserTasksVM.UserID = Utilities.SQlLiteMobileUser.Accid;
 
                 }
                 else { return; }
