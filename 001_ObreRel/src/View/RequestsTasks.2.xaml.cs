@@ -28,11 +28,6 @@ namespace ObreRel.View
             (BindingContext as ToAndByUserTasksVM).RefreshingMyReq = false;
             
 
-        }   
-
-        private void SearchBar_TextChanged(object sender, TextChangedEventArgs e)
-        {
-            (BindingContext as ToAndByUserTasksVM).FilterRequest = e.NewTextValue;
         }
 
     }

@@ -2,11 +2,10 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ObreRel.Helper;
-using ObreRel.Helper.Utilities;
+using static ObreRel.Helper.Utilities;
 using ObreRel.ViewModel;
 namespace ObreRel.View
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RequestsTasks : ContentPage
     {
         protected override async void OnAppearing()
@@ -22,7 +21,7 @@ namespace ObreRel.View
                 if (!SQlLiteMobileUser.IsActivated)
                     return;
 
-                ToAndByUserTasksVM.UserID = SQlLiteMobileUser.Accid;
+                ObreRel.ViewModel.ToAndByUserTasksVM.UserID = SQlLiteMobileUser.Accid;
 
                 if (BindingContext is ToAndByUserTasksVM ToAndByUserTasksVM)
                 {

@@ -10,14 +10,8 @@ using Xamarin.Forms.Xaml;
 
 namespace ObreRel.View
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RequestsTasks : ContentPage
     {
-        public RequestsTasks()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds a fresh view tree for one row each time it is called. All data bindings ("title",
         /// "Assigneddate", "OwnerName", "UserName") resolve against the row item the list assigns

@@ -12,59 +12,8 @@ using ZXing.Common;
 
 namespace ObreRel.View
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class RequestsTasks : ContentPage
 	{
-		public RequestsTasks()
-		{
-			InitializeComponent();
-             // Must run after InitializeComponent, because the popup field is assigned there.
-             Visibility();
-           
-        }
-        // popup BTN
-        private void Button_Clicked(object sender, EventArgs e)
-        {
-            // Undoes the state set in GetCodePopUp_Tapped: hides the popup and brings the
-            // background and opacity back to normal.
-            popup.IsVisible = false;
-            this.BackgroundColor = Color.White;
-            this.Opacity = 1;
-        }
-      private void Visibility()
-        {
-            // Only the exact string "1" counts as executive. Any other value, including null,
-            // takes the else branch.
-            if (App.UserInfo.IsExcutive == "1")
-            {
-                popup.IsEnabled = true;
-                popup.IsVisible = true;
-                popup.IsVisible = false;
-            }
-            else
-            {
-                popup.IsEnabled = false;
-                popup.IsVisible = false;
-            }
-        }
-        public RequestsTasks(long CheckListItemID)
-        {
-            InitializeComponent();
-        }
-        private async void GetCodePopUp_Tapped(object sender, EventArgs e)
-        {
-            this.IsEnabled = false;
-            var button = sender as Image;
-            var bindingContext = button.BindingContext as ItemsToAndByUserShow;
-           
-            
-            // The dimming here, a silver background and half opacity, is what Button_Clicked
-            // restores to white and full opacity. Any change to one must be matched in the other.
-            popup.IsVisible = true;
-            this.BackgroundColor = Color.Silver;
-            this.Opacity = 0.5;
-        }
-
         // request row: title, date, sender and recipient, then approve / reject / forward actions
         private DataTemplate CreateRequestItemTemplate()
         {
@@ -241,8 +190,7 @@ namespace ObreRel.View
                     StyleId = "popup",
                     IsVisible = false
                 };
-                // Wires the hidden per-row button to the same handler that closes the page popup
-                // and undoes the dimming.
+                // Wires the hidden per-row button to the page's popup menu handler.
                 popupButton.Clicked += Button_Clicked;
 
                 var actionsLayout = new StackLayout
