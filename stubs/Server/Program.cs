@@ -3,6 +3,7 @@
 // State lives in memory; what a real server sends by SMS is printed on the console.
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using ObreRelServer.SignalR;
 
 namespace ObreRelServer
 {
@@ -26,7 +27,6 @@ namespace ObreRelServer
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             var app = builder.Build();
             store = store ?? new Store();
-            Store.Current = store;
 
             app.MapMethods("/api/{**path}", new[] { "GET", "POST" }, (HttpContext ctx, string path) => Api.Handle(ctx, store, "api/" + path));
             app.MapGet("/Uploads/{**path}", (string path) =>
@@ -34,6 +34,13 @@ namespace ObreRelServer
                 var file = store.GetFile("/" + path);
                 return file == null ? Results.NotFound() : Results.File(file, Api.ContentType(path));
             });
+
+            // The live channel (/signalr): who a token is, who is in a chat, and the pushes of chat messages.
+            SignalRServer.UserOfToken = token => { lock (store.Lock) return store.Users.FirstOrDefault(u => u.Token == token)?.Id; };
+            SignalRServer.UsersOfChat = chatId => { lock (store.Lock) return store.Chats.FirstOrDefault(c => c.Id == chatId)?.Members.ToList() ?? new List<int>(); };
+            Api.MessageAdded = (m, c) => SignalRServer.NewMessage(c.Members.Where(u => u != m.From).ToList(), Api.MessageRow(store, m));
+            Api.MessageChanged = (m, c) => { if (m.Deleted) SignalRServer.MessageDeleted(c.Members.ToList(), Api.MessageRow(store, m)); };
+            SignalRServer.Map(app);
             return app;
         }
     }
