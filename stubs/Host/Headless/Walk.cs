@@ -89,6 +89,9 @@ namespace Host.Headless
                 VisitRows(lv, inMenu);
                 return;
             }
+            // a control drawn from views of its own (stars, a box) is one thing to the user
+            if (node != null && (node.Kind == "rating" || node.Kind == "checkbox"))
+                return;
             foreach (var child in ((IElementController)e).LogicalChildren.ToList())
                 Visit(child, inMenu, row, list, rowTexts);
         }
