@@ -57,11 +57,9 @@ namespace ObreRel.View
                             loadNotifiy.IsVisible = true;
                             if (_MRestServ.isConnectedToInternet)
                             {
-                                // ChangePhoneNumber is awaited but its result is read from
-                                // _MRestServ.fullresult, so the two share that result only if the
-                                // data source writes into it.
+                                // The data source keeps the change request's result in its own fullresult.
                                 await _teamMember.ChangePhoneNumber(usernameEntry.Text, passwordEntry.Text);
-                                if (_MRestServ.fullresult.Success)
+                                if (_teamMember.fullresult.Success)
                                 {
                                     // The new number and password act as the login credentials for
                                     // the re-login.
@@ -80,7 +78,7 @@ namespace ObreRel.View
                                 }
                                 else
                                 {
-                                    await DisplayAlert("Task Manager", _MRestServ.fullresult.ArabicMessage, "try again");
+                                    await DisplayAlert("Task Manager", _teamMember.fullresult.ArabicMessage, "try again");
                                 }
                             }
                             else
