@@ -37,9 +37,17 @@ namespace ObreRel.Helper
         /// </summary>
         public DataServiceResponse fullresult { get; set; }
 
+        /// <summary>
+        /// Until a token is set, the stored user's access token is used (the app started with a
+        /// user already logged in).
+        /// </summary>
         public MRestService()
         {
             client = new HttpClient();
+            if (string.IsNullOrEmpty(Token))
+            {
+                Token = Utilities.SQlLiteMobileUser.AccessToken;
+            }
         }
 
         /// <summary>
