@@ -190,7 +190,7 @@ namespace ObreRel.ViewModel
                             string msgToShow = ToAndByUserTasksVM.WScaller.fullresult.ArabicMessage + "\n" + ToAndByUserTasksVM.WScaller.fullresult.EnglishMessage;
                             IsLoading = false;
                             await ((RootPage)App.CustomePage ?? (RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", msgToShow, "OK");
-                            await ((RootPage)App.CustomePage ?? (RootPage)Application.Current.MainPage).Detail.Navigation.PopAsync();
+                            await ((RootPage)App.CustomePage ?? (RootPage)Application.Current.MainPage).Detail.Navigation.PopModalAsync();
                         }
                     }
                 }
@@ -237,7 +237,7 @@ namespace ObreRel.ViewModel
 
                         // The server gets the state chosen above. The message is shown only when
                         // the server reports success.
-                        await teamMemberDS.UpdateTodoState(todoItem.Id, uid, todoItem.State.Value);
+                        await teamMemberDS.UpdateTodo(todoItem.Id, uid, todoItem.State.Value);
                         if (teamMemberDS.fullresult.Success)
                         {
                             if (App.CustomePage != null)
