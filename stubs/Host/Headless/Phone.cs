@@ -111,7 +111,7 @@ namespace Host.Headless
                 MessagingCenter.Unsubscribe<Page, PromptArguments>(Current, Page.PromptSignalName);
             Current = this;
 
-            Device.PlatformServices = new PlatformServices(Loop, DataFolder);
+            Device.PlatformServices = new PlatformServices(Loop, DataFolder, Write);
             Device.Info = new DeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();

@@ -22,12 +22,14 @@ namespace Host.Headless
     {
         readonly MainLoop loop;
         readonly string dataFolder;
+        readonly Action<string> write;
         static readonly HttpClient http = new HttpClient();
 
-        public PlatformServices(MainLoop loop, string dataFolder)
+        public PlatformServices(MainLoop loop, string dataFolder, Action<string> write)
         {
             this.loop = loop;
             this.dataFolder = dataFolder;
+            this.write = write;
         }
 
         public bool IsInvokeRequired => !loop.IsMainThread;
@@ -84,7 +86,7 @@ namespace Host.Headless
 
         public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStore(Path.Combine(dataFolder, "store"));
 
-        public void OpenUriAction(Uri uri) => Console.WriteLine("(open " + uri + ")");
+        public void OpenUriAction(Uri uri) => write("(open " + uri + ")");
 
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
@@ -96,7 +98,7 @@ namespace Host.Headless
             }, null), null, interval, interval);
         }
 
-        public void QuitApplication() => Console.WriteLine("(quit)");
+        public void QuitApplication() => write("(the app quits)");
 
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(0, 0));
     }
