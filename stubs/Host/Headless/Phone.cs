@@ -56,6 +56,12 @@ namespace Host.Headless
         /// <summary>The longest a command waits for the app.</summary>
         public TimeSpan MaxWait { get; set; } = TimeSpan.FromSeconds(30);
 
+        /// <summary>
+        /// The phone's region and language (formats, date parsing): OBREREL_LOCALE, by default
+        /// en-GB, day-first as on the phones the app was made for.
+        /// </summary>
+        public CultureInfo Culture { get; set; } = new CultureInfo(string.IsNullOrEmpty(Environment.GetEnvironmentVariable("OBREREL_LOCALE")) ? "en-GB" : Environment.GetEnvironmentVariable("OBREREL_LOCALE"));
+
         /// <summary>Errors the app left unhandled, and what the Phone prints (opened files...).</summary>
         public List<string> Log { get; } = new List<string>();
         public event Action<string> Logged;
@@ -110,6 +116,8 @@ namespace Host.Headless
             if (Current != null)
                 MessagingCenter.Unsubscribe<Page, PromptArguments>(Current, Page.PromptSignalName);
             Current = this;
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = Culture;
+            CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = Culture;
 
             Device.PlatformServices = new PlatformServices(Loop, DataFolder, Write);
             Device.Info = new DeviceInfo();
