@@ -1,6 +1,6 @@
 /*
  * Builds a photo page that downloads a JSON feed of image URLs and, for each URL, appends a sized
- * image and a CheckBox labelled with that URL to the wrap layout. All images share one tap
+ * image and a CheckBox (a Forms CheckBox has no text) to the wrap layout. All images share one tap
  * handler, which shows an alert with the tapped image's source and then swaps that image to a
  * local picture. The constructor starts the download without awaiting it, so the page shows before
  * the feed arrives.
@@ -52,11 +52,7 @@ namespace ObreRel.ViewCells
                 };
 
                 // added customcheckbox instead of label to allow user to select... 
-                label = new CheckBox
-                {
-                    // IMages name
-                    Text = photo,
-                };
+                label = new CheckBox();
 
                 wrapLayout.Children.Add(image);
                 wrapLayout.Children.Add(label);
