@@ -12,7 +12,8 @@ using Newtonsoft.Json;
 using Plugin.FilePicker;
 using Plugin.Connectivity;
 using AsNum.XFControls;
-using ObreRel.Model.CompanyRegisterSettings;
+using static ObreRel.Model.CompanyRegisterSettings;
+using Country = ObreRel.Model.CompanyRegisterSettings.Country;
 using ObreRel.View.SideMenu;
 
 namespace ObreRel.View {

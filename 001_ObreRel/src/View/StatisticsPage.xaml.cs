@@ -8,7 +8,7 @@ using ObreRel.ViewModel;
 using ObreRel.Model;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
-using ObreRel.Model.CompanyRegisterSettings;
+using static ObreRel.Model.CompanyRegisterSettings;
 using ImageCircle.Forms.Plugin.Abstractions;
 
 namespace ObreRel.View

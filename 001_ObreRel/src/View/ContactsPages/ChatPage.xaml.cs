@@ -35,7 +35,7 @@ namespace ObreRel.View.ContactsPages
 		string FromUser;
 
 		private Dictionary<string, int> AttachList;
-		global::SQLite.Net.SQLiteConnection sqlconn;
+		global::SQLite.SQLiteConnection sqlconn;
 		private ObservableCollection<MessageDetials> TextContainer = new ObservableCollection<MessageDetials>();
 		SQlLiteDataSource sql = SQlLiteDataSource.SQlLiteDataSourceTon;
 		public static MRestService WScaller;

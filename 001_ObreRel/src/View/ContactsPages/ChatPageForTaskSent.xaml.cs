@@ -22,7 +22,7 @@ using Plugin.FilePicker.Abstractions;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Plugin.SimpleAudioPlayer;
-using SQLite.Net;
+using SQLite;
 using ObreRel.Helper;
 using ObreRel.Helpers;
 using ObreRel.Model;

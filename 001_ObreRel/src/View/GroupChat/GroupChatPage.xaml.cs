@@ -34,7 +34,7 @@ namespace ObreRel.View.GroupChat
         private ToolbarItem Attach;
         private String FromUser;
         private Dictionary<string, int> AttachList;
-        private global::SQLite.Net.SQLiteConnection sqlconn;
+        private global::SQLite.SQLiteConnection sqlconn;
         public static MRestService WScaller;
         private SQlLiteDataSource sql;
         private ObservableCollection<MessageDetials> TextContainer = new ObservableCollection<MessageDetials>();

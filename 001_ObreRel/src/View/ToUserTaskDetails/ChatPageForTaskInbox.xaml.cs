@@ -19,7 +19,7 @@ using ObreRel.ViewModel;
 using Com.OneSignal;
 using ObreRel.Helpers;
 using System.Linq;
-using SQLite.Net;
+using SQLite;
 using ObreRel.SQLite;
 using Plugin.FilePicker;
 using Plugin.FilePicker.Abstractions;
