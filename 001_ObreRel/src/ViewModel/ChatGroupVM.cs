@@ -397,8 +397,8 @@ namespace ObreRel.ViewModel
             groupTitelDetail = group.Title;
             createdDate = group.CreatedDate;
             icon = group.icon;
-            ObjItemSelected = null;
             await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.Navigation.PushAsync(new GroupChatPage(group.ChatId, group.Title));
+            ObjItemSelected = null;
         }
 
         /// <summary>
