@@ -32,7 +32,7 @@ namespace ObreRel.ViewModel
         public static TimeSpan TimeTo;
         public static GroupTaskType taskType = GroupTaskType.Task;
         public static ObservableCollection<Attatchments> TaskAttachment = new ObservableCollection<Attatchments>();
-        public static ObservableCollection<ToDoSent> toDoItems = new ObservableCollection<ToDoSent>();
+        public static ObservableCollection<ToDoItem> toDoItems = new ObservableCollection<ToDoItem>();
         static ObservableCollection<TeamMember> teamMemebrs = new ObservableCollection<TeamMember>();
         static string taskTitle;
         static string taskDesciption;
@@ -85,7 +85,7 @@ namespace ObreRel.ViewModel
         public bool IsBusy { get { return isBusy; } set { isBusy = value; OnPropertyChanged("IsBusy"); } }
         public string NewTodoText { get { return newTodoText; } set { newTodoText = value; OnPropertyChanged("NewTodoText"); } }
         public string Filter { get { return filter; } set { filter = value; OnPropertyChanged("Filter"); } }
-        public ObservableCollection<ToDoSent> ToDoItems { get { return toDoItems; } }
+        public ObservableCollection<ToDoItem> ToDoItems { get { return toDoItems; } }
         public ObservableCollection<TeamMember> TeamMemebrs { get { return teamMemebrs; } }
 
         public ICommand SaveNewTask { private set; get; }
@@ -121,7 +121,7 @@ namespace ObreRel.ViewModel
             if (items != null)
             {
                 foreach (var item in items)
-                    toDoItems.Add(new ToDoSent { Id = toDoItems.Count + 1, Title = item.Title });
+                    toDoItems.Add(new ToDoItem { ToDoListId = toDoItems.Count + 1, Title = item.Title });
             }
             IsBusy = false;
         }
@@ -130,13 +130,13 @@ namespace ObreRel.ViewModel
         {
             if (string.IsNullOrWhiteSpace(NewTodoText))
                 return;
-            toDoItems.Add(new ToDoSent { Id = toDoItems.Count + 1, Title = NewTodoText });
+            toDoItems.Add(new ToDoItem { ToDoListId = toDoItems.Count + 1, Title = NewTodoText });
             NewTodoText = "";
         }
 
         void ApplyRemoveTodo(object obj)
         {
-            toDoItems.Remove((ToDoSent)obj);
+            toDoItems.Remove((ToDoItem)obj);
         }
 
         void ApplyRemoveAttach(object obj)

@@ -809,7 +809,6 @@ namespace ObreRel.ViewModel
             TaskTitle = elements.Title;
             TaskId = elements.TaskId;
             UserId = elements.UserId;
-            Ameter = elements.Ameter;
         }
 
         /// <summary>
@@ -887,8 +886,13 @@ namespace ObreRel.ViewModel
             ToDoItems.Clear();
             foreach (var item in sql.GetTodoSent(tid) ?? new List<ToDoSent>())
             {
-                if (!item.IsDelete)
-                    ToDoItems.Add(item);
+                if (item.IsDelete)
+                    continue;
+                item.IsLable = true;
+                item.IsEdit = false;
+                item.IsEnable = true;
+                item.ImageSource = "edit.png";
+                ToDoItems.Add(item);
             }
             IsFull = ToDoItems.Count > 0;
             IsEmpty = !IsFull;
@@ -980,13 +984,12 @@ namespace ObreRel.ViewModel
 
         public async Task LoadTeamMemberTasksTraceSorting()
         {
-            // The team list carries no priority, so that choice keeps the list as shown.
+            // The team list carries only the assignment date to sort on; the other choices keep
+            // the list as shown.
             await Task.Run(() =>
             {
                 if (Sort.Equals(AppResources.Date))
                     newListTrace = TeamMemberTaskTrace.OrderByDescending(t => t.Assigneddate).ToList();
-                else if (Sort.Equals(AppResources.Progress))
-                    newListTrace = TeamMemberTaskTrace.OrderByDescending(t => t.Ameter).ToList();
                 else
                     newListTrace = TeamMemberTaskTrace.ToList();
             });
@@ -1156,10 +1159,6 @@ namespace ObreRel.ViewModel
                 teamMemebrsOfTask.Remove(chosen);
             member.Selected = chosen == null;
             member.ImgSelected = member.Selected ? "checkedbox.png" : "emptyunch.png";
-            // The row is put back so its cell shows the new tick.
-            var index = TeamMemebrs.IndexOf(member);
-            if (index >= 0)
-                TeamMemebrs[index] = member;
         }
 
         /// <summary>
@@ -1318,19 +1317,20 @@ namespace ObreRel.ViewModel
         }
 
         /// <summary>
-        /// Renames the tapped to-do to the text written in the to-do box.
+        /// First tap opens the to-do for editing, the second saves the new text.
         /// </summary>
         async void ApplyEditTodo(object obj)
         {
             try
             {
                 var todo = (ToDoSent)obj;
-                if (string.IsNullOrWhiteSpace(NewTodoText))
+                if (!todo.IsEdit)
                 {
-                    await Root.Detail.DisplayAlert("Task Manager", "Please write the new ToDo text first", "OK");
+                    todo.IsEdit = true;
+                    todo.IsLable = false;
+                    todo.ImageSource = "save.png";
                     return;
                 }
-                todo.Title = NewTodoText;
                 if (CrossConnectivity.Current.IsConnected)
                 {
                     var teamMemberDS = new TeamMemberDS();
@@ -1344,10 +1344,9 @@ namespace ObreRel.ViewModel
                     sql.UpdateSentTodoOffline(todo.Id, todo.Title, true);
                     await Root.Detail.DisplayAlert("Task Manager", "Your ToDo is Changed offline \n تم التعديل", "OK");
                 }
-                NewTodoText = "";
-                var index = ToDoItems.IndexOf(todo);
-                if (index >= 0)
-                    ToDoItems[index] = todo;
+                todo.IsEdit = false;
+                todo.IsLable = true;
+                todo.ImageSource = "edit.png";
             }
             catch (Exception ex)
             {
