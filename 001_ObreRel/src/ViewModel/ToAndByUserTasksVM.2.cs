@@ -230,10 +230,14 @@ namespace ObreRel.ViewModel
                             if (CrossConnectivity.Current.IsConnected)
                             {
                                 await teamMemberDS.UpdateTaskAmeter(taskType, (int)Ameter.Value, tid, uid, Rate.Value);
-                                // The local inbox and team rows are updated even if the server
-                                // reports failure. Only a success shows a message.
-                                sql.UpdateInboxTask(tid, (int)Ameter.Value);
-                                sql.UpdateTaskOfTeamMemberSave(tid, (int)Ameter.Value, uid);
+                                // The local inbox row (screen 3, a task sent to me) is updated
+                                // even if the server reports failure. Only a success shows a
+                                // message.
+                                if (screen == 3)
+                                {
+                                    sql.UpdateInboxTask(tid, (int)Ameter.Value);
+                                    sql.UpdateTaskOfTeamMemberSave(tid, (int)Ameter.Value, uid);
+                                }
                                 update = true;
 
                                 if (teamMemberDS.fullresult.Success)
@@ -244,10 +248,12 @@ namespace ObreRel.ViewModel
                             }
                             else
                             {
-                                // The last argument true is passed on both offline ameter writes,
-                                // so the inbox and team tables get the same change.
-                                sql.EditAmeterOfflineTeam(taskType, (int)Ameter.Value, tid, uid, rate.Value, true);
-                                sql.EditAmeterOfflineInbox((int)Ameter.Value, tid, uid, rate.Value, true);
+                                // The change is queued on the table that holds the task: the
+                                // member's task (screen 1) or my inbox task (screen 3).
+                                if (screen == 1)
+                                    sql.EditAmeterOfflineTeam(taskType, (int)Ameter.Value, tid, uid, rate.Value, true);
+                                else
+                                    sql.EditAmeterOfflineInbox((int)Ameter.Value, tid, uid, rate.Value, true);
                                 update = true;
                                 await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", "Your Task Ameter is Changed offline \n تم تغيير حالتك", "OK");
 

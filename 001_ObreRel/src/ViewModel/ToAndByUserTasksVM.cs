@@ -1024,22 +1024,24 @@ namespace ObreRel.ViewModel
         }
 
         /// <summary>
-        /// Files of the current task; the server list is stored in the cache when online.
+        /// Files of the current task: the server's list when online (it is stored in the cache
+        /// too), else the cached one.
         /// </summary>
         public async Task LoadAttachments()
         {
+            List<AttatchTask> fresh = null;
             if (CrossConnectivity.Current.IsConnected)
             {
                 try
                 {
-                    await new TeamMemberDS().GetAttachments(tid);
+                    fresh = await new TeamMemberDS().GetAttachments(tid);
                 }
                 catch (Exception)
                 {
                 }
             }
             LoadTaskAttachment.Clear();
-            foreach (var att in sql.GetAttachment(tid) ?? new List<AttatchTask>())
+            foreach (var att in fresh ?? sql.GetAttachment(tid) ?? new List<AttatchTask>())
                 LoadTaskAttachment.Add(att);
         }
 
