@@ -500,9 +500,9 @@ namespace ObreRel.ViewModel
             {
                 filterTM = value;
                 OnPropertyChanged("FilterTM");
-                TeamMemberTaskList = new ObservableCollection<TaskOfTeamMember>(allTeamMemberTasks.Where(t => string.IsNullOrEmpty(filterTM) || (t.Title ?? "").ToLower().Contains(filterTM.ToLower())));
-                if (contactsTasks != null)
-                    contactsTasks.FindByName<ListView>("ToTaskListView").ItemsSource = TeamMemberTaskList;
+                TeamMemberTaskList.Clear();
+                foreach (var t in allTeamMemberTasks.Where(t => string.IsNullOrEmpty(filterTM) || (t.Title ?? "").ToLower().Contains(filterTM.ToLower())))
+                    TeamMemberTaskList.Add(t);
             }
         }
         /// <summary>
@@ -515,7 +515,9 @@ namespace ObreRel.ViewModel
             {
                 filterTrace = value;
                 OnPropertyChanged("FilterTrace");
-                TeamMemberTaskTrace = new ObservableCollection<TaskOfMyTeam>(allTeamMemberTrace.Where(t => string.IsNullOrEmpty(filterTrace) || (t.Title ?? "").ToLower().Contains(filterTrace.ToLower())));
+                TeamMemberTaskTrace.Clear();
+                foreach (var t in allTeamMemberTrace.Where(t => string.IsNullOrEmpty(filterTrace) || (t.Title ?? "").ToLower().Contains(filterTrace.ToLower())))
+                    TeamMemberTaskTrace.Add(t);
             }
         }
 
