@@ -184,7 +184,7 @@ namespace ObreRel.ViewModel
                         }
                         todomodel.IsSelected = !todomodel.IsSelected;
 
-                        await teamMemberDS.UpdateTodoState(todomodel.Id, uid, todomodel.State.Value);
+                        await teamMemberDS.UpdateTodo(todomodel.Id, uid, todomodel.State.Value);
                     }
                 }
                 catch
@@ -229,7 +229,7 @@ namespace ObreRel.ViewModel
                         {
                             if (CrossConnectivity.Current.IsConnected)
                             {
-                                await teamMemberDS.UpdateTaskAmeter(taskType, (int)Ameter.Value, tid, uid, Rate.Value);
+                                await teamMemberDS.UpdateTaskAmeterOfMemeber(taskType, tid, uid, (int)Ameter.Value, Rate.Value);
                                 // The local inbox row (screen 3, a task sent to me) is updated
                                 // even if the server reports failure. Only a success shows a
                                 // message.

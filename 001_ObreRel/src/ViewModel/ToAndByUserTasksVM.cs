@@ -113,7 +113,7 @@ namespace ObreRel.ViewModel
                     {
                         // Offline with an empty cache, data stays null and the list is left
                         // cleared.
-                        data = await teamMemberDS.GetCreatedTasksByUser(3);
+                        data = await teamMemberDS.GetsentTask();
                     }
 
                 }
@@ -172,7 +172,7 @@ namespace ObreRel.ViewModel
                 {
                     if (CrossConnectivity.Current.IsConnected)
                     {
-                        data = await teamMemberDS.GetNotifications();
+                        data = await teamMemberDS.GetNotificationPanel();
                     }
                 }
                 else
@@ -229,7 +229,7 @@ namespace ObreRel.ViewModel
                 {
                     if (CrossConnectivity.Current.IsConnected)
                     {
-                        teamMemberDS.GetNotifications();
+                        teamMemberDS.GetNotificationPanel();
                     }
                 });
             }
