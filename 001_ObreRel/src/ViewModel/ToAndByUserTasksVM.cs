@@ -1239,7 +1239,7 @@ namespace ObreRel.ViewModel
                 {
                     if (CrossConnectivity.Current.IsConnected)
                     {
-                        await teamMemberDS.AddNewToDoToUser(tid, uid, NewTodoText);
+                        await teamMemberDS.AddToDoToTask(tid, NewTodoText, uid);
                         await Root.Detail.DisplayAlert("Task Manager", teamMemberDS.fullresult.ArabicMessage + "\n" + teamMemberDS.fullresult.EnglishMessage, "OK");
                         NewTodoText = "";
                         await GetToDoiemsTeamFromServer();
