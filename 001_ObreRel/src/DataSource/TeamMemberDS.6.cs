@@ -31,7 +31,7 @@ namespace ObreRel.DataSource
                     string JSON_result = "";
                     MRestService.Token = Utilities.SQlLiteMobileUser.AccessToken;
 
-                    FormUrlEncodedContent formContent = MRestService.SerializeContent(new { taskid = id });
+                    HttpContent formContent = MRestService.SerializeContent(new { taskid = id });
                     JSON_result = await client.MakePostRequestByHttpClient("api/Company/GetTodo", formContent, true, true);
                     // The check is a substring match on the whole reply text, so any body that
                     // contains "404" anywhere also takes the re-login path.
@@ -129,7 +129,7 @@ namespace ObreRel.DataSource
                     string JSON_result = "";
                     MRestService.Token = Utilities.SQlLiteMobileUser.AccessToken;
 
-                    FormUrlEncodedContent formContent = MRestService.SerializeContent(new { id = taskid });
+                    HttpContent formContent = MRestService.SerializeContent(new { id = taskid });
                     JSON_result = await client.MakePostRequestByHttpClient("api/Company/GetOwnerTaskDetailTeamMemebrs", formContent, true, true);
                     if (JSON_result.Contains("404"))
                     {
@@ -211,7 +211,7 @@ namespace ObreRel.DataSource
                     string messageResult = "";
                     MRestService.Token = Utilities.SQlLiteMobileUser.AccessToken;
 
-                    FormUrlEncodedContent formContent = MRestService.SerializeContent(new { taskId = taskId, userId = userid });
+                    HttpContent formContent = MRestService.SerializeContent(new { taskId = taskId, userId = userid });
                     JSON_result = await client.MakePostRequestByHttpClient("api/Company/AddUserToTask", formContent, true, true);
                     if (JSON_result.Contains("404"))
                     {
