@@ -116,7 +116,7 @@ namespace ObreRel.DataSource
                                                     // is rewritten below, because both the name and the
                                                     // URL come from the server-relative Value.
                                                     DependencyService.Get<IPicture>().DownloadImage(System.IO.Path.GetFileNameWithoutExtension(msg.Value), url, filetype);
-                                                    var path = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath + "/TaskManager";
+                                                    var path = System.Environment.GetEnvironmentVariable("EXTERNAL_STORAGE") + "/TaskManager";
                                                     // From here on, the stored Value is a local file
                                                     // path under external storage plus "/TaskManager",
                                                     // not a server path. Later code cannot rebuild the
@@ -611,7 +611,7 @@ namespace ObreRel.DataSource
                                             var filetype = url.Substring(url.LastIndexOf('.'), url.Length - url.LastIndexOf('.'));
                                             DependencyService.Get<IPicture>().DownloadImage(System.IO.Path.GetFileNameWithoutExtension(msg.Value), url, filetype);
 
-                                            var path = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath + "/TaskManager";
+                                            var path = System.Environment.GetEnvironmentVariable("EXTERNAL_STORAGE") + "/TaskManager";
                                             msg.Value = path + msg.Value;
                                         }
                                         else
