@@ -38,7 +38,7 @@ namespace Host.Headless
             if (Destruction != null) all.Add(Destruction);
             if (Accept != null) all.Add(Accept);
             if (Cancel != null) all.Add(Cancel);
-            return Kind + ": " + (Title ?? "") + (string.IsNullOrEmpty(Message) ? "" : " — " + Message) + " " + string.Join(" ", all.Select(b => "[" + b + "]"));
+            return Phone.OneLine(Kind + ": " + (Title ?? "") + (string.IsNullOrEmpty(Message) ? "" : " — " + Message) + " " + string.Join(" ", all.Select(b => "[" + b + "]")));
         }
     }
 
@@ -673,12 +673,15 @@ namespace Host.Headless
             return string.IsNullOrWhiteSpace(page.Title) ? type : type + " \"" + page.Title + "\"";
         }
 
+        /// <summary>Texts with line breaks are shown on one line, the breaks as " / ".</summary>
+        public static string OneLine(string text) => text?.Replace("\r\n", "\n").Replace("\n", " / ");
+
         internal static string Line(Node n)
         {
             var label = n.Name != null ? n.Kind + " " + n.Name : n.Handle ?? n.Kind;
             var line = label + ":";
             if (n.Text != null)
-                line += " \"" + n.Text + "\"";
+                line += " \"" + OneLine(n.Text) + "\"";
             if (n.Value != null)
                 line += " " + n.Value;
             if (n.Element is VisualElement ve && !ve.IsEnabled)

@@ -120,7 +120,7 @@ namespace Host.Headless
             var label = n.Name ?? n.Handle;
             switch (n.Kind)
             {
-                case "label": return (n.Tappable ? "(tap " + (label ?? "") + ") " : "") + n.Text;
+                case "label": return (n.Tappable ? "(tap " + (label ?? "") + ") " : "") + Phone.OneLine(n.Text);
                 case "button": return "[" + n.Text + "]" + (n.Name != null ? "(" + n.Name + ")" : "");
                 case "tap": case "image": return "(tap " + label + ")";
                 default: return Phone.Line(n);
