@@ -341,7 +341,7 @@ namespace Host.Headless
             if (Nodes(true).All(n => n.Name != name && n.Handle != name) && TapNotice(name))
                 return;
             var node = Find(name, n => n.Tappable, "something to tap");
-            if (node.Element is VisualElement ve && !ve.IsEnabled)
+            if (node.Element is VisualElement ve && !ve.IsEnabled || node.Element is MenuItem mi && !mi.IsEnabled)
                 throw new PhoneException(node.Label + " is disabled");
             Act(() =>
             {
