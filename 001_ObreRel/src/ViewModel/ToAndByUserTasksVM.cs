@@ -929,12 +929,12 @@ namespace ObreRel.ViewModel
                     foreach (var review in reviews)
                     {
                         review.TaskId = tid;
-                        if (!sql.GetCommentsByUser(tid).Any(c => c.Id == review.Id))
+                        if (!(sql.GetCommentsByUser(tid) ?? new List<CommentsTaskDetails>()).Any(c => c.Id == review.Id))
                             sql.AddComments(review);
                     }
                 }
             }
-            Comments = new ObservableCollection<CommentsTaskDetails>(sql.GetCommentsByUser(tid));
+            Comments = new ObservableCollection<CommentsTaskDetails>(sql.GetCommentsByUser(tid) ?? new List<CommentsTaskDetails>());
         }
 
         /// <summary>
