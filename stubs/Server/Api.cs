@@ -121,6 +121,7 @@ namespace ObreRelServer
                 }
                 if (r.User != null) r.User.LastAction = DateTime.Now;
             }
+            Console.WriteLine($"[api] {name} ({(r.User != null ? "account " + r.User.Id : "no account")}) -> {reply.Code} {reply.En}");
             var envelope = new Dictionary<string, object>
             {
                 ["Success"] = reply.Success,
