@@ -47,7 +47,9 @@ namespace Host.Headless
                     phone.Back();
                     break;
                 case "file":
-                    phone.File(rest.Length == 0 ? null : Path.GetFullPath(Unquote(rest)));
+                    if (rest.Length == 0)
+                        throw new PhoneException("file PATH");
+                    phone.File(Path.GetFullPath(Unquote(rest)));
                     break;
                 case "push":
                     phone.Push(File.ReadAllText(Unquote(rest)));
@@ -113,9 +115,9 @@ namespace Host.Headless
                 {
                     output.WriteLine("! " + ex.Message);
                 }
-                catch (Exception ex) when (ex is FormatException || ex is IOException || ex is OverflowException || ex is ArgumentException || ex is UnauthorizedAccessException)
+                catch (Exception ex)
                 {
-                    output.WriteLine("! " + ex.Message);
+                    output.WriteLine("! " + ex.GetType().Name + ": " + ex.Message);
                 }
                 output.Write(phone.Render());
                 output.Flush();

@@ -580,6 +580,8 @@ namespace Host.Headless
 
         Node Find(string name, Func<Node, bool> fits, string what)
         {
+            if (string.IsNullOrWhiteSpace(name))
+                throw new PhoneException("which one? name " + what);
             var row = -1;
             var at = name.LastIndexOf('@');
             if (at > 0 && int.TryParse(name.Substring(at + 1), out var r))
