@@ -152,15 +152,14 @@ namespace ObreRel.Helper
             logres.State = REQUEST_STATUS.Success;
             if (fullresult.Success)
             {
-                var user = new DynamicData(reply).List.ToObject<SQlLiteMobileUser>();
+                var user = JObject.Parse(reply)["Data"].ToObject<SQlLiteMobileUser>();
                 user.StrPassword = password;
                 user.Language = current.Language;
                 var sql = SQlLiteDataSource.SQlLiteDataSourceTon;
                 var stored = sql.GetSQlLiteMobileUser();
-                while (stored != null)
+                if (stored != null)
                 {
                     sql.ClearMobileuser(stored);
-                    stored = sql.GetSQlLiteMobileUser();
                 }
                 sql.AddSQlLiteMobileUser(user);
                 Utilities.SQlLiteMobileUser = user;
