@@ -664,9 +664,17 @@ namespace Host.Headless
 
         static string TabTitle(Page page)
         {
+            var badge = Plugin.Badge.Abstractions.TabBadge.GetBadgeText(page);
+            if (!string.IsNullOrEmpty(badge))
+                return TabName(page) + " (" + badge + ")";
+            return TabName(page);
+        }
+
+        static string TabName(Page page)
+        {
             if (!string.IsNullOrEmpty(page.Title))
                 return page.Title;
-            return page is NavigationPage nav && nav.CurrentPage != null ? TabTitle(nav.CurrentPage) : page.GetType().Name;
+            return page is NavigationPage nav && nav.CurrentPage != null ? TabName(nav.CurrentPage) : page.GetType().Name;
         }
 
         static string PageLabel(Page page)

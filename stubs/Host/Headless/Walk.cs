@@ -79,7 +79,7 @@ namespace Host.Headless
                     if (node.Kind == "tap" && node.Text == null)
                         node.Text = FirstText(e);
                 }
-                var handle = node.Tappable || node.Pickable || node.Kind != "label" && node.Kind != "busy";
+                var handle = node.Tappable || node.Pickable || node.Kind != "label" && node.Kind != "busy" && node.Kind != "pie";
                 Add(node, handle);
                 if (rowTexts != null)
                     rowTexts.Add(Short(node));
@@ -90,7 +90,7 @@ namespace Host.Headless
                 return;
             }
             // a control drawn from views of its own (stars, a box) is one thing to the user
-            if (node != null && (node.Kind == "rating" || node.Kind == "checkbox"))
+            if (node != null && (node.Kind == "rating" || node.Kind == "checkbox" || node.Kind == "pie"))
                 return;
             foreach (var child in ((IElementController)e).LogicalChildren.ToList())
                 Visit(child, inMenu, row, list, rowTexts);
@@ -162,6 +162,8 @@ namespace Host.Headless
                     return new Phone.Node { Element = e, Kind = "list", Value = "(" + Phone.Rows(lv).Count + " rows" + (lv.IsRefreshing ? ", refreshing" : "") + ")", Tappable = lv.IsPullToRefreshEnabled };
                 case WebView wv:
                     return new Phone.Node { Element = e, Kind = "web", Text = (wv.Source as UrlWebViewSource)?.Url };
+                case Cross.Pie.Forms.CrossPie pie:
+                    return new Phone.Node { Element = e, Kind = "pie", Value = string.Join(" | ", pie.Slices.Select(sl => sl.Key + " " + sl.Value.ToString("0.#", System.Globalization.CultureInfo.InvariantCulture) + "%")) };
                 case Image im when HasTap(e):
                     return new Phone.Node { Element = e, Kind = "image", Text = (im.Source as FileImageSource)?.File };
             }
