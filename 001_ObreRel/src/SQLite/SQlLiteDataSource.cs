@@ -811,7 +811,7 @@ namespace ObreRel.SQLite
         }
         public ToDoSent FindIDSentTodo(int id)
         {
-            return sqlconnection.Table<ToDoSent>().Where(t => t.TaskId == id).FirstOrDefault();
+            return sqlconnection.Table<ToDoSent>().Where(t => t.Id == id).FirstOrDefault();
         }
 
 
