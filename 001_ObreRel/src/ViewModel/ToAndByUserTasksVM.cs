@@ -986,12 +986,13 @@ namespace ObreRel.ViewModel
 
         public async Task LoadTeamMemberTasksTraceSorting()
         {
-            // The team list carries only the assignment date to sort on; the other choices keep
-            // the list as shown.
+            // The team list carries no priority, so that choice keeps the list as shown.
             await Task.Run(() =>
             {
                 if (Sort.Equals(AppResources.Date))
                     newListTrace = TeamMemberTaskTrace.OrderByDescending(t => t.Assigneddate).ToList();
+                else if (Sort.Equals(AppResources.Progress))
+                    newListTrace = TeamMemberTaskTrace.OrderByDescending(t => t.Ameter).ToList();
                 else
                     newListTrace = TeamMemberTaskTrace.ToList();
             });
