@@ -491,7 +491,8 @@ namespace ObreRelServer
             return Reply.Ok("", "Request rejected", "تم رفض الطلب");
         }
 
-        static object AttachRow(Attachment x) => new { Id = x.Id, TaskAttchmentId = x.Id, filePath = x.Path, Filetype = x.FileType, Pic = (string)null };
+        /// <summary>An attachment as the app keeps it: Id names the task (the cache is read per task), TaskAttchmentId the file (what delete sends).</summary>
+        static object AttachRow(Attachment x) => new { Id = x.TaskId, TaskAttchmentId = x.Id, filePath = x.Path, Filetype = x.FileType, Pic = (string)null };
 
         static Reply Upload(Req r)
         {

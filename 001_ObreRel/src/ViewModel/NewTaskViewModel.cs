@@ -196,9 +196,9 @@ namespace ObreRel.ViewModel
                         return;
                     }
                     var tasklist = JsonConvert.DeserializeObject<List<CreatedTaskResult>>(requestContent);
+                    message = WScaller.fullresult.ArabicMessage + "\n" + WScaller.fullresult.EnglishMessage;
                     foreach (var att in TaskAttachment)
                         await WScaller.UploadFiles(att.stream, tasklist[0].Id, att.filePath, att.Filetype);
-                    message = WScaller.fullresult.ArabicMessage + "\n" + WScaller.fullresult.EnglishMessage;
                 }
                 else
                 {

@@ -213,7 +213,12 @@ namespace Host.Headless
         static void EnablePlatform(Element element)
         {
             if (element is VisualElement ve && !ve.IsPlatformEnabled)
+            {
                 ve.IsPlatformEnabled = true;
+                // Focus() on a picker opens its list, even when the picker itself is hidden
+                if (ve is Picker)
+                    ve.FocusChangeRequested += (s, a) => { ((IVisualElementController)s).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, a.Focus); a.Result = true; };
+            }
         }
 
         /// <summary>The pages on screen, outermost first: top modal (else MainPage) and the pages it shows.</summary>
@@ -388,6 +393,7 @@ namespace Host.Headless
                         if (index < 0 && !int.TryParse(value, out index))
                             throw new PhoneException(node.Label + " has no item " + value + ": " + string.Join(", ", picker.Items));
                         picker.SelectedIndex = index;
+                        ((IVisualElementController)picker).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
                         break;
                     case DatePicker date:
                         date.Date = DateTime.Parse(value, CultureInfo.InvariantCulture);
@@ -569,7 +575,7 @@ namespace Host.Headless
             {
                 case TextCell text: return text.Text;
                 case ViewCell view when view.View != null:
-                    var label = view.View is Label l ? l : view.View.LogicalChildren.OfType<Label>().FirstOrDefault();
+                    var label = Tree(view.View).OfType<Label>().FirstOrDefault();
                     return label?.Text;
                 default: return null;
             }

@@ -62,7 +62,7 @@ namespace Host.Headless
         {
             if (e == null)
                 return;
-            if (e is VisualElement ve && !ve.IsVisible)
+            if (e is VisualElement ve && !ve.IsVisible && !(e is Picker && ve.IsFocused))
                 return;
             if (e is BindableObject b)
                 TakeNames(b);
