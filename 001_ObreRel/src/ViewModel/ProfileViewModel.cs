@@ -449,8 +449,8 @@ namespace ObreRel.ViewModel
         /// <summary>
         /// The steps run in a fixed order: connectivity check, email check, server update, reload
         /// from the server, alert, cache update, header refresh, and finally the page is popped.
-        /// Name is written to both ArName and EnName in the cache, and OwnerName is stored as the
-        /// job title.
+        /// Name is written to both ArName and EnName in the cache, and JobTitleStr is stored as the
+        /// job title; the picture is the owner's OwnerPic, another account's Logo.
         /// </summary>
         private async void ApplyUpdateProfile(object obj = null)
         {
@@ -470,14 +470,15 @@ namespace ObreRel.ViewModel
                     UIsLoading = true;
                     // The picture sent is the static ownerpic, not the Base64 held by
                     // PicOrLogoBase64.
-                    var s = await profileDs.UpdateProfile(Name, OwnerName, ownerpic,Email);
+                    var s = await profileDs.UpdateProfile(Name, JobTitleStr, ownerpic,Email);
                     // The reload comes before the alert, so the fields already show the server's
                     // values when the message appears.
                     await LoadDataAsync();
                     await ((RootPage)(App.CustomePage ?? App.Current.MainPage)).Detail.DisplayAlert("Task Manager", s, "Ok");
                     var user = Utilities.SQlLiteMobileUser;
                     user.ArName = Name;
-                    user.JobTitleStr = OwnerName;
+                    user.JobTitleStr = JobTitleStr;
+                    if (user.AccountType == 1) user.OwnerPic = ownerpic; else
                     user.Logo = ownerpic;
                     user.EnName = Name;
                     user.Email = Email;

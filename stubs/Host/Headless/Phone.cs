@@ -213,8 +213,15 @@ namespace Host.Headless
         static void EnablePlatform(Element element)
         {
             if (element is VisualElement ve && !ve.IsPlatformEnabled)
+            {
                 ve.IsPlatformEnabled = true;
+                // as the platform's picker, Focus() opens the picker's dialog, even on a hidden picker
+                if (ve is Picker || ve is DatePicker || ve is TimePicker)
+                    ve.FocusChangeRequested += (s, a) => { Focused(ve, a.Focus); a.Result = true; };
+            }
         }
+
+        static void Focused(VisualElement view, bool focused) => ((IVisualElementController)view).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
 
         /// <summary>The pages on screen, outermost first: top modal (else MainPage) and the pages it shows.</summary>
         public IReadOnlyList<Page> VisiblePages => Chain(false);
@@ -411,6 +418,9 @@ namespace Host.Headless
                         PickOther(e, value);
                         break;
                 }
+                // a chosen item closes an open picker dialog
+                if (e is VisualElement open && open.IsFocused)
+                    Focused(open, false);
             });
         }
 
@@ -500,6 +510,12 @@ namespace Host.Headless
                 lock (dialogs)
                     dialogs.Remove(dialog);
                 Act(() => dialog.answer(dialog.Kind == "prompt" ? dialog.Cancel : dialog.Kind == "sheet" ? dialog.Cancel : dialog.Cancel));
+                return;
+            }
+            // the back key closes an open picker dialog
+            if (Nodes().FirstOrDefault(n => n.Pickable && n.Element is VisualElement v && v.IsFocused)?.Element is VisualElement picker)
+            {
+                Act(() => Focused(picker, false));
                 return;
             }
             var top = Top();
@@ -696,6 +712,8 @@ namespace Host.Headless
                 line += " " + n.Value;
             if (n.Element is VisualElement ve && !ve.IsEnabled)
                 line += " (disabled)";
+            if (n.Pickable && n.Element is VisualElement open && open.IsFocused)
+                line += " (open)";
             return line;
         }
     }

@@ -62,7 +62,8 @@ namespace Host.Headless
         {
             if (e == null)
                 return;
-            if (e is VisualElement ve && !ve.IsVisible)
+            // a hidden picker opened by Focus() shows its dialog
+            if (e is VisualElement ve && !ve.IsVisible && !ve.IsFocused)
                 return;
             if (e is BindableObject b)
                 TakeNames(b);
@@ -165,7 +166,7 @@ namespace Host.Headless
                 case Cross.Pie.Forms.CrossPie pie:
                     return new Phone.Node { Element = e, Kind = "pie", Value = string.Join(" | ", pie.Slices.Select(sl => sl.Key + " " + sl.Value.ToString("0.#", System.Globalization.CultureInfo.InvariantCulture) + "%")) };
                 case Image im when HasTap(e):
-                    return new Phone.Node { Element = e, Kind = "image", Text = (im.Source as FileImageSource)?.File };
+                    return new Phone.Node { Element = e, Kind = "image", Text = (im.Source as FileImageSource)?.File ?? Picture(im.Source as StreamImageSource) };
             }
             var type = e.GetType();
             var checkedProperty = type.GetProperty("Checked");
@@ -176,6 +177,27 @@ namespace Host.Headless
             if (HasTap(e))
                 return new Phone.Node { Element = e, Kind = "tap", Tappable = true };
             return null;
+        }
+
+        /// <summary>A picture loaded from a stream, as its size and a short fingerprint, so a user sees which one it is.</summary>
+        static string Picture(StreamImageSource source)
+        {
+            if (source?.Stream == null)
+                return null;
+            try
+            {
+                using (var stream = source.Stream(System.Threading.CancellationToken.None).GetAwaiter().GetResult())
+                using (var bytes = new System.IO.MemoryStream())
+                {
+                    stream.CopyTo(bytes);
+                    var hash = System.Security.Cryptography.SHA256.HashData(bytes.ToArray());
+                    return "picture " + bytes.Length + " bytes #" + Convert.ToHexString(hash, 0, 4).ToLowerInvariant();
+                }
+            }
+            catch (Exception)
+            {
+                return "(no picture)";
+            }
         }
 
         static string Input(string placeholder, string text, bool password)
