@@ -96,6 +96,22 @@ namespace Host.Headless
                 throw userError;
         }
 
+        /// <summary>Runs a read of the screen on the UI thread's terms (cells it realises run their code here).</summary>
+        public T Use<T>(Func<T> read)
+        {
+            var old = Current;
+            threadId = Environment.CurrentManagedThreadId;
+            SetSynchronizationContext(this);
+            try
+            {
+                return read();
+            }
+            finally
+            {
+                SetSynchronizationContext(old);
+            }
+        }
+
         bool RunOne()
         {
             (SendOrPostCallback callback, object state) item;

@@ -604,7 +604,9 @@ namespace Host.Headless
         }
 
         /// <summary>Everything on screen (with the side menu even when closed, for finding).</summary>
-        public List<Node> Nodes(bool withMenu = false)
+        public List<Node> Nodes(bool withMenu = false) => Loop.Use(() => ReadNodes(withMenu));
+
+        List<Node> ReadNodes(bool withMenu)
         {
             var walk = new Walk();
             foreach (var page in Chain(withMenu))
@@ -615,7 +617,9 @@ namespace Host.Headless
         }
 
         /// <summary>The screen as text: pages, controls with x:Name and value, list rows, toolbar, open dialogs.</summary>
-        public string Render()
+        public string Render() => Loop.Use(ReadScreen);
+
+        string ReadScreen()
         {
             var text = new System.Text.StringBuilder();
             var chain = Chain(false);
