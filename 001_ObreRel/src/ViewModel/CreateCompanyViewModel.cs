@@ -9,9 +9,5 @@ namespace ObreRel.ViewModel
     public class CreateCompanyViewModel : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
-        public CreateCompanyViewModel()
-        {
-
-        }
     }
 }

@@ -35,10 +35,6 @@ namespace ObreRel.ViewModel
         private ObservableCollection<TeamTasksList> taskRefrences = new ObservableCollection<TeamTasksList>();
         private ObservableCollection<TeamMember> teamMemebrs = new ObservableCollection<TeamMember>();
 
-        public ShowTaskDetialsViewModel()
-        {
-        }
-
         public event PropertyChangedEventHandler PropertyChanged;
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
