@@ -499,7 +499,7 @@ namespace ObreRel.ViewModel
                     UIsVisible = false;
                     UIsLoading = false;
                     // Leaves the edit page once the cache and header are updated.
-                    await ((RootPage)(App.CustomePage ?? App.Current.MainPage)).Detail.Navigation.PopAsync();
+                    await ((RootPage)(App.CustomePage ?? App.Current.MainPage)).Detail.Navigation.PopModalAsync();
                     
                 }
                 else
@@ -642,7 +642,7 @@ namespace ObreRel.ViewModel
                     }
                     UIsVisible = false;
                     UIsLoading = false;
-                    await ((RootPage)(App.CustomePage ?? App.Current.MainPage)).Detail.Navigation.PopAsync();
+                    await ((RootPage)(App.CustomePage ?? App.Current.MainPage)).Detail.Navigation.PopModalAsync();
                 }
                 else
                 {
@@ -686,7 +686,7 @@ namespace ObreRel.ViewModel
                     isView = false;
                     UIsVisible = false;
                     UIsLoading = false;
-                    await ((RootPage)(App.CustomePage ?? App.Current.MainPage)).Detail.Navigation.PopAsync();
+                    await ((RootPage)(App.CustomePage ?? App.Current.MainPage)).Detail.Navigation.PopModalAsync();
                 }
                 else
                 {
