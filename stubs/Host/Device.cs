@@ -25,6 +25,8 @@ namespace Host.Headless
 
         partial void SetUpDevice()
         {
+            // Android tells apps where external storage is through EXTERNAL_STORAGE
+            Environment.SetEnvironmentVariable("EXTERNAL_STORAGE", ExternalFolder);
             Stubs.HostFiles.Folder = Path.Combine(DataFolder, "files");
             DependencyService.RegisterSingleton<ISQLite>(new Sqlite(Path.Combine(DataFolder, "ObreRel.db3")));
             DependencyService.RegisterSingleton<IPicture>(new Picture(Path.Combine(ExternalFolder, "TaskManager")));

@@ -30,7 +30,10 @@ namespace Host.Headless
         public string Cancel;
         public string Destruction;
         public List<string> Buttons = new List<string>();
+        /// <summary>Answered with any text (a prompt, a date, a time), not only a button.</summary>
+        public bool FreeText;
         internal Action<string> answer;
+        internal Func<string, string> check;
 
         public override string ToString()
         {
@@ -139,7 +142,7 @@ namespace Host.Headless
             }));
             MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, a) => AddDialog(new Dialog
             {
-                Page = page, Kind = "prompt", Title = a.Title, Message = a.Message, Accept = a.Accept, Cancel = a.Cancel,
+                Page = page, Kind = "prompt", Title = a.Title, Message = a.Message, Accept = a.Accept, Cancel = a.Cancel, FreeText = true,
                 answer = text => a.SetResult(string.Equals(text, a.Cancel, StringComparison.OrdinalIgnoreCase) ? null : text),
             }));
 
@@ -210,10 +213,70 @@ namespace Host.Headless
 
         // ---- the renderer's part ----
 
-        static void EnablePlatform(Element element)
+        void EnablePlatform(Element element)
         {
             if (element is VisualElement ve && !ve.IsPlatformEnabled)
+            {
                 ve.IsPlatformEnabled = true;
+                ve.FocusChangeRequested += OnFocusRequested;
+            }
+        }
+
+        static void SetFocused(VisualElement view, bool focused) => ((IVisualElementController)view).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
+
+        /// <summary>
+        /// Focus() asked of a control: it gets the focus, and a picker, date or time picker opens
+        /// its dialog (answered with an item, a date or a time, or Cancel), as on a phone.
+        /// </summary>
+        void OnFocusRequested(object sender, VisualElement.FocusRequestArgs args)
+        {
+            var view = (VisualElement)sender;
+            args.Result = true;
+            SetFocused(view, args.Focus);
+            if (!args.Focus)
+                return;
+            switch (view)
+            {
+                case Picker picker:
+                    AddDialog(new Dialog
+                    {
+                        Kind = "picker", Title = picker.Title, Buttons = picker.Items.ToList(), Cancel = "Cancel",
+                        answer = text =>
+                        {
+                            var index = picker.Items.IndexOf(text);
+                            if (index >= 0)
+                                picker.SelectedIndex = index;
+                            SetFocused(picker, false);
+                        },
+                    });
+                    break;
+                case DatePicker date:
+                    AddDialog(new Dialog
+                    {
+                        Kind = "date", Message = date.Date.ToString("yyyy-MM-dd"), Cancel = "Cancel", FreeText = true,
+                        check = text => DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out _) ? null : "a date like 2024-05-01, or Cancel",
+                        answer = text =>
+                        {
+                            if (text != "Cancel")
+                                date.Date = DateTime.Parse(text, CultureInfo.InvariantCulture);
+                            SetFocused(date, false);
+                        },
+                    });
+                    break;
+                case TimePicker time:
+                    AddDialog(new Dialog
+                    {
+                        Kind = "time", Message = time.Time.ToString(@"hh\:mm"), Cancel = "Cancel", FreeText = true,
+                        check = text => TimeSpan.TryParse(text, CultureInfo.InvariantCulture, out _) ? null : "a time like 14:30, or Cancel",
+                        answer = text =>
+                        {
+                            if (text != "Cancel")
+                                time.Time = TimeSpan.Parse(text, CultureInfo.InvariantCulture);
+                            SetFocused(time, false);
+                        },
+                    });
+                    break;
+            }
         }
 
         /// <summary>The pages on screen, outermost first: top modal (else MainPage) and the pages it shows.</summary>
@@ -314,9 +377,9 @@ namespace Host.Headless
             var view = (VisualElement)node.Element;
             Act(() =>
             {
-                ((IVisualElementController)view).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+                SetFocused(view, true);
                 ((InputView)view).Text = text;
-                ((IVisualElementController)view).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+                SetFocused(view, false);
             });
         }
 
@@ -477,7 +540,11 @@ namespace Host.Headless
                 dialog = dialogs.LastOrDefault();
             if (dialog == null)
                 throw new PhoneException("no alert is open");
-            if (dialog.Kind != "prompt")
+            if (dialog.FreeText && string.Equals(text, dialog.Cancel, StringComparison.OrdinalIgnoreCase))
+                text = dialog.Cancel;
+            else if (dialog.FreeText && dialog.check?.Invoke(text) is string error)
+                throw new PhoneException("answer with " + error);
+            if (!dialog.FreeText)
             {
                 var buttons = new[] { dialog.Accept, dialog.Cancel, dialog.Destruction }.Concat(dialog.Buttons).Where(b => b != null);
                 var match = buttons.FirstOrDefault(b => string.Equals(b, text, StringComparison.OrdinalIgnoreCase));
@@ -499,7 +566,7 @@ namespace Host.Headless
                 // the back key cancels an open dialog
                 lock (dialogs)
                     dialogs.Remove(dialog);
-                Act(() => dialog.answer(dialog.Kind == "prompt" ? dialog.Cancel : dialog.Kind == "sheet" ? dialog.Cancel : dialog.Cancel));
+                Act(() => dialog.answer(dialog.Cancel));
                 return;
             }
             var top = Top();
