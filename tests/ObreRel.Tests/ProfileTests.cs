@@ -21,7 +21,7 @@ namespace ObreRel.Tests
         static string OpenProfile(TestPhone phone) => Run(phone, "tap menu", "tap image");
 
         /// <summary>From my profile: the settings icon, then one of its choices.</summary>
-        static string Setting(TestPhone phone, string choice) => Run(phone, "tap settings", "pick pickersettings " + choice);
+        static string Setting(TestPhone phone, string choice) => Run(phone, "tap settings", "answer " + choice);
 
         [Fact]
         public void J33_EditMyProfileNameEmailAndPhotoShowInTheDrawer()
@@ -33,8 +33,8 @@ namespace ObreRel.Tests
             Assert.Contains("== ProfilePage", profile);
             Assert.Contains("entry email: \"olga@acme.test\"", profile);
 
-            Assert.Contains("picker picker: \"\" [Camera|Gallery] (open)", Run(phone, "tap image"));
-            Run(phone, "file " + photo, "pick picker Camera",
+            Assert.Contains("[Camera] [Gallery]", Run(phone, "tap image"));
+            Run(phone, "file " + photo, "answer Camera",
                 "type NameEntry Olga Petrova", "type ownerNameEntry Director", "type email olga.p@acme.test", "tap Update profile");
             Assert.Contains("Profile saved", phone.AnswerAll());
 

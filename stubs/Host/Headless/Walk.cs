@@ -62,8 +62,7 @@ namespace Host.Headless
         {
             if (e == null)
                 return;
-            // a hidden picker opened by Focus() shows its dialog
-            if (e is VisualElement ve && !ve.IsVisible && !ve.IsFocused)
+            if (e is VisualElement ve && !ve.IsVisible)
                 return;
             if (e is BindableObject b)
                 TakeNames(b);
