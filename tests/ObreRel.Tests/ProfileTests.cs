@@ -17,7 +17,7 @@ namespace ObreRel.Tests
             return path;
         }
 
-        /// <summary>From the home page: the drawer header's picture opens my profile.</summary>
+        /// <summary>From the home page: the drawer header's picture opens my profile (the drawer stays open behind it).</summary>
         static string OpenProfile(TestPhone phone) => Run(phone, "tap menu", "tap image");
 
         /// <summary>From my profile: the settings icon, then one of its choices.</summary>
@@ -38,7 +38,7 @@ namespace ObreRel.Tests
                 "type NameEntry Olga Petrova", "type ownerNameEntry Director", "type email olga.p@acme.test", "tap Update profile");
             Assert.Contains("Profile saved", phone.AnswerAll());
 
-            var drawer = Run(phone, "tap menu");
+            var drawer = phone.Render();
             Assert.DoesNotContain("ProfilePage", drawer);
             Assert.Contains("menu label username: \"User name: Olga Petrova\"", drawer);
             Assert.Contains("menu image image: \"picture " + new FileInfo(photo).Length + " bytes", drawer);
@@ -75,10 +75,11 @@ namespace ObreRel.Tests
                 Assert.Equal("newpass2", owner.Password);
             Assert.DoesNotContain("Save New Password", phone.Render());
 
-            Run(phone, "back", "tap menu", "item navigationList 8", "answer Yes",
-                "type usernameEntry " + number, "type passwordEntry secret1", "tap login");
-            Assert.Contains("كلمة المرور غير صحيحة", phone.AnswerAll());
-            var home = Run(phone, "type passwordEntry newpass2", "tap login");
+            // the same account on another phone
+            var other = StartPhone();
+            Run(other, "type usernameEntry " + number, "type passwordEntry secret1", "tap login");
+            Assert.Contains("كلمة المرور غير صحيحة", other.AnswerAll());
+            var home = Run(other, "type passwordEntry newpass2", "tap login");
             Assert.Contains("RootPage", home);
         }
 
@@ -131,7 +132,7 @@ namespace ObreRel.Tests
                 Assert.True(c.IsAutomatedDailyReport);
                 Assert.NotNull(c.LogoPath);
             }
-            Assert.Contains("menu label cmpName: \"Company name: Acme Works\"", Run(phone, "back", "tap menu"));
+            Assert.Contains("menu label cmpName: \"Company name: Acme Works\"", Run(phone, "back"));
         }
 
         [Fact]
