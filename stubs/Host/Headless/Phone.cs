@@ -149,6 +149,8 @@ namespace Host.Headless
             {
                 App = createApp();
                 App.DescendantAdded += (s, e) => EnablePlatform(e.Element);
+                NewNavigationModel();
+                App.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) NewNavigationModel(); };
                 App.SendStart();
             });
         }
@@ -209,6 +211,51 @@ namespace Host.Headless
         public void Wait(TimeSpan time) => Loop.Pump(time);
 
         // ---- the renderer's part ----
+
+        /// <summary>
+        /// As Android's platform does when MainPage is set, the new main page starts a navigation
+        /// model of its own: the modal pages shown over the old main page are gone.
+        /// </summary>
+        void NewNavigationModel()
+        {
+            if (App.MainPage?.Navigation is NavigationProxy main && main.Inner is NavigationProxy application)
+                application.Inner = new ModalModel();
+        }
+
+        /// <summary>The platform's modal pages over one main page (its navigation model).</summary>
+        class ModalModel : INavigation
+        {
+            readonly List<Page> modals = new List<Page>();
+
+            public IReadOnlyList<Page> ModalStack => modals.ToList();
+            public IReadOnlyList<Page> NavigationStack => new List<Page>();
+
+            public Task PushModalAsync(Page page) => PushModalAsync(page, true);
+            public Task PushModalAsync(Page page, bool animated)
+            {
+                modals.Add(page);
+                return Task.CompletedTask;
+            }
+
+            public Task<Page> PopModalAsync() => PopModalAsync(true);
+            public Task<Page> PopModalAsync(bool animated)
+            {
+                var page = modals.LastOrDefault();
+                if (page != null)
+                    modals.RemoveAt(modals.Count - 1);
+                return Task.FromResult(page);
+            }
+
+            // as on Android, pages are pushed on a NavigationPage, not on the platform
+            public Task PushAsync(Page page) => PushAsync(page, true);
+            public Task PushAsync(Page page, bool animated) => throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
+            public Task<Page> PopAsync() => PopAsync(true);
+            public Task<Page> PopAsync(bool animated) => throw new InvalidOperationException("PopAsync is not supported globally on Android, please use a NavigationPage.");
+            public Task PopToRootAsync() => PopToRootAsync(true);
+            public Task PopToRootAsync(bool animated) => throw new InvalidOperationException("PopToRootAsync is not supported globally on Android, please use a NavigationPage.");
+            public void InsertPageBefore(Page page, Page before) => throw new InvalidOperationException("InsertPageBefore is not supported globally on Android, please use a NavigationPage.");
+            public void RemovePage(Page page) => throw new InvalidOperationException("RemovePage is not supported globally on Android, please use a NavigationPage.");
+        }
 
         static void EnablePlatform(Element element)
         {
