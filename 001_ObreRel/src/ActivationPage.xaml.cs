@@ -77,7 +77,9 @@ namespace ObreRel {
                                     sql.UpdateMobileuser(user);
                                     this.loadNotifiy.IsVisible = false;
                                     this.loadNotifiy.IsRunning = false;
-                                    await this.Navigation.PushModalAsync(new RootPage());
+                                    // Kept in App.CustomePage, as login does, for the pages that navigate through it.
+                                    App.CustomePage = new RootPage();
+                                    await this.Navigation.PushModalAsync(App.CustomePage);
                                     this.loadNotifiy.IsVisible = false;
                                     this.loadNotifiy.IsRunning = false;
 

@@ -1,0 +1,109 @@
+// Notification jobs: the notifications panel (J24), a push received (J25) and a push opened (J26).
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using ObreRelServer;
+using Xunit;
+
+namespace ObreRel.Tests
+{
+    public class NotificationTests : AppTest
+    {
+        public NotificationTests(ServerFixture server) : base(server) { }
+
+        /// <summary>A staff member who joined the manager's company (J5) and activated, on the home page.</summary>
+        protected User Staff(TestPhone phone, User manager, string name)
+        {
+            var number = NewNumber();
+            Run(phone, "tap registerNewStuff", "type mangcode " + manager.MemberCode, "type enCompanyNameEntry " + name,
+                "type Postion Dev", "type usernameEntry " + number, "type email " + name.Split(' ')[0].ToLowerInvariant() + "@acme.test",
+                "type passwordEntry secret1", "type RpasswordEntry secret1", "tap CreateCompanyBtn");
+            AnswerAll(phone);
+            Activate(phone, number);
+            return UserOf(number);
+        }
+
+        /// <summary>Back to the home tabs.</summary>
+        protected static string Home(TestPhone phone)
+        {
+            for (var i = 0; i < 6 && phone.Render().Contains("stack: "); i++)
+                Run(phone, "back");
+            return phone.Render();
+        }
+
+        /// <summary>The first Host handle (kind#n) on the screen line that holds text.</summary>
+        protected static string HandleOn(string screen, string text, string kind, int nth = 0)
+        {
+            var line = screen.Split('\n').First(l => l.Contains(text));
+            return Regex.Matches(line, kind + @"#\d+").Cast<Match>().ElementAt(nth).Value;
+        }
+
+        /// <summary>The index of the list row that holds text.</summary>
+        protected static int RowOf(string screen, string text) =>
+            int.Parse(Regex.Match(screen.Split('\n').First(l => l.TrimStart().StartsWith("[") && l.Contains(text)), @"\[(\d+)\]").Groups[1].Value);
+
+        /// <summary>Creates a task from the home page's toolbar for one member (J13).</summary>
+        protected static void NewTask(TestPhone phone, string title, string member)
+        {
+            var screen = Run(phone, "tap Add New Task", "type arCompanyNameEntry " + title, "type TaskDescription About " + title,
+                "pick dateTo " + DateTime.Today.AddDays(20).ToString("yyyy-MM-dd"), "pick tasktypepik 0", "pick PriorityPicker 0", "tap Staff");
+            Run(phone, "pick " + HandleOn(screen, member, "checkbox") + " on", "tap Save");
+            AnswerAll(phone);
+            Home(phone);
+        }
+
+        /// <summary>Sends a private chat message from the contacts tab (J20).</summary>
+        protected static string Chat(TestPhone phone, string name, string text)
+        {
+            var screen = Home(phone);
+            Run(phone, "tap " + HandleOn(screen, name, "image", 1), "type Msg " + text, "tap EnterButton");
+            screen = phone.Render();
+            Home(phone);
+            return screen;
+        }
+
+        protected Notification LastNotificationOf(User user)
+        {
+            lock (Server.Store.Lock)
+                return Server.Store.Notifications.Last(n => n.ToUserId == user.Id);
+        }
+
+        [Fact]
+        public void J24_PanelListsTaskChatAndApprovalMarksReadAndOpensThem()
+        {
+            var o = StartPhone();
+            var owner = Owner(o);
+            var a = StartPhone();
+            var sam = Staff(a, owner, "Sam Staff");
+            var b = StartPhone();
+            Staff(b, owner, "Bea Staff");
+
+            NewTask(a, "Fix the door", "Bea Staff");      // a member's task for another member: the owner approves it
+            Chat(a, "Olga", "Hi boss");
+            NewTask(o, "Paint the wall", "Sam Staff");
+
+            var panel = Run(o, "tap Notifications");
+            Assert.Contains("Sam Staff asks to assign \"Fix the door\" to Bea Staff", panel);
+            Assert.Contains("Sam Staff: Hi boss", panel);
+            var chat = LastNotificationOf(owner);
+            Assert.Equal("0", chat.ActionType);
+            Assert.False(chat.Seen);
+
+            var screen = Run(o, "item notifiList " + RowOf(panel, "Hi boss"));
+            Assert.Contains("ChatPage \"Sam Staff\"", screen);
+            Assert.Contains("Hi boss", screen);
+            lock (Server.Store.Lock)
+                Assert.True(chat.Seen);
+
+            Run(o, "back");
+            screen = Run(o, "item notifiList " + RowOf(o.Render(), "Fix the door"));
+            Assert.Contains("> RequestsTasks", screen);
+            Assert.Contains("list RequestList: (1 rows)", screen);
+
+            panel = Run(a, "tap Notifications");
+            screen = Run(a, "item notifiList " + RowOf(panel, "New task: Paint the wall"));
+            Assert.Contains("ToUserTaskDetailsTabs", screen);
+            Assert.Contains("Paint the wall", screen);
+        }
+    }
+}
