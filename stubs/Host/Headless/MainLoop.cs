@@ -10,7 +10,7 @@ namespace Host.Headless
 {
     public class MainLoop : SynchronizationContext
     {
-        readonly Queue<(SendOrPostCallback callback, object state)> queue = new Queue<(SendOrPostCallback, object)>();
+        readonly Queue<(SendOrPostCallback callback, object state, bool tick)> queue = new Queue<(SendOrPostCallback, object, bool)>();
         readonly AutoResetEvent posted = new AutoResetEvent(false);
         int operations;
         int threadId = -1;
@@ -29,7 +29,15 @@ namespace Host.Headless
         public override void Post(SendOrPostCallback d, object state)
         {
             lock (queue)
-                queue.Enqueue((d, state));
+                queue.Enqueue((d, state, false));
+            posted.Set();
+        }
+
+        /// <summary>A timer's tick: run like other work, but not counted as the app being busy.</summary>
+        public void PostTick(Action tick)
+        {
+            lock (queue)
+                queue.Enqueue((_ => tick(), null, true));
             posted.Set();
         }
 
@@ -112,15 +120,19 @@ namespace Host.Headless
             }
         }
 
-        bool RunOne()
+        bool RunOne() => RunOne(out _);
+
+        bool RunOne(out bool tick)
         {
-            (SendOrPostCallback callback, object state) item;
+            (SendOrPostCallback callback, object state, bool tick) item;
+            tick = false;
             lock (queue)
             {
                 if (queue.Count == 0)
                     return false;
                 item = queue.Dequeue();
             }
+            tick = item.tick;
             Run(() => item.callback(item.state));
             return true;
         }
@@ -136,9 +148,10 @@ namespace Host.Headless
             var idle = Stopwatch.StartNew();
             while (total.Elapsed < max)
             {
-                if (RunOne())
+                if (RunOne(out var tick))
                 {
-                    idle.Restart();
+                    if (!tick)
+                        idle.Restart();
                     continue;
                 }
                 if (Operations <= 0)

@@ -91,11 +91,14 @@ namespace Host.Headless
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
-            timer = new Timer(_ => loop.Post(__ =>
+            // as Android's handler does: the next tick is timed from the end of this one
+            timer = new Timer(_ => loop.PostTick(() =>
             {
-                if (!callback())
+                if (callback())
+                    timer.Change(interval, Timeout.InfiniteTimeSpan);
+                else
                     timer.Dispose();
-            }, null), null, interval, interval);
+            }), null, interval, Timeout.InfiniteTimeSpan);
         }
 
         public void QuitApplication() => write("(the app quits)");
