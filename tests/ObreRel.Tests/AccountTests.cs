@@ -87,6 +87,11 @@ namespace ObreRel.Tests
             SignUpCompany(StartPhone(), number);
 
             var phone = StartPhone();
+            Run(phone, "tap login");
+            Assert.Contains("Please Enter your Data", phone.AnswerAll());
+            Run(phone, "net off");
+            Assert.Contains("There is no Internet connection", LogIn(phone, number, "secret1"));
+            Run(phone, "net on");
             var screen = LogIn(phone, number, "wrong");
             Assert.Contains("كلمة المرور غير صحيحة", screen);
             Assert.Contains("== MainPage", screen);
