@@ -36,7 +36,7 @@ namespace ObreRel.Tests
             Assert.Contains("(" + todos.Length + " rows)", Run(phone, "type TaskDescriptio  ", "tap image#" + (todos.Length + 1)));
             Run(phone, "tap Files");
             foreach (var file in files)
-                Run(phone, "file " + file, "tap Add attatch", "pick attachPicker Attach File");
+                Run(phone, "file " + file, "tap Add attatch", "answer Attach File");
             return Run(phone, "tap Save");
         }
 

@@ -30,7 +30,10 @@ namespace Host.Headless
         public string Cancel;
         public string Destruction;
         public List<string> Buttons = new List<string>();
+        /// <summary>Answered with any text (a prompt, a date, a time), not only a button.</summary>
+        public bool FreeText;
         internal Action<string> answer;
+        internal Func<string, string> check;
 
         public override string ToString()
         {
@@ -139,7 +142,7 @@ namespace Host.Headless
             }));
             MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, a) => AddDialog(new Dialog
             {
-                Page = page, Kind = "prompt", Title = a.Title, Message = a.Message, Accept = a.Accept, Cancel = a.Cancel,
+                Page = page, Kind = "prompt", Title = a.Title, Message = a.Message, Accept = a.Accept, Cancel = a.Cancel, FreeText = true,
                 answer = text => a.SetResult(string.Equals(text, a.Cancel, StringComparison.OrdinalIgnoreCase) ? null : text),
             }));
 
@@ -149,6 +152,8 @@ namespace Host.Headless
             {
                 App = createApp();
                 App.DescendantAdded += (s, e) => EnablePlatform(e.Element);
+                NewNavigationModel();
+                App.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) NewNavigationModel(); };
                 App.SendStart();
             });
         }
@@ -210,14 +215,114 @@ namespace Host.Headless
 
         // ---- the renderer's part ----
 
-        static void EnablePlatform(Element element)
+        /// <summary>
+        /// As Android's platform does when MainPage is set, the new main page starts a navigation
+        /// model of its own: the modal pages shown over the old main page are gone.
+        /// </summary>
+        void NewNavigationModel()
+        {
+            if (App.MainPage?.Navigation is NavigationProxy main && main.Inner is NavigationProxy application)
+                application.Inner = new ModalModel();
+        }
+
+        /// <summary>The platform's modal pages over one main page (its navigation model).</summary>
+        class ModalModel : INavigation
+        {
+            readonly List<Page> modals = new List<Page>();
+
+            public IReadOnlyList<Page> ModalStack => modals.ToList();
+            public IReadOnlyList<Page> NavigationStack => new List<Page>();
+
+            public Task PushModalAsync(Page page) => PushModalAsync(page, true);
+            public Task PushModalAsync(Page page, bool animated)
+            {
+                modals.Add(page);
+                return Task.CompletedTask;
+            }
+
+            public Task<Page> PopModalAsync() => PopModalAsync(true);
+            public Task<Page> PopModalAsync(bool animated)
+            {
+                var page = modals.LastOrDefault();
+                if (page != null)
+                    modals.RemoveAt(modals.Count - 1);
+                return Task.FromResult(page);
+            }
+
+            // as on Android, pages are pushed on a NavigationPage, not on the platform
+            public Task PushAsync(Page page) => PushAsync(page, true);
+            public Task PushAsync(Page page, bool animated) => throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
+            public Task<Page> PopAsync() => PopAsync(true);
+            public Task<Page> PopAsync(bool animated) => throw new InvalidOperationException("PopAsync is not supported globally on Android, please use a NavigationPage.");
+            public Task PopToRootAsync() => PopToRootAsync(true);
+            public Task PopToRootAsync(bool animated) => throw new InvalidOperationException("PopToRootAsync is not supported globally on Android, please use a NavigationPage.");
+            public void InsertPageBefore(Page page, Page before) => throw new InvalidOperationException("InsertPageBefore is not supported globally on Android, please use a NavigationPage.");
+            public void RemovePage(Page page) => throw new InvalidOperationException("RemovePage is not supported globally on Android, please use a NavigationPage.");
+        }
+
+        void EnablePlatform(Element element)
         {
             if (element is VisualElement ve && !ve.IsPlatformEnabled)
             {
                 ve.IsPlatformEnabled = true;
-                // Focus() on a picker opens its list, even when the picker itself is hidden
-                if (ve is Picker)
-                    ve.FocusChangeRequested += (s, a) => { ((IVisualElementController)s).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, a.Focus); a.Result = true; };
+                ve.FocusChangeRequested += OnFocusRequested;
+            }
+        }
+
+        static void SetFocused(VisualElement view, bool focused) => ((IVisualElementController)view).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
+
+        /// <summary>
+        /// Focus() asked of a control: it gets the focus, and a picker, date or time picker opens
+        /// its dialog (answered with an item, a date or a time, or Cancel), as on a phone.
+        /// </summary>
+        void OnFocusRequested(object sender, VisualElement.FocusRequestArgs args)
+        {
+            var view = (VisualElement)sender;
+            args.Result = true;
+            SetFocused(view, args.Focus);
+            if (!args.Focus)
+                return;
+            switch (view)
+            {
+                case Picker picker:
+                    AddDialog(new Dialog
+                    {
+                        Kind = "picker", Title = picker.Title, Buttons = picker.Items.ToList(), Cancel = "Cancel",
+                        answer = text =>
+                        {
+                            var index = picker.Items.IndexOf(text);
+                            if (index >= 0)
+                                picker.SelectedIndex = index;
+                            SetFocused(picker, false);
+                        },
+                    });
+                    break;
+                case DatePicker date:
+                    AddDialog(new Dialog
+                    {
+                        Kind = "date", Message = date.Date.ToString("yyyy-MM-dd"), Cancel = "Cancel", FreeText = true,
+                        check = text => DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out _) ? null : "a date like 2024-05-01, or Cancel",
+                        answer = text =>
+                        {
+                            if (text != "Cancel")
+                                date.Date = DateTime.Parse(text, CultureInfo.InvariantCulture);
+                            SetFocused(date, false);
+                        },
+                    });
+                    break;
+                case TimePicker time:
+                    AddDialog(new Dialog
+                    {
+                        Kind = "time", Message = time.Time.ToString(@"hh\:mm"), Cancel = "Cancel", FreeText = true,
+                        check = text => TimeSpan.TryParse(text, CultureInfo.InvariantCulture, out _) ? null : "a time like 14:30, or Cancel",
+                        answer = text =>
+                        {
+                            if (text != "Cancel")
+                                time.Time = TimeSpan.Parse(text, CultureInfo.InvariantCulture);
+                            SetFocused(time, false);
+                        },
+                    });
+                    break;
             }
         }
 
@@ -319,9 +424,9 @@ namespace Host.Headless
             var view = (VisualElement)node.Element;
             Act(() =>
             {
-                ((IVisualElementController)view).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+                SetFocused(view, true);
                 ((InputView)view).Text = text;
-                ((IVisualElementController)view).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+                SetFocused(view, false);
             });
         }
 
@@ -393,7 +498,6 @@ namespace Host.Headless
                         if (index < 0 && !int.TryParse(value, out index))
                             throw new PhoneException(node.Label + " has no item " + value + ": " + string.Join(", ", picker.Items));
                         picker.SelectedIndex = index;
-                        ((IVisualElementController)picker).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
                         break;
                     case DatePicker date:
                         date.Date = DateTime.Parse(value, CultureInfo.InvariantCulture);
@@ -483,7 +587,11 @@ namespace Host.Headless
                 dialog = dialogs.LastOrDefault();
             if (dialog == null)
                 throw new PhoneException("no alert is open");
-            if (dialog.Kind != "prompt")
+            if (dialog.FreeText && string.Equals(text, dialog.Cancel, StringComparison.OrdinalIgnoreCase))
+                text = dialog.Cancel;
+            else if (dialog.FreeText && dialog.check?.Invoke(text) is string error)
+                throw new PhoneException("answer with " + error);
+            if (!dialog.FreeText)
             {
                 var buttons = new[] { dialog.Accept, dialog.Cancel, dialog.Destruction }.Concat(dialog.Buttons).Where(b => b != null);
                 var match = buttons.FirstOrDefault(b => string.Equals(b, text, StringComparison.OrdinalIgnoreCase));
@@ -505,7 +613,7 @@ namespace Host.Headless
                 // the back key cancels an open dialog
                 lock (dialogs)
                     dialogs.Remove(dialog);
-                Act(() => dialog.answer(dialog.Kind == "prompt" ? dialog.Cancel : dialog.Kind == "sheet" ? dialog.Cancel : dialog.Cancel));
+                Act(() => dialog.answer(dialog.Cancel));
                 return;
             }
             var top = Top();
@@ -610,7 +718,9 @@ namespace Host.Headless
         }
 
         /// <summary>Everything on screen (with the side menu even when closed, for finding).</summary>
-        public List<Node> Nodes(bool withMenu = false)
+        public List<Node> Nodes(bool withMenu = false) => Loop.Use(() => ReadNodes(withMenu));
+
+        List<Node> ReadNodes(bool withMenu)
         {
             var walk = new Walk();
             foreach (var page in Chain(withMenu))
@@ -621,7 +731,9 @@ namespace Host.Headless
         }
 
         /// <summary>The screen as text: pages, controls with x:Name and value, list rows, toolbar, open dialogs.</summary>
-        public string Render()
+        public string Render() => Loop.Use(ReadScreen);
+
+        string ReadScreen()
         {
             var text = new System.Text.StringBuilder();
             var chain = Chain(false);
