@@ -17,5 +17,7 @@ namespace ObreRel.Model
         public float? Ameter { get; set; }
         public string TaskState { get; set; }
         public string ColorHex { get; set; }
+        public string OwnerName { get; set; }
+        public string UserName { get; set; }
     }
 }

@@ -89,8 +89,8 @@ namespace Host.Headless
                 VisitRows(lv, inMenu);
                 return;
             }
-            // a control drawn from views of its own (stars, a box) is one thing to the user
-            if (node != null && (node.Kind == "rating" || node.Kind == "checkbox" || node.Kind == "pie"))
+            // a control drawn from views of its own (stars, a box) is one thing to the user; a pie shows the view placed in it
+            if (node != null && (node.Kind == "rating" || node.Kind == "checkbox"))
                 return;
             foreach (var child in ((IElementController)e).LogicalChildren.ToList())
                 Visit(child, inMenu, row, list, rowTexts);
