@@ -77,7 +77,7 @@ namespace ObreRel {
                                     sql.UpdateMobileuser(user);
                                     this.loadNotifiy.IsVisible = false;
                                     this.loadNotifiy.IsRunning = false;
-                                    await this.Navigation.PushModalAsync(new RootPage());
+                                    await this.Navigation.PushModalAsync(App.CustomePage = new RootPage());
                                     this.loadNotifiy.IsVisible = false;
                                     this.loadNotifiy.IsRunning = false;
 

@@ -1,0 +1,249 @@
+// Side-menu jobs: team members' performance and report (J27), my team's tasks and copy (J28),
+// my performance (J29), Task Manager Web QR login (J30), share / invite (J31), about (J32).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Loader;
+using System.Text.RegularExpressions;
+using ObreRelServer;
+using ObreRelServer.SignalR;
+using Xunit;
+
+namespace ObreRel.Tests
+{
+    public class SideMenuTests : AppTest
+    {
+        public SideMenuTests(ServerFixture server) : base(server) { }
+
+        /// <summary>A member who joined with the manager's member code (J5) and activated, on the home page.</summary>
+        User Join(TestPhone phone, User manager, string name, string position)
+        {
+            var number = NewNumber();
+            Run(phone, "tap registerNewStuff", "type mangcode " + manager.MemberCode, "type enCompanyNameEntry " + name,
+                "type Postion " + position, "type usernameEntry " + number, "type email " + name.ToLowerInvariant() + "@acme.test",
+                "type passwordEntry secret1", "type RpasswordEntry secret1", "tap CreateCompanyBtn");
+            AnswerAll(phone);
+            Activate(phone, number);
+            return UserOf(number);
+        }
+
+        /// <summary>An owner on the home page with members Mona (Designer) and Sami (Developer).</summary>
+        (TestPhone Phone, User Owner, TestPhone MonaPhone, User Mona, User Sami) Team()
+        {
+            var phone = StartPhone();
+            var owner = Owner(phone);
+            var monaPhone = StartPhone();
+            var mona = Join(monaPhone, owner, "Mona", "Designer");
+            var sami = Join(StartPhone(), owner, "Sami", "Developer");
+            return (phone, owner, monaPhone, mona, sami);
+        }
+
+        /// <summary>The owner creates a task from the home toolbar (J13) for the named members, with to-dos.</summary>
+        static void NewTask(TestPhone phone, string title, string priority, string[] members, params string[] todos)
+        {
+            var screen = Run(phone, "tap Add New Task", "type arCompanyNameEntry " + title, "type TaskDescription About " + title,
+                "pick dateTo " + DateTime.Today.AddDays(10).ToString("yyyy-MM-dd"), "pick tasktypepik 0", "pick PriorityPicker " + priority, "tap Staff");
+            foreach (var m in members)
+                Run(phone, "pick " + Handle(screen, m, "checkbox") + " on");
+            Run(phone, "tap To-do");
+            foreach (var t in todos)
+                Run(phone, "type TaskDescriptio " + t, "tap TASKSLIST.png");
+            Run(phone, "tap Save");
+            phone.AnswerAll();
+        }
+
+        /// <summary>Opens a side-menu row by its text, as a user would (menu, then the row).</summary>
+        static string Menu(TestPhone phone, string row)
+        {
+            var screen = Run(phone, "tap menu");
+            return Run(phone, "item navigationList " + Row(screen, row));
+        }
+
+        /// <summary>The Host handle (kind#n) on the screen line that holds text.</summary>
+        static string Handle(string screen, string text, string kind) =>
+            Regex.Match(screen.Split('\n').First(l => l.Contains(text)), kind + @"#\d+").Value;
+
+        /// <summary>The index of the list row that holds text.</summary>
+        static int Row(string screen, string text) =>
+            int.Parse(Regex.Match(screen.Split('\n').First(l => l.TrimStart().StartsWith("[") && l.Contains(text)), @"\[(\d+)\]").Groups[1].Value);
+
+        /// <summary>Asserts the screen shows text; a failure prints the whole screen.</summary>
+        static void Sees(string screen, string text) => Assert.True(screen.Contains(text), "not on screen: " + text + "\n" + screen);
+
+        static string Day(DateTime d) => d.ToString("yyyy-MM-dd");
+
+        [Fact]
+        public void J27_OwnerSeesMembersPerformanceAndProgressAndSendsTheReport()
+        {
+            var (phone, owner, monaPhone, mona, sami) = Team();
+            NewTask(phone, "Paint walls", "0", new[] { "Mona", "Sami" });
+            NewTask(phone, "Fix server", "2", new[] { "Sami" });
+            Run(monaPhone, "tap Tasks", "item ToTaskListView 0", "pick slider 60", "tap Save", "answer Yes");
+            AnswerAll(monaPhone);
+
+            var screen = Menu(phone, "Team members");
+            Sees(screen, "MyTeamMembers");
+            Sees(screen, "Mona | Designer | 60%");
+            Sees(screen, "Sami | Developer | 0%");
+
+            screen = Run(phone, "item SessionsList " + Row(screen, "Sami"));
+            Sees(screen, "TeamMemberProgress");
+            Sees(screen, "label Name: \"Sami\"");
+            Sees(screen, "Position: Developer");
+            Sees(screen, "Number of tasks: 2");
+
+            screen = Run(phone, "back", "tap report.png");
+            Sees(screen, "The report was sent");
+            lock (Server.Store.Lock)
+            {
+                var report = Server.Store.Reports.Last(r => r.UserId == owner.Id).Text;
+                Assert.Contains("\"Contact_DisplayName\":\"Mona\"", report);
+                Assert.Contains("\"TotalProgress\":60", report);
+            }
+        }
+
+        [Fact]
+        public void J27_DateRangeRules_EndBeforeStartIsRefused_OtherMonthsHoldNoTasks_OfflineSaysSo()
+        {
+            var (phone, owner, _, mona, _) = Team();
+            NewTask(phone, "Paint walls", "0", new[] { "Mona" });
+            var month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+
+            Menu(phone, "Team members");
+            var screen = Run(phone, "pick from " + Day(month.AddDays(1)), "pick to " + Day(month.AddDays(-1)));
+            Sees(screen, "your selected End Date is before the Start Date.");
+            AnswerAll(phone);
+
+            // a range of last month: the member had no task then
+            screen = Run(phone, "pick from " + Day(month.AddMonths(-1)));
+            screen = Run(phone, "item SessionsList " + Row(screen, "Mona"));
+            Sees(screen, "Number of tasks: 0");
+            // and this month again: one
+            screen = Run(phone, "back", "pick to " + Day(month.AddMonths(1).AddDays(-1)));
+            screen = Run(phone, "item SessionsList " + Row(screen, "Mona"));
+            Sees(screen, "Number of tasks: 1");
+
+            Run(phone, "back", "net off");
+            screen = Menu(phone, "Team members");
+            Sees(screen, "no internet connection");
+        }
+
+        [Fact]
+        public void J28_OwnerSeesTeamTasksOpensTheirTabsAndCopiesOneIntoANewTask()
+        {
+            var (phone, owner, _, mona, sami) = Team();
+            NewTask(phone, "Clean desk", "1", new[] { "Mona" }, "Sort papers", "Wipe screen");
+
+            var screen = Menu(phone, "My team's tasks");
+            Sees(screen, "MyTeamMembersTasks");
+            Sees(screen, "Clean desk");
+            Sees(screen, "Sent to Mona");
+
+            screen = Run(phone, "item ToTaskListView " + Row(screen, "Clean desk"));
+            Sees(screen, "TaskTabs");
+            Sees(screen, "label arCompanyNameEntry: \"Clean desk\"");
+            Sees(screen, "label Priority: \"Important\"");
+            screen = Run(phone, "tap To-do");
+            Sees(screen, "Sort papers");
+            Sees(screen, "Wipe screen");
+            Sees(Run(phone, "tap Files"), "AttachmentsTaskPages");
+
+            screen = Run(phone, "back");
+            screen = Run(phone, "tap " + Handle(screen, "Clean desk", "image"));
+            Sees(screen, "AddNewTask");
+            Sees(screen, "entry arCompanyNameEntry: \"Clean desk\"");
+            Sees(screen, "picker PriorityPicker: \"Important\"");
+            screen = Run(phone, "tap Staff");
+            Run(phone, "pick " + Handle(screen, "Sami", "checkbox") + " on", "tap Save");
+            AnswerAll(phone);
+
+            lock (Server.Store.Lock)
+            {
+                var copies = Server.Store.Tasks.Where(t => t.OwnerId == owner.Id && t.Title == "Clean desk").ToList();
+                Assert.Equal(2, copies.Count);
+                Assert.Equal(1, copies[1].Priority);
+                Assert.Contains(Server.Store.Assignments, a => a.TaskId == copies[1].Id && a.UserId == sami.Id);
+            }
+            Sees(phone.Render(), "Sent to Sami");
+        }
+
+        [Fact]
+        public void J29_MemberAndOwnerSeeTheirOwnPerformance()
+        {
+            var (phone, owner, monaPhone, mona, _) = Team();
+            NewTask(phone, "Paint walls", "0", new[] { "Mona" });
+            NewTask(phone, "Order paper", "0", new[] { "Mona" });
+            Run(monaPhone, "tap Tasks", "item ToTaskListView 0", "pick slider 50", "tap Save", "answer Yes");
+            AnswerAll(monaPhone);
+            Run(monaPhone, "back");
+
+            var screen = Menu(monaPhone, "My performance");
+            Sees(screen, "MyPerformance");
+            Sees(screen, "pie: Ideal 75% | Progress 25%");
+            Sees(screen, "Position: Designer");
+            Sees(screen, "Number of tasks: 2");
+
+            screen = Menu(phone, "My performance");
+            Sees(screen, "pie: Ideal 100% | Progress 0%");
+            Sees(screen, "Team members: 2");
+        }
+
+        [Fact]
+        public void J30_ScannedQrCodeLogsTheWebSessionIn_OfflineItIsNotSent()
+        {
+            var phone = StartPhone();
+            var owner = Owner(phone);
+            var code = "web-" + Guid.NewGuid().ToString("N");
+            var qr = Path.Combine(Path.GetTempPath(), code + ".txt");
+            File.WriteAllText(qr, code);
+
+            var screen = Menu(phone, "Task Manager Web");
+            Sees(screen, "ZXingScannerPage");
+            Run(phone, "wait 1");
+            Assert.Contains("Connected to SignalR.", phone.AnswerAll());
+            screen = Run(phone, "file " + qr, "wait 2");
+            Sees(screen, "TappedHomeScreen");
+            Assert.Equal(owner.Id, SignalRServer.WebSessions[code]);
+
+            var offline = "web-" + Guid.NewGuid().ToString("N");
+            File.WriteAllText(qr, offline);
+            Menu(phone, "Task Manager Web");
+            Run(phone, "wait 1");
+            AnswerAll(phone);
+            screen = Run(phone, "net off", "file " + qr, "wait 2");
+            Sees(screen, "TappedHomeScreen");
+            Assert.False(SignalRServer.WebSessions.ContainsKey(offline));
+        }
+
+        [Fact]
+        public void J31_ShareSendsTheMemberCodeWithTheStoreLinks()
+        {
+            var phone = StartPhone();
+            var owner = Owner(phone);
+            var screen = Menu(phone, "Share");
+            Sees(screen, "TappedHomeScreen");
+            var shared = SharedMessages().Where(m => m.Text.Contains(owner.MemberCode)).ToList();
+            Assert.Single(shared);
+            Assert.Equal("Task Managar invitation", shared[0].Title);
+            Assert.Contains("play.google.com", shared[0].Url);
+        }
+
+        /// <summary>What the Share stand-ins of all phones of this run were asked to send.</summary>
+        static IEnumerable<(string Title, string Text, string Url)> SharedMessages() =>
+            AssemblyLoadContext.All.SelectMany(c => c.Assemblies)
+                .Select(a => a.GetType("Plugin.Share.CrossShare")).Where(t => t != null)
+                .SelectMany(t => ((System.Collections.IEnumerable)t.GetProperty("Shared").GetValue(null)).Cast<dynamic>().ToList())
+                .Select(m => ((string)m.Title, (string)m.Text, (string)m.Url));
+
+        [Fact]
+        public void J32_AboutOpensFromTheMenu()
+        {
+            var phone = StartPhone();
+            Owner(phone);
+            var screen = Menu(phone, "About");
+            Sees(screen, "About \"About\"");
+            Sees(screen, "web view");
+        }
+    }
+}
