@@ -62,6 +62,17 @@ namespace ObreRel.Tests
             return screen;
         }
 
+        /// <summary>A push arrives on the phone (the Host's push command with the payload in a file).</summary>
+        protected static string Push(TestPhone phone, string json)
+        {
+            var file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(file, json);
+            return Run(phone, "push " + file);
+        }
+
+        /// <summary>Now as the pushes write NotificationDate (en-US).</summary>
+        protected static string PushDate => DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+
         protected Notification LastNotificationOf(User user)
         {
             lock (Server.Store.Lock)
@@ -104,6 +115,97 @@ namespace ObreRel.Tests
             screen = Run(a, "item notifiList " + RowOf(panel, "New task: Paint the wall"));
             Assert.Contains("ToUserTaskDetailsTabs", screen);
             Assert.Contains("Paint the wall", screen);
+        }
+    
+
+        [Fact]
+        public void J25_PushedChatMessageIsStoredShownInThePanelAndMarkedReceived()
+        {
+            var o = StartPhone();
+            var owner = Owner(o);
+            var a = StartPhone();
+            var sam = Staff(a, owner, "Sam Staff");
+            Chat(a, "Olga", "Hi boss");
+            Message m;
+            lock (Server.Store.Lock)
+                m = Server.Store.Messages.Last(x => x.From == sam.Id);
+            var n = LastNotificationOf(owner);
+
+            string Payload(string kind) => $$"""
+                {"title":"Sam Staff","body":"Hi boss","additionalData":{"ActionType":"0","NotificationDate":"{{PushDate}}",
+                 "ChatMessagType":"{{kind}}","Id":"{{sam.Id}}","FromName":"Sam Staff","ChatMsgId":"{{m.Id}}","NotificationPanelID":"{{n.Id}}",
+                 "MessageDetails":"{\"ChatMsgId\":{{m.Id}},\"ChatId\":{{m.ChatId}},\"ChatFrom\":{{sam.Id}},\"ChatTo\":{{owner.Id}},\"FromName\":\"Sam Staff\",\"ChatType\":1,\"MsgType\":1,\"Message\":\"Hi boss\",\"MsgDate\":\"2026-01-05T10:00:00\",\"IsText\":true}"} }
+                """;
+            var screen = Push(o, Payload("1"));
+            Assert.Contains("notification#1: Sam Staff — Hi boss", screen);
+            lock (Server.Store.Lock)
+                Assert.Equal("Recivied", m.State);
+
+            var panel = Run(o, "tap Notifications");
+            Assert.Matches(@"\[\d\] Hi boss \|", panel);
+
+            // offline the chat shows what the phone keeps: the pushed message, then its deletion
+            string ChatOffline()
+            {
+                Home(o);
+                Run(o, "net off");
+                var chat = Run(o, "tap " + HandleOn(o.Render(), "Sam Staff", "image", 1));
+                Run(o, "back", "net on");
+                return chat;
+            }
+            Assert.Matches(@"\[0\] Hi boss \|", ChatOffline());
+            Push(o, Payload("3"));
+            Assert.Matches(@"\[0\] ⊘ This Message was deleted \|", ChatOffline());
+        }
+
+        [Fact]
+        public void J26_OpeningAPushGoesToTheChatGroupTaskOrTaskChat()
+        {
+            var o = StartPhone();
+            var owner = Owner(o);
+            var a = StartPhone();
+            var sam = Staff(a, owner, "Sam Staff");
+            NewTask(o, "Paint the wall", "Sam Staff");
+            TaskItem t;
+            lock (Server.Store.Lock)
+                t = Server.Store.Tasks.Last(x => x.OwnerId == owner.Id);
+
+            string Open(TestPhone phone, string data)
+            {
+                Push(phone, $$"""{"title":"ObreRel","body":"News","additionalData":{"NotificationDate":"{{PushDate}}","NotificationPanelID":"0",{{data}} } }""");
+                var page = Run(phone, "tap notification#1");
+                Home(phone);
+                return page;
+            }
+
+            Assert.Contains("> ChatPage \"Sam Staff\"", Open(o, $$"""
+                "ActionType":"0","ChatMessagType":"0","Id":"{{sam.Id}}","FromName":"Sam Staff","ChatMsgId":"0","MessageDetails":"{}"
+                """));
+            Assert.Contains("> GroupChatPage", Open(o, """
+                "ActionType":"1","GroupId":"77","GroupTitle":"Painters","ChatMsgId":"0","MessageDetails":"{\"ChatMsgId\":0}"
+                """));
+            var page = Open(o, $$"""
+                "ActionType":"2","TaskType":"1","TaskId":"{{t.Id}}","UserId":"{{sam.Id}}"
+                """);
+            Assert.Contains("> TeamMemberTaskDetailsTabs", page);
+            Assert.Contains("Paint the wall", page);
+            Assert.Contains("> ChatPageForTaskSent", Open(o, $$"""
+                "ActionType":"3","TaskType":"1","TaskId":"{{t.Id}}","UserId":"{{sam.Id}}","ChatMsgId":"0","MessageDetails":"{\"ChatMsgId\":0}"
+                """));
+            page = Open(o, """
+                "ActionType":"4"
+                """);
+            Assert.DoesNotContain("stack: ", page);
+
+            Assert.Contains("Paint the wall", Run(a, "tap Tasks"));   // the inbox the member keeps
+            page = Open(a, $$"""
+                "ActionType":"2","TaskType":"2","TaskId":"{{t.Id}}","UserId":"{{sam.Id}}"
+                """);
+            Assert.Contains("> ToUserTaskDetailsTabs", page);
+            Assert.Contains("Paint the wall", page);
+            Assert.Contains("> ChatPageForTaskInbox", Open(a, $$"""
+                "ActionType":"3","TaskType":"2","TaskId":"{{t.Id}}","UserId":"{{owner.Id}}","ChatMsgId":"0","MessageDetails":"{\"ChatMsgId\":0}"
+                """));
         }
     }
 }

@@ -20,7 +20,7 @@ namespace ObreRel.Model
         public int? GroupId { get; set; }
         public string GroupTitle { get; set; }
         /// <summary>
-        /// "1" a task assigned to the user, "2" a task the user sent.
+        /// "1" a task the user assigned to UserId, "2" a task assigned to the user.
         /// </summary>
         public string TaskType { get; set; }
         public int? TaskId { get; set; }
