@@ -165,7 +165,7 @@ namespace Host.Headless
                 case Cross.Pie.Forms.CrossPie pie:
                     return new Phone.Node { Element = e, Kind = "pie", Value = string.Join(" | ", pie.Slices.Select(sl => sl.Key + " " + sl.Value.ToString("0.#", System.Globalization.CultureInfo.InvariantCulture) + "%")) };
                 case Image im when HasTap(e):
-                    return new Phone.Node { Element = e, Kind = "image", Text = (im.Source as FileImageSource)?.File };
+                    return new Phone.Node { Element = e, Kind = "image", Text = (im.Source as FileImageSource)?.File ?? Picture(im.Source as StreamImageSource) };
             }
             var type = e.GetType();
             var checkedProperty = type.GetProperty("Checked");
@@ -176,6 +176,27 @@ namespace Host.Headless
             if (HasTap(e))
                 return new Phone.Node { Element = e, Kind = "tap", Tappable = true };
             return null;
+        }
+
+        /// <summary>A picture loaded from a stream, as its size and a short fingerprint, so a user sees which one it is.</summary>
+        static string Picture(StreamImageSource source)
+        {
+            if (source?.Stream == null)
+                return null;
+            try
+            {
+                using (var stream = source.Stream(System.Threading.CancellationToken.None).GetAwaiter().GetResult())
+                using (var bytes = new System.IO.MemoryStream())
+                {
+                    stream.CopyTo(bytes);
+                    var hash = System.Security.Cryptography.SHA256.HashData(bytes.ToArray());
+                    return "picture " + bytes.Length + " bytes #" + Convert.ToHexString(hash, 0, 4).ToLowerInvariant();
+                }
+            }
+            catch (Exception)
+            {
+                return "(no picture)";
+            }
         }
 
         static string Input(string placeholder, string text, bool password)
