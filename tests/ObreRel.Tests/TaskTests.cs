@@ -40,6 +40,9 @@ namespace ObreRel.Tests
             return Run(phone, "tap Save");
         }
 
+        /// <summary>Asserts the screen shows text; the failure message is the whole screen.</summary>
+        static void Shows(string screen, string text) => Assert.True(screen.Contains(text), "not on screen: " + text + "\n" + screen);
+
         string NewFile(string name, string text)
         {
             var path = Path.Combine(Path.GetTempPath(), "obrerel-tests", name);
@@ -57,7 +60,7 @@ namespace ObreRel.Tests
             var carol = Join(StartPhone(), owner, "Carol");
 
             var screen = CreateTask(olga, "Paint the wall", new[] { 0, 1 }, new[] { "Buy paint", "Paint" }, NewFile("colours.txt", "blue, white"));
-            Assert.Contains("Task created", screen);
+            Shows(screen, "Task created");
             AnswerAll(olga);
             lock (Server.Store.Lock)
             {
@@ -69,7 +72,70 @@ namespace ObreRel.Tests
                 Assert.Equal("blue, white", System.Text.Encoding.UTF8.GetString(Server.Store.GetFile("/Attachments" + Server.Store.Attachments.Single(x => x.TaskId == task.Id).Path)));
             }
             screen = Run(olga, "tap Tasks", "tap Sent");
-            Assert.Contains("Assigned to 2 members | Paint the wall", screen);
+            Shows(screen, "Assigned to 2 members | Paint the wall");
+        }
+
+        /// <summary>An owner and one member, Bob; the owner has sent Bob the given tasks (two to-dos each).</summary>
+        (TestPhone olga, User owner, TestPhone bob, User member) Team(params string[] titles)
+        {
+            var olga = StartPhone();
+            var owner = Owner(olga);
+            var bob = StartPhone();
+            var member = Join(bob, owner, "Bob");
+            foreach (var title in titles)
+            {
+                CreateTask(olga, title, new[] { 0 }, new[] { "Buy " + title, "Do " + title });
+                AnswerAll(olga);
+            }
+            return (olga, owner, bob, member);
+        }
+
+        [Fact]
+        public void J11_InboxListsMyTasksGroupedAndSearches()
+        {
+            var (_, _, bob, member) = Team("Paint the wall", "Fix the door");
+            var screen = Run(bob, "tap Tasks");
+            Shows(screen, "-- New tasks");
+            Shows(screen, "Paint the wall");
+            Shows(screen, "Fix the door | (tap image#");
+            Shows(screen, "Sent by Olga Acme");
+
+            screen = Run(bob, "type searchbar door");
+            Shows(screen, "Fix the door");
+            Assert.DoesNotContain("Paint the wall", screen);
+            screen = Run(bob, "type searchbar zebra");
+            Shows(screen, "list ToTaskListView: (0 rows)");
+
+            screen = Run(bob, "type searchbar ", "item ToTaskListView 0");
+            Shows(screen, "ToUserTaskDetailsTabs");
+            lock (Server.Store.Lock)
+                Assert.Contains(Server.Store.Assignments, a => a.UserId == member.Id && a.SeenState == 4);
+        }
+
+        [Fact]
+        public void J14_MemberTicksTodosAndReportsProgress()
+        {
+            var (_, _, bob, member) = Team("Paint the wall");
+            var screen = Run(bob, "tap Tasks", "item ToTaskListView 0", "tap To-do");
+            Shows(screen, "checkbox#1: off | Buy Paint the wall");
+            screen = Run(bob, "pick checkbox#1 on", "answer Yes");
+            Shows(screen, "To-do saved");
+            AnswerAll(bob);
+            Run(bob, "pick checkbox#2 on", "answer Yes");
+            AnswerAll(bob);
+            Run(bob, "pick checkbox#2 off", "answer Yes");
+            AnswerAll(bob);
+            lock (Server.Store.Lock)
+                Assert.Equal(new[] { 2, 4 }, Server.Store.Todos.Where(d => d.Title.EndsWith("Paint the wall")).Select(d => d.States[member.Id]));
+
+            screen = Run(bob, "tap Details", "pick slider 100", "tap Save", "answer Yes");
+            Shows(screen, "Progress saved");
+            AnswerAll(bob);
+            lock (Server.Store.Lock)
+                Assert.Equal(100, Server.Store.Assignments.Single(a => a.UserId == member.Id).Ameter);
+            screen = Run(bob, "back");
+            Shows(screen, "-- Finished tasks");
+            Shows(screen, "Progress: 100%");
         }
     }
 }
