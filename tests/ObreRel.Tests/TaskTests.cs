@@ -137,5 +137,61 @@ namespace ObreRel.Tests
             Shows(screen, "-- Finished tasks");
             Shows(screen, "Progress: 100%");
         }
+
+        void Progress(User member, float ameter)
+        {
+            lock (Server.Store.Lock)
+                foreach (var a in Server.Store.Assignments.Where(a => a.UserId == member.Id))
+                    a.Ameter = ameter;
+        }
+
+        [Fact]
+        public void J12_SentListShowsAssigneesProgressAndDeletes()
+        {
+            var (olga, owner, _, member) = Team("Paint the wall", "Fix the door");
+            Progress(member, 40);
+            var screen = Run(olga, "tap Tasks", "tap Sent");
+            Shows(screen, "Assigned to 1 members | Fix the door");
+            screen = Run(olga, "tap image#3");
+            Shows(screen, "UsersOfATaskAmeterState");
+            Shows(screen, "Bob");
+            Shows(screen, "40");
+
+            screen = Run(olga, "back", "tap image#2", "answer No");
+            Shows(screen, "(2 rows)");
+            screen = Run(olga, "tap image#2", "answer Yes");
+            Shows(screen, "Task deleted");
+            AnswerAll(olga);
+            screen = olga.Render();
+            Shows(screen, "(1 rows)");
+            lock (Server.Store.Lock)
+            {
+                var gone = Server.Store.Tasks.Single(t => t.OwnerId == owner.Id && t.Deleted);
+                Assert.DoesNotContain(gone.Title, screen);
+                Shows(screen, Server.Store.Tasks.Single(t => t.OwnerId == owner.Id && !t.Deleted).Title);
+            }
+        }
+
+        [Fact]
+        public void J15_OwnerRatesAndSetsAMembersProgress()
+        {
+            var (olga, _, _, member) = Team("Paint the wall");
+            Progress(member, 100);
+            var screen = Run(olga, "tap Contacts", "item ListView1 0");
+            Shows(screen, "ContactsTasks");
+            Shows(screen, "Progress: 100%");
+            screen = Run(olga, "item ToTaskListView 0");
+            Shows(screen, "TeamMemberTaskDetails");
+            Shows(screen, "rating stars");
+            screen = Run(olga, "pick stars 4", "pick slider 90", "tap Save", "answer Yes");
+            Shows(screen, "Progress saved");
+            AnswerAll(olga);
+            lock (Server.Store.Lock)
+            {
+                var a = Server.Store.Assignments.Single(x => x.UserId == member.Id);
+                Assert.Equal(4f, a.Rate);
+                Assert.Equal(90f, a.Ameter);
+            }
+        }
     }
 }
