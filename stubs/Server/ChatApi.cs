@@ -100,7 +100,8 @@ namespace ObreRelServer
                 if (to <= 0) return NoGroup();
                 var other = r.S.UserById(to);
                 if (other == null || other.CompanyId != r.User.CompanyId) return Reply.Fail("This member doesn't exist", "هذا العضو غير موجود");
-                c = PairChat(r.S, r.User.Id, other.Id, taskId > 0 ? TaskIdOf(r.S, taskId.Value) : null);
+                // a task chat only when the message is one of it (ChatType TaskPRV); a task sent into a private chat names its task
+                c = PairChat(r.S, r.User.Id, other.Id, taskId > 0 && EnumOf(r.Str("ChatType"), ChatTypeNames) == 3 ? TaskIdOf(r.S, taskId.Value) : null);
             }
             var typeNo = EnumOf(r.Str("MsgType"), MsgTypeNames) ?? 1;
             var file = r.Files.FirstOrDefault();
@@ -109,13 +110,13 @@ namespace ObreRelServer
             var m = new Message
             {
                 Id = r.S.NextId(), ChatId = c.Id, From = r.User.Id, To = c.Kind == "Group" ? -1 : c.Members.First(x => x != r.User.Id),
-                TaskId = c.TaskId, MsgType = MsgTypeNames[typeNo - 1], Text = r.Str("Msg") ?? file.FileName ?? "", Date = Now(),
+                TaskId = c.TaskId ?? (typeNo == 5 ? taskId : null), MsgType = MsgTypeNames[typeNo - 1], Text = r.Str("Msg") ?? file.FileName ?? "", Date = Now(),
             };
             if (bytes != null)
             {
                 var ext = Path.GetExtension(file.FileName ?? "");
                 if (string.IsNullOrEmpty(ext)) ext = typeNo switch { 3 => ".mp3", 4 => ".bin", _ => ".jpg" };
-                m.Value = Keep(r.S, "Attachments", $"/chat/{c.Id}/{m.Id}{ext}", bytes);
+                m.Value = Keep(r.S, "Attachments", $"/{m.Id}{ext}", bytes);
             }
             else if (typeNo == 5) m.Value = m.Text;
             r.S.Messages.Add(m);

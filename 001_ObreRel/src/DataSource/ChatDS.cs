@@ -187,8 +187,8 @@ namespace ObreRel.DataSource
                                             // deletion mapping as new ones, so a state change from
                                             // the server (for example Sent to Seen) replaces the
                                             // stored display values. The attachment step is
-                                            // skipped here, so Value is not turned into a path
-                                            // again.
+                                            // skipped here: Value keeps the path stored the first
+                                            // time.
                                             if (msg.MSGState == null)
                                             {
                                                 msg.Seen = "✔";
@@ -228,6 +228,7 @@ namespace ObreRel.DataSource
                                                 }
                                             }
                                             msg.ChatMsgId = msg.ChatMsgId;
+                                            msg.Value = oldmsg.Value;
                                             // Updates go through UpdateChat here. The task chat
                                             // path below uses UpdateChatMsg instead.
                                             SQ.UpdateChat(msg);
@@ -412,6 +413,7 @@ namespace ObreRel.DataSource
                                                 msg.Message = " ⊘ This Message was deleted";
                                             }
                                         }
+                                        msg.Value = oldmsg.Value;
                                         // Task messages are updated with UpdateChatMsg, not
                                         // UpdateChat.
                                         SQ.UpdateChatMsg(msg);
@@ -1150,6 +1152,7 @@ namespace ObreRel.DataSource
                                             }
                                         }
                                         msg.ChatMsgId = msg.ChatMsgId;
+                                        msg.Value = oldmsg.Value;
                                         SQ.UpdateChat(msg);
                                     }
 

@@ -90,6 +90,12 @@ namespace ObreRel.ViewModel
         /// Server id of the conversation this instance shows; 0 until it has a message.
         /// </summary>
         public int CurrChatID;
+        /// <summary>
+        /// The partner, task and kind this instance loaded, so its page can make it the open chat
+        /// again; loadedSendTo is -1 until it loads.
+        /// </summary>
+        int loadedSendTo = -1, loadedTaskID;
+        bool loadedTask;
 
         public SignalRClient()
         {
@@ -381,8 +387,8 @@ namespace ObreRel.ViewModel
         /// </summary>
         public async Task LoadChat(int sendTo)
         {
-            SendToID = sendTo;
-            chatTask = false;
+            SendToID = loadedSendTo = sendTo;
+            chatTask = loadedTask = false;
             chatVM = this;
             IsLoading = IsVisible = true;
             try
@@ -408,8 +414,9 @@ namespace ObreRel.ViewModel
         /// </summary>
         public async Task LoadChatTask(int sendTo)
         {
-            SendToID = sendTo;
-            chatTask = true;
+            SendToID = loadedSendTo = sendTo;
+            loadedTaskID = TaskID;
+            chatTask = loadedTask = true;
             chatVM = this;
             IsLoading = IsVisible = true;
             try
@@ -428,6 +435,23 @@ namespace ObreRel.ViewModel
             {
                 IsLoading = IsVisible = false;
             }
+        }
+
+        /// <summary>
+        /// Its page is shown again (back from another chat, or its tab chosen): the conversation
+        /// this instance loaded is the open one again, for sending, typing and pushed messages.
+        /// </summary>
+        public void Activate()
+        {
+            if (loadedSendTo == -1)
+            {
+                return;
+            }
+            SendToID = loadedSendTo;
+            TaskID = loadedTaskID;
+            chatTask = loadedTask;
+            chatid = CurrChatID;
+            chatVM = this;
         }
         #endregion
 

@@ -35,6 +35,9 @@ namespace Host.Headless
         public void Page(Page page, bool inMenu)
         {
             TakeNames(page);
+            // the bar above a page in a NavigationPage shows its title view (a chat's name and "typing...")
+            if (NavigationPage.GetTitleView(page) is View titleView)
+                Visit(titleView, inMenu, -1, null);
             if (page is ContentPage content)
                 Visit(content.Content, inMenu, -1, null);
             if (page is MultiPage<Page> tabs)

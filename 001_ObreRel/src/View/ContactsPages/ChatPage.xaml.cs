@@ -199,6 +199,7 @@ namespace ObreRel.View.ContactsPages
 		}
 		protected override void OnAppearing()
 		{
+			(BindingContext as SignalRClient)?.Activate();
 			SignalRClient.isdisAppering = false;
 			if (SignalRClient.ConnectionState == ConnectionState.Disconnected && !SignalRClient.isdisAppering)
 			{

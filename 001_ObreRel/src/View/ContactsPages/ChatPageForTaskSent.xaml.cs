@@ -156,6 +156,7 @@ namespace ObreRel.View.ContactsPages
         {
             // The flag is cleared before the check, so a disconnected client is always restarted
             // when the page shows again.
+            (BindingContext as SignalRClient)?.Activate();
             SignalRClient.isdisAppering = false;
             if (SignalRClient.ConnectionState == ConnectionState.Disconnected && !SignalRClient.isdisAppering)
             {

@@ -125,6 +125,7 @@ namespace ObreRel.View.ToUserTaskDetails
         {
             // The flag is cleared first so that a page coming back into view can start the
             // connection again.
+            (BindingContext as SignalRClient)?.Activate();
             SignalRClient.isdisAppering = false;
             if (SignalRClient.ConnectionState == ConnectionState.Disconnected && !SignalRClient.isdisAppering)
             {
