@@ -703,7 +703,8 @@ namespace Host.Headless
                 row = r;
                 name = name.Substring(0, at);
             }
-            var nodes = Nodes(true).Where(n => row < 0 || n.Row == row).ToList();
+            // without a row, what stands outside the lists comes first (the page's record button before a row's)
+            var nodes = Nodes(true).Where(n => row < 0 || n.Row == row).OrderBy(n => row < 0 && n.Row >= 0 ? 1 : 0).ToList();
             var found =
                 nodes.FirstOrDefault(n => fits(n) && n.Handle == name) ??
                 nodes.FirstOrDefault(n => fits(n) && n.Name == name) ??

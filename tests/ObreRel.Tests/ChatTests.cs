@@ -1,0 +1,230 @@
+// Contacts and chat jobs: contacts and a member's tasks (J19), private and task chats (J20),
+// groups and group chat (J21), creating a group (J22), a group's details (J23).
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using ObreRelServer;
+using Xunit;
+
+namespace ObreRel.Tests
+{
+    public class ChatTests : AppTest
+    {
+        public ChatTests(ServerFixture server) : base(server) { }
+
+        static readonly string Dir = Path.Combine(Path.GetTempPath(), "obrerel-tests", Environment.ProcessId.ToString());
+
+        /// <summary>A phone whose address book holds these lines ("name;number").</summary>
+        static TestPhone PhoneWithBook(params string[] book)
+        {
+            var folder = Path.Combine(Dir, "ChatTests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            File.WriteAllLines(Path.Combine(folder, "contacts.txt"), book);
+            return new TestPhone(folder);
+        }
+
+        /// <summary>A file to hand to the phone's pickers.</summary>
+        static string Sample(string name, byte[] bytes)
+        {
+            Directory.CreateDirectory(Dir);
+            var path = Path.Combine(Dir, name);
+            File.WriteAllBytes(path, bytes);
+            return path;
+        }
+
+        static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
+
+        /// <summary>A member who joined the manager's company (J5) and activated, on the home page.</summary>
+        User Member(TestPhone phone, User manager, string name)
+        {
+            var number = NewNumber();
+            Run(phone, "tap registerNewStuff", "type mangcode " + manager.MemberCode, "type enCompanyNameEntry " + name,
+                "type Postion Fitter", "type usernameEntry " + number, "type email " + name.Split(' ')[0].ToLowerInvariant() + "@acme.test",
+                "type passwordEntry secret1", "type RpasswordEntry secret1", "tap CreateCompanyBtn");
+            AnswerAll(phone);
+            Activate(phone, number);
+            return UserOf(number);
+        }
+
+        /// <summary>Back to the home tabs.</summary>
+        static string Home(TestPhone phone)
+        {
+            for (var i = 0; i < 6 && phone.Render().Contains("stack: "); i++)
+                Run(phone, "back");
+            return phone.Render();
+        }
+
+        /// <summary>The nth Host handle (kind#n) on the screen line that holds text.</summary>
+        static string HandleOn(string screen, string text, string kind, int nth = 0)
+        {
+            var line = screen.Split('\n').First(l => l.Contains(text));
+            return Regex.Matches(line, kind + @"#\d+").Cast<Match>().ElementAt(nth).Value;
+        }
+
+        /// <summary>The index of the list row that holds text.</summary>
+        static int RowOf(string screen, string text) =>
+            int.Parse(Regex.Match(screen.Split('\n').First(l => l.TrimStart().StartsWith("[") && l.Contains(text)), @"\[(\d+)\]").Groups[1].Value);
+
+        /// <summary>Creates a task from the home page's toolbar for one member (J13).</summary>
+        static void NewTask(TestPhone phone, string title, string member)
+        {
+            var screen = Run(phone, "tap Add New Task", "type arCompanyNameEntry " + title,
+                "pick dateTo " + DateTime.Today.AddDays(20).ToString("yyyy-MM-dd"), "pick tasktypepik 0", "pick PriorityPicker 0", "tap Staff");
+            Run(phone, "pick " + HandleOn(screen, member, "checkbox") + " on", "tap Save");
+            AnswerAll(phone);
+            Home(phone);
+        }
+
+        /// <summary>From the contacts tab (refreshed), the private chat with the member named.</summary>
+        static string OpenChat(TestPhone phone, string name)
+        {
+            Home(phone);
+            var screen = Run(phone, "tap Contacts", "tap ListView1");
+            return Run(phone, "tap " + HandleOn(screen, name, "image", 1));
+        }
+
+        /// <summary>Lets the phone take what the server pushed.</summary>
+        static string Later(TestPhone phone) => Run(phone, "wait 1");
+
+        Chat ChatOf(string kind, params int[] members)
+        {
+            lock (Server.Store.Lock)
+                return Server.Store.Chats.Single(c => c.Kind == kind && !c.Deleted && members.All(c.Members.Contains));
+        }
+
+        Message[] MessagesOf(Chat chat)
+        {
+            lock (Server.Store.Lock)
+                return Server.Store.Messages.Where(m => m.ChatId == chat.Id).OrderBy(m => m.Id).ToArray();
+        }
+
+        [Fact]
+        public void J19_ContactsMergeTheAddressBookWithMembersAndOpenAMembersTasks()
+        {
+            var o = StartPhone();
+            var owner = Owner(o);
+            var s = PhoneWithBook("Boss Olga;+20 " + owner.Phone.Substring(1), "Mum;0123456789", "Anne;0777", "No number;");
+            var sam = Member(s, owner, "Sam Staff");
+            Member(StartPhone(), owner, "Tara Third");
+
+            var screen = Run(s, "tap ListView1");
+            Assert.Contains("list ListView1: (4 rows)", screen);   // two members, then the two contacts with a number who are no members
+            Assert.Contains("Olga Acme", screen);
+            Assert.Contains("Tara Third", screen);
+            Assert.Contains("Mum | 0123456789", screen);
+            Assert.DoesNotContain("No number", screen);
+
+            Run(s, "item ListView1 " + RowOf(screen, "Mum"));
+            Assert.Contains("This Contact is not a Member please invite", s.AnswerAll());
+            screen = Run(s, "type search#1 tara");
+            Assert.Contains("list ListView1: (1 rows)", screen);
+            Assert.Contains("Tara Third", screen);
+
+            NewTask(o, "Fix the pump", "Sam Staff");
+            NewTask(o, "Paint the wall", "Sam Staff");
+            screen = Run(o, "tap ListView1");
+            screen = Run(o, "item ListView1 " + RowOf(screen, "Sam Staff"));
+            Assert.Contains("ContactsTasks \"Tasks\"", screen);
+            Assert.Contains("list ToTaskListView: (2 rows)", screen);
+            Assert.Contains("Fix the pump", screen);
+            Assert.Contains("Paint the wall", screen);
+            screen = Run(o, "item ToTaskListView " + RowOf(screen, "Fix the pump"));
+            Assert.Contains("TeamMemberTaskDetailsTabs", screen);
+            Assert.Contains("\"Fix the pump\"", screen);
+        }
+
+        [Fact]
+        public void J20_PrivateChatTextFileImageVoiceTaskTypingAndDelete()
+        {
+            var o = StartPhone();
+            var owner = Owner(o);
+            var s = StartPhone();
+            var sam = Member(s, owner, "Sam Staff");
+            NewTask(o, "Fix the pump", "Sam Staff");
+            var pdf = Sample("report.pdf", System.Text.Encoding.UTF8.GetBytes("%PDF report"));
+
+            Assert.Contains("ChatPage \"Sam Staff\"", OpenChat(o, "Sam Staff"));
+            Assert.Contains("ChatPage \"Olga Acme\"", OpenChat(s, "Olga Acme"));
+            Later(s);   // both live connections up
+            Run(o, "type Msg Hello Sam");
+            Assert.Contains("label typing: \"typing...\"", Later(s));
+            Run(o, "tap EnterButton");
+            var screen = Later(s);
+            Assert.Contains("Hello Sam", screen);
+            Assert.Contains("label typing: \"\"", screen);
+            Run(s, "type Msg Hi Olga", "tap EnterButton");
+            Assert.Contains("Hi Olga", Later(o));
+
+            Run(o, "file " + pdf, "tap Add attatch", "answer Attach File");
+            Run(o, "file " + Sample("photo.png", Png), "tap Add attatch", "answer Send Image");
+            Run(o, "file " + Sample("voice.wav", new byte[64]), "tap recording", "tap recording");
+            screen = Run(o, "tap Add attatch", "answer Attach Task");
+            Assert.Contains("ChatTasks", screen);
+            screen = Run(o, "item ToTaskListView " + RowOf(screen, "Fix the pump"));
+            Assert.Contains("list ChatListView: (6 rows)", screen);
+
+            var chat = ChatOf("PRV", owner.Id, sam.Id);
+            var messages = MessagesOf(chat);
+            Assert.Equal(new[] { "Text", "Text", "Attachment", "Image", "Voice", "Task" }, messages.Select(m => m.MsgType));
+            int taskId;
+            lock (Server.Store.Lock)
+                taskId = Server.Store.Tasks.Single(t => t.Title == "Fix the pump" && t.OwnerId == owner.Id).Id;
+            Assert.Equal(taskId, messages[5].TaskId);
+
+            // Sam gets them live, and the file opens from his download folder.
+            screen = Later(s);
+            Assert.Contains("list ChatListView: (6 rows)", screen);
+            Run(s, "tap " + HandleOn(screen, "[2]", "image"));
+            var opened = Regex.Match(s.Log, @"\(open (.*)\)").Groups[1].Value;
+            Assert.EndsWith("/TaskManager/" + messages[2].Id + ".pdf", opened);
+            Assert.Equal(File.ReadAllBytes(pdf), File.ReadAllBytes(opened));
+
+            // The task bubble opens the task; back in the chat, Olga deletes her first message.
+            Assert.Contains("TeamMemberTaskDetailsTabs", Run(o, "tap " + HandleOn(o.Render(), "[5]", "image")));
+            Run(o, "back", "tap pin to top@0");
+            Assert.Contains("This Message is deleted", o.Render());
+            Assert.Contains("This Message was deleted", Run(s, "tap ChatListView"));
+            lock (Server.Store.Lock)
+                Assert.True(messages[0].Deleted);
+        }
+
+        [Fact]
+        public void J20_TaskChatsBetweenTheTasksOwnerAndItsMember()
+        {
+            var o = StartPhone();
+            var owner = Owner(o);
+            var s = StartPhone();
+            var sam = Member(s, owner, "Sam Staff");
+            NewTask(o, "Fix the pump", "Sam Staff");
+
+            // Olga: Contacts > Sam's tasks > the task > Chat (ChatPageForTaskSent).
+            var screen = Run(o, "tap ListView1");
+            screen = Run(o, "item ListView1 " + RowOf(screen, "Sam Staff"), "item ToTaskListView 0", "tap Chat");
+            Assert.Contains("> ChatPageForTaskSent", screen);
+            Run(o, "type Msg Use the new seal", "tap EnterButton");
+            Run(o, "file " + Sample("plan.pdf", new byte[] { 1, 2, 3 }), "tap Add attatch", "answer Attach File");
+
+            // Sam: Tasks > the task > Chat (ChatPageForTaskInbox).
+            screen = Run(s, "tap Tasks", "item ToTaskListView 0", "tap Chat");
+            Assert.Contains("> ChatPageForTaskInbox", screen);
+            Assert.Contains("list ChatListView: (2 rows)", screen);
+            Assert.Contains("Use the new seal", screen);
+            Run(s, "type Msg Got it", "tap EnterButton");
+            Run(s, "file " + Sample("done.png", Png), "tap Add attatch", "answer Send Image");
+            Run(s, "file " + Sample("note.wav", new byte[64]), "tap recording", "tap recording");
+
+            screen = Later(o);
+            Assert.Contains("list ChatListView: (5 rows)", screen);
+            Assert.Contains("Got it", screen);
+            var chat = ChatOf("TaskPRV", owner.Id, sam.Id);
+            lock (Server.Store.Lock)
+                Assert.Equal(Server.Store.Tasks.Single(t => t.Title == "Fix the pump" && t.OwnerId == owner.Id).Id, chat.TaskId);
+            Assert.Equal(new[] { "Text", "Attachment", "Text", "Attachment", "Voice" }, MessagesOf(chat).Select(m => m.MsgType));
+            Assert.All(MessagesOf(chat), m => Assert.Equal(chat.TaskId, m.TaskId));
+
+            // The private chat stays apart from the task's.
+            Assert.Contains("list ChatListView: (0 rows)", OpenChat(o, "Sam Staff"));
+        }
+    }
+}
