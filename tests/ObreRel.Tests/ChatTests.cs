@@ -146,9 +146,14 @@ namespace ObreRel.Tests
 
             Assert.Contains("ChatPage \"Sam Staff\"", OpenChat(o, "Sam Staff"));
             Assert.Contains("ChatPage \"Olga Acme\"", OpenChat(s, "Olga Acme"));
-            Later(s);   // both live connections up
-            Run(o, "type Msg Hello Sam");
-            Assert.Contains("label typing: \"typing...\"", Later(s));
+            // Typing goes over the live connections, which take a moment to come up.
+            var typing = false;
+            for (var i = 0; i < 10 && !typing; i++)
+            {
+                Run(o, "type Msg Hello Sam" + (i % 2 == 0 ? "" : "!"));
+                typing = Later(s).Contains("label typing: \"typing...\"");
+            }
+            Assert.True(typing);
             Run(o, "tap EnterButton");
             var screen = Later(s);
             Assert.Contains("Hello Sam", screen);
