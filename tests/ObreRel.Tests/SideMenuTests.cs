@@ -169,6 +169,32 @@ namespace ObreRel.Tests
         }
 
         [Fact]
+        public void J28_SearchAndSortByDate_OfflineTheListComesFromThePhoneAndDetailsNeedTheNetwork()
+        {
+            var phone = StartPhone();
+            var owner = Owner(phone);
+            Join(StartPhone(), owner, "Mona", "Designer");
+            NewTask(phone, "Alpha", "0", new[] { "Mona" });
+            Run(phone, "wait 1"); // the server keeps whole seconds
+            NewTask(phone, "Beta", "0", new[] { "Mona" });
+
+            var screen = Menu(phone, "My team's tasks");
+            Assert.True(screen.IndexOf("Alpha") < screen.IndexOf("Beta"), screen);
+            screen = Run(phone, "type search#1 alp");
+            Sees(screen, "(1 rows)");
+            Sees(screen, "Alpha");
+            screen = Run(phone, "type search#1 ", "tap imgpicker", "answer Date");
+            Assert.True(screen.IndexOf("Beta") < screen.IndexOf("Alpha"), screen);
+
+            Run(phone, "net off");
+            screen = Menu(phone, "My team's tasks");
+            Sees(screen, "(2 rows)");
+            screen = Run(phone, "item ToTaskListView " + Row(screen, "Beta"));
+            Sees(screen, "TaskTabs");
+            Sees(screen, "No Internet connection");
+        }
+
+        [Fact]
         public void J29_MemberAndOwnerSeeTheirOwnPerformance()
         {
             var (phone, owner, monaPhone, mona, _) = Team();
@@ -187,6 +213,9 @@ namespace ObreRel.Tests
             screen = Menu(phone, "My performance");
             Sees(screen, "pie: Ideal 100% | Progress 0%");
             Sees(screen, "Team members: 2");
+
+            Run(phone, "net off");
+            Sees(Menu(phone, "My performance"), "no internet connection");
         }
 
         [Fact]
