@@ -104,7 +104,7 @@ namespace ObreRel.Tests
         }
 
         [Fact]
-        public void J27_DateRangeRules_EndBeforeStartIsRefused_OtherMonthsHoldNoTasks_OfflineSaysSo()
+        public void J27_DateRangeRules_EndBeforeStartIsRefused_OtherMonthsHoldNoTasks_OfflineNoLoadNoReport()
         {
             var (phone, owner, _, mona, _) = Team();
             NewTask(phone, "Paint walls", "0", new[] { "Mona" });
@@ -124,7 +124,11 @@ namespace ObreRel.Tests
             screen = Run(phone, "item SessionsList " + Row(screen, "Mona"));
             Sees(screen, "Number of tasks: 1");
 
-            Run(phone, "back", "net off");
+            screen = Run(phone, "back", "net off", "tap report.png");
+            Sees(screen, "no internet connection");
+            AnswerAll(phone);
+            lock (Server.Store.Lock)
+                Assert.DoesNotContain(Server.Store.Reports, r => r.UserId == owner.Id);
             screen = Menu(phone, "Team members");
             Sees(screen, "no internet connection");
         }
@@ -266,12 +270,15 @@ namespace ObreRel.Tests
                 .Select(m => ((string)m.Title, (string)m.Text, (string)m.Url));
 
         [Fact]
-        public void J32_AboutOpensFromTheMenu()
+        public void J32_AboutOpensFromTheCompanySignUpAndFromTheMenu()
         {
             var phone = StartPhone();
+            var screen = Run(phone, "tap registerNewComapany", "tap info");
+            Sees(screen, "About \"About\"  (modal 2)");
+            Run(phone, "back", "back");
             Owner(phone);
-            var screen = Menu(phone, "About");
-            Sees(screen, "About \"About\"");
+            screen = Menu(phone, "About");
+            Sees(screen, "NavigationPage > About \"About\"");
             Sees(screen, "web view");
         }
     }

@@ -24,6 +24,9 @@ namespace ObreRel.View.SideMenu
         public MyTeamMembers()
         {
             InitializeComponent();
+            var now = DateTime.Now;
+            DateTime d = DFrom = From = new DateTime(now.Year, now.Month, 1);
+            DateTime d2 = DTo = To = d.AddMonths(1).AddDays(-1);
             ViewMembers();
             Net = new ToolbarItem { Text = "back", Icon = "back.png" };
             this.ToolbarItems.Add(Net);
@@ -34,9 +37,6 @@ namespace ObreRel.View.SideMenu
                 ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail = new NavigationPage(new TappedHomeScreen());
             };
 
-            var now = DateTime.Now;
-            DateTime d = DFrom = new DateTime(now.Year, now.Month, 1);
-            DateTime d2 = DTo = d.AddMonths(1).AddDays(-1);
             from.Format = "dd/MM/yyyy";
             to.Format = "dd/MM/yyyy";
             from.Date = d;
