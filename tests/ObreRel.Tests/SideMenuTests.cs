@@ -104,7 +104,7 @@ namespace ObreRel.Tests
         }
 
         [Fact]
-        public void J27_DateRangeRules_EndBeforeStartIsRefused_OtherMonthsHoldNoTasks_OfflineSaysSo()
+        public void J27_DateRangeRules_EndBeforeStartIsRefused_OtherMonthsHoldNoTasks_OfflineNoLoadNoReport()
         {
             var (phone, owner, _, mona, _) = Team();
             NewTask(phone, "Paint walls", "0", new[] { "Mona" });
@@ -124,7 +124,11 @@ namespace ObreRel.Tests
             screen = Run(phone, "item SessionsList " + Row(screen, "Mona"));
             Sees(screen, "Number of tasks: 1");
 
-            Run(phone, "back", "net off");
+            screen = Run(phone, "back", "net off", "tap report.png");
+            Sees(screen, "no internet connection");
+            AnswerAll(phone);
+            lock (Server.Store.Lock)
+                Assert.DoesNotContain(Server.Store.Reports, r => r.UserId == owner.Id);
             screen = Menu(phone, "Team members");
             Sees(screen, "no internet connection");
         }
@@ -169,6 +173,32 @@ namespace ObreRel.Tests
         }
 
         [Fact]
+        public void J28_SearchAndSortByDate_OfflineTheListComesFromThePhoneAndDetailsNeedTheNetwork()
+        {
+            var phone = StartPhone();
+            var owner = Owner(phone);
+            Join(StartPhone(), owner, "Mona", "Designer");
+            NewTask(phone, "Alpha", "0", new[] { "Mona" });
+            Run(phone, "wait 1"); // the server keeps whole seconds
+            NewTask(phone, "Beta", "0", new[] { "Mona" });
+
+            var screen = Menu(phone, "My team's tasks");
+            Assert.True(screen.IndexOf("Alpha") < screen.IndexOf("Beta"), screen);
+            screen = Run(phone, "type search#1 alp");
+            Sees(screen, "(1 rows)");
+            Sees(screen, "Alpha");
+            screen = Run(phone, "type search#1 ", "tap imgpicker", "answer Date");
+            Assert.True(screen.IndexOf("Beta") < screen.IndexOf("Alpha"), screen);
+
+            Run(phone, "net off");
+            screen = Menu(phone, "My team's tasks");
+            Sees(screen, "(2 rows)");
+            screen = Run(phone, "item ToTaskListView " + Row(screen, "Beta"));
+            Sees(screen, "TaskTabs");
+            Sees(screen, "No Internet connection");
+        }
+
+        [Fact]
         public void J29_MemberAndOwnerSeeTheirOwnPerformance()
         {
             var (phone, owner, monaPhone, mona, _) = Team();
@@ -187,6 +217,9 @@ namespace ObreRel.Tests
             screen = Menu(phone, "My performance");
             Sees(screen, "pie: Ideal 100% | Progress 0%");
             Sees(screen, "Team members: 2");
+
+            Run(phone, "net off");
+            Sees(Menu(phone, "My performance"), "no internet connection");
         }
 
         [Fact]
@@ -237,12 +270,15 @@ namespace ObreRel.Tests
                 .Select(m => ((string)m.Title, (string)m.Text, (string)m.Url));
 
         [Fact]
-        public void J32_AboutOpensFromTheMenu()
+        public void J32_AboutOpensFromTheCompanySignUpAndFromTheMenu()
         {
             var phone = StartPhone();
+            var screen = Run(phone, "tap registerNewComapany", "tap info");
+            Sees(screen, "About \"About\"  (modal 2)");
+            Run(phone, "back", "back");
             Owner(phone);
-            var screen = Menu(phone, "About");
-            Sees(screen, "About \"About\"");
+            screen = Menu(phone, "About");
+            Sees(screen, "NavigationPage > About \"About\"");
             Sees(screen, "web view");
         }
     }
