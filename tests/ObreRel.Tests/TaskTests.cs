@@ -126,7 +126,7 @@ namespace ObreRel.Tests
             Run(bob, "pick checkbox#2 off", "answer Yes");
             AnswerAll(bob);
             lock (Server.Store.Lock)
-                Assert.Equal(new[] { 2, 4 }, Server.Store.Todos.Where(d => d.Title.EndsWith("Paint the wall")).Select(d => d.States[member.Id]));
+                Assert.Equal(new[] { 2, 4 }, Server.Store.Todos.Where(d => Server.Store.Assignments.Any(a => a.TaskId == d.TaskId && a.UserId == member.Id)).Select(d => d.States[member.Id]));
 
             screen = Run(bob, "tap Details", "pick slider 100", "tap Save", "answer Yes");
             Shows(screen, "Progress saved");
