@@ -161,6 +161,30 @@ namespace ObreRel.Tests
         }
 
         [Fact]
+        public void AStaffMembersPhotoShowsInTheDrawerAndTheirSettingsLeaveTheCompanyOut()
+        {
+            var owner = Owner(StartPhone());
+            var phone = StartPhone();
+            var number = NewNumber();
+            Run(phone, "tap registerNewStuff", "type mangcode " + owner.MemberCode, "type enCompanyNameEntry Sam Staff",
+                "type Postion Dev", "type usernameEntry " + number, "type email sam@acme.test",
+                "type passwordEntry secret1", "type RpasswordEntry secret1", "tap CreateCompanyBtn");
+            AnswerAll(phone);
+            Activate(phone, number);
+            var photo = Photo("sam's face");
+            OpenProfile(phone);
+            var settings = Run(phone, "tap settings");
+            Assert.Contains("[Change password] [Change phone number] [Cancel]", settings);
+            Assert.DoesNotContain("Edit company", settings);
+
+            Run(phone, "answer Cancel", "tap image", "file " + photo, "answer Gallery", "tap Update profile");
+            Assert.Contains("Profile saved", phone.AnswerAll());
+            Assert.Contains("menu image image: \"picture " + new FileInfo(photo).Length + " bytes", phone.Render());
+            lock (Server.Store.Lock)
+                Assert.NotNull(UserOf(number).PicPath);
+        }
+
+        [Fact]
         public void ProfileAndPasswordChecksRefuseBadInputBeforeTheServer()
         {
             var phone = StartPhone();

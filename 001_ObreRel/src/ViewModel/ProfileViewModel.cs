@@ -634,7 +634,7 @@ namespace ObreRel.ViewModel
                     if (user.AccountType.Value == 1)
                     {
 
-                        ((RootPage)(App.CustomePage ?? App.Current.MainPage)).ChangePic(user.OwnerPic, user.CompanyCode, user.MemberCode, user.EnName, user.Logo, user.CompanyEnName);
+                        ((RootPage)(App.CustomePage ?? App.Current.MainPage)).ChangePic(user.OwnerPic, user.CompanyCode, user.MemberCode, user.EnName, user.companyPic, user.CompanyEnName);
                     }
                     else
                     {
