@@ -7,9 +7,10 @@ using Xunit;
 
 namespace ObreRel.Tests
 {
-    public class NotificationTests : AppTest
+    /// <summary>What the notification and background tests share: staff, tasks, chats and pushes from the Host's commands.</summary>
+    public abstract class CompanyTest : AppTest
     {
-        public NotificationTests(ServerFixture server) : base(server) { }
+        protected CompanyTest(ServerFixture server) : base(server) { }
 
         /// <summary>A staff member who joined the manager's company (J5) and activated, on the home page.</summary>
         protected User Staff(TestPhone phone, User manager, string name)
@@ -43,11 +44,14 @@ namespace ObreRel.Tests
             int.Parse(Regex.Match(screen.Split('\n').First(l => l.TrimStart().StartsWith("[") && l.Contains(text)), @"\[(\d+)\]").Groups[1].Value);
 
         /// <summary>Creates a task from the home page's toolbar for one member (J13).</summary>
-        protected static void NewTask(TestPhone phone, string title, string member)
+        protected static void NewTask(TestPhone phone, string title, string member, params string[] todos)
         {
             var screen = Run(phone, "tap Add New Task", "type arCompanyNameEntry " + title, "type TaskDescription About " + title,
                 "pick dateTo " + DateTime.Today.AddDays(20).ToString("yyyy-MM-dd"), "pick tasktypepik 0", "pick PriorityPicker 0", "tap Staff");
-            Run(phone, "pick " + HandleOn(screen, member, "checkbox") + " on", "tap Save");
+            Run(phone, "pick " + HandleOn(screen, member, "checkbox") + " on", "tap To-do");
+            foreach (var todo in todos)
+                Run(phone, "type TaskDescriptio " + todo, "tap TASKSLIST.png");
+            Run(phone, "tap Save");
             AnswerAll(phone);
             Home(phone);
         }
@@ -55,7 +59,8 @@ namespace ObreRel.Tests
         /// <summary>Sends a private chat message from the contacts tab (J20).</summary>
         protected static string Chat(TestPhone phone, string name, string text)
         {
-            var screen = Home(phone);
+            Home(phone);
+            var screen = Run(phone, "tap Contacts");
             Run(phone, "tap " + HandleOn(screen, name, "image", 1), "type Msg " + text, "tap EnterButton");
             screen = phone.Render();
             Home(phone);
@@ -78,6 +83,12 @@ namespace ObreRel.Tests
             lock (Server.Store.Lock)
                 return Server.Store.Notifications.Last(n => n.ToUserId == user.Id);
         }
+
+    }
+
+    public class NotificationTests : CompanyTest
+    {
+        public NotificationTests(ServerFixture server) : base(server) { }
 
         [Fact]
         public void J24_PanelListsTaskChatAndApprovalMarksReadAndOpensThem()

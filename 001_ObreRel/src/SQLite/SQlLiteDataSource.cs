@@ -850,7 +850,7 @@ namespace ObreRel.SQLite
         public bool CheckTodoSentOffline()
         {
             return sqlconnection.Table<ToDoSent>()
-                .Where(t => t.IsOffline == true).Count() == 0;
+                .Where(t => t.IsOffline == true && t.IsDelete == false).Count() == 0;
         }
 
         public IEnumerable<ToDoSent> GetTodoSentOffline()
@@ -859,7 +859,7 @@ namespace ObreRel.SQLite
             {
                 return null;
             }
-            return sqlconnection.Table<ToDoSent>().Where(t => t.IsOffline == true);
+            return sqlconnection.Table<ToDoSent>().Where(t => t.IsOffline == true && t.IsDelete == false);
         }
 
         /// <summary>
