@@ -683,7 +683,7 @@ namespace Host.Headless
             {
                 case TextCell text: return text.Text;
                 case ViewCell view when view.View != null:
-                    var label = view.View is Label l ? l : view.View.LogicalChildren.OfType<Label>().FirstOrDefault();
+                    var label = Tree(view.View).OfType<Label>().FirstOrDefault();
                     return label?.Text;
                 default: return null;
             }
