@@ -193,5 +193,66 @@ namespace ObreRel.Tests
                 Assert.Equal(90f, a.Ameter);
             }
         }
+
+        [Fact]
+        public void J16_OwnerEditsASentTaskAndItsTodos()
+        {
+            var (olga, owner, _, member) = Team("Paint the wall");
+            var screen = Run(olga, "tap Tasks", "tap Sent", "tap image#1");
+            Shows(screen, "TaskDetailsTab");
+            screen = Run(olga, "type arCompanyNameEntry Paint the fence", "type TaskDescription White", "tap save");
+            screen = Run(olga, "answer Yes");
+            Shows(screen, "Task saved");
+            AnswerAll(olga);
+            lock (Server.Store.Lock)
+            {
+                var task = Server.Store.Tasks.Single(t => t.OwnerId == owner.Id);
+                Assert.Equal("Paint the fence", task.Title);
+                Assert.Equal("White", task.Description);
+            }
+            Run(olga, "tap ToDo");
+            screen = Run(olga, "type entry#1 Sand the fence", "tap image#3");
+            Shows(screen, "To-do added");
+            AnswerAll(olga);
+            screen = Run(olga, "tap edit@0", "type editor#1 Buy white paint", "tap edit@0");
+            Shows(screen, "To-do saved");
+            AnswerAll(olga);
+            screen = Run(olga, "tap image#2", "answer Yes");
+            Shows(screen, "To-do removed");
+            screen = Run(olga, "answer OK");
+            Shows(screen, "[0] Buy white paint");
+            Shows(screen, "[1] Sand the fence");
+            lock (Server.Store.Lock)
+                Assert.Equal(new[] { "Buy white paint", "Sand the fence" }, Server.Store.Todos.Where(d => Server.Store.Tasks.Any(t => t.Id == d.TaskId && t.OwnerId == owner.Id)).Select(d => d.Title));
+        }
+
+        [Fact]
+        public void J17_AttachmentsListOpenAndDelete()
+        {
+            var olga = StartPhone();
+            var owner = Owner(olga);
+            var bob = StartPhone();
+            Join(bob, owner, "Bob");
+            CreateTask(olga, "Paint the wall", new[] { 0 }, new[] { "Buy paint" }, NewFile("colours.txt", "blue, white"), NewFile("plan.txt", "two coats"));
+            AnswerAll(olga);
+
+            var screen = Run(bob, "tap Tasks", "item ToTaskListView 0", "tap Files");
+            Shows(screen, "SessionsList: (2 rows)");
+            Assert.DoesNotContain("(tap image#", screen); // only the task's creator deletes
+            Attachment first;
+            lock (Server.Store.Lock)
+                first = Server.Store.Attachments.First(x => Server.Store.Tasks.Any(t => t.Id == x.TaskId && t.OwnerId == owner.Id));
+            Shows(screen, "[0] " + first.Path);
+            Run(bob, "item SessionsList 0");
+            var opened = Directory.EnumerateFiles(Path.Combine(Path.GetTempPath(), "obrerel-tests"), Path.GetFileName(first.Path), SearchOption.AllDirectories)
+                .Select(File.ReadAllText).ToList();
+            Assert.Contains("blue, white", opened);
+
+            screen = Run(olga, "tap Tasks", "tap Sent", "tap image#1", "tap Files", "tap image#2", "answer Yes");
+            Shows(screen, "Attachment deleted");
+            Shows(screen, "SessionsList: (1 rows)");
+            lock (Server.Store.Lock)
+                Assert.Equal(new[] { first.Id }, Server.Store.Attachments.Where(x => x.TaskId == first.TaskId).Select(x => x.Id));
+        }
     }
 }
