@@ -33,7 +33,12 @@ namespace Host.Headless
             DependencyService.RegisterSingleton<IOpenFiles>(new OpenFiles(this, Path.Combine(ExternalFolder, "TaskManager")));
             DependencyService.RegisterSingleton<IUserContactsService>(new UserContactsService(
                 Environment.GetEnvironmentVariable("OBREREL_CONTACTS") ?? Path.Combine(DataFolder, "contacts.txt")));
+            Plugin.SimpleAudioPlayer.CrossSimpleAudioPlayer.Playing -= Speaker;
+            Plugin.SimpleAudioPlayer.CrossSimpleAudioPlayer.Playing += Speaker;
         }
+
+        /// <summary>What the speaker plays is printed, as an opened file is.</summary>
+        void Speaker(TimeSpan length) => Write("(play " + length.TotalSeconds.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture) + " s)");
 
         public partial void File(string path) => Stubs.HostFiles.Give(path);
 

@@ -491,7 +491,7 @@ namespace ObreRelServer
             return Reply.Ok("", "Request rejected", "تم رفض الطلب");
         }
 
-        static object AttachRow(Attachment x) => new { Id = x.Id, TaskAttchmentId = x.Id, filePath = x.Path, Filetype = x.FileType, Pic = (string)null };
+        static object AttachRow(Attachment x) => new { Id = x.Id, TaskId = x.TaskId, TaskAttchmentId = x.Id, filePath = x.Path, Filetype = x.FileType, Pic = (string)null };
 
         static Reply Upload(Req r)
         {

@@ -253,7 +253,7 @@ namespace ObreRel.SQLite
             {
                 return null;
             }
-            return sqlconnection.Table<AttatchTask>().Where(t => t.Id == id);
+            return sqlconnection.Table<AttatchTask>().Where(t => t.TaskId == id);
         }
         public void ClearAttatchTask(AttatchTask MobileUSer)
         {
@@ -262,7 +262,7 @@ namespace ObreRel.SQLite
         }
         public bool EmptyAttatchments(int id)
         {
-            return sqlconnection.Table<AttatchTask>().Where(t => t.Id == id).Count() == 0;
+            return sqlconnection.Table<AttatchTask>().Where(t => t.TaskId == id).Count() == 0;
         }
         #endregion Attatchments
         #region Tasks of cur user

@@ -13,7 +13,9 @@ namespace ObreRel.View
         public RequestsTasks()
 		{	
 			InitializeComponent ();
-           
+            var selector = (ObreRel.UiCustom.LangDataSelector)Resources["LangDataSelector"];
+            selector.English = new DataTemplate(CreateRequestCell);
+            selector.Arabic = CreateRequestItemTemplate();
         }
 
         private void RequestList_ItemTapped(object sender, ItemTappedEventArgs e)

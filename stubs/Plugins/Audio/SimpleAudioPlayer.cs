@@ -2,7 +2,7 @@
  * Stands in for the Plugin.SimpleAudioPlayer package (CrossSimpleAudioPlayer): one shared player.
  * The desktop plays silently: Load copies the clip into memory, Play runs for the clip's length
  * (read from its WAV header) and then raises PlaybackEnded on the main thread; Stop ends playback
- * without raising it.
+ * without raising it. Playing tells the host (the phone's speaker) the length of each clip played.
  */
 using System;
 using System.IO;
@@ -28,6 +28,11 @@ namespace Plugin.SimpleAudioPlayer
     public static class CrossSimpleAudioPlayer
     {
         public static ISimpleAudioPlayer Current { get; } = new SimpleAudioPlayerImplementation();
+
+        /// <summary>Raised when a clip starts playing, with its length.</summary>
+        public static event Action<TimeSpan> Playing;
+
+        internal static void OnPlaying(TimeSpan length) => Playing?.Invoke(length);
     }
 
     class SimpleAudioPlayerImplementation : ISimpleAudioPlayer
@@ -60,6 +65,7 @@ namespace Plugin.SimpleAudioPlayer
             Stop();
             var run = new CancellationTokenSource();
             playing = run;
+            CrossSimpleAudioPlayer.OnPlaying(Wav.Duration(clip));
             Task.Delay(Wav.Duration(clip), run.Token).ContinueWith(t =>
             {
                 if (t.IsCanceled)
