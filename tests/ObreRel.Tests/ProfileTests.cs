@@ -26,7 +26,8 @@ namespace ObreRel.Tests
         [Fact]
         public void J33_EditMyProfileNameEmailAndPhotoShowInTheDrawer()
         {
-            var phone = StartPhone();
+            var folder = Path.Combine(Path.GetTempPath(), "obrerel-tests-" + System.Guid.NewGuid().ToString("N"));
+            var phone = StartPhone(folder);
             var owner = Owner(phone);
             var photo = Photo("my new face");
             var profile = OpenProfile(phone);
@@ -52,6 +53,11 @@ namespace ObreRel.Tests
             var again = Run(phone, "tap image");
             Assert.Contains("entry email: \"olga.p@acme.test\"", again);
             Assert.Contains("entry ownerNameEntry: \"Director\"", again);
+
+            // the app started again shows them from what it keeps
+            drawer = Run(StartPhone(folder), "tap menu");
+            Assert.Contains("menu label username: \"Owner: Olga Petrova\"", drawer);
+            Assert.Contains("menu image image: \"picture " + new FileInfo(photo).Length + " bytes", drawer);
         }
 
         [Fact]

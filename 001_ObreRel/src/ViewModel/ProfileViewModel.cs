@@ -450,7 +450,7 @@ namespace ObreRel.ViewModel
         /// The steps run in a fixed order: connectivity check, email check, server update, reload
         /// from the server, alert, cache update, header refresh, and finally the page is popped.
         /// Name is written to both ArName and EnName in the cache, and JobTitleStr is stored as the
-        /// job title; the picture is the owner's OwnerPic, another account's Logo.
+        /// job title; the picture (and name) is the owner's OwnerPic (OwnerName), another account's Logo.
         /// </summary>
         private async void ApplyUpdateProfile(object obj = null)
         {
@@ -478,7 +478,7 @@ namespace ObreRel.ViewModel
                     var user = Utilities.SQlLiteMobileUser;
                     user.ArName = Name;
                     user.JobTitleStr = JobTitleStr;
-                    if (user.AccountType == 1) user.OwnerPic = ownerpic; else
+                    if (user.AccountType == 1) { user.OwnerPic = ownerpic; user.OwnerName = Name; } else
                     user.Logo = ownerpic;
                     user.EnName = Name;
                     user.Email = Email;
