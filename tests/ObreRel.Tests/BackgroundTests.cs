@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using System.Linq;
 using ObreRelServer;
+using ObreRelServer.SignalR;
 using Xunit;
 
 namespace ObreRel.Tests
@@ -123,6 +124,32 @@ namespace ObreRel.Tests
                 Assert.DoesNotContain(-1, order);
                 Assert.Equal(order.OrderBy(i => i), order);
             }
+        }
+    
+
+        [Fact]
+        public void J39_SleepClosesTheChatConnectionAndResumeOpensItAgain()
+        {
+            var o = StartPhone();
+            var owner = Owner(o);
+            var s = StartPhone();
+            Staff(s, owner, "Sam Staff");
+            Chat(s, "Olga", "Hi boss");
+            Home(o);
+            Run(o, "tap " + HandleOn(Run(o, "tap Contacts", "tap ListView1"), "Sam Staff", "image", 1), "wait 1");
+            Assert.True(SignalRServer.IsOnline(owner.Id));
+
+            Run(o, "sleep");
+            Assert.False(SignalRServer.IsOnline(owner.Id));
+            Chat(s, "Olga", "Are you there");
+            Assert.DoesNotContain("Are you there", Run(o, "wait 1"));
+
+            Run(o, "resume", "wait 1");
+            Assert.True(SignalRServer.IsOnline(owner.Id));
+            Chat(s, "Olga", "Welcome back");
+            var screen = Run(o, "wait 1");
+            Assert.Contains("ChatPage \"Sam Staff\"", screen);
+            Assert.Contains("Welcome back", screen);
         }
     }
 }

@@ -623,9 +623,21 @@ namespace Host.Headless
                 Write("(back leaves the app)");
         }
 
-        public void Sleep() => Act(() => App.SendSleep());
+        /// <summary>The app goes to the background: as Android's pause, the pages on screen disappear, then the app sleeps.</summary>
+        public void Sleep() => Act(() =>
+        {
+            foreach (var page in Enumerable.Reverse(visible))
+                page.SendDisappearing();
+            App.SendSleep();
+        });
 
-        public void Resume() => Act(() => App.SendResume());
+        /// <summary>The app comes back: it resumes, then the pages on screen appear again.</summary>
+        public void Resume() => Act(() =>
+        {
+            App.SendResume();
+            foreach (var page in visible)
+                page.SendAppearing();
+        });
 
         // ---- reading the screen ----
 
