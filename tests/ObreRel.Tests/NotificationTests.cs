@@ -218,5 +218,38 @@ namespace ObreRel.Tests
                 "ActionType":"3","TaskType":"2","TaskId":"{{t.Id}}","UserId":"{{owner.Id}}","ChatMsgId":"0","MessageDetails":"{\"ChatMsgId\":0}"
                 """));
         }
+    
+
+        [Fact]
+        public void J24_J26_RowsWhoseGroupOrTaskIsNotOnThePhoneAlertAndRowsWithoutTargetStayPut()
+        {
+            var o = StartPhone();
+            Owner(o);
+            var id = 900000;
+            void Arrives(string action, string body, string data) => Push(o, $$"""
+                {"title":"ObreRel","body":"{{body}}","additionalData":{"ActionType":"{{action}}","NotificationDate":"{{PushDate}}","NotificationPanelID":"{{++id}}"{{data}} } }
+                """);
+            Arrives("1", "Ghost group", """
+                ,"GroupId":"999991","GroupTitle":"Ghosts","ChatMsgId":"0","MessageDetails":"{\"ChatMsgId\":0}"
+                """);
+            Arrives("3", "Ghost task chat", """
+                ,"TaskType":"2","TaskId":"999992","UserId":"1","ChatMsgId":"0","MessageDetails":"{\"ChatMsgId\":0}"
+                """);
+            Arrives("-1", "Just so you know", "");
+
+            var panel = Run(o, "tap Notifications");
+            Run(o, "item notifiList " + RowOf(panel, "Ghost group"));
+            Assert.Contains("This Group doesn't Exist", o.AnswerAll());
+            Run(o, "item notifiList " + RowOf(panel, "Ghost task chat"));
+            Assert.Contains("This Task doesn't Exist", o.AnswerAll());
+            var screen = Run(o, "item notifiList " + RowOf(panel, "Just so you know"));
+            Assert.Contains("> NotificationsPanel", screen);
+            Assert.Empty(o.AnswerAll());
+
+            // opened from the tray, a notification without a target leaves the user where they are
+            screen = Run(o, "tap " + Regex.Match(screen, @"notification#\d+(?=: ObreRel — Just so you know)").Value);
+            Assert.Contains("> NotificationsPanel", screen);
+            Assert.DoesNotContain("ObreRel — Just so you know", screen);
+        }
     }
 }
