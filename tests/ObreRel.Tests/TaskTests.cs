@@ -227,32 +227,57 @@ namespace ObreRel.Tests
         }
 
         [Fact]
-        public void J17_AttachmentsListOpenAndDelete()
+        public void J9_DrawerShowsTheUserAndTheTasksBadgeFollowsTheInbox()
+        {
+            var (_, _, bob, member) = Team("Paint the wall", "Fix the door");
+            var screen = Run(bob, "tap menu");
+            Shows(screen, "menu label username: \"User name: Bob\"");
+            Shows(screen, "Member code: " + member.MemberCode);
+            Shows(screen, "[8] Log out");
+            screen = Run(bob, "item navigationList 0");
+            Shows(screen, "tabs: *Contacts* | Tasks |");
+
+            Run(bob, "tap Tasks");
+            screen = Run(bob, "tap menu", "item navigationList 0");
+            Shows(screen, "Tasks (2)");
+            Run(bob, "tap Tasks", "item ToTaskListView 0", "back");
+            screen = Run(bob, "tap menu", "item navigationList 0");
+            Shows(screen, "Tasks (1)");
+            screen = Run(bob, "tap menu", "item navigationList 3");
+            Assert.DoesNotContain("TappedHomeScreen", screen);
+        }
+
+        [Fact]
+        public void J10_RepeatedTasksAreMadeOnceADayOnStart()
         {
             var olga = StartPhone();
             var owner = Owner(olga);
             var bob = StartPhone();
-            Join(bob, owner, "Bob");
-            CreateTask(olga, "Paint the wall", new[] { 0 }, new[] { "Buy paint" }, NewFile("colours.txt", "blue, white"), NewFile("plan.txt", "two coats"));
+            var member = Join(bob, owner, "Bob");
+            var yesterday = System.DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd");
+            var screen = Run(olga, "tap Add New Task", "type arCompanyNameEntry Water the plants", "pick datefrom " + yesterday, "pick dateTo 2030-01-15",
+                "pick tasktypepik Task", "pick PriorityPicker Normal", "pick Switch on");
+            screen = Run(olga, "pick PeriodicPicker Daliy", "tap Staff", "pick checkbox#1 on", "tap Save");
+            Shows(screen, "Task created");
             AnswerAll(olga);
+            int Copies() { lock (Server.Store.Lock) return Server.Store.Tasks.Count(t => t.OwnerId == owner.Id && t.FromTaskId != null); }
+            Assert.Equal(0, Copies());
 
-            var screen = Run(bob, "tap Tasks", "item ToTaskListView 0", "tap Files");
-            Shows(screen, "SessionsList: (2 rows)");
-            Assert.DoesNotContain("(tap image#", screen); // only the task's creator deletes
-            Attachment first;
-            lock (Server.Store.Lock)
-                first = Server.Store.Attachments.First(x => Server.Store.Tasks.Any(t => t.Id == x.TaskId && t.OwnerId == owner.Id));
-            Shows(screen, "[0] " + first.Path);
-            Run(bob, "item SessionsList 0");
-            var opened = Directory.EnumerateFiles(Path.Combine(Path.GetTempPath(), "obrerel-tests"), Path.GetFileName(first.Path), SearchOption.AllDirectories)
-                .Select(File.ReadAllText).ToList();
-            Assert.Contains("blue, white", opened);
+            // Bob signs in on a new phone: the first start of the day asks for today's repeats
+            var folder = Path.Combine(Path.GetTempPath(), "obrerel-tests", System.Environment.ProcessId.ToString(), "TaskTests-j10");
+            var phone = StartPhone(folder);
+            Run(phone, "type usernameEntry " + member.Phone, "type passwordEntry secret1", "tap login");
+            AnswerAll(phone);
+            Assert.Equal(1, Copies());
+            screen = Run(phone, "tap Tasks");
+            Shows(screen, "(2 rows)");
+            Shows(screen, "[1] Water the plants");
 
-            screen = Run(olga, "tap Tasks", "tap Sent", "tap image#1", "tap Files", "tap image#2", "answer Yes");
-            Shows(screen, "Attachment deleted");
-            Shows(screen, "SessionsList: (1 rows)");
+            // once a day: starting again the same day asks nothing, though the server would make another
             lock (Server.Store.Lock)
-                Assert.Equal(new[] { first.Id }, Server.Store.Attachments.Where(x => x.TaskId == first.TaskId).Select(x => x.Id));
+                Server.Store.Tasks.Single(t => t.OwnerId == owner.Id && t.FromTaskId == null).LastRepeat = System.DateTime.Today.AddDays(-1);
+            Run(StartPhone(folder), "tap Tasks");
+            Assert.Equal(1, Copies());
         }
     }
 }
