@@ -121,6 +121,7 @@ namespace ObreRel.Tests
             screen = Run(o, "item notifiList " + RowOf(o.Render(), "Fix the door"));
             Assert.Contains("> RequestsTasks", screen);
             Assert.Contains("list RequestList: (1 rows)", screen);
+            Assert.Contains("Fix the door", screen);
 
             panel = Run(a, "tap Notifications");
             screen = Run(a, "item notifiList " + RowOf(panel, "New task: Paint the wall"));
