@@ -191,13 +191,16 @@ namespace ObreRel.Tests
         }
 
         [Fact]
-        public void ProfileAndPasswordChecksRefuseBadInputBeforeTheServer()
+        public void ProfileAndPasswordChecksRefuseBadInputAndNoNetworkBeforeTheServer()
         {
             var phone = StartPhone();
             var owner = Owner(phone);
             OpenProfile(phone);
             Run(phone, "type NameEntry Someone Else", "type email not-an-email", "tap Update profile");
             Assert.Contains("correct email", phone.AnswerAll());
+            Run(phone, "type email someone@acme.test", "net off", "tap Update profile");
+            Assert.Contains("No Internet connection", phone.AnswerAll());
+            Run(phone, "net on");
             lock (Server.Store.Lock)
                 Assert.Equal("olga@acme.test", owner.Email);
 
