@@ -279,5 +279,27 @@ namespace ObreRel.Tests
             Run(StartPhone(folder), "tap Tasks");
             Assert.Equal(1, Copies());
         }
+
+        [Fact]
+        public void J16_MemberForwardsHisTaskToAColleague()
+        {
+            var (_, owner, bob, member) = Team("Paint the wall");
+            var carol = Join(StartPhone(), owner, "Carol");
+            var screen = Run(bob, "tap Tasks", "tap image#1");
+            Shows(screen, "[1] Carol");
+            Shows(Run(bob, "tap Forward Task"), "Please Select at least one Employee");
+            AnswerAll(bob);
+            screen = Run(bob, "tap image#2", "tap Forward Task");
+            Shows(screen, "The task was sent to the members");
+            AnswerAll(bob);
+            Shows(bob.Render(), "Tasks \"Tasks\"");
+            lock (Server.Store.Lock)
+            {
+                // a member's forward waits for the approval of the colleague's manager
+                var a = Server.Store.Assignments.Single(x => x.UserId == carol.Id);
+                Assert.True(a.Pending);
+                Assert.Contains(Server.Store.Approvals, x => x.TaskId == a.TaskId && x.UserId == carol.Id && x.ById == member.Id && x.ApproverId == owner.Id);
+            }
+        }
     }
 }
