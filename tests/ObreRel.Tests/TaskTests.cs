@@ -301,5 +301,22 @@ namespace ObreRel.Tests
                 Assert.Contains(Server.Store.Approvals, x => x.TaskId == a.TaskId && x.UserId == carol.Id && x.ById == member.Id && x.ApproverId == owner.Id);
             }
         }
+
+        [Fact]
+        public void J13_SaveNeedsATitleAndAMember_OfflineTheTaskWaitsOnThePhone()
+        {
+            var olga = StartPhone();
+            var owner = Owner(olga);
+            Join(StartPhone(), owner, "Bob");
+            Shows(Run(olga, "tap Add New Task", "tap Save"), "Please enter the task title");
+            AnswerAll(olga);
+            Shows(Run(olga, "type arCompanyNameEntry Mop the floor", "tap Save"), "Please Select at least one Employee");
+            AnswerAll(olga);
+            var screen = Run(olga, "tap Staff", "pick checkbox#1 on", "net off", "tap Save");
+            Shows(screen, "Your Task is Saved offline");
+            AnswerAll(olga);
+            lock (Server.Store.Lock)
+                Assert.DoesNotContain(Server.Store.Tasks, t => t.OwnerId == owner.Id);
+        }
     }
 }
