@@ -99,6 +99,39 @@ namespace ObreRel.Tests
                 return Server.Store.Messages.Where(m => m.ChatId == chat.Id).OrderBy(m => m.Id).ToArray();
         }
 
+        /// <summary>From the Groups tab, creates a group with the members named (J22); back on the group list.</summary>
+        static string CreateGroup(TestPhone phone, string title, params string[] members)
+        {
+            Home(phone);
+            var screen = Run(phone, "tap Groups", "tap create", "type entry#1 " + title);
+            foreach (var member in members)
+                Run(phone, "pick " + HandleOn(screen, member, "checkbox") + " on");
+            Run(phone, "tap EnterButton");
+            AnswerAll(phone);
+            return phone.Render();
+        }
+
+        /// <summary>From the Groups tab (refreshed), the group's chat.</summary>
+        static string OpenGroup(TestPhone phone, string title)
+        {
+            Home(phone);
+            var screen = Run(phone, "tap Groups", "tap GroupList1");
+            return Run(phone, "item GroupList1 " + RowOf(screen, title));
+        }
+
+        /// <summary>The one group this owner made.</summary>
+        Chat GroupOf(User owner)
+        {
+            lock (Server.Store.Lock)
+                return Server.Store.Chats.Single(c => c.Kind == "Group" && c.OwnerId == owner.Id);
+        }
+
+        int[] MembersOf(Chat group)
+        {
+            lock (Server.Store.Lock)
+                return group.Members.OrderBy(m => m).ToArray();
+        }
+
         [Fact]
         public void J19_ContactsMergeTheAddressBookWithMembersAndOpenAMembersTasks()
         {
@@ -230,6 +263,148 @@ namespace ObreRel.Tests
 
             // The private chat stays apart from the task's.
             Assert.Contains("list ChatListView: (0 rows)", OpenChat(o, "Sam Staff"));
+        }
+
+        [Fact]
+        public void J22_CreateAGroupNeedsANameAndTakesTheChosenMembers()
+        {
+            var o = StartPhone();
+            var owner = Owner(o);
+            var s = StartPhone();
+            var sam = Member(s, owner, "Sam Staff");
+            var t = StartPhone();
+            Member(t, owner, "Tara Third");
+            var title = "Pump crew";
+
+            var screen = Run(o, "tap Groups", "tap create");
+            Assert.Contains("> CreateGroup", screen);
+            Assert.Contains("list SessionsList: (2 rows)", screen);
+            Run(o, "pick " + HandleOn(screen, "Sam Staff", "checkbox") + " on", "tap EnterButton");
+            Assert.Contains("Enter the group's name", o.AnswerAll());
+            lock (Server.Store.Lock)
+                Assert.DoesNotContain(Server.Store.Chats, c => c.Kind == "Group" && c.OwnerId == owner.Id);
+
+            Run(o, "file " + Sample("icon.png", Png), "tap gIcon", "type entry#1 " + title, "tap EnterButton");
+            Assert.Contains("Group created", o.AnswerAll());
+            screen = o.Render();
+            Assert.Contains("> GroupList", screen);
+            Assert.Contains(title, screen);
+            var group = GroupOf(owner);
+            Assert.Equal(new[] { owner.Id, sam.Id }, MembersOf(group));
+            Assert.Equal(Png, Server.Store.GetFile("/Attachments" + group.IconPath));
+
+            Assert.Contains(title, Run(s, "tap Groups"));
+            Assert.Contains("list GroupList1: (0 rows)", Run(t, "tap Groups"));
+        }
+
+        [Fact]
+        public void J21_GroupListOpensTheGroupChatLiveWithFilesAndDelete()
+        {
+            var o = StartPhone();
+            var owner = Owner(o);
+            var s = StartPhone();
+            var sam = Member(s, owner, "Sam Staff");
+            CreateGroup(o, "Night shift", "Sam Staff");
+
+            Assert.Contains("GroupChatPage \"Night shift\"", OpenGroup(o, "Night shift"));
+            Assert.Contains("GroupChatPage \"Night shift\"", OpenGroup(s, "Night shift"));
+            Later(o);
+            Run(o, "type Msg Welcome crew", "tap EnterButton");
+            var screen = Later(s);
+            Assert.Contains("Welcome crew", screen);
+            Assert.Contains("by: Olga Acme", screen);
+            Run(s, "type Msg Thanks", "tap EnterButton");
+            Assert.Contains("by: Sam Staff", Later(o));
+
+            Run(o, "file " + Sample("rota.pdf", new byte[] { 7, 7 }), "tap Add attatch", "answer Attach File");
+            Run(o, "file " + Sample("crew.png", Png), "tap Add attatch", "answer Send Image");
+            Run(o, "file " + Sample("brief.wav", new byte[64]), "tap recording", "tap recording");
+            Assert.Contains("list groupchatList: (5 rows)", Later(s));
+            var group = GroupOf(owner);
+            var messages = MessagesOf(group);
+            Assert.Equal(new[] { "Text", "Text", "Attachment", "Image", "Voice" }, messages.Select(m => m.MsgType));
+            Assert.All(messages, m => Assert.Equal(-1, m.To));
+
+            Run(s, "tap pin to top@1");
+            Assert.Contains("This Message is deleted", s.Render());
+            Assert.Contains("This Message was deleted", Run(o, "tap groupchatList"));
+            lock (Server.Store.Lock)
+                Assert.True(messages[1].Deleted);
+        }
+
+        [Fact]
+        public void J23_GroupDetailsRenameAddAndRemoveMembersThenDeleteTheGroup()
+        {
+            var o = StartPhone();
+            var owner = Owner(o);
+            var s = StartPhone();
+            var sam = Member(s, owner, "Sam Staff");
+            var t = StartPhone();
+            var tara = Member(t, owner, "Tara Third");
+            CreateGroup(o, "Yard", "Sam Staff");
+            var group = GroupOf(owner);
+
+            OpenGroup(o, "Yard");
+            var screen = Run(o, "tap Add attatch", "answer Show Group Details");
+            Assert.Contains("> GroupDetails", screen);
+            Assert.Contains("list SessionsList: (2 rows)", screen);
+            Run(o, "type title Yard team", "tap EnterButton");
+            Assert.Contains("Group saved", o.AnswerAll());
+            lock (Server.Store.Lock)
+                Assert.Equal("Yard team", group.Title);
+
+            screen = Run(o, "tap addmember");
+            Assert.Contains("> AddNewMembers", screen);
+            Assert.Contains("list SessionsList: (1 rows)", screen);
+            Run(o, "pick " + HandleOn(screen, "Tara Third", "checkbox") + " on", "tap Save");
+            Assert.Contains("Members added", o.AnswerAll());
+            screen = o.Render();
+            Assert.Contains("list SessionsList: (3 rows)", screen);
+
+            Run(o, "tap " + HandleOn(screen, "Sam Staff", "image"));
+            Assert.Contains("Member removed", o.AnswerAll());
+            screen = o.Render();
+            Assert.Contains("list SessionsList: (2 rows)", screen);
+            Assert.DoesNotContain("Sam Staff", screen);
+            Assert.Equal(new[] { owner.Id, tara.Id }, MembersOf(group));
+            Assert.Contains("list GroupList1: (0 rows)", Run(s, "tap Groups"));
+            Assert.Contains("Yard team", Run(t, "tap Groups"));
+
+            Run(o, "back", "tap Add attatch", "answer Delete Group");
+            Assert.Contains("Group deleted", o.AnswerAll());
+            screen = o.Render();
+            Assert.Contains("> GroupList", screen);
+            Assert.Contains("list GroupList1: (0 rows)", screen);
+            lock (Server.Store.Lock)
+                Assert.True(group.Deleted);
+            Assert.Contains("list GroupList1: (0 rows)", Run(t, "tap GroupList1"));
+        }
+
+        [Fact]
+        public void OnlyTheSenderDeletesAMessageAndOnlyTheCreatorDeletesAGroup()
+        {
+            var o = StartPhone();
+            var owner = Owner(o);
+            var s = StartPhone();
+            Member(s, owner, "Sam Staff");
+            NewTask(o, "Fix the pump", "Sam Staff");
+            CreateGroup(o, "Pump crew", "Sam Staff");
+
+            // The task's owner sees a delete action on the member's message: the server refuses it.
+            Run(s, "tap Tasks", "item ToTaskListView 0", "tap Chat", "type Msg Done", "tap EnterButton");
+            Home(o);
+            var screen = Run(o, "tap Contacts", "tap ListView1");
+            screen = Run(o, "item ListView1 " + RowOf(screen, "Sam Staff"), "item ToTaskListView 0", "tap Chat");
+            Run(o, "tap pin to top@" + RowOf(screen, "Done"));
+            Assert.Contains("Only its sender can delete a message", o.AnswerAll());
+            Assert.DoesNotContain("deleted", o.Render());
+
+            // A member's "Delete Group" is refused; the group stays.
+            OpenGroup(s, "Pump crew");
+            Run(s, "tap Add attatch", "answer Delete Group");
+            Assert.Contains("Only the group's creator can delete it", s.AnswerAll());
+            Assert.Contains("GroupChatPage", s.Render());
+            Assert.False(GroupOf(owner).Deleted);
         }
     }
 }
