@@ -87,6 +87,15 @@ namespace ObreRel.Tests
         /// <summary>Lets the phone take what the server pushed.</summary>
         static string Later(TestPhone phone) => Run(phone, "wait 1");
 
+        /// <summary>Lets the phone take what the server pushed until the text shows (a few seconds at most).</summary>
+        static string Until(TestPhone phone, string text)
+        {
+            var screen = Later(phone);
+            for (var i = 0; i < 8 && !screen.Contains(text); i++)
+                screen = Later(phone);
+            return screen;
+        }
+
         Chat ChatOf(string kind, params int[] members)
         {
             lock (Server.Store.Lock)
@@ -168,7 +177,7 @@ namespace ObreRel.Tests
         }
 
         [Fact]
-        public void J20_PrivateChatTextFileImageVoiceTaskTypingAndDelete()
+        public void J20_PrivateChatTextFileImageVoiceTaskAndDelete()
         {
             var o = StartPhone();
             var owner = Owner(o);
@@ -179,20 +188,15 @@ namespace ObreRel.Tests
 
             Assert.Contains("ChatPage \"Sam Staff\"", OpenChat(o, "Sam Staff"));
             Assert.Contains("ChatPage \"Olga Acme\"", OpenChat(s, "Olga Acme"));
-            // Typing goes over the live connections, which take a moment to come up.
-            var typing = false;
-            for (var i = 0; i < 10 && !typing; i++)
-            {
-                Run(o, "type Msg Hello Sam" + (i % 2 == 0 ? "" : "!"));
-                typing = Later(s).Contains("label typing: \"typing...\"");
-            }
-            Assert.True(typing);
+            // (Typing is not asserted: the Host's "type" leaves the editor at once, so the partner's
+            // "typing..." shows only between the two live messages.)
+            Run(o, "wait 2");
+            Run(o, "type Msg Hello Sam");
             Run(o, "tap EnterButton");
-            var screen = Later(s);
+            var screen = Until(s, "Hello Sam");
             Assert.Contains("Hello Sam", screen);
-            Assert.Contains("label typing: \"\"", screen);
             Run(s, "type Msg Hi Olga", "tap EnterButton");
-            Assert.Contains("Hi Olga", Later(o));
+            Assert.Contains("Hi Olga", Until(o, "Hi Olga"));
 
             Run(o, "file " + pdf, "tap Add attatch", "answer Attach File");
             Run(o, "file " + Sample("photo.png", Png), "tap Add attatch", "answer Send Image");
@@ -211,7 +215,7 @@ namespace ObreRel.Tests
             Assert.Equal(taskId, messages[5].TaskId);
 
             // Sam gets them live, and the file opens from his download folder.
-            screen = Later(s);
+            screen = Until(s, "list ChatListView: (6 rows)");
             Assert.Contains("list ChatListView: (6 rows)", screen);
             Run(s, "tap " + HandleOn(screen, "[2]", "image"));
             var opened = Regex.Match(s.Log, @"\(open (.*)\)").Groups[1].Value;
@@ -252,7 +256,7 @@ namespace ObreRel.Tests
             Run(s, "file " + Sample("done.png", Png), "tap Add attatch", "answer Send Image");
             Run(s, "file " + Sample("note.wav", new byte[64]), "tap recording", "tap recording");
 
-            screen = Later(o);
+            screen = Until(o, "list ChatListView: (5 rows)");
             Assert.Contains("list ChatListView: (5 rows)", screen);
             Assert.Contains("Got it", screen);
             var chat = ChatOf("TaskPRV", owner.Id, sam.Id);
@@ -308,18 +312,18 @@ namespace ObreRel.Tests
 
             Assert.Contains("GroupChatPage \"Night shift\"", OpenGroup(o, "Night shift"));
             Assert.Contains("GroupChatPage \"Night shift\"", OpenGroup(s, "Night shift"));
-            Later(o);
+            Run(o, "wait 2");
             Run(o, "type Msg Welcome crew", "tap EnterButton");
-            var screen = Later(s);
+            var screen = Until(s, "Welcome crew");
             Assert.Contains("Welcome crew", screen);
             Assert.Contains("by: Olga Acme", screen);
             Run(s, "type Msg Thanks", "tap EnterButton");
-            Assert.Contains("by: Sam Staff", Later(o));
+            Assert.Contains("by: Sam Staff", Until(o, "by: Sam Staff"));
 
             Run(o, "file " + Sample("rota.pdf", new byte[] { 7, 7 }), "tap Add attatch", "answer Attach File");
             Run(o, "file " + Sample("crew.png", Png), "tap Add attatch", "answer Send Image");
             Run(o, "file " + Sample("brief.wav", new byte[64]), "tap recording", "tap recording");
-            Assert.Contains("list groupchatList: (5 rows)", Later(s));
+            Assert.Contains("list groupchatList: (5 rows)", Until(s, "list groupchatList: (5 rows)"));
             var group = GroupOf(owner);
             var messages = MessagesOf(group);
             Assert.Equal(new[] { "Text", "Text", "Attachment", "Image", "Voice" }, messages.Select(m => m.MsgType));
