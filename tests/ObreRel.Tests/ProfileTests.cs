@@ -26,7 +26,8 @@ namespace ObreRel.Tests
         [Fact]
         public void J33_EditMyProfileNameEmailAndPhotoShowInTheDrawer()
         {
-            var phone = StartPhone();
+            var folder = Path.Combine(Path.GetTempPath(), "obrerel-tests-" + System.Guid.NewGuid().ToString("N"));
+            var phone = StartPhone(folder);
             var owner = Owner(phone);
             var photo = Photo("my new face");
             var profile = OpenProfile(phone);
@@ -52,6 +53,11 @@ namespace ObreRel.Tests
             var again = Run(phone, "tap image");
             Assert.Contains("entry email: \"olga.p@acme.test\"", again);
             Assert.Contains("entry ownerNameEntry: \"Director\"", again);
+
+            // the app started again shows them from what it keeps
+            drawer = Run(StartPhone(folder), "tap menu");
+            Assert.Contains("menu label username: \"Owner: Olga Petrova\"", drawer);
+            Assert.Contains("menu image image: \"picture " + new FileInfo(photo).Length + " bytes", drawer);
         }
 
         [Fact]
@@ -158,6 +164,30 @@ namespace ObreRel.Tests
                 Assert.Equal("Call us after 5pm", order.Notes);
                 Assert.Equal("Acme", order.EnCompany);
             }
+        }
+
+        [Fact]
+        public void AStaffMembersPhotoShowsInTheDrawerAndTheirSettingsLeaveTheCompanyOut()
+        {
+            var owner = Owner(StartPhone());
+            var phone = StartPhone();
+            var number = NewNumber();
+            Run(phone, "tap registerNewStuff", "type mangcode " + owner.MemberCode, "type enCompanyNameEntry Sam Staff",
+                "type Postion Dev", "type usernameEntry " + number, "type email sam@acme.test",
+                "type passwordEntry secret1", "type RpasswordEntry secret1", "tap CreateCompanyBtn");
+            AnswerAll(phone);
+            Activate(phone, number);
+            var photo = Photo("sam's face");
+            OpenProfile(phone);
+            var settings = Run(phone, "tap settings");
+            Assert.Contains("[Change password] [Change phone number] [Cancel]", settings);
+            Assert.DoesNotContain("Edit company", settings);
+
+            Run(phone, "answer Cancel", "tap image", "file " + photo, "answer Gallery", "tap Update profile");
+            Assert.Contains("Profile saved", phone.AnswerAll());
+            Assert.Contains("menu image image: \"picture " + new FileInfo(photo).Length + " bytes", phone.Render());
+            lock (Server.Store.Lock)
+                Assert.NotNull(UserOf(number).PicPath);
         }
 
         [Fact]

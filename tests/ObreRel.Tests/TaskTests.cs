@@ -40,6 +40,9 @@ namespace ObreRel.Tests
             return Run(phone, "tap Save");
         }
 
+        /// <summary>Asserts the screen shows text; the failure message is the whole screen.</summary>
+        static void Shows(string screen, string text) => Assert.True(screen.Contains(text), "not on screen: " + text + "\n" + screen);
+
         string NewFile(string name, string text)
         {
             var path = Path.Combine(Path.GetTempPath(), "obrerel-tests", name);
@@ -57,7 +60,7 @@ namespace ObreRel.Tests
             var carol = Join(StartPhone(), owner, "Carol");
 
             var screen = CreateTask(olga, "Paint the wall", new[] { 0, 1 }, new[] { "Buy paint", "Paint" }, NewFile("colours.txt", "blue, white"));
-            Assert.Contains("Task created", screen);
+            Shows(screen, "Task created");
             AnswerAll(olga);
             lock (Server.Store.Lock)
             {
@@ -69,7 +72,126 @@ namespace ObreRel.Tests
                 Assert.Equal("blue, white", System.Text.Encoding.UTF8.GetString(Server.Store.GetFile("/Attachments" + Server.Store.Attachments.Single(x => x.TaskId == task.Id).Path)));
             }
             screen = Run(olga, "tap Tasks", "tap Sent");
-            Assert.Contains("Assigned to 2 members | Paint the wall", screen);
+            Shows(screen, "Assigned to 2 members | Paint the wall");
+        }
+
+        /// <summary>An owner and one member, Bob; the owner has sent Bob the given tasks (two to-dos each).</summary>
+        (TestPhone olga, User owner, TestPhone bob, User member) Team(params string[] titles)
+        {
+            var olga = StartPhone();
+            var owner = Owner(olga);
+            var bob = StartPhone();
+            var member = Join(bob, owner, "Bob");
+            foreach (var title in titles)
+            {
+                CreateTask(olga, title, new[] { 0 }, new[] { "Buy " + title, "Do " + title });
+                AnswerAll(olga);
+            }
+            return (olga, owner, bob, member);
+        }
+
+        [Fact]
+        public void J11_InboxListsMyTasksGroupedAndSearches()
+        {
+            var (_, _, bob, member) = Team("Paint the wall", "Fix the door");
+            var screen = Run(bob, "tap Tasks");
+            Shows(screen, "-- New tasks");
+            Shows(screen, "Paint the wall");
+            Shows(screen, "Fix the door | (tap image#");
+            Shows(screen, "Sent by Olga Acme");
+
+            screen = Run(bob, "type searchbar door");
+            Shows(screen, "Fix the door");
+            Assert.DoesNotContain("Paint the wall", screen);
+            screen = Run(bob, "type searchbar zebra");
+            Shows(screen, "list ToTaskListView: (0 rows)");
+
+            screen = Run(bob, "type searchbar ", "item ToTaskListView 0");
+            Shows(screen, "ToUserTaskDetailsTabs");
+            lock (Server.Store.Lock)
+                Assert.Contains(Server.Store.Assignments, a => a.UserId == member.Id && a.SeenState == 4);
+        }
+
+        [Fact]
+        public void J14_MemberTicksTodosAndReportsProgress()
+        {
+            var (_, _, bob, member) = Team("Paint the wall");
+            var screen = Run(bob, "tap Tasks", "item ToTaskListView 0", "tap To-do");
+            Shows(screen, "checkbox#1: off | Buy Paint the wall");
+            screen = Run(bob, "pick checkbox#1 on", "answer Yes");
+            Shows(screen, "To-do saved");
+            AnswerAll(bob);
+            Run(bob, "pick checkbox#2 on", "answer Yes");
+            AnswerAll(bob);
+            Run(bob, "pick checkbox#2 off", "answer Yes");
+            AnswerAll(bob);
+            lock (Server.Store.Lock)
+                Assert.Equal(new[] { 2, 4 }, Server.Store.Todos.Where(d => Server.Store.Assignments.Any(a => a.TaskId == d.TaskId && a.UserId == member.Id)).Select(d => d.States[member.Id]));
+
+            screen = Run(bob, "tap Details", "pick slider 100", "tap Save", "answer Yes");
+            Shows(screen, "Progress saved");
+            AnswerAll(bob);
+            lock (Server.Store.Lock)
+                Assert.Equal(100, Server.Store.Assignments.Single(a => a.UserId == member.Id).Ameter);
+            screen = Run(bob, "back");
+            Shows(screen, "-- Finished tasks");
+            Shows(screen, "Progress: 100%");
+        }
+
+        void Progress(User member, float ameter)
+        {
+            lock (Server.Store.Lock)
+                foreach (var a in Server.Store.Assignments.Where(a => a.UserId == member.Id))
+                    a.Ameter = ameter;
+        }
+
+        [Fact]
+        public void J12_SentListShowsAssigneesProgressAndDeletes()
+        {
+            var (olga, owner, _, member) = Team("Paint the wall", "Fix the door");
+            Progress(member, 40);
+            var screen = Run(olga, "tap Tasks", "tap Sent");
+            Shows(screen, "Assigned to 1 members | Fix the door");
+            screen = Run(olga, "tap image#3");
+            Shows(screen, "UsersOfATaskAmeterState");
+            Shows(screen, "Bob");
+            Shows(screen, "40");
+
+            screen = Run(olga, "back", "tap image#2", "answer No");
+            Shows(screen, "(2 rows)");
+            screen = Run(olga, "tap image#2", "answer Yes");
+            Shows(screen, "Task deleted");
+            AnswerAll(olga);
+            screen = olga.Render();
+            Shows(screen, "(1 rows)");
+            lock (Server.Store.Lock)
+            {
+                var gone = Server.Store.Tasks.Single(t => t.OwnerId == owner.Id && t.Deleted);
+                Assert.DoesNotContain(gone.Title, screen);
+                Shows(screen, Server.Store.Tasks.Single(t => t.OwnerId == owner.Id && !t.Deleted).Title);
+            }
+        }
+
+        [Fact]
+        public void J15_OwnerRatesAndSetsAMembersProgress()
+        {
+            var (olga, _, _, member) = Team("Paint the wall");
+            Progress(member, 100);
+            var screen = Run(olga, "tap Contacts", "item ListView1 0");
+            Shows(screen, "ContactsTasks");
+            Shows(screen, "Progress: 100%");
+            screen = Run(olga, "item ToTaskListView 0");
+            Shows(screen, "TeamMemberTaskDetails");
+            Shows(screen, "rating stars");
+            screen = Run(olga, "pick stars 4", "pick slider 90", "tap Save", "answer Yes");
+            Shows(screen, "Progress saved");
+            AnswerAll(olga);
+            lock (Server.Store.Lock)
+            {
+                var a = Server.Store.Assignments.Single(x => x.UserId == member.Id);
+                Assert.Equal(4f, a.Rate);
+                Assert.Equal(90f, a.Ameter);
+            }
         }
     }
 }
