@@ -193,5 +193,113 @@ namespace ObreRel.Tests
                 Assert.Equal(90f, a.Ameter);
             }
         }
+
+        [Fact]
+        public void J16_OwnerEditsASentTaskAndItsTodos()
+        {
+            var (olga, owner, _, member) = Team("Paint the wall");
+            var screen = Run(olga, "tap Tasks", "tap Sent", "tap image#1");
+            Shows(screen, "TaskDetailsTab");
+            screen = Run(olga, "type arCompanyNameEntry Paint the fence", "type TaskDescription White", "tap save");
+            screen = Run(olga, "answer Yes");
+            Shows(screen, "Task saved");
+            AnswerAll(olga);
+            lock (Server.Store.Lock)
+            {
+                var task = Server.Store.Tasks.Single(t => t.OwnerId == owner.Id);
+                Assert.Equal("Paint the fence", task.Title);
+                Assert.Equal("White", task.Description);
+            }
+            Run(olga, "tap ToDo");
+            screen = Run(olga, "type entry#1 Sand the fence", "tap image#3");
+            Shows(screen, "To-do added");
+            AnswerAll(olga);
+            screen = Run(olga, "tap edit@0", "type editor#1 Buy white paint", "tap edit@0");
+            Shows(screen, "To-do saved");
+            AnswerAll(olga);
+            screen = Run(olga, "tap image#2", "answer Yes");
+            Shows(screen, "To-do removed");
+            screen = Run(olga, "answer OK");
+            Shows(screen, "[0] Buy white paint");
+            Shows(screen, "[1] Sand the fence");
+            lock (Server.Store.Lock)
+                Assert.Equal(new[] { "Buy white paint", "Sand the fence" }, Server.Store.Todos.Where(d => Server.Store.Tasks.Any(t => t.Id == d.TaskId && t.OwnerId == owner.Id)).Select(d => d.Title));
+        }
+
+        [Fact]
+        public void J9_DrawerShowsTheUserAndTheTasksBadgeFollowsTheInbox()
+        {
+            var (_, _, bob, member) = Team("Paint the wall", "Fix the door");
+            var screen = Run(bob, "tap menu");
+            Shows(screen, "menu label username: \"User name: Bob\"");
+            Shows(screen, "Member code: " + member.MemberCode);
+            Shows(screen, "[8] Log out");
+            screen = Run(bob, "item navigationList 0");
+            Shows(screen, "tabs: *Contacts* | Tasks |");
+
+            Run(bob, "tap Tasks");
+            screen = Run(bob, "tap menu", "item navigationList 0");
+            Shows(screen, "Tasks (2)");
+            Run(bob, "tap Tasks", "item ToTaskListView 0", "back");
+            screen = Run(bob, "tap menu", "item navigationList 0");
+            Shows(screen, "Tasks (1)");
+            screen = Run(bob, "tap menu", "item navigationList 3");
+            Assert.DoesNotContain("TappedHomeScreen", screen);
+        }
+
+        [Fact]
+        public void J10_RepeatedTasksAreMadeOnceADayOnStart()
+        {
+            var olga = StartPhone();
+            var owner = Owner(olga);
+            var bob = StartPhone();
+            var member = Join(bob, owner, "Bob");
+            var yesterday = System.DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd");
+            var screen = Run(olga, "tap Add New Task", "type arCompanyNameEntry Water the plants", "pick datefrom " + yesterday, "pick dateTo 2030-01-15",
+                "pick tasktypepik Task", "pick PriorityPicker Normal", "pick Switch on");
+            screen = Run(olga, "pick PeriodicPicker Daliy", "tap Staff", "pick checkbox#1 on", "tap Save");
+            Shows(screen, "Task created");
+            AnswerAll(olga);
+            int Copies() { lock (Server.Store.Lock) return Server.Store.Tasks.Count(t => t.OwnerId == owner.Id && t.FromTaskId != null); }
+            Assert.Equal(0, Copies());
+
+            // Bob signs in on a new phone: the first start of the day asks for today's repeats
+            var folder = Path.Combine(Path.GetTempPath(), "obrerel-tests", System.Environment.ProcessId.ToString(), "TaskTests-j10");
+            var phone = StartPhone(folder);
+            Run(phone, "type usernameEntry " + member.Phone, "type passwordEntry secret1", "tap login");
+            AnswerAll(phone);
+            Assert.Equal(1, Copies());
+            screen = Run(phone, "tap Tasks");
+            Shows(screen, "(2 rows)");
+            Shows(screen, "[1] Water the plants");
+
+            // once a day: starting again the same day asks nothing, though the server would make another
+            lock (Server.Store.Lock)
+                Server.Store.Tasks.Single(t => t.OwnerId == owner.Id && t.FromTaskId == null).LastRepeat = System.DateTime.Today.AddDays(-1);
+            Run(StartPhone(folder), "tap Tasks");
+            Assert.Equal(1, Copies());
+        }
+
+        [Fact]
+        public void J16_MemberForwardsHisTaskToAColleague()
+        {
+            var (_, owner, bob, member) = Team("Paint the wall");
+            var carol = Join(StartPhone(), owner, "Carol");
+            var screen = Run(bob, "tap Tasks", "tap image#1");
+            Shows(screen, "[1] Carol");
+            Shows(Run(bob, "tap Forward Task"), "Please Select at least one Employee");
+            AnswerAll(bob);
+            screen = Run(bob, "tap image#2", "tap Forward Task");
+            Shows(screen, "The task was sent to the members");
+            AnswerAll(bob);
+            Shows(bob.Render(), "Tasks \"Tasks\"");
+            lock (Server.Store.Lock)
+            {
+                // a member's forward waits for the approval of the colleague's manager
+                var a = Server.Store.Assignments.Single(x => x.UserId == carol.Id);
+                Assert.True(a.Pending);
+                Assert.Contains(Server.Store.Approvals, x => x.TaskId == a.TaskId && x.UserId == carol.Id && x.ById == member.Id && x.ApproverId == owner.Id);
+            }
+        }
     }
 }
