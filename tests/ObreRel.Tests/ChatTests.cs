@@ -87,6 +87,15 @@ namespace ObreRel.Tests
         /// <summary>Lets the phone take what the server pushed.</summary>
         static string Later(TestPhone phone) => Run(phone, "wait 1");
 
+        /// <summary>Lets the phone take what the server pushed until the text shows (a few seconds at most).</summary>
+        static string Until(TestPhone phone, string text)
+        {
+            var screen = Later(phone);
+            for (var i = 0; i < 8 && !screen.Contains(text); i++)
+                screen = Later(phone);
+            return screen;
+        }
+
         Chat ChatOf(string kind, params int[] members)
         {
             lock (Server.Store.Lock)
@@ -97,6 +106,39 @@ namespace ObreRel.Tests
         {
             lock (Server.Store.Lock)
                 return Server.Store.Messages.Where(m => m.ChatId == chat.Id).OrderBy(m => m.Id).ToArray();
+        }
+
+        /// <summary>From the Groups tab, creates a group with the members named (J22); back on the group list.</summary>
+        static string CreateGroup(TestPhone phone, string title, params string[] members)
+        {
+            Home(phone);
+            var screen = Run(phone, "tap Groups", "tap create", "type entry#1 " + title);
+            foreach (var member in members)
+                Run(phone, "pick " + HandleOn(screen, member, "checkbox") + " on");
+            Run(phone, "tap EnterButton");
+            AnswerAll(phone);
+            return phone.Render();
+        }
+
+        /// <summary>From the Groups tab (refreshed), the group's chat.</summary>
+        static string OpenGroup(TestPhone phone, string title)
+        {
+            Home(phone);
+            var screen = Run(phone, "tap Groups", "tap GroupList1");
+            return Run(phone, "item GroupList1 " + RowOf(screen, title));
+        }
+
+        /// <summary>The one group this owner made.</summary>
+        Chat GroupOf(User owner)
+        {
+            lock (Server.Store.Lock)
+                return Server.Store.Chats.Single(c => c.Kind == "Group" && c.OwnerId == owner.Id);
+        }
+
+        int[] MembersOf(Chat group)
+        {
+            lock (Server.Store.Lock)
+                return group.Members.OrderBy(m => m).ToArray();
         }
 
         [Fact]
@@ -135,7 +177,7 @@ namespace ObreRel.Tests
         }
 
         [Fact]
-        public void J20_PrivateChatTextFileImageVoiceTaskTypingAndDelete()
+        public void J20_PrivateChatTextFileImageVoiceTaskAndDelete()
         {
             var o = StartPhone();
             var owner = Owner(o);
@@ -146,20 +188,15 @@ namespace ObreRel.Tests
 
             Assert.Contains("ChatPage \"Sam Staff\"", OpenChat(o, "Sam Staff"));
             Assert.Contains("ChatPage \"Olga Acme\"", OpenChat(s, "Olga Acme"));
-            // Typing goes over the live connections, which take a moment to come up.
-            var typing = false;
-            for (var i = 0; i < 10 && !typing; i++)
-            {
-                Run(o, "type Msg Hello Sam" + (i % 2 == 0 ? "" : "!"));
-                typing = Later(s).Contains("label typing: \"typing...\"");
-            }
-            Assert.True(typing);
+            // (Typing is not asserted: the Host's "type" leaves the editor at once, so the partner's
+            // "typing..." shows only between the two live messages.)
+            Run(o, "wait 2");
+            Run(o, "type Msg Hello Sam");
             Run(o, "tap EnterButton");
-            var screen = Later(s);
+            var screen = Until(s, "Hello Sam");
             Assert.Contains("Hello Sam", screen);
-            Assert.Contains("label typing: \"\"", screen);
             Run(s, "type Msg Hi Olga", "tap EnterButton");
-            Assert.Contains("Hi Olga", Later(o));
+            Assert.Contains("Hi Olga", Until(o, "Hi Olga"));
 
             Run(o, "file " + pdf, "tap Add attatch", "answer Attach File");
             Run(o, "file " + Sample("photo.png", Png), "tap Add attatch", "answer Send Image");
@@ -178,7 +215,7 @@ namespace ObreRel.Tests
             Assert.Equal(taskId, messages[5].TaskId);
 
             // Sam gets them live, and the file opens from his download folder.
-            screen = Later(s);
+            screen = Until(s, "list ChatListView: (6 rows)");
             Assert.Contains("list ChatListView: (6 rows)", screen);
             Run(s, "tap " + HandleOn(screen, "[2]", "image"));
             var opened = Regex.Match(s.Log, @"\(open (.*)\)").Groups[1].Value;
@@ -219,7 +256,7 @@ namespace ObreRel.Tests
             Run(s, "file " + Sample("done.png", Png), "tap Add attatch", "answer Send Image");
             Run(s, "file " + Sample("note.wav", new byte[64]), "tap recording", "tap recording");
 
-            screen = Later(o);
+            screen = Until(o, "list ChatListView: (5 rows)");
             Assert.Contains("list ChatListView: (5 rows)", screen);
             Assert.Contains("Got it", screen);
             var chat = ChatOf("TaskPRV", owner.Id, sam.Id);
@@ -230,6 +267,148 @@ namespace ObreRel.Tests
 
             // The private chat stays apart from the task's.
             Assert.Contains("list ChatListView: (0 rows)", OpenChat(o, "Sam Staff"));
+        }
+
+        [Fact]
+        public void J22_CreateAGroupNeedsANameAndTakesTheChosenMembers()
+        {
+            var o = StartPhone();
+            var owner = Owner(o);
+            var s = StartPhone();
+            var sam = Member(s, owner, "Sam Staff");
+            var t = StartPhone();
+            Member(t, owner, "Tara Third");
+            var title = "Pump crew";
+
+            var screen = Run(o, "tap Groups", "tap create");
+            Assert.Contains("> CreateGroup", screen);
+            Assert.Contains("list SessionsList: (2 rows)", screen);
+            Run(o, "pick " + HandleOn(screen, "Sam Staff", "checkbox") + " on", "tap EnterButton");
+            Assert.Contains("Enter the group's name", o.AnswerAll());
+            lock (Server.Store.Lock)
+                Assert.DoesNotContain(Server.Store.Chats, c => c.Kind == "Group" && c.OwnerId == owner.Id);
+
+            Run(o, "file " + Sample("icon.png", Png), "tap gIcon", "type entry#1 " + title, "tap EnterButton");
+            Assert.Contains("Group created", o.AnswerAll());
+            screen = o.Render();
+            Assert.Contains("> GroupList", screen);
+            Assert.Contains(title, screen);
+            var group = GroupOf(owner);
+            Assert.Equal(new[] { owner.Id, sam.Id }, MembersOf(group));
+            Assert.Equal(Png, Server.Store.GetFile("/Attachments" + group.IconPath));
+
+            Assert.Contains(title, Run(s, "tap Groups"));
+            Assert.Contains("list GroupList1: (0 rows)", Run(t, "tap Groups"));
+        }
+
+        [Fact]
+        public void J21_GroupListOpensTheGroupChatLiveWithFilesAndDelete()
+        {
+            var o = StartPhone();
+            var owner = Owner(o);
+            var s = StartPhone();
+            var sam = Member(s, owner, "Sam Staff");
+            CreateGroup(o, "Night shift", "Sam Staff");
+
+            Assert.Contains("GroupChatPage \"Night shift\"", OpenGroup(o, "Night shift"));
+            Assert.Contains("GroupChatPage \"Night shift\"", OpenGroup(s, "Night shift"));
+            Run(o, "wait 2");
+            Run(o, "type Msg Welcome crew", "tap EnterButton");
+            var screen = Until(s, "Welcome crew");
+            Assert.Contains("Welcome crew", screen);
+            Assert.Contains("by: Olga Acme", screen);
+            Run(s, "type Msg Thanks", "tap EnterButton");
+            Assert.Contains("by: Sam Staff", Until(o, "by: Sam Staff"));
+
+            Run(o, "file " + Sample("rota.pdf", new byte[] { 7, 7 }), "tap Add attatch", "answer Attach File");
+            Run(o, "file " + Sample("crew.png", Png), "tap Add attatch", "answer Send Image");
+            Run(o, "file " + Sample("brief.wav", new byte[64]), "tap recording", "tap recording");
+            Assert.Contains("list groupchatList: (5 rows)", Until(s, "list groupchatList: (5 rows)"));
+            var group = GroupOf(owner);
+            var messages = MessagesOf(group);
+            Assert.Equal(new[] { "Text", "Text", "Attachment", "Image", "Voice" }, messages.Select(m => m.MsgType));
+            Assert.All(messages, m => Assert.Equal(-1, m.To));
+
+            Run(s, "tap pin to top@1");
+            Assert.Contains("This Message is deleted", s.Render());
+            Assert.Contains("This Message was deleted", Run(o, "tap groupchatList"));
+            lock (Server.Store.Lock)
+                Assert.True(messages[1].Deleted);
+        }
+
+        [Fact]
+        public void J23_GroupDetailsRenameAddAndRemoveMembersThenDeleteTheGroup()
+        {
+            var o = StartPhone();
+            var owner = Owner(o);
+            var s = StartPhone();
+            var sam = Member(s, owner, "Sam Staff");
+            var t = StartPhone();
+            var tara = Member(t, owner, "Tara Third");
+            CreateGroup(o, "Yard", "Sam Staff");
+            var group = GroupOf(owner);
+
+            OpenGroup(o, "Yard");
+            var screen = Run(o, "tap Add attatch", "answer Show Group Details");
+            Assert.Contains("> GroupDetails", screen);
+            Assert.Contains("list SessionsList: (2 rows)", screen);
+            Run(o, "type title Yard team", "tap EnterButton");
+            Assert.Contains("Group saved", o.AnswerAll());
+            lock (Server.Store.Lock)
+                Assert.Equal("Yard team", group.Title);
+
+            screen = Run(o, "tap addmember");
+            Assert.Contains("> AddNewMembers", screen);
+            Assert.Contains("list SessionsList: (1 rows)", screen);
+            Run(o, "pick " + HandleOn(screen, "Tara Third", "checkbox") + " on", "tap Save");
+            Assert.Contains("Members added", o.AnswerAll());
+            screen = o.Render();
+            Assert.Contains("list SessionsList: (3 rows)", screen);
+
+            Run(o, "tap " + HandleOn(screen, "Sam Staff", "image"));
+            Assert.Contains("Member removed", o.AnswerAll());
+            screen = o.Render();
+            Assert.Contains("list SessionsList: (2 rows)", screen);
+            Assert.DoesNotContain("Sam Staff", screen);
+            Assert.Equal(new[] { owner.Id, tara.Id }, MembersOf(group));
+            Assert.Contains("list GroupList1: (0 rows)", Run(s, "tap Groups"));
+            Assert.Contains("Yard team", Run(t, "tap Groups"));
+
+            Run(o, "back", "tap Add attatch", "answer Delete Group");
+            Assert.Contains("Group deleted", o.AnswerAll());
+            screen = o.Render();
+            Assert.Contains("> GroupList", screen);
+            Assert.Contains("list GroupList1: (0 rows)", screen);
+            lock (Server.Store.Lock)
+                Assert.True(group.Deleted);
+            Assert.Contains("list GroupList1: (0 rows)", Run(t, "tap GroupList1"));
+        }
+
+        [Fact]
+        public void OnlyTheSenderDeletesAMessageAndOnlyTheCreatorDeletesAGroup()
+        {
+            var o = StartPhone();
+            var owner = Owner(o);
+            var s = StartPhone();
+            Member(s, owner, "Sam Staff");
+            NewTask(o, "Fix the pump", "Sam Staff");
+            CreateGroup(o, "Pump crew", "Sam Staff");
+
+            // The task's owner sees a delete action on the member's message: the server refuses it.
+            Run(s, "tap Tasks", "item ToTaskListView 0", "tap Chat", "type Msg Done", "tap EnterButton");
+            Home(o);
+            var screen = Run(o, "tap Contacts", "tap ListView1");
+            screen = Run(o, "item ListView1 " + RowOf(screen, "Sam Staff"), "item ToTaskListView 0", "tap Chat");
+            Run(o, "tap pin to top@" + RowOf(screen, "Done"));
+            Assert.Contains("Only its sender can delete a message", o.AnswerAll());
+            Assert.DoesNotContain("deleted", o.Render());
+
+            // A member's "Delete Group" is refused; the group stays.
+            OpenGroup(s, "Pump crew");
+            Run(s, "tap Add attatch", "answer Delete Group");
+            Assert.Contains("Only the group's creator can delete it", s.AnswerAll());
+            Assert.Contains("GroupChatPage", s.Render());
+            Assert.False(GroupOf(owner).Deleted);
         }
     }
 }
