@@ -188,13 +188,13 @@ namespace ObreRel.Tests
 
             Assert.Contains("ChatPage \"Sam Staff\"", OpenChat(o, "Sam Staff"));
             Assert.Contains("ChatPage \"Olga Acme\"", OpenChat(s, "Olga Acme"));
-            // (Typing is not asserted: the Host's "type" leaves the editor at once, so the partner's
-            // "typing..." shows only between the two live messages.)
             Run(o, "wait 2");
             Run(o, "type Msg Hello Sam");
+            Assert.Contains("typing...", Until(s, "typing..."));
             Run(o, "tap EnterButton");
             var screen = Until(s, "Hello Sam");
             Assert.Contains("Hello Sam", screen);
+            Assert.DoesNotContain("typing...", Later(s));
             Run(s, "type Msg Hi Olga", "tap EnterButton");
             Assert.Contains("Hi Olga", Until(o, "Hi Olga"));
 
@@ -252,7 +252,9 @@ namespace ObreRel.Tests
             Assert.Contains("> ChatPageForTaskInbox", screen);
             Assert.Contains("list ChatListView: (2 rows)", screen);
             Assert.Contains("Use the new seal", screen);
-            Run(s, "type Msg Got it", "tap EnterButton");
+            Run(s, "type Msg Got it");
+            Assert.Contains("typing...", Until(o, "typing..."));
+            Run(s, "tap EnterButton");
             Run(s, "file " + Sample("done.png", Png), "tap Add attatch", "answer Send Image");
             Run(s, "file " + Sample("note.wav", new byte[64]), "tap recording", "tap recording");
 
@@ -313,9 +315,12 @@ namespace ObreRel.Tests
             Assert.Contains("GroupChatPage \"Night shift\"", OpenGroup(o, "Night shift"));
             Assert.Contains("GroupChatPage \"Night shift\"", OpenGroup(s, "Night shift"));
             Run(o, "wait 2");
-            Run(o, "type Msg Welcome crew", "tap EnterButton");
+            Run(o, "type Msg Welcome crew");
+            Assert.Contains("typing...", Until(s, "typing..."));
+            Run(o, "tap EnterButton");
             var screen = Until(s, "Welcome crew");
             Assert.Contains("Welcome crew", screen);
+            Assert.DoesNotContain("typing...", Later(s));
             Assert.Contains("by: Olga Acme", screen);
             Run(s, "type Msg Thanks", "tap EnterButton");
             Assert.Contains("by: Sam Staff", Until(o, "by: Sam Staff"));

@@ -24,6 +24,9 @@ namespace Host.Headless
                 first = rest.Substring(0, split);
                 second = rest.Substring(split + 1).Trim();
             }
+            // A command that works the screen takes the focus from the view typed into last.
+            if (verb != "type" && verb != "wait" && verb != "show" && verb != "file" && verb != "net" && verb != "push")
+                phone.Release();
             switch (verb)
             {
                 case "type":

@@ -416,18 +416,34 @@ namespace Host.Headless
                 throw new PhoneException("an alert is open, answer it first: " + open[open.Count - 1]);
         }
 
-        /// <summary>Types text into an entry, editor or search bar (focus, text, unfocus).</summary>
+        /// <summary>
+        /// Types text into an entry, editor or search bar: it takes the focus and keeps it, as a
+        /// keyboard does, until another command moves it (Release).
+        /// </summary>
         public void Type(string name, string text)
         {
             NoDialog();
             var node = Find(name, n => n.Element is InputView, "an entry");
             var view = (VisualElement)node.Element;
+            if (view != typedInto)
+                Release();
             Act(() =>
             {
                 SetFocused(view, true);
                 ((InputView)view).Text = text;
-                SetFocused(view, false);
             });
+            typedInto = view;
+        }
+
+        VisualElement typedInto;
+
+        /// <summary>The view typed into last leaves the focus.</summary>
+        public void Release()
+        {
+            var view = typedInto;
+            typedInto = null;
+            if (view != null)
+                Act(() => SetFocused(view, false));
         }
 
         /// <summary>
