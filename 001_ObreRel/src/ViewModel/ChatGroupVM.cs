@@ -660,22 +660,7 @@ namespace ObreRel.ViewModel
                 }
                 else
                 {
-                    var msg = new MessageDetials
-                    {
-                        ChatFrom = Utilities.SQlLiteMobileUser.Accid,
-                        ChatTo = -1,
-                        ChatId = CurrChatID,
-                        ChatType = ChatType.Group,
-                        MsgType = type,
-                        Message = text,
-                        ImgFile = img,
-                        MsgDate = DateTime.Now,
-                        IsText = type == MsgType.Text,
-                        IsImage = type == MsgType.Image,
-                        IsOffline = true
-                    };
-                    sql.AddMessage(msg);
-                    Chatlist.Add(msg);
+                    SignalRClient.KeepOffline(Chatlist, -1, CurrChatID, ChatType.Group, null, type, text, img, null);
                 }
                 if (Page != null)
                 {
@@ -710,22 +695,7 @@ namespace ObreRel.ViewModel
                 }
                 else
                 {
-                    var msg = new MessageDetials
-                    {
-                        ChatFrom = Utilities.SQlLiteMobileUser.Accid,
-                        ChatTo = -1,
-                        ChatId = chatId,
-                        ChatType = ChatType.Group,
-                        MsgType = type,
-                        Value = fileName,
-                        Stream = data,
-                        MsgDate = DateTime.Now,
-                        IsFile = type == MsgType.Attachment,
-                        IsVoice = type == MsgType.Voice,
-                        IsOffline = true
-                    };
-                    sql.AddMessage(msg);
-                    Chatlist.Add(msg);
+                    SignalRClient.KeepOffline(Chatlist, -1, chatId, ChatType.Group, null, type, fileName, null, data);
                 }
             }
             catch (Exception ex)
