@@ -87,6 +87,14 @@ namespace ObreRel.Tests
         /// <summary>Lets the phone take what the server pushed.</summary>
         static string Later(TestPhone phone) => Run(phone, "wait 1");
 
+        /// <summary>Lets the open chat's live connection come up: its banner shows until then.</summary>
+        static void Connected(TestPhone phone)
+        {
+            for (var i = 0; i < 10 && Later(phone).Contains("connectionLabel"); i++)
+            {
+            }
+        }
+
         /// <summary>Lets the phone take what the server pushed until the text shows (a few seconds at most).</summary>
         static string Until(TestPhone phone, string text)
         {
@@ -252,6 +260,7 @@ namespace ObreRel.Tests
             Assert.Contains("> ChatPageForTaskInbox", screen);
             Assert.Contains("list ChatListView: (2 rows)", screen);
             Assert.Contains("Use the new seal", screen);
+            Connected(s);
             Run(s, "type Msg Got it");
             Assert.Contains("typing...", Until(o, "typing..."));
             Run(s, "tap EnterButton");

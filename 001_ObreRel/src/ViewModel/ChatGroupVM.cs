@@ -3,7 +3,7 @@
  * creating a group (CreateGroup), its details and members (GroupDetails) and adding members
  * (AddNewMembers). Like SignalRClient, the group chat page holds two instances: the XAML one
  * loads and sends the messages through ChatDS, the one built with the hub address keeps its own
- * SignalR connection with the status and typing labels. A message pushed by the server for the
+ * SignalR connection (ChatHubVM) with the status and typing labels. A message pushed by the server for the
  * open group reloads it. Lists are kept as one collection each and refilled in place, so the
  * search text (Filter) narrows what the pages show. Offline, sent messages are kept in SQLite
  * with IsOffline set, and the App sends them when the network comes back.
@@ -11,9 +11,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Microsoft.AspNet.SignalR.Client;
@@ -27,9 +25,8 @@ using Xamarin.Forms;
 
 namespace ObreRel.ViewModel
 {
-    public class ChatGroupVM : INotifyPropertyChanged
+    public class ChatGroupVM : ChatHubVM<ChatGroupVM>
     {
-        public static bool isdisAppering;
         /// <summary>
         /// Id of the open group; sent with the typing state.
         /// </summary>
@@ -46,11 +43,8 @@ namespace ObreRel.ViewModel
         /// </summary>
         public static bool Reload;
 
-        static ChatGroupVM connected;
         static ChatGroupVM groupVM;
 
-        private HubConnection hubConnection;
-        private IHubProxy hubProxy;
         private ChatDS chatDS = new ChatDS();
         private SQlLiteDataSource sql = SQlLiteDataSource.SQlLiteDataSourceTon;
         /// <summary>
@@ -61,15 +55,7 @@ namespace ObreRel.ViewModel
         private List<TeamMember> allNew = new List<TeamMember>();
         private int GroupID;
 
-        private ObservableCollection<MessageDetials> chatlist;
         private ObservableCollection<UserContactGroup> groupMemebrs;
-        private string chatMessage;
-        private bool isLoading;
-        private bool isVisible;
-        private string connectionText;
-        private Color connectionColor;
-        private bool connectionView;
-        private string writing;
         private string filter;
         private string groupTitle;
         private object objItemSelected;
@@ -80,7 +66,6 @@ namespace ObreRel.ViewModel
 
         public ChatGroupVM()
         {
-            Chatlist = new ObservableCollection<MessageDetials>();
             GroupLists = new ObservableCollection<GroupListDetails>();
             TeamMemebrs = new ObservableCollection<TeamMember>();
             NewMember = new ObservableCollection<TeamMember>();
@@ -99,103 +84,21 @@ namespace ObreRel.ViewModel
         }
 
         /// <summary>
-        /// url is the hub script address (".../signalr/hubs"); the connection itself is at its
-        /// parent, ".../signalr". The user's access token goes with every request.
+        /// url is the hub script address (".../signalr/hubs"): this instance keeps the connection.
         /// </summary>
         public ChatGroupVM(string url) : this()
         {
-            hubConnection = new HubConnection(url.Substring(0, url.LastIndexOf("/hubs")),
-                new Dictionary<string, string> { { "token", Utilities.SQlLiteMobileUser.AccessToken } }, false);
-            hubProxy = hubConnection.CreateHubProxy("ChatHub");
-            hubProxy.On<MessageDetials>("addMessage", msg => Device.BeginInvokeOnMainThread(() => groupVM?.MessageReceived(msg)));
-            hubProxy.On<MessageDetials>("deleteMessage", msg => Device.BeginInvokeOnMainThread(() => groupVM?.MessageReceived(msg)));
-            hubProxy.On<int, int, int>("typing", (from, chat, state) => Device.BeginInvokeOnMainThread(() =>
+            Connect(url, msg => groupVM?.MessageReceived(msg), (from, chat, state) =>
             {
                 if (chat == chatid)
                 {
                     var member = sql.GetGroupMembers(chat).FirstOrDefault(t => t.Contact_ID == from);
                     Writing = state == 1 ? (member != null ? member.EnglishName + " is typing..." : "typing...") : "";
                 }
-            }));
-            hubConnection.StateChanged += change => Device.BeginInvokeOnMainThread(() => ShowState(change.NewState));
-            hubConnection.Closed += Closed;
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
-        {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-                handler(this, new PropertyChangedEventArgs(propertyName));
+            });
         }
 
         #region Connection
-        public ConnectionState ConnectionState
-        {
-            get { return hubConnection.State; }
-        }
-
-        public Task Start()
-        {
-            connected = this;
-            return hubConnection.Start();
-        }
-
-        /// <summary>
-        /// Closes the group connection started last (the page leaving, the app going to sleep).
-        /// </summary>
-        public static void Connection_Closed()
-        {
-            if (connected != null && connected.hubConnection.State != ConnectionState.Disconnected)
-            {
-                connected.hubConnection.Stop();
-            }
-        }
-
-        /// <summary>
-        /// A close that is not caused by the page leaving or the app sleeping is a lost
-        /// connection: it is started again after a pause.
-        /// </summary>
-        private void Closed()
-        {
-            if (!isdisAppering && !App.isSleep && connected == this)
-            {
-                Task.Delay(TimeSpan.FromSeconds(5)).ContinueWith(t =>
-                {
-                    if (!isdisAppering && !App.isSleep && connected == this && hubConnection.State == ConnectionState.Disconnected)
-                    {
-                        hubConnection.Start();
-                    }
-                });
-            }
-        }
-
-        private void ShowState(ConnectionState state)
-        {
-            switch (state)
-            {
-                case ConnectionState.Connecting:
-                    ConnectionText = "Connecting...";
-                    ConnectionColor = Color.Orange;
-                    break;
-                case ConnectionState.Connected:
-                    ConnectionText = "Connected";
-                    ConnectionColor = Color.Green;
-                    break;
-                case ConnectionState.Reconnecting:
-                    ConnectionText = "Reconnecting...";
-                    ConnectionColor = Color.Orange;
-                    break;
-                default:
-                    ConnectionText = "Disconnected";
-                    ConnectionColor = Color.Red;
-                    Writing = "";
-                    break;
-            }
-            ConnectionView = state != ConnectionState.Connected;
-            OnPropertyChanged("ConnectionState");
-        }
-
         /// <summary>
         /// state 1: the user is typing in group chatId; 2: stopped.
         /// </summary>
@@ -231,15 +134,6 @@ namespace ObreRel.ViewModel
         #endregion
 
         #region Bindable
-        public ObservableCollection<MessageDetials> Chatlist
-        {
-            get { return chatlist; }
-            set
-            {
-                chatlist = value;
-                OnPropertyChanged("Chatlist");
-            }
-        }
         public ObservableCollection<GroupListDetails> GroupLists { get; private set; }
         public ObservableCollection<TeamMember> TeamMemebrs { get; private set; }
         public ObservableCollection<TeamMember> NewMember { get; private set; }
@@ -250,69 +144,6 @@ namespace ObreRel.ViewModel
             {
                 groupMemebrs = value;
                 OnPropertyChanged("GroupMemebrs");
-            }
-        }
-        public string ChatMessage
-        {
-            get { return chatMessage; }
-            set
-            {
-                chatMessage = value;
-                OnPropertyChanged("ChatMessage");
-            }
-        }
-        public bool IsLoading
-        {
-            get { return isLoading; }
-            set
-            {
-                isLoading = value;
-                OnPropertyChanged("IsLoading");
-            }
-        }
-        public bool IsVisible
-        {
-            get { return isVisible; }
-            set
-            {
-                isVisible = value;
-                OnPropertyChanged("IsVisible");
-            }
-        }
-        public string ConnectionText
-        {
-            get { return connectionText; }
-            set
-            {
-                connectionText = value;
-                OnPropertyChanged("ConnectionText");
-            }
-        }
-        public Color ConnectionColor
-        {
-            get { return connectionColor; }
-            set
-            {
-                connectionColor = value;
-                OnPropertyChanged("ConnectionColor");
-            }
-        }
-        public bool ConnectionView
-        {
-            get { return connectionView; }
-            set
-            {
-                connectionView = value;
-                OnPropertyChanged("ConnectionView");
-            }
-        }
-        public string Writing
-        {
-            get { return writing; }
-            set
-            {
-                writing = value;
-                OnPropertyChanged("Writing");
             }
         }
         /// <summary>

@@ -3,7 +3,7 @@
  * ChatPageForTaskInbox), the task picker of a chat (ChatTasks) and the live connection of those
  * pages and of TaskManagerWeb. A page holds two instances: the XAML one is its BindingContext and
  * loads, lists and sends the messages through ChatDS; the one built with the hub address keeps
- * the SignalR connection, the status and typing labels. Messages go to the server by REST; the
+ * the SignalR connection (ChatHubVM), the status and typing labels. Messages go to the server by REST; the
  * server pushes them to the other side over the hub ("addMessage"), where the open conversation
  * is loaded again and the page is asked to scroll. Typing state and the web portal's QR login go
  * over the hub. Offline, sent messages are kept in SQLite with IsOffline set, and the App sends
@@ -12,11 +12,9 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Microsoft.AspNet.SignalR.Client;
@@ -33,7 +31,7 @@ using Xamarin.Forms;
 
 namespace ObreRel.ViewModel
 {
-    public class SignalRClient : INotifyPropertyChanged
+    public class SignalRClient : ChatHubVM<SignalRClient>
     {
         /// <summary>
         /// The chat partner and, for task chats, the task. Pages and notifications set them before
@@ -52,34 +50,15 @@ namespace ObreRel.ViewModel
         public static bool chatTask;
         public static bool SentScreen;
         public static bool InboxScreen;
-        /// <summary>
-        /// Set by a page that is leaving before it closes the connection, so the close handler
-        /// does not start the connection again.
-        /// </summary>
-        public static bool isdisAppering;
 
-        /// <summary>
-        /// The instance whose connection was started last; Connection_Closed closes it.
-        /// </summary>
-        static SignalRClient connected;
         /// <summary>
         /// The instance that loaded the open conversation; pushed messages reload it.
         /// </summary>
         static SignalRClient chatVM;
 
-        private HubConnection hubConnection;
-        private IHubProxy hubProxy;
         private ChatDS chatDS = new ChatDS();
         private SQlLiteDataSource sql = SQlLiteDataSource.SQlLiteDataSourceTon;
 
-        private ObservableCollection<MessageDetials> chatlist;
-        private string chatMessage;
-        private bool isLoading;
-        private bool isVisible;
-        private string connectionText;
-        private Color connectionColor;
-        private bool connectionView;
-        private string writing;
         private string filterTM;
         private object itemSelected;
 
@@ -99,7 +78,6 @@ namespace ObreRel.ViewModel
 
         public SignalRClient()
         {
-            Chatlist = new ObservableCollection<MessageDetials>();
             SendMessage = new Command(ApplySendMessage);
             SendTaskMessage = new Command(ApplySendTaskMessage);
             Record = new Command(() => { });
@@ -112,108 +90,20 @@ namespace ObreRel.ViewModel
         }
 
         /// <summary>
-        /// url is the hub script address (".../signalr/hubs"); the connection itself is at its
-        /// parent, ".../signalr". The user's access token goes with every request.
+        /// url is the hub script address (".../signalr/hubs"): this instance keeps the connection.
         /// </summary>
         public SignalRClient(string url) : this()
         {
-            hubConnection = new HubConnection(url.Substring(0, url.LastIndexOf("/hubs")),
-                new Dictionary<string, string> { { "token", Utilities.SQlLiteMobileUser.AccessToken } }, false);
-            hubProxy = hubConnection.CreateHubProxy("ChatHub");
-            hubProxy.On<MessageDetials>("addMessage", msg => Device.BeginInvokeOnMainThread(() => chatVM?.MessageReceived(msg)));
-            hubProxy.On<MessageDetials>("deleteMessage", msg => Device.BeginInvokeOnMainThread(() => chatVM?.MessageReceived(msg)));
-            hubProxy.On<int, int, int>("typing", (from, chat, state) => Device.BeginInvokeOnMainThread(() =>
+            Connect(url, msg => chatVM?.MessageReceived(msg), (from, chat, state) =>
             {
                 if (from == SendToID && (chat == chatid || chat == 0))
                 {
                     Writing = state == 1 ? "typing..." : "";
                 }
-            }));
-            hubConnection.StateChanged += change => Device.BeginInvokeOnMainThread(() => ShowState(change.NewState));
-            hubConnection.Closed += Closed;
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
-        {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-                handler(this, new PropertyChangedEventArgs(propertyName));
+            });
         }
 
         #region Connection
-        public ConnectionState ConnectionState
-        {
-            get { return hubConnection.State; }
-        }
-
-        public bool IsConnectedOrConnecting
-        {
-            get { return hubConnection.State != ConnectionState.Disconnected; }
-        }
-
-        public Task Start()
-        {
-            connected = this;
-            return hubConnection.Start();
-        }
-
-        /// <summary>
-        /// Closes the connection started last (pages leaving, the app going to sleep).
-        /// </summary>
-        public static void Connection_Closed()
-        {
-            if (connected != null && connected.hubConnection.State != ConnectionState.Disconnected)
-            {
-                connected.hubConnection.Stop();
-            }
-        }
-
-        /// <summary>
-        /// A close that is not caused by a page leaving or the app sleeping is a lost connection:
-        /// it is started again after a pause.
-        /// </summary>
-        private void Closed()
-        {
-            if (!isdisAppering && !App.isSleep && connected == this)
-            {
-                Task.Delay(TimeSpan.FromSeconds(5)).ContinueWith(t =>
-                {
-                    if (!isdisAppering && !App.isSleep && connected == this && hubConnection.State == ConnectionState.Disconnected)
-                    {
-                        hubConnection.Start();
-                    }
-                });
-            }
-        }
-
-        private void ShowState(ConnectionState state)
-        {
-            switch (state)
-            {
-                case ConnectionState.Connecting:
-                    ConnectionText = "Connecting...";
-                    ConnectionColor = Color.Orange;
-                    break;
-                case ConnectionState.Connected:
-                    ConnectionText = "Connected";
-                    ConnectionColor = Color.Green;
-                    break;
-                case ConnectionState.Reconnecting:
-                    ConnectionText = "Reconnecting...";
-                    ConnectionColor = Color.Orange;
-                    break;
-                default:
-                    ConnectionText = "Disconnected";
-                    ConnectionColor = Color.Red;
-                    Writing = "";
-                    break;
-            }
-            ConnectionView = state != ConnectionState.Connected;
-            OnPropertyChanged("ConnectionState");
-            OnPropertyChanged("IsConnectedOrConnecting");
-        }
-
         /// <summary>
         /// state 1: the user is typing in chat chatId; 2: stopped.
         /// </summary>
@@ -264,81 +154,6 @@ namespace ObreRel.ViewModel
         #endregion
 
         #region Bindable
-        public ObservableCollection<MessageDetials> Chatlist
-        {
-            get { return chatlist; }
-            set
-            {
-                chatlist = value;
-                OnPropertyChanged("Chatlist");
-            }
-        }
-        public string ChatMessage
-        {
-            get { return chatMessage; }
-            set
-            {
-                chatMessage = value;
-                OnPropertyChanged("ChatMessage");
-            }
-        }
-        public bool IsLoading
-        {
-            get { return isLoading; }
-            set
-            {
-                isLoading = value;
-                OnPropertyChanged("IsLoading");
-            }
-        }
-        public bool IsVisible
-        {
-            get { return isVisible; }
-            set
-            {
-                isVisible = value;
-                OnPropertyChanged("IsVisible");
-            }
-        }
-        public string ConnectionText
-        {
-            get { return connectionText; }
-            set
-            {
-                connectionText = value;
-                OnPropertyChanged("ConnectionText");
-            }
-        }
-        public Color ConnectionColor
-        {
-            get { return connectionColor; }
-            set
-            {
-                connectionColor = value;
-                OnPropertyChanged("ConnectionColor");
-            }
-        }
-        public bool ConnectionView
-        {
-            get { return connectionView; }
-            set
-            {
-                connectionView = value;
-                OnPropertyChanged("ConnectionView");
-            }
-        }
-        /// <summary>
-        /// "typing..." while the chat partner types.
-        /// </summary>
-        public string Writing
-        {
-            get { return writing; }
-            set
-            {
-                writing = value;
-                OnPropertyChanged("Writing");
-            }
-        }
         public string FilterTM
         {
             get { return filterTM; }
