@@ -196,7 +196,8 @@ namespace ObreRel.Tests
 
             Assert.Contains("ChatPage \"Sam Staff\"", OpenChat(o, "Sam Staff"));
             Assert.Contains("ChatPage \"Olga Acme\"", OpenChat(s, "Olga Acme"));
-            Run(o, "wait 2");
+            Connected(o);
+            Connected(s);
             Run(o, "type Msg Hello Sam");
             Assert.Contains("typing...", Until(s, "typing..."));
             Run(o, "tap EnterButton");
@@ -323,7 +324,8 @@ namespace ObreRel.Tests
 
             Assert.Contains("GroupChatPage \"Night shift\"", OpenGroup(o, "Night shift"));
             Assert.Contains("GroupChatPage \"Night shift\"", OpenGroup(s, "Night shift"));
-            Run(o, "wait 2");
+            Connected(o);
+            Connected(s);
             Run(o, "type Msg Welcome crew");
             Assert.Contains("typing...", Until(s, "typing..."));
             Run(o, "tap EnterButton");
