@@ -71,10 +71,6 @@ namespace ObreRel.ViewModel
             NewMember = new ObservableCollection<TeamMember>();
             GroupMemebrs = new ObservableCollection<UserContactGroup>();
             SendMessage = new Command(ApplySendMessage);
-            Record = new Command(() => { });
-            Play = new Command(SignalRClient.PlayVoice);
-            ViewAttach = new Command(SignalRClient.OpenAttachment);
-            ViewImage = new Command(SignalRClient.OpenAttachment);
             Delete = new Command(ApplyDelete);
             CreateGroup = new Command(ApplyCreateGroup);
             UpdateGroup = new Command(ApplyUpdateGroup);
@@ -186,13 +182,6 @@ namespace ObreRel.ViewModel
         }
 
         public ICommand SendMessage { get; set; }
-        /// <summary>
-        /// The page's own tap handler on the record image records and sends the voice note.
-        /// </summary>
-        public ICommand Record { get; set; }
-        public ICommand Play { get; set; }
-        public ICommand ViewAttach { get; set; }
-        public ICommand ViewImage { get; set; }
         public ICommand Delete { get; set; }
         public ICommand CreateGroup { get; set; }
         public ICommand UpdateGroup { get; set; }
@@ -257,7 +246,7 @@ namespace ObreRel.ViewModel
             {
                 var members = string.Join(",", allTeam.Where(t => t.Selected).Select(t => t.AccId));
                 var result = await chatDS.CreateChatGroup(icon, GroupTitle, members, DateTime.Now);
-                await SignalRClient.ShowMessage(chatDS.fullresult.ArabicMessage + "\n" + chatDS.fullresult.EnglishMessage);
+                await ShowMessage(chatDS.fullresult.ArabicMessage + "\n" + chatDS.fullresult.EnglishMessage);
                 if (result != null)
                 {
                     await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.Navigation.PopAsync();
@@ -265,7 +254,7 @@ namespace ObreRel.ViewModel
             }
             catch (Exception ex)
             {
-                await SignalRClient.ShowMessage(ex.Message);
+                await ShowMessage(ex.Message);
             }
         }
 
@@ -301,11 +290,11 @@ namespace ObreRel.ViewModel
                 {
                     groupTitelDetail = GroupTitle;
                 }
-                await SignalRClient.ShowMessage(chatDS.fullresult.ArabicMessage + "\n" + chatDS.fullresult.EnglishMessage);
+                await ShowMessage(chatDS.fullresult.ArabicMessage + "\n" + chatDS.fullresult.EnglishMessage);
             }
             catch (Exception ex)
             {
-                await SignalRClient.ShowMessage(ex.Message);
+                await ShowMessage(ex.Message);
             }
         }
 
@@ -315,7 +304,7 @@ namespace ObreRel.ViewModel
             {
                 var member = (UserContactGroup)obj;
                 await chatDS.DeleteMember(member.Contact_ID, GroupID);
-                await SignalRClient.ShowMessage(chatDS.fullresult.ArabicMessage + "\n" + chatDS.fullresult.EnglishMessage);
+                await ShowMessage(chatDS.fullresult.ArabicMessage + "\n" + chatDS.fullresult.EnglishMessage);
                 if (chatDS.fullresult.Success)
                 {
                     await LoadGroupMembers(GroupID, "");
@@ -323,7 +312,7 @@ namespace ObreRel.ViewModel
             }
             catch (Exception ex)
             {
-                await SignalRClient.ShowMessage(ex.Message);
+                await ShowMessage(ex.Message);
             }
         }
 
@@ -358,7 +347,7 @@ namespace ObreRel.ViewModel
             {
                 var members = string.Join(",", allNew.Where(t => t.Selected).Select(t => t.AccId));
                 var result = await chatDS.AddNewMembers(members, GroupID);
-                await SignalRClient.ShowMessage(chatDS.fullresult.ArabicMessage + "\n" + chatDS.fullresult.EnglishMessage);
+                await ShowMessage(chatDS.fullresult.ArabicMessage + "\n" + chatDS.fullresult.EnglishMessage);
                 if (result != null)
                 {
                     Reload = true;
@@ -367,7 +356,7 @@ namespace ObreRel.ViewModel
             }
             catch (Exception ex)
             {
-                await SignalRClient.ShowMessage(ex.Message);
+                await ShowMessage(ex.Message);
             }
         }
 
@@ -381,7 +370,7 @@ namespace ObreRel.ViewModel
                 var answer = await chatDS.DeleteGroup(groupId);
                 if (!chatDS.fullresult.Success)
                 {
-                    await SignalRClient.ShowMessage(chatDS.fullresult.ArabicMessage + "\n" + chatDS.fullresult.EnglishMessage);
+                    await ShowMessage(chatDS.fullresult.ArabicMessage + "\n" + chatDS.fullresult.EnglishMessage);
                     return;
                 }
                 var group = sql.FindIDGroup(groupId);
@@ -389,12 +378,12 @@ namespace ObreRel.ViewModel
                 {
                     sql.DeleteGroup(group);
                 }
-                await SignalRClient.ShowMessage(answer);
+                await ShowMessage(answer);
                 await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.Navigation.PopAsync();
             }
             catch (Exception ex)
             {
-                await SignalRClient.ShowMessage(ex.Message);
+                await ShowMessage(ex.Message);
             }
         }
 
@@ -481,7 +470,7 @@ namespace ObreRel.ViewModel
                     var sent = await chatDS.AddNewMessage(false, -1, type, text, CurrChatID, img, null, ChatType.Group);
                     if (sent == null)
                     {
-                        await SignalRClient.ShowMessage(chatDS.fullresult.ArabicMessage + "\n" + chatDS.fullresult.EnglishMessage);
+                        await ShowMessage(chatDS.fullresult.ArabicMessage + "\n" + chatDS.fullresult.EnglishMessage);
                         return;
                     }
                     foreach (var msg in sent)
@@ -500,7 +489,7 @@ namespace ObreRel.ViewModel
             }
             catch (Exception ex)
             {
-                await SignalRClient.ShowMessage(ex.Message);
+                await ShowMessage(ex.Message);
             }
         }
 
@@ -516,7 +505,7 @@ namespace ObreRel.ViewModel
                     var sent = await chatDS.AddAttach(data, chatId, fileName, type, -1);
                     if (sent == null)
                     {
-                        await SignalRClient.ShowMessage(chatDS.fullresult.ArabicMessage + "\n" + chatDS.fullresult.EnglishMessage);
+                        await ShowMessage(chatDS.fullresult.ArabicMessage + "\n" + chatDS.fullresult.EnglishMessage);
                         return;
                     }
                     foreach (var msg in sent)
@@ -531,7 +520,7 @@ namespace ObreRel.ViewModel
             }
             catch (Exception ex)
             {
-                await SignalRClient.ShowMessage(ex.Message);
+                await ShowMessage(ex.Message);
             }
         }
 
@@ -546,14 +535,14 @@ namespace ObreRel.ViewModel
                 await chatDS.DeleteChatMessage(msg.ChatId, msg.ChatMsgId);
                 if (!chatDS.fullresult.Success)
                 {
-                    await SignalRClient.ShowMessage(chatDS.fullresult.ArabicMessage + "\n" + chatDS.fullresult.EnglishMessage);
+                    await ShowMessage(chatDS.fullresult.ArabicMessage + "\n" + chatDS.fullresult.EnglishMessage);
                     return;
                 }
                 await LoadChat(chatid);
             }
             catch (Exception ex)
             {
-                await SignalRClient.ShowMessage(ex.Message);
+                await ShowMessage(ex.Message);
             }
         }
         #endregion

@@ -3,18 +3,24 @@
  * portal's QR login) and ChatGroupVM (group chat). The instance a page builds with the hub
  * address keeps a SignalR connection to "ChatHub", with the user's access token on every request,
  * and shows its state in the connection banner. A close that is not caused by a page leaving or
- * the app sleeping is a lost connection, started again after a pause. T is the view model itself,
- * so each kind has its own isdisAppering and its own connection started last.
+ * the app sleeping is a lost connection, started again after a pause. Both play voice notes, open
+ * attachments and show alerts alike. T is the view model itself, so each kind has its own
+ * isdisAppering and its own connection started last.
  */
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.IO;
+using System.Net.Http;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using Microsoft.AspNet.SignalR.Client;
+using Plugin.SimpleAudioPlayer;
 using ObreRel.Helper;
 using ObreRel.Model;
+using ObreRel.Services;
 using Xamarin.Forms;
 
 namespace ObreRel.ViewModel
@@ -47,6 +53,10 @@ namespace ObreRel.ViewModel
         protected ChatHubVM()
         {
             Chatlist = new ObservableCollection<MessageDetials>();
+            Record = new Command(() => { });
+            Play = new Command(PlayVoice);
+            ViewAttach = new Command(OpenAttachment);
+            ViewImage = new Command(OpenAttachment);
         }
 
         /// <summary>
@@ -219,6 +229,66 @@ namespace ObreRel.ViewModel
                 writing = value;
                 OnPropertyChanged("Writing");
             }
+        }
+        /// <summary>
+        /// The page's own tap handler on the record image records and sends the voice note.
+        /// </summary>
+        public ICommand Record { get; set; }
+        public ICommand Play { get; set; }
+        public ICommand ViewAttach { get; set; }
+        public ICommand ViewImage { get; set; }
+        #endregion
+
+        #region Message commands
+        /// <summary>
+        /// Plays a voice note from its local file or its server address.
+        /// </summary>
+        internal static async void PlayVoice(object obj)
+        {
+            try
+            {
+                var msg = (MessageDetials)obj;
+                Stream stream;
+                if (msg.Value.StartsWith("http"))
+                {
+                    using (var client = new HttpClient())
+                    {
+                        stream = new MemoryStream(await client.GetByteArrayAsync(msg.Value));
+                    }
+                }
+                else
+                {
+                    stream = File.OpenRead(msg.Value);
+                }
+                CrossSimpleAudioPlayer.Current.Load(stream);
+                CrossSimpleAudioPlayer.Current.Play();
+            }
+            catch (Exception ex)
+            {
+                await ShowMessage(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Opens an attachment or image: a local file with the device's viewer, an address in the
+        /// browser.
+        /// </summary>
+        internal static void OpenAttachment(object obj)
+        {
+            var msg = (MessageDetials)obj;
+            if (msg.Value.StartsWith("http"))
+            {
+                Device.OpenUri(new Uri(msg.Value));
+            }
+            else
+            {
+                DependencyService.Get<IOpenFiles>().OpenAnyfile(msg.Value);
+            }
+        }
+
+        internal static Task ShowMessage(string message)
+        {
+            return ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", message, "OK");
         }
         #endregion
     }

@@ -12,18 +12,14 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Microsoft.AspNet.SignalR.Client;
 using Plugin.Connectivity;
-using Plugin.SimpleAudioPlayer;
 using ObreRel.DataSource;
 using ObreRel.Helper;
 using ObreRel.Model;
-using ObreRel.Services;
 using ObreRel.SQLite;
 using ObreRel.View.ContactsPages;
 using ObreRel.View.ToUserTaskDetails;
@@ -80,10 +76,6 @@ namespace ObreRel.ViewModel
         {
             SendMessage = new Command(ApplySendMessage);
             SendTaskMessage = new Command(ApplySendTaskMessage);
-            Record = new Command(() => { });
-            Play = new Command(PlayVoice);
-            ViewAttach = new Command(OpenAttachment);
-            ViewImage = new Command(OpenAttachment);
             DeletePR = new Command(ApplyDelete);
             DeleteTask = new Command(ApplyDelete);
             SHowTeamMemberTaskDetails = new Command(ApplyShowTask);
@@ -183,13 +175,6 @@ namespace ObreRel.ViewModel
 
         public ICommand SendMessage { get; set; }
         public ICommand SendTaskMessage { get; set; }
-        /// <summary>
-        /// The page's own tap handler on the record image records and sends the voice note.
-        /// </summary>
-        public ICommand Record { get; set; }
-        public ICommand Play { get; set; }
-        public ICommand ViewAttach { get; set; }
-        public ICommand ViewImage { get; set; }
         public ICommand DeletePR { get; set; }
         public ICommand DeleteTask { get; set; }
         public ICommand SHowTeamMemberTaskDetails { get; set; }
@@ -447,57 +432,6 @@ namespace ObreRel.ViewModel
             {
                 new ToAndByUserTasksVM().GoToTMTaskDetails(task);
             }
-        }
-
-        /// <summary>
-        /// Plays a voice note from its local file or its server address.
-        /// </summary>
-        internal static async void PlayVoice(object obj)
-        {
-            try
-            {
-                var msg = (MessageDetials)obj;
-                Stream stream;
-                if (msg.Value.StartsWith("http"))
-                {
-                    using (var client = new HttpClient())
-                    {
-                        stream = new MemoryStream(await client.GetByteArrayAsync(msg.Value));
-                    }
-                }
-                else
-                {
-                    stream = File.OpenRead(msg.Value);
-                }
-                CrossSimpleAudioPlayer.Current.Load(stream);
-                CrossSimpleAudioPlayer.Current.Play();
-            }
-            catch (Exception ex)
-            {
-                await ShowMessage(ex.Message);
-            }
-        }
-
-        /// <summary>
-        /// Opens an attachment or image: a local file with the device's viewer, an address in the
-        /// browser.
-        /// </summary>
-        internal static void OpenAttachment(object obj)
-        {
-            var msg = (MessageDetials)obj;
-            if (msg.Value.StartsWith("http"))
-            {
-                Device.OpenUri(new Uri(msg.Value));
-            }
-            else
-            {
-                DependencyService.Get<IOpenFiles>().OpenAnyfile(msg.Value);
-            }
-        }
-
-        internal static Task ShowMessage(string message)
-        {
-            return ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", message, "OK");
         }
         #endregion
     }
