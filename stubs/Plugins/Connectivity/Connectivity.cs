@@ -1,12 +1,9 @@
 /*
  * Stands in for the Plugin.Connectivity package (CrossConnectivity). On the desktop the network
  * state is a switch the host sets with CrossConnectivity.SetConnected; flipping it raises
- * ConnectivityChanged as the phone's network change would. IsReachable opens a TCP connection to
- * the host it is given.
+ * ConnectivityChanged as the phone's network change would.
  */
 using System;
-using System.Net.Sockets;
-using System.Threading.Tasks;
 using Plugin.Connectivity.Abstractions;
 
 namespace Plugin.Connectivity.Abstractions
@@ -19,7 +16,6 @@ namespace Plugin.Connectivity.Abstractions
     public interface IConnectivity
     {
         bool IsConnected { get; }
-        Task<bool> IsReachable(string host, int msTimeout = 5000);
         event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
     }
 }
@@ -55,34 +51,6 @@ namespace Plugin.Connectivity
                 return;
             isConnected = connected;
             ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs { IsConnected = connected });
-        }
-
-        public async Task<bool> IsReachable(string host, int msTimeout = 5000)
-        {
-            if (!isConnected || string.IsNullOrEmpty(host))
-                return false;
-            string name = host;
-            int port = 80;
-            if (Uri.TryCreate(host, UriKind.Absolute, out var uri) && !string.IsNullOrEmpty(uri.Host))
-            {
-                name = uri.Host;
-                port = uri.Port;
-            }
-            try
-            {
-                using (var client = new TcpClient())
-                {
-                    var connect = client.ConnectAsync(name, port);
-                    if (await Task.WhenAny(connect, Task.Delay(msTimeout)) != connect)
-                        return false;
-                    await connect;
-                    return client.Connected;
-                }
-            }
-            catch (Exception)
-            {
-                return false;
-            }
         }
     }
 }
