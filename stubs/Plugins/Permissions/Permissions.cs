@@ -1,9 +1,8 @@
 /*
  * Stands in for the Plugin.Permissions package (CrossPermissions). A desktop asks no one: every
- * permission is Granted unless the host sets another status with CrossPermissions.SetStatus;
- * a request answers the status held for each permission asked, and no rationale is shown.
+ * permission is Granted, a request answers Granted for each permission asked, and no rationale is
+ * shown.
  */
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Plugin.Permissions.Abstractions;
@@ -39,28 +38,13 @@ namespace Plugin.Permissions
         static readonly PermissionsImplementation current = new PermissionsImplementation();
 
         public static IPermissions Current => current;
-
-        /// <summary>
-        /// Host hook: the status answered for a permission from now on (default Granted).
-        /// </summary>
-        public static void SetStatus(Permission permission, PermissionStatus status)
-        {
-            current.Statuses[permission] = status;
-        }
     }
 
     class PermissionsImplementation : IPermissions
     {
-        internal readonly ConcurrentDictionary<Permission, PermissionStatus> Statuses = new ConcurrentDictionary<Permission, PermissionStatus>();
-
-        PermissionStatus StatusOf(Permission permission)
-        {
-            return Statuses.TryGetValue(permission, out var status) ? status : PermissionStatus.Granted;
-        }
-
         public Task<PermissionStatus> CheckPermissionStatusAsync(Permission permission)
         {
-            return Task.FromResult(StatusOf(permission));
+            return Task.FromResult(PermissionStatus.Granted);
         }
 
         public Task<bool> ShouldShowRequestPermissionRationaleAsync(Permission permission)
@@ -72,7 +56,7 @@ namespace Plugin.Permissions
         {
             var results = new Dictionary<Permission, PermissionStatus>();
             foreach (var permission in permissions)
-                results[permission] = StatusOf(permission);
+                results[permission] = PermissionStatus.Granted;
             return Task.FromResult(results);
         }
     }
