@@ -1,6 +1,6 @@
 /*
  * Stands in for the Com.OneSignal package (push notifications). There is no push service here:
- * StartInit...EndInit keeps the app's handlers, SendTag/DeleteTag keep the tags in memory, and the
+ * StartInit...EndInit keeps the app's handlers, SendTag/DeleteTag do nothing, and the
  * host delivers a push with OneSignal.Current.Deliver(json) (the received handler runs) and opens
  * it with OneSignal.Current.Open(notification) (the opened handler runs), as a phone would when
  * a notification arrives and is tapped.
@@ -61,13 +61,6 @@ namespace Com.OneSignal
         NotificationReceived received;
         NotificationOpened opened;
 
-        OSInFocusDisplayOption inFocusDisplayType;
-
-        /// <summary>
-        /// The tags sent with SendTag and not deleted.
-        /// </summary>
-        public Dictionary<string, string> Tags { get; } = new Dictionary<string, string>();
-
         public Builder StartInit(string appId)
         {
             return new Builder(this);
@@ -75,14 +68,10 @@ namespace Com.OneSignal
 
         public void SendTag(string key, string value)
         {
-            lock (Tags)
-                Tags[key] = value;
         }
 
         public void DeleteTag(string key)
         {
-            lock (Tags)
-                Tags.Remove(key);
         }
 
         /// <summary>
@@ -100,16 +89,8 @@ namespace Com.OneSignal
             if (o["additionalData"] is JObject data)
                 foreach (var p in data.Properties())
                     notification.payload.additionalData[p.Name] = p.Value is JValue v ? v.Value : p.Value.ToString();
-            Receive(notification);
-            return notification;
-        }
-
-        /// <summary>
-        /// Host hook: hands a notification to the received handler.
-        /// </summary>
-        public void Receive(OSNotification notification)
-        {
             received?.Invoke(notification);
+            return notification;
         }
 
         /// <summary>
@@ -129,7 +110,6 @@ namespace Com.OneSignal
             readonly OneSignal owner;
             NotificationReceived received;
             NotificationOpened opened;
-            OSInFocusDisplayOption display;
 
             internal Builder(OneSignal owner)
             {
@@ -150,7 +130,6 @@ namespace Com.OneSignal
 
             public Builder InFocusDisplaying(OSInFocusDisplayOption option)
             {
-                display = option;
                 return this;
             }
 
@@ -158,7 +137,6 @@ namespace Com.OneSignal
             {
                 owner.received = received;
                 owner.opened = opened;
-                owner.inFocusDisplayType = display;
             }
         }
     }
