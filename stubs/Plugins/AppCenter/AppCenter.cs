@@ -1,25 +1,16 @@
 /*
  * Stands in for the Microsoft.AppCenter, Microsoft.AppCenter.Analytics and
  * Microsoft.AppCenter.Crashes packages. There is no App Center service to report to here; Start
- * only remembers which services the app started.
+ * does nothing.
  */
 using System;
-using System.Collections.Generic;
 
 namespace Microsoft.AppCenter
 {
     public static class AppCenter
     {
-        /// <summary>
-        /// The services passed to Start, in order.
-        /// </summary>
-        public static List<Type> StartedServices { get; } = new List<Type>();
-
         public static void Start(string appSecret, params Type[] services)
         {
-            foreach (var service in services)
-                if (!StartedServices.Contains(service))
-                    StartedServices.Add(service);
         }
     }
 }
