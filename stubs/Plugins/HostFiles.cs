@@ -26,8 +26,6 @@ namespace Stubs
             files.Enqueue(Path.GetFullPath(path));
         }
 
-        public static int Count => files.Count;
-
         /// <summary>
         /// Takes the next queued file; false when the host has given none (the user cancelled).
         /// </summary>
