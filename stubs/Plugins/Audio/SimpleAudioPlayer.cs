@@ -65,8 +65,9 @@ namespace Plugin.SimpleAudioPlayer
             Stop();
             var run = new CancellationTokenSource();
             playing = run;
-            CrossSimpleAudioPlayer.OnPlaying(Wav.Duration(clip));
-            Task.Delay(Wav.Duration(clip), run.Token).ContinueWith(t =>
+            var duration = Wav.Duration(clip);
+            CrossSimpleAudioPlayer.OnPlaying(duration);
+            Task.Delay(duration, run.Token).ContinueWith(t =>
             {
                 if (t.IsCanceled)
                     return;
