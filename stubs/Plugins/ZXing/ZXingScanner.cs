@@ -2,8 +2,7 @@
  * Stands in for the ZXing.Net.Mobile and ZXing.Net.Mobile.Forms packages (the camera QR scanner
  * page and its overlay). The desktop has no camera: while the scanner page is shown and scanning,
  * the next file the host gives through Stubs.HostFiles is read as the scanned code's text and
- * reported through OnScanResult, as a ZXing.Result of the served ZXing.Net. Scan(text) reports a
- * code directly.
+ * reported through OnScanResult, as a ZXing.Result of the served ZXing.Net.
  */
 using System;
 using System.IO;
@@ -84,7 +83,7 @@ namespace ZXing.Net.Mobile.Forms
                 if (!IsScanning)
                     return false;
                 if (OnScanResult != null && HostFiles.TryTake(out var path))
-                    Scan(File.ReadAllText(path).Trim());
+                    OnScanResult?.Invoke(new Result(File.ReadAllText(path).Trim(), null, null, BarcodeFormat.QR_CODE));
                 return IsScanning;
             });
         }
@@ -93,14 +92,6 @@ namespace ZXing.Net.Mobile.Forms
         {
             IsScanning = false;
             base.OnDisappearing();
-        }
-
-        /// <summary>
-        /// Host hook: reports a scanned QR code with the given text.
-        /// </summary>
-        public void Scan(string text)
-        {
-            OnScanResult?.Invoke(new Result(text, null, null, BarcodeFormat.QR_CODE));
         }
     }
 }
