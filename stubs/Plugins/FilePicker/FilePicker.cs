@@ -12,14 +12,12 @@ namespace Plugin.FilePicker.Abstractions
 {
     public class FileData
     {
-        public FileData(string filePath, string fileName, byte[] dataArray)
+        public FileData(string fileName, byte[] dataArray)
         {
-            FilePath = filePath;
             FileName = fileName;
             DataArray = dataArray;
         }
 
-        public string FilePath { get; }
         public string FileName { get; }
         public byte[] DataArray { get; }
     }
@@ -43,7 +41,7 @@ namespace Plugin.FilePicker
         {
             if (!HostFiles.TryTake(out var path))
                 return Task.FromResult<FileData>(null);
-            return Task.FromResult(new FileData(path, Path.GetFileName(path), File.ReadAllBytes(path)));
+            return Task.FromResult(new FileData(Path.GetFileName(path), File.ReadAllBytes(path)));
         }
     }
 }
