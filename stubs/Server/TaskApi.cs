@@ -530,22 +530,16 @@ namespace ObreRelServer
             TaskType = n.TaskType, TaskId = n.TaskId, UserId = n.UserId, Message = n.Text, NotificationDate = n.Date, NotificationState = n.Seen ? 2 : 1,
         }).ToList());
 
-        /// <summary>Called with every new notification (the live connection's push sets it).</summary>
-        public static Action<Notification> NotificationAdded;
-
         /// <summary>Stores a notification for one user. ActionType: 0 private chat, 1 group chat, 2 task, 3 task chat, 4 approval request;
         /// TaskType: "1" a task the receiver assigned to UserId, "2" a task assigned to the receiver.</summary>
-        static Notification Notify(Store s, int to, User from, string action, string text, int? groupId = null, string groupTitle = null,
+        static void Notify(Store s, int to, User from, string action, string text, int? groupId = null, string groupTitle = null,
             string taskType = null, int? taskId = null, int? userId = null)
         {
-            var n = new Notification
+            s.Notifications.Add(new Notification
             {
                 Id = s.NextId(), ToUserId = to, ActionType = action, IdFrom = from?.Id, FromName = from?.Name, GroupId = groupId, GroupTitle = groupTitle,
                 TaskType = taskType, TaskId = taskId, UserId = userId, Text = text, Date = Now(),
-            };
-            s.Notifications.Add(n);
-            NotificationAdded?.Invoke(n);
-            return n;
+            });
         }
     }
 }

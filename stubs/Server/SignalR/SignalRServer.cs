@@ -27,9 +27,6 @@ namespace ObreRelServer.SignalR
         /// on the typing state in group chats.</summary>
         public static Func<int, IEnumerable<int>> UsersOfChat { get; set; } = chatId => Enumerable.Empty<int>();
 
-        /// <summary>Called when the app logs a web session in by its QR code (code, user id).</summary>
-        public static Action<string, int> WebLogin { get; set; }
-
         /// <summary>Web sessions logged in through QRLogin: QR code text → user id.</summary>
         public static readonly ConcurrentDictionary<string, int> WebSessions = new ConcurrentDictionary<string, int>();
 
@@ -255,7 +252,6 @@ namespace ObreRelServer.SignalR
                         }
                         WebSessions[code] = connection.User.Value;
                         Console.WriteLine($"[web] session {code} logged in as user {connection.User.Value}");
-                        WebLogin?.Invoke(code, connection.User.Value);
                         return;
                     }
             }
