@@ -278,8 +278,7 @@ namespace ObreRelServer
             int? total = null, danger = null, count = null, team = null;
             if (from != null)
             {
-                var mine = s.Assignments.Where(a => a.UserId == u.Id && !a.Deleted && !a.Pending && s.TaskById(a.TaskId) != null
-                    && a.Assigned.Date >= from.Value.Date && a.Assigned.Date <= to.Value.Date).ToList();
+                var mine = Live(s).Where(a => a.UserId == u.Id && a.Assigned.Date >= from.Value.Date && a.Assigned.Date <= to.Value.Date).ToList();
                 count = mine.Count;
                 total = mine.Count == 0 ? 0 : (int)Math.Round(mine.Average(a => a.Ameter));
                 danger = mine.Count(a => a.Ameter < 100 && s.TaskById(a.TaskId).End is DateTime e && e < DateTime.Now.AddDays(1));
