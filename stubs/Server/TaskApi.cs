@@ -299,7 +299,7 @@ namespace ObreRelServer
         {
             var t = r.S.TaskById(TaskIdOf(r.S, taskId));
             if (t == null) return NoTask();
-            var request = requestId == null ? null : r.S.Approvals.FirstOrDefault(x => x.Id == requestId && x.ApproverId == r.User.Id && x.Status == 0);
+            var request = requestId == null ? null : OpenRequests(r).FirstOrDefault(x => x.Id == requestId);
             if (!CanEdit(r, t) && request == null && !r.S.Assignments.Any(a => a.TaskId == t.Id && a.UserId == r.User.Id && !a.Deleted))
                 return Reply.Fail("This task is not yours", "هذه المهمة ليست لك");
             var users = members.Distinct().Select(r.S.UserById).Where(u => u != null && u.CompanyId == r.User.CompanyId).ToList();
@@ -454,7 +454,13 @@ namespace ObreRelServer
             return Reply.Ok("", "Comment deleted", "تم حذف التعليق");
         }
 
-        static List<object> WaitingApprovals(Req r) => r.S.Approvals.Where(x => x.ApproverId == r.User.Id && x.Status == 0 && r.S.TaskById(x.TaskId) != null)
+        /// <summary>The approval requests waiting for the caller's answer.</summary>
+        static IEnumerable<Approval> OpenRequests(Req r) => r.S.Approvals.Where(x => x.ApproverId == r.User.Id && x.Status == 0);
+
+        /// <summary>The assignment that waits for this request's answer.</summary>
+        static Assignment PendingOf(Store s, Approval ap) => s.Assignments.FirstOrDefault(x => x.TaskId == ap.TaskId && x.UserId == ap.UserId && x.Pending && !x.Deleted);
+
+        static List<object> WaitingApprovals(Req r) => OpenRequests(r).Where(x => r.S.TaskById(x.TaskId) != null)
             .OrderByDescending(x => x.Date).Select(x => (object)new
             {
                 Id = x.Id, TaskId = (int?)x.TaskId, UserId = (int?)x.UserId, title = r.S.TaskById(x.TaskId).Title, Assigneddate = (DateTime?)x.Date,
@@ -463,12 +469,11 @@ namespace ObreRelServer
 
         static Reply Approve(Req r, int id)
         {
-            var ap = r.S.Approvals.FirstOrDefault(x => x.Id == id && x.ApproverId == r.User.Id && x.Status == 0)
-                ?? r.S.Approvals.FirstOrDefault(x => x.TaskId == id && x.ApproverId == r.User.Id && x.Status == 0);
+            var ap = OpenRequests(r).FirstOrDefault(x => x.Id == id) ?? OpenRequests(r).FirstOrDefault(x => x.TaskId == id);
             if (ap == null) return Reply.Fail("This request doesn't exist", "هذا الطلب غير موجود");
             ap.Status = 1;
             var t = r.S.TaskById(ap.TaskId);
-            var a = r.S.Assignments.FirstOrDefault(x => x.TaskId == ap.TaskId && x.UserId == ap.UserId && x.Pending && !x.Deleted);
+            var a = PendingOf(r.S, ap);
             if (a != null) { a.Pending = false; a.Assigned = Now(); a.Changed = Now(); }
             if (t != null)
             {
@@ -480,11 +485,10 @@ namespace ObreRelServer
 
         static Reply Reject(Req r, int taskId, int userId, string reason)
         {
-            var ap = r.S.Approvals.FirstOrDefault(x => x.TaskId == taskId && x.UserId == userId && x.ApproverId == r.User.Id && x.Status == 0)
-                ?? r.S.Approvals.FirstOrDefault(x => x.Id == taskId && x.ApproverId == r.User.Id && x.Status == 0);
+            var ap = OpenRequests(r).FirstOrDefault(x => x.TaskId == taskId && x.UserId == userId) ?? OpenRequests(r).FirstOrDefault(x => x.Id == taskId);
             if (ap == null) return Reply.Fail("This request doesn't exist", "هذا الطلب غير موجود");
             ap.Status = 2; ap.Reason = reason;
-            var a = r.S.Assignments.FirstOrDefault(x => x.TaskId == ap.TaskId && x.UserId == ap.UserId && x.Pending && !x.Deleted);
+            var a = PendingOf(r.S, ap);
             if (a != null) { a.Deleted = true; a.Changed = Now(); }
             var t = r.S.TaskById(ap.TaskId);
             Notify(r.S, ap.ById, r.User, "2", $"{r.User.Name} rejected \"{t?.Title}\" for {r.S.UserById(ap.UserId)?.Name}: {reason}", taskType: "1", taskId: ap.TaskId, userId: ap.UserId);
