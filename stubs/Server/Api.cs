@@ -109,7 +109,7 @@ namespace ObreRelServer
             Reply reply;
             lock (s.Lock)
             {
-                r.User = string.IsNullOrEmpty(r.Token) ? null : s.Users.FirstOrDefault(u => u.Token == r.Token);
+                r.User = s.UserByToken(r.Token);
                 if (!routes.TryGetValue(name, out var route))
                     reply = Reply.Fail("Unknown service " + name, "خدمة غير معروفة", 400);
                 else if (!route.Anonymous && r.User == null)

@@ -79,8 +79,8 @@ namespace ObreRelServer
 
         static Reply GetChat(Req r)
         {
-            var other = r.S.UserById(r.Int("SendTo"));
-            if (other == null || other.CompanyId != r.User.CompanyId) return Reply.Fail("This member doesn't exist", "هذا العضو غير موجود");
+            var other = r.S.Colleague(r.User, r.Int("SendTo"));
+            if (other == null) return Reply.Fail("This member doesn't exist", "هذا العضو غير موجود");
             var taskId = r.Int("TId") > 0 ? TaskIdOf(r.S, r.Int("TId")) : (int?)null;
             if (taskId != null && r.S.Tasks.All(t => t.Id != taskId)) return NoTask();
             return Messages(r, PairChat(r.S, r.User.Id, other.Id, taskId), true);
@@ -98,8 +98,8 @@ namespace ObreRelServer
             if (c == null)
             {
                 if (to <= 0) return NoGroup();
-                var other = r.S.UserById(to);
-                if (other == null || other.CompanyId != r.User.CompanyId) return Reply.Fail("This member doesn't exist", "هذا العضو غير موجود");
+                var other = r.S.Colleague(r.User, to);
+                if (other == null) return Reply.Fail("This member doesn't exist", "هذا العضو غير موجود");
                 // a task chat only when the message is one of it (ChatType TaskPRV); a task sent into a private chat names its task
                 c = PairChat(r.S, r.User.Id, other.Id, taskId > 0 && EnumOf(r.Str("ChatType"), ChatTypeNames) == 3 ? TaskIdOf(r.S, taskId.Value) : null);
             }
@@ -182,7 +182,7 @@ namespace ObreRelServer
             var c = new Chat { Id = r.S.NextId(), Kind = "Group", Title = title, OwnerId = r.User.Id, Created = r.Date("CreateDate") ?? Now() };
             c.Members.Add(r.User.Id);
             foreach (var id in r.Ids("Memebrs", "Members"))
-                if (!c.Members.Contains(id) && r.S.UserById(id) is User u && u.CompanyId == r.User.CompanyId) c.Members.Add(id);
+                if (!c.Members.Contains(id) && r.S.Colleague(r.User, id) != null) c.Members.Add(id);
             SetIcon(r, c);
             r.S.Chats.Add(c);
             foreach (var member in c.Members.Where(x => x != r.User.Id))
@@ -204,7 +204,7 @@ namespace ObreRelServer
             var c = GroupOf(r, r.Int("ChatID"));
             if (c == null) return NoGroup();
             foreach (var id in r.Ids("Members"))
-                if (!c.Members.Contains(id) && r.S.UserById(id) is User u && u.CompanyId == r.User.CompanyId)
+                if (!c.Members.Contains(id) && r.S.Colleague(r.User, id) != null)
                 {
                     c.Members.Add(id);
                     Notify(r.S, id, r.User, "1", $"{r.User.Name} added you to the group {c.Title}", groupId: c.Id, groupTitle: c.Title);

@@ -36,7 +36,7 @@ namespace ObreRelServer
             });
 
             // The live channel (/signalr): who a token is, who is in a chat, and the pushes of chat messages.
-            SignalRServer.UserOfToken = token => { lock (store.Lock) return store.Users.FirstOrDefault(u => u.Token == token)?.Id; };
+            SignalRServer.UserOfToken = token => { lock (store.Lock) return store.UserByToken(token)?.Id; };
             SignalRServer.UsersOfChat = chatId => { lock (store.Lock) return store.Chats.FirstOrDefault(c => c.Id == chatId)?.Members.ToList() ?? new List<int>(); };
             Api.MessageAdded = (m, c) => SignalRServer.NewMessage(c.Members.Where(u => u != m.From).ToList(), Api.MessageRow(store, m));
             Api.MessageChanged = (m, c) => { if (m.Deleted) SignalRServer.MessageDeleted(c.Members.ToList(), Api.MessageRow(store, m)); };

@@ -126,6 +126,10 @@ namespace ObreRelServer
         public void RemoveFile(string path) { if (path != null) lock (files) files.Remove(path); }
 
         public User UserById(int id) => Users.FirstOrDefault(u => u.Id == id);
+        /// <summary>The account with this login token; null when the token is empty or unknown.</summary>
+        public User UserByToken(string token) => string.IsNullOrEmpty(token) ? null : Users.FirstOrDefault(u => u.Token == token);
+        /// <summary>The account with this id when it is in the same company as me, else null.</summary>
+        public User Colleague(User me, int id) => UserById(id) is User u && u.CompanyId == me.CompanyId ? u : null;
         public TaskItem TaskById(int id) => Tasks.FirstOrDefault(t => t.Id == id && !t.Deleted);
         public Company CompanyOf(User u) => Companies.FirstOrDefault(c => c.Id == u.CompanyId);
         public IEnumerable<User> CompanyUsers(User u) => Users.Where(x => x.CompanyId == u.CompanyId);

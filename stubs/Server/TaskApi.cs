@@ -188,7 +188,7 @@ namespace ObreRelServer
             var members = r.Ids("AssignToList");
             if (members.Count == 0) members.Add(r.User.Id);
             foreach (var id in members.Distinct())
-                if (r.S.UserById(id) is User m && m.CompanyId == r.User.CompanyId) Assign(r, t, m);
+                if (r.S.Colleague(r.User, id) is User m) Assign(r, t, m);
             foreach (var text in TodoTexts(r.Str("TodoList")))
                 r.S.Todos.Add(new Todo { Id = r.S.NextId(), TaskId = t.Id, Title = text });
             return Reply.Ok(new[] { CreatedRow(t) }, "Task created", "تم إنشاء المهمة");
@@ -302,7 +302,7 @@ namespace ObreRelServer
             var request = requestId == null ? null : OpenRequests(r).FirstOrDefault(x => x.Id == requestId);
             if (!CanEdit(r, t) && request == null && !r.S.Assignments.Any(a => a.TaskId == t.Id && a.UserId == r.User.Id && !a.Deleted))
                 return Reply.Fail("This task is not yours", "هذه المهمة ليست لك");
-            var users = members.Distinct().Select(r.S.UserById).Where(u => u != null && u.CompanyId == r.User.CompanyId).ToList();
+            var users = members.Distinct().Select(id => r.S.Colleague(r.User, id)).Where(u => u != null).ToList();
             if (users.Count == 0) return Reply.Fail("Please select at least one member", "اختر عضوا واحدا على الأقل");
             if (request != null)
             {
