@@ -28,16 +28,28 @@ namespace ObreRelServer
             Route("api/Company/GetTasksOfCurUser", InboxTasks);
             Route("api/Company/GetUserCreatedTasks", r => Reply.Ok(r.S.Tasks.Where(t => t.OwnerId == r.User.Id && !t.Deleted)
                 .OrderByDescending(t => t.Created).Select(t => OwnerRow(r.S, t)).ToList())); // every page: the app drops the rows a reply leaves out
-            Route("api/Company/GetTasksOfTeamMemebr", r => Reply.Ok(Live(r.S).Where(a => r.S.TaskById(a.TaskId).OwnerId == r.User.Id
-                && (r.Int("mineLastRowId") == 0 || a.UserId == r.Int("mineLastRowId"))).OrderByDescending(a => a.Assigned).Select(a => AssignRow(r.S, a)).ToList()));
+            Route("api/Company/GetTasksOfTeamMemebr", r =>
+            {
+                var member = r.Int("mineLastRowId");
+                return Reply.Ok(Live(r.S).Where(a => r.S.TaskById(a.TaskId).OwnerId == r.User.Id && (member == 0 || a.UserId == member))
+                    .OrderByDescending(a => a.Assigned).Select(a => AssignRow(r.S, a)).ToList());
+            });
             Route("api/Company/GetMyTeamTasks", r => Reply.Ok(TeamOf(r.S, r.User).SelectMany(u => Live(r.S).Where(a => a.UserId == u.Id))
                 .OrderByDescending(a => a.Assigned).Select(a => AssignRow(r.S, a)).ToList()));
             Route("api/Company/GetUserTaskDeatail", TaskDetail);
             Route("api/Company/GetTaskByID", r => One(r.S, r.Has("loc") ? AssignmentOf(r.S, r.Int("tid"), r.User.Id) : AssignmentOf(r.S, r.Int("tid"), r.Int("id"))));
             Route("api/Company/GetUserOwnerTaskDetail", r => r.S.TaskById(TaskIdOf(r.S, r.Int("id"))) is TaskItem t ? Reply.Ok(new[] { OwnerRow(r.S, t) }) : NoTask());
-            Route("api/Company/GetUsersOfAtaskState", r => Reply.Ok(Live(r.S).Where(a => a.TaskId == TaskIdOf(r.S, r.Int("userId", "id"))).Select(a => StateRow(r.S, a)).ToList()));
-            Route("api/Company/GetOwnerTaskDetailTeamMemebrs", r => Reply.Ok(Live(r.S).Where(a => a.TaskId == TaskIdOf(r.S, r.Int("id"))).Select(a => r.S.UserById(a.UserId))
-                .Select(u => new { AccId = u.Id, ArName = u.ArName ?? "", EnglishName = u.Name ?? "", Pic = u.PicPath ?? "" }).ToList()));
+            Route("api/Company/GetUsersOfAtaskState", r =>
+            {
+                var taskId = TaskIdOf(r.S, r.Int("userId", "id"));
+                return Reply.Ok(Live(r.S).Where(a => a.TaskId == taskId).Select(a => StateRow(r.S, a)).ToList());
+            });
+            Route("api/Company/GetOwnerTaskDetailTeamMemebrs", r =>
+            {
+                var taskId = TaskIdOf(r.S, r.Int("id"));
+                return Reply.Ok(Live(r.S).Where(a => a.TaskId == taskId).Select(a => r.S.UserById(a.UserId))
+                    .Select(u => new { AccId = u.Id, ArName = u.ArName ?? "", EnglishName = u.Name ?? "", Pic = u.PicPath ?? "" }).ToList());
+            });
             Route("api/Company/AddUserToTask", r => AddAssignees(r, r.Int("taskId"), new List<int> { r.Int("userId") }, null));
             Route("api/Company/RemoveUserfromTask", RemoveAssignee);
             Route("api/Company/ForwardTask", r => AddAssignees(r, r.Int("Item2", "TaskID"), r.Ids("Item3", "teams"), r.IntN("Item1", "ForWordID")));
@@ -45,9 +57,13 @@ namespace ObreRelServer
             Route("api/Company/ChangeISDeltedTask", ChangeIsDeleted);
             Route("api/Staff/CreateTasksNotFinished", RepeatTasks);
 
-            Route("api/Company/GetTodo", r => Reply.Ok(r.S.Todos.Where(d => d.UserId == null && d.TaskId == TaskIdOf(r.S, r.Int("taskid", "id"))).Select(d => r.Has("taskid")
-                ? (object)new { ToDoListId = d.Id, Id = d.TaskId, ToDoTextAR = d.Title, ToDoTextEn = d.Title, TaskId = d.TaskId, Title = d.Title }
-                : new { Id = d.Id, TaskId = d.TaskId, Title = d.Title, ToDoListId = d.Id, ToDoTextAR = d.Title }).ToList()));
+            Route("api/Company/GetTodo", r =>
+            {
+                var taskId = TaskIdOf(r.S, r.Int("taskid", "id"));
+                return Reply.Ok(r.S.Todos.Where(d => d.UserId == null && d.TaskId == taskId).Select(d => r.Has("taskid")
+                    ? (object)new { ToDoListId = d.Id, Id = d.TaskId, ToDoTextAR = d.Title, ToDoTextEn = d.Title, TaskId = d.TaskId, Title = d.Title }
+                    : new { Id = d.Id, TaskId = d.TaskId, Title = d.Title, ToDoListId = d.Id, ToDoTextAR = d.Title }).ToList());
+            });
             Route("api/Company/GetUserTodoList", UserTodos);
             Route("api/Company/AddToDo", r => AddTodo(r, r.Int("taskId"), null));
             Route("api/Company/AddNewToDoToUser", r => AddTodo(r, r.Int("taskId"), r.Int("userId")));
@@ -56,8 +72,7 @@ namespace ObreRelServer
             Route("api/Company/RemoveToDoOfUser", r => RemoveTodo(r, r.Int("todoId")));
             Route("api/Company/UpdateTodoState", TodoState);
 
-            Route("api/Company/GetUserReviews", r => Reply.Ok(r.S.Reviews.Where(v => v.TaskId == TaskIdOf(r.S, r.Int("id")) && (r.Int("userid") == 0 || v.UserId == r.Int("userid")))
-                .OrderByDescending(v => v.Date).Select(v => new { Id = v.Id, TaskId = v.TaskId, CommentText = v.Text, DateOfComment = v.Date, Rate = v.Rate, ByName = r.S.UserById(v.ById)?.Name, ByPic = Base64Of(r.S, "ProfilePictures", r.S.UserById(v.ById)?.PicPath) }).ToList()));
+            Route("api/Company/GetUserReviews", UserReviews);
             Route("api/Company/AddReview", AddReview);
             Route("api/Company/DeleteReview", DeleteReview);
 
@@ -68,7 +83,11 @@ namespace ObreRelServer
             Route("api/Company/RejectUserTask", r => Reject(r, r.Int("Id"), r.Int("RejectorId"), r.Str("RejectedReason")));
             Route("api/Company/RejectTask", r => Reject(r, r.Int("id"), r.Int("userID"), r.Str("reason")));
 
-            Route("api/Company/GetAttachments", r => Reply.Ok(r.S.Attachments.Where(x => x.TaskId == TaskIdOf(r.S, r.Int("ID"))).Select(AttachRow).ToList()));
+            Route("api/Company/GetAttachments", r =>
+            {
+                var taskId = TaskIdOf(r.S, r.Int("ID"));
+                return Reply.Ok(r.S.Attachments.Where(x => x.TaskId == taskId).Select(AttachRow).ToList());
+            });
             Route("api/Company/DeleteAttachments", DeleteAttachment);
             Route("api/Company/UploadFiles", Upload);
             Route("api/Company/AttatchTask", Upload);
@@ -443,6 +462,17 @@ namespace ObreRelServer
             if (to != r.User.Id && r.S.UserById(to) != null)
                 Notify(r.S, to, r.User, "2", $"{r.User.Name} commented on \"{t.Title}\": {v.Text}", taskType: to == t.OwnerId ? "1" : "2", taskId: t.Id, userId: v.UserId);
             return Reply.Ok("", "Comment added", "تمت إضافة التعليق");
+        }
+
+        static Reply UserReviews(Req r)
+        {
+            var taskId = TaskIdOf(r.S, r.Int("id"));
+            var user = r.Int("userid");
+            return Reply.Ok(r.S.Reviews.Where(v => v.TaskId == taskId && (user == 0 || v.UserId == user)).OrderByDescending(v => v.Date).Select(v =>
+            {
+                var by = r.S.UserById(v.ById);
+                return new { Id = v.Id, TaskId = v.TaskId, CommentText = v.Text, DateOfComment = v.Date, Rate = v.Rate, ByName = by?.Name, ByPic = Base64Of(r.S, "ProfilePictures", by?.PicPath) };
+            }).ToList());
         }
 
         static Reply DeleteReview(Req r)
