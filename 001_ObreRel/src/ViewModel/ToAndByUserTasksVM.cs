@@ -739,20 +739,10 @@ namespace ObreRel.ViewModel
         {
             screen = 3;
             IsEnabled = false;
-            List<TaskOfCurUser> data = null;
-            if (CrossConnectivity.Current.IsConnected)
+            var data = await AssigneeTaskDetails();
+            if (data != null)
             {
-                try
-                {
-                    data = await new TeamMemberDS().GetUserTaskDeatail(tid, uid);
-                }
-                catch (Exception)
-                {
-                }
-            }
-            if (data != null && data.Count > 0)
-            {
-                FillDetails(data[0]);
+                FillDetails(data);
             }
             else
             {
