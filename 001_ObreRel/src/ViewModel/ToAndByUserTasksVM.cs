@@ -916,10 +916,11 @@ namespace ObreRel.ViewModel
                 var reviews = await new TeamMemberDS().GetUserReviews(tid, uid);
                 if (reviews != null)
                 {
+                    var stored = new HashSet<int>((sql.GetCommentsByUser(tid) ?? new List<CommentsTaskDetails>()).Select(c => c.Id));
                     foreach (var review in reviews)
                     {
                         review.TaskId = tid;
-                        if (!(sql.GetCommentsByUser(tid) ?? new List<CommentsTaskDetails>()).Any(c => c.Id == review.Id))
+                        if (stored.Add(review.Id))
                             sql.AddComments(review);
                     }
                 }
