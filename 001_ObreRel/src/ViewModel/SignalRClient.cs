@@ -129,14 +129,7 @@ namespace ObreRel.ViewModel
                 {
                     return;
                 }
-                if (chatTask)
-                {
-                    await LoadChatTask(SendToID);
-                }
-                else
-                {
-                    await LoadChat(SendToID);
-                }
+                await Load(SendToID, chatTask);
                 MessagingCenter.Send(this, "scroll");
             }
             catch (Exception ex)
@@ -185,38 +178,31 @@ namespace ObreRel.ViewModel
         /// Loads the private chat with sendTo from the server (stored in SQLite on the way), or
         /// from SQLite when offline.
         /// </summary>
-        public async Task LoadChat(int sendTo)
+        public Task LoadChat(int sendTo)
         {
-            SendToID = loadedSendTo = sendTo;
-            chatTask = loadedTask = false;
-            chatVM = this;
-            IsLoading = IsVisible = true;
-            try
-            {
-                List<MessageDetials> list = null;
-                if (CrossConnectivity.Current.IsConnected)
-                {
-                    list = await chatDS.GetChatList(sendTo);
-                }
-                var messages = list ?? sql.GetPRIVMessages(Utilities.SQlLiteMobileUser.Accid, sendTo);
-                // An empty chat comes as one row with ChatMsgId -1 that only carries the chat's id.
-                CurrChatID = chatid = messages.Select(t => t.ChatId).FirstOrDefault(t => t != 0);
-                Chatlist = new ObservableCollection<MessageDetials>(messages.Where(t => t.ChatMsgId != -1));
-            }
-            finally
-            {
-                IsLoading = IsVisible = false;
-            }
+            return Load(sendTo, false);
         }
 
         /// <summary>
         /// Loads the chat with sendTo about the task TaskID.
         /// </summary>
-        public async Task LoadChatTask(int sendTo)
+        public Task LoadChatTask(int sendTo)
+        {
+            return Load(sendTo, true);
+        }
+
+        /// <summary>
+        /// Loads the chat with sendTo, about the task TaskID when task is set, and makes it the
+        /// open one.
+        /// </summary>
+        private async Task Load(int sendTo, bool task)
         {
             SendToID = loadedSendTo = sendTo;
-            loadedTaskID = TaskID;
-            chatTask = loadedTask = true;
+            if (task)
+            {
+                loadedTaskID = TaskID;
+            }
+            chatTask = loadedTask = task;
             chatVM = this;
             IsLoading = IsVisible = true;
             try
@@ -224,9 +210,10 @@ namespace ObreRel.ViewModel
                 List<MessageDetials> list = null;
                 if (CrossConnectivity.Current.IsConnected)
                 {
-                    list = await chatDS.GetChatTaskList(sendTo, TaskID);
+                    list = task ? await chatDS.GetChatTaskList(sendTo, TaskID) : await chatDS.GetChatList(sendTo);
                 }
-                var messages = list ?? sql.GetTaskPRIVMessages(Utilities.SQlLiteMobileUser.Accid, sendTo, TaskID);
+                var messages = list ?? (task ? sql.GetTaskPRIVMessages(Utilities.SQlLiteMobileUser.Accid, sendTo, TaskID)
+                    : sql.GetPRIVMessages(Utilities.SQlLiteMobileUser.Accid, sendTo));
                 // An empty chat comes as one row with ChatMsgId -1 that only carries the chat's id.
                 CurrChatID = chatid = messages.Select(t => t.ChatId).FirstOrDefault(t => t != 0);
                 Chatlist = new ObservableCollection<MessageDetials>(messages.Where(t => t.ChatMsgId != -1));
@@ -406,14 +393,7 @@ namespace ObreRel.ViewModel
                     await ShowMessage(chatDS.fullresult.ArabicMessage + "\n" + chatDS.fullresult.EnglishMessage);
                     return;
                 }
-                if (chatTask)
-                {
-                    await LoadChatTask(SendToID);
-                }
-                else
-                {
-                    await LoadChat(SendToID);
-                }
+                await Load(SendToID, chatTask);
             }
             catch (Exception ex)
             {
