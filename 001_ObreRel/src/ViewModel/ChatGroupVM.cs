@@ -480,7 +480,7 @@ namespace ObreRel.ViewModel
                 }
                 else
                 {
-                    SignalRClient.KeepOffline(Chatlist, -1, CurrChatID, ChatType.Group, null, type, text, img, null);
+                    KeepOffline(-1, CurrChatID, ChatType.Group, null, type, text, img, null);
                 }
                 if (Page != null)
                 {
@@ -515,7 +515,7 @@ namespace ObreRel.ViewModel
                 }
                 else
                 {
-                    SignalRClient.KeepOffline(Chatlist, -1, chatId, ChatType.Group, null, type, fileName, null, data);
+                    KeepOffline(-1, chatId, ChatType.Group, null, type, fileName, null, data);
                 }
             }
             catch (Exception ex)

@@ -3,9 +3,9 @@
  * portal's QR login) and ChatGroupVM (group chat). The instance a page builds with the hub
  * address keeps a SignalR connection to "ChatHub", with the user's access token on every request,
  * and shows its state in the connection banner. A close that is not caused by a page leaving or
- * the app sleeping is a lost connection, started again after a pause. Both play voice notes, open
- * attachments and show alerts alike. T is the view model itself, so each kind has its own
- * isdisAppering and its own connection started last.
+ * the app sleeping is a lost connection, started again after a pause. Both keep messages sent
+ * offline, play voice notes, open attachments and show alerts alike. T is the view model itself,
+ * so each kind has its own isdisAppering and its own connection started last.
  */
 using System;
 using System.Collections.Generic;
@@ -21,6 +21,7 @@ using Plugin.SimpleAudioPlayer;
 using ObreRel.Helper;
 using ObreRel.Model;
 using ObreRel.Services;
+using ObreRel.SQLite;
 using Xamarin.Forms;
 
 namespace ObreRel.ViewModel
@@ -237,6 +238,39 @@ namespace ObreRel.ViewModel
         public ICommand Play { get; set; }
         public ICommand ViewAttach { get; set; }
         public ICommand ViewImage { get; set; }
+        #endregion
+
+        #region Offline
+        /// <summary>
+        /// Offline, a message (text, image or task; or a file's name with its data) is kept in
+        /// SQLite with IsOffline set, for the App to send when the network comes back, and shown
+        /// in Chatlist at once.
+        /// </summary>
+        protected void KeepOffline(int to, int chatId, ChatType chatType, int? taskId, MsgType type, string text, string img, byte[] data)
+        {
+            var msg = new MessageDetials
+            {
+                ChatFrom = Utilities.SQlLiteMobileUser.Accid,
+                ChatTo = to,
+                ChatId = chatId,
+                ChatType = chatType,
+                TaskId = taskId,
+                MsgType = type,
+                Message = data == null ? text : null,
+                Value = text,
+                ImgFile = img,
+                Stream = data,
+                MsgDate = DateTime.Now,
+                IsText = type == MsgType.Text,
+                IsImage = type == MsgType.Image,
+                IsTask = type == MsgType.Task,
+                IsFile = type == MsgType.Attachment,
+                IsVoice = type == MsgType.Voice,
+                IsOffline = true
+            };
+            SQlLiteDataSource.SQlLiteDataSourceTon.AddMessage(msg);
+            Chatlist.Add(msg);
+        }
         #endregion
 
         #region Message commands

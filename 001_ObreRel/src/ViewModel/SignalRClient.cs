@@ -297,7 +297,7 @@ namespace ObreRel.ViewModel
                 }
                 else
                 {
-                    KeepOffline(Chatlist, SendToID, CurrChatID, chatType, taskId, type, text, img, null);
+                    KeepOffline(SendToID, CurrChatID, chatType, taskId, type, text, img, null);
                 }
                 MessagingCenter.Send(this, "scroll");
             }
@@ -326,7 +326,7 @@ namespace ObreRel.ViewModel
                 }
                 else
                 {
-                    KeepOffline(Chatlist, sendTo, chatId, chatTask ? ChatType.TaskPRV : ChatType.PRV, chatTask ? TaskID : (int?)null, type, fileName, null, data);
+                    KeepOffline(sendTo, chatId, chatTask ? ChatType.TaskPRV : ChatType.PRV, chatTask ? TaskID : (int?)null, type, fileName, null, data);
                 }
                 MessagingCenter.Send(this, "scroll");
             }
@@ -334,37 +334,6 @@ namespace ObreRel.ViewModel
             {
                 await ShowMessage(ex.Message);
             }
-        }
-
-        /// <summary>
-        /// Offline, a message (text, image or task; or a file's name with its data) is kept in
-        /// SQLite with IsOffline set, for the App to send when the network comes back, and shown
-        /// in list at once.
-        /// </summary>
-        internal static void KeepOffline(ObservableCollection<MessageDetials> list, int to, int chatId, ChatType chatType, int? taskId, MsgType type, string text, string img, byte[] data)
-        {
-            var msg = new MessageDetials
-            {
-                ChatFrom = Utilities.SQlLiteMobileUser.Accid,
-                ChatTo = to,
-                ChatId = chatId,
-                ChatType = chatType,
-                TaskId = taskId,
-                MsgType = type,
-                Message = data == null ? text : null,
-                Value = text,
-                ImgFile = img,
-                Stream = data,
-                MsgDate = DateTime.Now,
-                IsText = type == MsgType.Text,
-                IsImage = type == MsgType.Image,
-                IsTask = type == MsgType.Task,
-                IsFile = type == MsgType.Attachment,
-                IsVoice = type == MsgType.Voice,
-                IsOffline = true
-            };
-            SQlLiteDataSource.SQlLiteDataSourceTon.AddMessage(msg);
-            list.Add(msg);
         }
 
         private void AddSent(IEnumerable<MessageDetials> sent)
