@@ -47,7 +47,9 @@ namespace ObreRel.ViewModel
 
         public ContactsViweModel()
         {
-            AddContact = new Command(ApplyAddContact);
+            // A member who is not in the phone book: the dialer opens on the number, from which
+            // the phone saves it as a contact.
+            AddContact = new Command(ApplyCall);
             Call = new Command(ApplyCall);
             ChatPage = new Command(ApplyChatPage);
             Pin = new Command(ApplyPin);
@@ -236,17 +238,6 @@ namespace ObreRel.ViewModel
         }
 
         void ApplyCall(object obj)
-        {
-            var contact = (UserContact)obj;
-            if (!string.IsNullOrEmpty(contact.Contact_Number))
-                Device.OpenUri(new Uri("tel:" + contact.Contact_Number));
-        }
-
-        /// <summary>
-        /// A member who is not in the phone book: the dialer opens on the number, from which the
-        /// phone saves it as a contact.
-        /// </summary>
-        void ApplyAddContact(object obj)
         {
             var contact = (UserContact)obj;
             if (!string.IsNullOrEmpty(contact.Contact_Number))
