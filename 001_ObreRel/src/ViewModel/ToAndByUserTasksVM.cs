@@ -739,20 +739,10 @@ namespace ObreRel.ViewModel
         {
             screen = 3;
             IsEnabled = false;
-            List<TaskOfCurUser> data = null;
-            if (CrossConnectivity.Current.IsConnected)
+            var data = await AssigneeTaskDetails();
+            if (data != null)
             {
-                try
-                {
-                    data = await new TeamMemberDS().GetUserTaskDeatail(tid, uid);
-                }
-                catch (Exception)
-                {
-                }
-            }
-            if (data != null && data.Count > 0)
-            {
-                FillDetails(data[0]);
+                FillDetails(data);
             }
             else
             {
@@ -926,10 +916,11 @@ namespace ObreRel.ViewModel
                 var reviews = await new TeamMemberDS().GetUserReviews(tid, uid);
                 if (reviews != null)
                 {
+                    var stored = new HashSet<int>((sql.GetCommentsByUser(tid) ?? new List<CommentsTaskDetails>()).Select(c => c.Id));
                     foreach (var review in reviews)
                     {
                         review.TaskId = tid;
-                        if (!(sql.GetCommentsByUser(tid) ?? new List<CommentsTaskDetails>()).Any(c => c.Id == review.Id))
+                        if (stored.Add(review.Id))
                             sql.AddComments(review);
                     }
                 }
