@@ -9,7 +9,7 @@ using Xunit;
 
 namespace ObreRel.Tests
 {
-    public class ChatTests : AppTest
+    public class ChatTests : CompanyTest
     {
         public ChatTests(ServerFixture server) : base(server) { }
 
@@ -34,47 +34,6 @@ namespace ObreRel.Tests
         }
 
         static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
-
-        /// <summary>A member who joined the manager's company (J5) and activated, on the home page.</summary>
-        User Member(TestPhone phone, User manager, string name)
-        {
-            var number = NewNumber();
-            Run(phone, "tap registerNewStuff", "type mangcode " + manager.MemberCode, "type enCompanyNameEntry " + name,
-                "type Postion Fitter", "type usernameEntry " + number, "type email " + name.Split(' ')[0].ToLowerInvariant() + "@acme.test",
-                "type passwordEntry secret1", "type RpasswordEntry secret1", "tap CreateCompanyBtn");
-            AnswerAll(phone);
-            Activate(phone, number);
-            return UserOf(number);
-        }
-
-        /// <summary>Back to the home tabs.</summary>
-        static string Home(TestPhone phone)
-        {
-            for (var i = 0; i < 6 && phone.Render().Contains("stack: "); i++)
-                Run(phone, "back");
-            return phone.Render();
-        }
-
-        /// <summary>The nth Host handle (kind#n) on the screen line that holds text.</summary>
-        static string HandleOn(string screen, string text, string kind, int nth = 0)
-        {
-            var line = screen.Split('\n').First(l => l.Contains(text));
-            return Regex.Matches(line, kind + @"#\d+").Cast<Match>().ElementAt(nth).Value;
-        }
-
-        /// <summary>The index of the list row that holds text.</summary>
-        static int RowOf(string screen, string text) =>
-            int.Parse(Regex.Match(screen.Split('\n').First(l => l.TrimStart().StartsWith("[") && l.Contains(text)), @"\[(\d+)\]").Groups[1].Value);
-
-        /// <summary>Creates a task from the home page's toolbar for one member (J13).</summary>
-        static void NewTask(TestPhone phone, string title, string member)
-        {
-            var screen = Run(phone, "tap Add New Task", "type arCompanyNameEntry " + title,
-                "pick dateTo " + DateTime.Today.AddDays(20).ToString("yyyy-MM-dd"), "pick tasktypepik 0", "pick PriorityPicker 0", "tap Staff");
-            Run(phone, "pick " + HandleOn(screen, member, "checkbox") + " on", "tap Save");
-            AnswerAll(phone);
-            Home(phone);
-        }
 
         /// <summary>From the contacts tab (refreshed), the private chat with the member named.</summary>
         static string OpenChat(TestPhone phone, string name)
@@ -155,8 +114,8 @@ namespace ObreRel.Tests
             var o = StartPhone();
             var owner = Owner(o);
             var s = PhoneWithBook("Boss Olga;+20 " + owner.Phone.Substring(1), "Mum;0123456789", "Anne;0777", "No number;");
-            var sam = Member(s, owner, "Sam Staff");
-            Member(StartPhone(), owner, "Tara Third");
+            var sam = Staff(s, owner, "Sam Staff");
+            Staff(StartPhone(), owner, "Tara Third");
 
             var screen = Run(s, "tap ListView1");
             Assert.Contains("list ListView1: (4 rows)", screen);   // two members, then the two contacts with a number who are no members
@@ -190,7 +149,7 @@ namespace ObreRel.Tests
             var o = StartPhone();
             var owner = Owner(o);
             var s = StartPhone();
-            var sam = Member(s, owner, "Sam Staff");
+            var sam = Staff(s, owner, "Sam Staff");
             NewTask(o, "Fix the pump", "Sam Staff");
             var pdf = Sample("report.pdf", System.Text.Encoding.UTF8.GetBytes("%PDF report"));
 
@@ -246,7 +205,7 @@ namespace ObreRel.Tests
             var o = StartPhone();
             var owner = Owner(o);
             var s = StartPhone();
-            var sam = Member(s, owner, "Sam Staff");
+            var sam = Staff(s, owner, "Sam Staff");
             NewTask(o, "Fix the pump", "Sam Staff");
 
             // Olga: Contacts > Sam's tasks > the task > Chat (ChatPageForTaskSent).
@@ -287,9 +246,9 @@ namespace ObreRel.Tests
             var o = StartPhone();
             var owner = Owner(o);
             var s = StartPhone();
-            var sam = Member(s, owner, "Sam Staff");
+            var sam = Staff(s, owner, "Sam Staff");
             var t = StartPhone();
-            Member(t, owner, "Tara Third");
+            Staff(t, owner, "Tara Third");
             var title = "Pump crew";
 
             var screen = Run(o, "tap Groups", "tap create");
@@ -319,7 +278,7 @@ namespace ObreRel.Tests
             var o = StartPhone();
             var owner = Owner(o);
             var s = StartPhone();
-            var sam = Member(s, owner, "Sam Staff");
+            var sam = Staff(s, owner, "Sam Staff");
             CreateGroup(o, "Night shift", "Sam Staff");
 
             Assert.Contains("GroupChatPage \"Night shift\"", OpenGroup(o, "Night shift"));
@@ -358,9 +317,9 @@ namespace ObreRel.Tests
             var o = StartPhone();
             var owner = Owner(o);
             var s = StartPhone();
-            var sam = Member(s, owner, "Sam Staff");
+            var sam = Staff(s, owner, "Sam Staff");
             var t = StartPhone();
-            var tara = Member(t, owner, "Tara Third");
+            var tara = Staff(t, owner, "Tara Third");
             CreateGroup(o, "Yard", "Sam Staff");
             var group = GroupOf(owner);
 
@@ -406,7 +365,7 @@ namespace ObreRel.Tests
             var o = StartPhone();
             var owner = Owner(o);
             var s = StartPhone();
-            Member(s, owner, "Sam Staff");
+            Staff(s, owner, "Sam Staff");
             NewTask(o, "Fix the pump", "Sam Staff");
             CreateGroup(o, "Pump crew", "Sam Staff");
 

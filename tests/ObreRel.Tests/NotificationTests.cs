@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ObreRel.Tests
 {
-    /// <summary>What the notification and background tests share: staff, tasks, chats and pushes from the Host's commands.</summary>
+    /// <summary>What the notification, background and chat tests share: staff, tasks, chats and pushes from the Host's commands.</summary>
     public abstract class CompanyTest : AppTest
     {
         protected CompanyTest(ServerFixture server) : base(server) { }
