@@ -159,6 +159,18 @@ namespace ObreRel.Tests
             return UserOf(number);
         }
 
+        /// <summary>A staff member who joined the manager's company with its member code (J5) and activated, on the home page.</summary>
+        protected User Staff(TestPhone phone, User manager, string name, string position = "Dev")
+        {
+            var number = NewNumber();
+            Run(phone, "tap registerNewStuff", "type mangcode " + manager.MemberCode, "type enCompanyNameEntry " + name,
+                "type Postion " + position, "type usernameEntry " + number, "type email " + name.Split(' ')[0].ToLowerInvariant() + "@acme.test",
+                "type passwordEntry secret1", "type RpasswordEntry secret1", "tap CreateCompanyBtn");
+            AnswerAll(phone);
+            Activate(phone, number);
+            return UserOf(number);
+        }
+
         /// <summary>Answers every open alert with its first button.</summary>
         protected static void AnswerAll(TestPhone phone) => phone.AnswerAll();
 

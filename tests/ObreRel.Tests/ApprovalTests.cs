@@ -16,18 +16,6 @@ namespace ObreRel.Tests
         static int folders;
         static string NewFolder() => Path.Combine(Path.GetTempPath(), "obrerel-tests", Environment.ProcessId.ToString(), "approval-" + ++folders);
 
-        /// <summary>A staff member who joined the manager's company (J5) and activated.</summary>
-        User Join(TestPhone phone, User manager, string name)
-        {
-            var number = NewNumber();
-            Run(phone, "tap registerNewStuff", "type mangcode " + manager.MemberCode, "type enCompanyNameEntry " + name, "type Postion Dev",
-                "type usernameEntry " + number, "type email " + name.Split(' ')[0].ToLowerInvariant() + "@acme.test",
-                "type passwordEntry secret1", "type RpasswordEntry secret1", "tap CreateCompanyBtn");
-            AnswerAll(phone);
-            Activate(phone, number);
-            return UserOf(number);
-        }
-
         /// <summary>The first Host handle (kind#n) on the screen line that holds text.</summary>
         static string HandleOn(string screen, string text, string kind, int nth = 0)
         {
@@ -105,7 +93,7 @@ namespace ObreRel.Tests
             var olga = StartPhone(olgaFolder);
             var owner = Owner(olga);
             var sam = StartPhone();
-            var samUser = Join(sam, owner, "Sam Staff");
+            var samUser = Staff(sam, owner, "Sam Staff");
 
             // a member's task for the owner needs no approval; it carries a voice note and a file
             NewTask(sam, "Read the plan", "Olga", NewFile("note.wav", Wav()), NewFile("plan.txt", System.Text.Encoding.UTF8.GetBytes("the plan")));
@@ -141,7 +129,7 @@ namespace ObreRel.Tests
         {
             var olga = StartPhone();
             var owner = Owner(olga);
-            Join(StartPhone(), owner, "Sam Staff");
+            Staff(StartPhone(), owner, "Sam Staff");
 
             // a cancelled pick adds nothing
             Run(olga, "tap Add New Task", "tap Files", "tap Add attatch", "answer Attach File");
@@ -174,8 +162,8 @@ namespace ObreRel.Tests
             var olga = StartPhone();
             var owner = Owner(olga);
             var samPhone = StartPhone();
-            var sam = Join(samPhone, owner, "Sam Staff");
-            var bea = Join(StartPhone(), owner, "Bea Staff");
+            var sam = Staff(samPhone, owner, "Sam Staff");
+            var bea = Staff(StartPhone(), owner, "Bea Staff");
 
             // a member's tasks for another member wait for their manager, the owner
             foreach (var title in new[] { "Fix the door", "Paint the wall", "Clean the yard" })
@@ -241,8 +229,8 @@ namespace ObreRel.Tests
             Run(olga, "tap arb");
             var owner = Owner(olga);
             var samPhone = StartPhone();
-            var sam = Join(samPhone, owner, "Sam Staff");
-            Join(StartPhone(), owner, "Bea Staff");
+            var sam = Staff(samPhone, owner, "Sam Staff");
+            Staff(StartPhone(), owner, "Bea Staff");
             NewTask(samPhone, "Wash the car", "Bea", null);
             Home(samPhone);
             NewTask(samPhone, "Mop the floor", "Bea", null);

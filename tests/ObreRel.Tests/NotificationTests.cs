@@ -7,22 +7,10 @@ using Xunit;
 
 namespace ObreRel.Tests
 {
-    /// <summary>What the notification, background and chat tests share: staff, tasks, chats and pushes from the Host's commands.</summary>
+    /// <summary>What the notification, background and chat tests share: tasks, chats and pushes from the Host's commands.</summary>
     public abstract class CompanyTest : AppTest
     {
         protected CompanyTest(ServerFixture server) : base(server) { }
-
-        /// <summary>A staff member who joined the manager's company (J5) and activated, on the home page.</summary>
-        protected User Staff(TestPhone phone, User manager, string name)
-        {
-            var number = NewNumber();
-            Run(phone, "tap registerNewStuff", "type mangcode " + manager.MemberCode, "type enCompanyNameEntry " + name,
-                "type Postion Dev", "type usernameEntry " + number, "type email " + name.Split(' ')[0].ToLowerInvariant() + "@acme.test",
-                "type passwordEntry secret1", "type RpasswordEntry secret1", "tap CreateCompanyBtn");
-            AnswerAll(phone);
-            Activate(phone, number);
-            return UserOf(number);
-        }
 
         /// <summary>Back to the home tabs.</summary>
         protected static string Home(TestPhone phone)

@@ -171,12 +171,7 @@ namespace ObreRel.Tests
         {
             var owner = Owner(StartPhone());
             var phone = StartPhone();
-            var number = NewNumber();
-            Run(phone, "tap registerNewStuff", "type mangcode " + owner.MemberCode, "type enCompanyNameEntry Sam Staff",
-                "type Postion Dev", "type usernameEntry " + number, "type email sam@acme.test",
-                "type passwordEntry secret1", "type RpasswordEntry secret1", "tap CreateCompanyBtn");
-            AnswerAll(phone);
-            Activate(phone, number);
+            var sam = Staff(phone, owner, "Sam Staff");
             var photo = Photo("sam's face");
             OpenProfile(phone);
             var settings = Run(phone, "tap settings");
@@ -187,7 +182,7 @@ namespace ObreRel.Tests
             Assert.Contains("Profile saved", phone.AnswerAll());
             Assert.Contains("menu image image: \"picture " + new FileInfo(photo).Length + " bytes", phone.Render());
             lock (Server.Store.Lock)
-                Assert.NotNull(UserOf(number).PicPath);
+                Assert.NotNull(UserOf(sam.Phone).PicPath);
         }
 
         [Fact]

@@ -16,26 +16,14 @@ namespace ObreRel.Tests
     {
         public SideMenuTests(ServerFixture server) : base(server) { }
 
-        /// <summary>A member who joined with the manager's member code (J5) and activated, on the home page.</summary>
-        User Join(TestPhone phone, User manager, string name, string position)
-        {
-            var number = NewNumber();
-            Run(phone, "tap registerNewStuff", "type mangcode " + manager.MemberCode, "type enCompanyNameEntry " + name,
-                "type Postion " + position, "type usernameEntry " + number, "type email " + name.ToLowerInvariant() + "@acme.test",
-                "type passwordEntry secret1", "type RpasswordEntry secret1", "tap CreateCompanyBtn");
-            AnswerAll(phone);
-            Activate(phone, number);
-            return UserOf(number);
-        }
-
         /// <summary>An owner on the home page with members Mona (Designer) and Sami (Developer).</summary>
         (TestPhone Phone, User Owner, TestPhone MonaPhone, User Mona, User Sami) Team()
         {
             var phone = StartPhone();
             var owner = Owner(phone);
             var monaPhone = StartPhone();
-            var mona = Join(monaPhone, owner, "Mona", "Designer");
-            var sami = Join(StartPhone(), owner, "Sami", "Developer");
+            var mona = Staff(monaPhone, owner, "Mona", "Designer");
+            var sami = Staff(StartPhone(), owner, "Sami", "Developer");
             return (phone, owner, monaPhone, mona, sami);
         }
 
@@ -177,7 +165,7 @@ namespace ObreRel.Tests
         {
             var phone = StartPhone();
             var owner = Owner(phone);
-            Join(StartPhone(), owner, "Mona", "Designer");
+            Staff(StartPhone(), owner, "Mona", "Designer");
             NewTask(phone, "Alpha", "0", new[] { "Mona" });
             Run(phone, "wait 1"); // the server keeps whole seconds
             NewTask(phone, "Beta", "0", new[] { "Mona" });

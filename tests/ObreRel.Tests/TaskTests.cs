@@ -10,18 +10,6 @@ namespace ObreRel.Tests
     {
         public TaskTests(ServerFixture server) : base(server) { }
 
-        /// <summary>A staff member joins the owner's company with the owner's member code (J5) and activates.</summary>
-        User Join(TestPhone phone, User manager, string name)
-        {
-            var number = NewNumber();
-            Run(phone, "tap registerNewStuff", "type mangcode " + manager.MemberCode, "type enCompanyNameEntry " + name, "type Postion Dev",
-                "type usernameEntry " + number, "type email " + name.ToLowerInvariant() + "@acme.test", "type passwordEntry secret1",
-                "type RpasswordEntry secret1", "tap CreateCompanyBtn");
-            AnswerAll(phone);
-            Activate(phone, number);
-            return UserOf(number);
-        }
-
         /// <summary>Fills the new-task tabs from the home toolbar: details, the members ticked by row, the to-dos, files; then Save.</summary>
         string CreateTask(TestPhone phone, string title, int[] memberRows, string[] todos, params string[] files)
         {
@@ -56,8 +44,8 @@ namespace ObreRel.Tests
         {
             var olga = StartPhone();
             var owner = Owner(olga);
-            var bob = Join(StartPhone(), owner, "Bob");
-            var carol = Join(StartPhone(), owner, "Carol");
+            var bob = Staff(StartPhone(), owner, "Bob");
+            var carol = Staff(StartPhone(), owner, "Carol");
 
             var screen = CreateTask(olga, "Paint the wall", new[] { 0, 1 }, new[] { "Buy paint", "Paint" }, NewFile("colours.txt", "blue, white"));
             Shows(screen, "Task created");
@@ -81,7 +69,7 @@ namespace ObreRel.Tests
             var olga = StartPhone();
             var owner = Owner(olga);
             var bob = StartPhone();
-            var member = Join(bob, owner, "Bob");
+            var member = Staff(bob, owner, "Bob");
             foreach (var title in titles)
             {
                 CreateTask(olga, title, new[] { 0 }, new[] { "Buy " + title, "Do " + title });
@@ -253,7 +241,7 @@ namespace ObreRel.Tests
             var olga = StartPhone();
             var owner = Owner(olga);
             var bob = StartPhone();
-            var member = Join(bob, owner, "Bob");
+            var member = Staff(bob, owner, "Bob");
             var yesterday = System.DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd");
             var screen = Run(olga, "tap Add New Task", "type arCompanyNameEntry Water the plants", "pick datefrom " + yesterday, "pick dateTo 2030-01-15",
                 "pick tasktypepik Task", "pick PriorityPicker Normal", "pick Switch on");
@@ -284,7 +272,7 @@ namespace ObreRel.Tests
         public void J16_MemberForwardsHisTaskToAColleague()
         {
             var (_, owner, bob, member) = Team("Paint the wall");
-            var carol = Join(StartPhone(), owner, "Carol");
+            var carol = Staff(StartPhone(), owner, "Carol");
             var screen = Run(bob, "tap Tasks", "tap image#1");
             Shows(screen, "[1] Carol");
             Shows(Run(bob, "tap Forward Task"), "Please Select at least one Employee");
@@ -307,7 +295,7 @@ namespace ObreRel.Tests
         {
             var olga = StartPhone();
             var owner = Owner(olga);
-            Join(StartPhone(), owner, "Bob");
+            Staff(StartPhone(), owner, "Bob");
             Shows(Run(olga, "tap Add New Task", "tap Save"), "Please enter the task title");
             AnswerAll(olga);
             Shows(Run(olga, "type arCompanyNameEntry Mop the floor", "tap Save"), "Please Select at least one Employee");
