@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Loader;
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using ObreRelServer;
 using Xunit;
@@ -173,6 +174,32 @@ namespace ObreRel.Tests
 
         /// <summary>Answers every open alert with its first button.</summary>
         protected static void AnswerAll(TestPhone phone) => phone.AnswerAll();
+
+        /// <summary>Back to the home tabs (answering, when asked, the alerts each step back raises).</summary>
+        protected static string Home(TestPhone phone, bool answerAlerts = false)
+        {
+            for (var i = 0; i < 6 && phone.Render().Contains("stack: "); i++)
+            {
+                Run(phone, "back");
+                if (answerAlerts)
+                    AnswerAll(phone);
+            }
+            return phone.Render();
+        }
+
+        /// <summary>The nth Host handle (kind#n) on the screen line that holds text.</summary>
+        protected static string HandleOn(string screen, string text, string kind, int nth = 0)
+        {
+            var line = screen.Split('\n').First(l => l.Contains(text));
+            return Regex.Matches(line, kind + @"#\d+").Cast<Match>().ElementAt(nth).Value;
+        }
+
+        /// <summary>The index of the list row that holds text.</summary>
+        protected static int RowOf(string screen, string text) =>
+            int.Parse(Regex.Match(screen.Split('\n').First(l => l.TrimStart().StartsWith("[") && l.Contains(text)), @"\[(\d+)\]").Groups[1].Value);
+
+        /// <summary>Asserts the screen shows text; the failure message is the whole screen.</summary>
+        protected static void Shows(string screen, string text) => Assert.True(screen.Contains(text), "not on screen: " + text + "\n" + screen);
 
         public virtual void Dispose() { }
     }

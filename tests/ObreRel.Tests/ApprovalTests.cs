@@ -16,17 +16,6 @@ namespace ObreRel.Tests
         static int folders;
         static string NewFolder() => Path.Combine(Path.GetTempPath(), "obrerel-tests", Environment.ProcessId.ToString(), "approval-" + ++folders);
 
-        /// <summary>The first Host handle (kind#n) on the screen line that holds text.</summary>
-        static string HandleOn(string screen, string text, string kind, int nth = 0)
-        {
-            var line = screen.Split('\n').First(l => l.Contains(text));
-            return Regex.Matches(line, kind + @"#\d+").Cast<Match>().ElementAt(nth).Value;
-        }
-
-        /// <summary>The index of the list row that holds text.</summary>
-        static int RowOf(string screen, string text) =>
-            int.Parse(Regex.Match(screen.Split('\n').First(l => l.TrimStart().StartsWith("[") && l.Contains(text)), @"\[(\d+)\]").Groups[1].Value);
-
         static string NewFile(string name, byte[] bytes)
         {
             var path = Path.Combine(NewFolder(), name);
@@ -76,16 +65,6 @@ namespace ObreRel.Tests
             return Run(phone, "tap Files");
         }
 
-        static string Home(TestPhone phone)
-        {
-            for (var i = 0; i < 6 && phone.Render().Contains("stack: "); i++)
-            {
-                Run(phone, "back");
-                AnswerAll(phone);
-            }
-            return phone.Render();
-        }
-
         [Fact]
         public void J17_FilesOfATaskAreListedOpenedPlayedAndDeleted()
         {
@@ -97,7 +76,7 @@ namespace ObreRel.Tests
 
             // a member's task for the owner needs no approval; it carries a voice note and a file
             NewTask(sam, "Read the plan", "Olga", NewFile("note.wav", Wav()), NewFile("plan.txt", System.Text.Encoding.UTF8.GetBytes("the plan")));
-            Home(sam);
+            Home(sam, answerAlerts: true);
 
             var screen = Run(olga, "tap Tasks", "item ToTaskListView 0", "tap Files");
             Assert.Contains("list SessionsList: (2 rows)", screen);
@@ -134,14 +113,14 @@ namespace ObreRel.Tests
             // a cancelled pick adds nothing
             Run(olga, "tap Add New Task", "tap Files", "tap Add attatch", "answer Attach File");
             Assert.Contains("list SessionsList: (0 rows)", olga.Render());
-            Home(olga);
+            Home(olga, answerAlerts: true);
             NewTask(olga, "Buy paint", "Sam", null, NewFile("paint.txt", new byte[] { 1 }));
-            Home(olga);
+            Home(olga, answerAlerts: true);
             NewTask(olga, "Buy brushes", "Sam", null, NewFile("brushes.txt", new byte[] { 2 }), NewFile("rollers.txt", new byte[] { 3 }));
             Assert.Contains("(1 rows)", SentFiles(olga, "Buy paint"));
-            Home(olga);
+            Home(olga, answerAlerts: true);
             Assert.Contains("(2 rows)", SentFiles(olga, "Buy brushes"));
-            Home(olga);
+            Home(olga, answerAlerts: true);
 
             Run(olga, "net off");
             AnswerAll(olga);
@@ -150,7 +129,7 @@ namespace ObreRel.Tests
             screen = Run(olga, "tap " + HandleOn(screen, ".txt", "image"));
             Assert.Contains("No connection", screen);
             AnswerAll(olga);
-            Home(olga);
+            Home(olga, answerAlerts: true);
             Assert.Contains("list SessionsList: (2 rows)", SentFiles(olga, "Buy brushes"));
             lock (Server.Store.Lock)
                 Assert.Equal(3, Server.Store.Attachments.Count(a => a.ById == owner.Id));
@@ -169,7 +148,7 @@ namespace ObreRel.Tests
             foreach (var title in new[] { "Fix the door", "Paint the wall", "Clean the yard" })
             {
                 NewTask(samPhone, title, "Bea", null);
-                Home(samPhone);
+                Home(samPhone, answerAlerts: true);
             }
 
             var screen = Run(olga, "tap Requests");
@@ -232,7 +211,7 @@ namespace ObreRel.Tests
             var sam = Staff(samPhone, owner, "Sam Staff");
             Staff(StartPhone(), owner, "Bea Staff");
             NewTask(samPhone, "Wash the car", "Bea", null);
-            Home(samPhone);
+            Home(samPhone, answerAlerts: true);
             NewTask(samPhone, "Mop the floor", "Bea", null);
 
             // Arabic: the right-to-left row (the date before the hourglass)

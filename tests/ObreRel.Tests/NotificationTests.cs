@@ -12,25 +12,6 @@ namespace ObreRel.Tests
     {
         protected CompanyTest(ServerFixture server) : base(server) { }
 
-        /// <summary>Back to the home tabs.</summary>
-        protected static string Home(TestPhone phone)
-        {
-            for (var i = 0; i < 6 && phone.Render().Contains("stack: "); i++)
-                Run(phone, "back");
-            return phone.Render();
-        }
-
-        /// <summary>The first Host handle (kind#n) on the screen line that holds text.</summary>
-        protected static string HandleOn(string screen, string text, string kind, int nth = 0)
-        {
-            var line = screen.Split('\n').First(l => l.Contains(text));
-            return Regex.Matches(line, kind + @"#\d+").Cast<Match>().ElementAt(nth).Value;
-        }
-
-        /// <summary>The index of the list row that holds text.</summary>
-        protected static int RowOf(string screen, string text) =>
-            int.Parse(Regex.Match(screen.Split('\n').First(l => l.TrimStart().StartsWith("[") && l.Contains(text)), @"\[(\d+)\]").Groups[1].Value);
-
         /// <summary>Creates a task from the home page's toolbar for one member (J13).</summary>
         protected static void NewTask(TestPhone phone, string title, string member, params string[] todos)
         {

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.Loader;
-using System.Text.RegularExpressions;
 using ObreRelServer;
 using ObreRelServer.SignalR;
 using Xunit;
@@ -33,7 +32,7 @@ namespace ObreRel.Tests
             var screen = Run(phone, "tap Add New Task", "type arCompanyNameEntry " + title, "type TaskDescription About " + title,
                 "pick dateTo " + DateTime.Today.AddDays(10).ToString("yyyy-MM-dd"), "pick tasktypepik 0", "pick PriorityPicker " + priority, "tap Staff");
             foreach (var m in members)
-                Run(phone, "pick " + Handle(screen, m, "checkbox") + " on");
+                Run(phone, "pick " + HandleOn(screen, m, "checkbox") + " on");
             Run(phone, "tap To-do");
             foreach (var t in todos)
                 Run(phone, "type TaskDescriptio " + t, "tap TASKSLIST.png");
@@ -45,19 +44,8 @@ namespace ObreRel.Tests
         static string Menu(TestPhone phone, string row)
         {
             var screen = Run(phone, "tap menu");
-            return Run(phone, "item navigationList " + Row(screen, row));
+            return Run(phone, "item navigationList " + RowOf(screen, row));
         }
-
-        /// <summary>The Host handle (kind#n) on the screen line that holds text.</summary>
-        static string Handle(string screen, string text, string kind) =>
-            Regex.Match(screen.Split('\n').First(l => l.Contains(text)), kind + @"#\d+").Value;
-
-        /// <summary>The index of the list row that holds text.</summary>
-        static int Row(string screen, string text) =>
-            int.Parse(Regex.Match(screen.Split('\n').First(l => l.TrimStart().StartsWith("[") && l.Contains(text)), @"\[(\d+)\]").Groups[1].Value);
-
-        /// <summary>Asserts the screen shows text; a failure prints the whole screen.</summary>
-        static void Sees(string screen, string text) => Assert.True(screen.Contains(text), "not on screen: " + text + "\n" + screen);
 
         static string Day(DateTime d) => d.ToString("yyyy-MM-dd");
 
@@ -71,18 +59,18 @@ namespace ObreRel.Tests
             AnswerAll(monaPhone);
 
             var screen = Menu(phone, "Team members");
-            Sees(screen, "MyTeamMembers");
-            Sees(screen, "Mona | Designer | 60%");
-            Sees(screen, "Sami | Developer | 0%");
+            Shows(screen, "MyTeamMembers");
+            Shows(screen, "Mona | Designer | 60%");
+            Shows(screen, "Sami | Developer | 0%");
 
-            screen = Run(phone, "item SessionsList " + Row(screen, "Sami"));
-            Sees(screen, "TeamMemberProgress");
-            Sees(screen, "label Name: \"Sami\"");
-            Sees(screen, "Position: Developer");
-            Sees(screen, "Number of tasks: 2");
+            screen = Run(phone, "item SessionsList " + RowOf(screen, "Sami"));
+            Shows(screen, "TeamMemberProgress");
+            Shows(screen, "label Name: \"Sami\"");
+            Shows(screen, "Position: Developer");
+            Shows(screen, "Number of tasks: 2");
 
             screen = Run(phone, "back", "tap report.png");
-            Sees(screen, "The report was sent");
+            Shows(screen, "The report was sent");
             lock (Server.Store.Lock)
             {
                 var report = Server.Store.Reports.Last(r => r.UserId == owner.Id).Text;
@@ -100,25 +88,25 @@ namespace ObreRel.Tests
 
             Menu(phone, "Team members");
             var screen = Run(phone, "pick from " + Day(month.AddDays(1)), "pick to " + Day(month.AddDays(-1)));
-            Sees(screen, "your selected End Date is before the Start Date.");
+            Shows(screen, "your selected End Date is before the Start Date.");
             AnswerAll(phone);
 
             // a range of last month: the member had no task then
             screen = Run(phone, "pick from " + Day(month.AddMonths(-1)));
-            screen = Run(phone, "item SessionsList " + Row(screen, "Mona"));
-            Sees(screen, "Number of tasks: 0");
+            screen = Run(phone, "item SessionsList " + RowOf(screen, "Mona"));
+            Shows(screen, "Number of tasks: 0");
             // and this month again: one
             screen = Run(phone, "back", "pick to " + Day(month.AddMonths(1).AddDays(-1)));
-            screen = Run(phone, "item SessionsList " + Row(screen, "Mona"));
-            Sees(screen, "Number of tasks: 1");
+            screen = Run(phone, "item SessionsList " + RowOf(screen, "Mona"));
+            Shows(screen, "Number of tasks: 1");
 
             screen = Run(phone, "back", "net off", "tap report.png");
-            Sees(screen, "no internet connection");
+            Shows(screen, "no internet connection");
             AnswerAll(phone);
             lock (Server.Store.Lock)
                 Assert.DoesNotContain(Server.Store.Reports, r => r.UserId == owner.Id);
             screen = Menu(phone, "Team members");
-            Sees(screen, "no internet connection");
+            Shows(screen, "no internet connection");
         }
 
         [Fact]
@@ -128,26 +116,26 @@ namespace ObreRel.Tests
             NewTask(phone, "Clean desk", "1", new[] { "Mona" }, "Sort papers", "Wipe screen");
 
             var screen = Menu(phone, "My team's tasks");
-            Sees(screen, "MyTeamMembersTasks");
-            Sees(screen, "Clean desk");
-            Sees(screen, "Sent to Mona");
+            Shows(screen, "MyTeamMembersTasks");
+            Shows(screen, "Clean desk");
+            Shows(screen, "Sent to Mona");
 
-            screen = Run(phone, "item ToTaskListView " + Row(screen, "Clean desk"));
-            Sees(screen, "TaskTabs");
-            Sees(screen, "label arCompanyNameEntry: \"Clean desk\"");
-            Sees(screen, "label Priority: \"Important\"");
+            screen = Run(phone, "item ToTaskListView " + RowOf(screen, "Clean desk"));
+            Shows(screen, "TaskTabs");
+            Shows(screen, "label arCompanyNameEntry: \"Clean desk\"");
+            Shows(screen, "label Priority: \"Important\"");
             screen = Run(phone, "tap To-do");
-            Sees(screen, "Sort papers");
-            Sees(screen, "Wipe screen");
-            Sees(Run(phone, "tap Files"), "AttachmentsTaskPages");
+            Shows(screen, "Sort papers");
+            Shows(screen, "Wipe screen");
+            Shows(Run(phone, "tap Files"), "AttachmentsTaskPages");
 
             screen = Run(phone, "back");
-            screen = Run(phone, "tap " + Handle(screen, "Clean desk", "image"));
-            Sees(screen, "AddNewTask");
-            Sees(screen, "entry arCompanyNameEntry: \"Clean desk\"");
-            Sees(screen, "picker PriorityPicker: \"Important\"");
+            screen = Run(phone, "tap " + HandleOn(screen, "Clean desk", "image"));
+            Shows(screen, "AddNewTask");
+            Shows(screen, "entry arCompanyNameEntry: \"Clean desk\"");
+            Shows(screen, "picker PriorityPicker: \"Important\"");
             screen = Run(phone, "tap Staff");
-            Run(phone, "pick " + Handle(screen, "Sami", "checkbox") + " on", "tap Save");
+            Run(phone, "pick " + HandleOn(screen, "Sami", "checkbox") + " on", "tap Save");
             AnswerAll(phone);
 
             lock (Server.Store.Lock)
@@ -157,7 +145,7 @@ namespace ObreRel.Tests
                 Assert.Equal(1, copies[1].Priority);
                 Assert.Contains(Server.Store.Assignments, a => a.TaskId == copies[1].Id && a.UserId == sami.Id);
             }
-            Sees(phone.Render(), "Sent to Sami");
+            Shows(phone.Render(), "Sent to Sami");
         }
 
         [Fact]
@@ -173,17 +161,17 @@ namespace ObreRel.Tests
             var screen = Menu(phone, "My team's tasks");
             Assert.True(screen.IndexOf("Alpha") < screen.IndexOf("Beta"), screen);
             screen = Run(phone, "type search#1 alp");
-            Sees(screen, "(1 rows)");
-            Sees(screen, "Alpha");
+            Shows(screen, "(1 rows)");
+            Shows(screen, "Alpha");
             screen = Run(phone, "type search#1 ", "tap imgpicker", "answer Date");
             Assert.True(screen.IndexOf("Beta") < screen.IndexOf("Alpha"), screen);
 
             Run(phone, "net off");
             screen = Menu(phone, "My team's tasks");
-            Sees(screen, "(2 rows)");
-            screen = Run(phone, "item ToTaskListView " + Row(screen, "Beta"));
-            Sees(screen, "TaskTabs");
-            Sees(screen, "No Internet connection");
+            Shows(screen, "(2 rows)");
+            screen = Run(phone, "item ToTaskListView " + RowOf(screen, "Beta"));
+            Shows(screen, "TaskTabs");
+            Shows(screen, "No Internet connection");
         }
 
         [Fact]
@@ -197,17 +185,17 @@ namespace ObreRel.Tests
             Run(monaPhone, "back");
 
             var screen = Menu(monaPhone, "My performance");
-            Sees(screen, "MyPerformance");
-            Sees(screen, "pie: Ideal 75% | Progress 25%");
-            Sees(screen, "Position: Designer");
-            Sees(screen, "Number of tasks: 2");
+            Shows(screen, "MyPerformance");
+            Shows(screen, "pie: Ideal 75% | Progress 25%");
+            Shows(screen, "Position: Designer");
+            Shows(screen, "Number of tasks: 2");
 
             screen = Menu(phone, "My performance");
-            Sees(screen, "pie: Ideal 100% | Progress 0%");
-            Sees(screen, "Team members: 2");
+            Shows(screen, "pie: Ideal 100% | Progress 0%");
+            Shows(screen, "Team members: 2");
 
             Run(phone, "net off");
-            Sees(Menu(phone, "My performance"), "no internet connection");
+            Shows(Menu(phone, "My performance"), "no internet connection");
         }
 
         [Fact]
@@ -220,11 +208,11 @@ namespace ObreRel.Tests
             File.WriteAllText(qr, code);
 
             var screen = Menu(phone, "Task Manager Web");
-            Sees(screen, "ZXingScannerPage");
+            Shows(screen, "ZXingScannerPage");
             Run(phone, "wait 1");
             Assert.Contains("Connected to SignalR.", phone.AnswerAll());
             screen = Run(phone, "file " + qr, "wait 2");
-            Sees(screen, "TappedHomeScreen");
+            Shows(screen, "TappedHomeScreen");
             Assert.Equal(owner.Id, SignalRServer.WebSessions[code]);
 
             var offline = "web-" + Guid.NewGuid().ToString("N");
@@ -233,7 +221,7 @@ namespace ObreRel.Tests
             Run(phone, "wait 1");
             AnswerAll(phone);
             screen = Run(phone, "net off", "file " + qr, "wait 2");
-            Sees(screen, "TappedHomeScreen");
+            Shows(screen, "TappedHomeScreen");
             Assert.False(SignalRServer.WebSessions.ContainsKey(offline));
         }
 
@@ -243,7 +231,7 @@ namespace ObreRel.Tests
             var phone = StartPhone();
             var owner = Owner(phone);
             var screen = Menu(phone, "Share");
-            Sees(screen, "TappedHomeScreen");
+            Shows(screen, "TappedHomeScreen");
             var shared = SharedMessages().Where(m => m.Text.Contains(owner.MemberCode)).ToList();
             Assert.Single(shared);
             Assert.Equal("Task Managar invitation", shared[0].Title);
@@ -262,12 +250,12 @@ namespace ObreRel.Tests
         {
             var phone = StartPhone();
             var screen = Run(phone, "tap registerNewComapany", "tap info");
-            Sees(screen, "About \"About\"  (modal 2)");
+            Shows(screen, "About \"About\"  (modal 2)");
             Run(phone, "back", "back");
             Owner(phone);
             screen = Menu(phone, "About");
-            Sees(screen, "NavigationPage > About \"About\"");
-            Sees(screen, "web view");
+            Shows(screen, "NavigationPage > About \"About\"");
+            Shows(screen, "web view");
         }
     }
 }

@@ -28,9 +28,6 @@ namespace ObreRel.Tests
             return Run(phone, "tap Save");
         }
 
-        /// <summary>Asserts the screen shows text; the failure message is the whole screen.</summary>
-        static void Shows(string screen, string text) => Assert.True(screen.Contains(text), "not on screen: " + text + "\n" + screen);
-
         string NewFile(string name, string text)
         {
             var path = Path.Combine(Path.GetTempPath(), "obrerel-tests", name);
