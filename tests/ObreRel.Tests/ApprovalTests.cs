@@ -209,7 +209,7 @@ namespace ObreRel.Tests
             var owner = Owner(olga);
             var samPhone = StartPhone();
             var sam = Staff(samPhone, owner, "Sam Staff");
-            Staff(StartPhone(), owner, "Bea Staff");
+            var bea = Staff(StartPhone(), owner, "Bea Staff");
             NewTask(samPhone, "Wash the car", "Bea", null);
             Home(samPhone, answerAlerts: true);
             NewTask(samPhone, "Mop the floor", "Bea", null);
@@ -233,13 +233,16 @@ namespace ObreRel.Tests
 
             // approved offline: the row goes at once, the server hears of it when the network is back
             Run(olga, "net off", "tap " + HandleOn(screen, "Mop the floor", "label", 0), "answer Yes");
-            Assert.Contains("Approved offline", olga.AnswerAll());
+            Assert.Contains("Your Task  is Approved offline", olga.AnswerAll());
             Assert.Contains("(1 rows)", olga.Render());
             lock (Server.Store.Lock)
                 Assert.All(Server.Store.Approvals.Where(a => a.ById == sam.Id), a => Assert.Equal(0, a.Status));
             Run(olga, "net on", "wait 3");
             lock (Server.Store.Lock)
+            {
                 Assert.Equal(new[] { "Mop the floor" }, Server.Store.Approvals.Where(a => a.ById == sam.Id && a.Status == 1).Select(a => Server.Store.TaskById(a.TaskId).Title));
+                Assert.False(Server.Store.Assignments.Single(a => a.UserId == bea.Id && Server.Store.TaskById(a.TaskId).Title == "Mop the floor").Pending);
+            }
         }
     }
 }

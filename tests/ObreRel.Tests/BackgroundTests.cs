@@ -151,34 +151,5 @@ namespace ObreRel.Tests
             Assert.Contains("ChatPage \"Sam Staff\"", screen);
             Assert.Contains("Welcome back", screen);
         }
-    
-
-        [Fact]
-        public void J38_AnApprovalGivenOfflineIsSentWhenTheNetworkComesBack()
-        {
-            var o = StartPhone();
-            var owner = Owner(o);
-            var a = StartPhone();
-            Staff(a, owner, "Sam Staff");
-            var b = StartPhone();
-            var bea = Staff(b, owner, "Bea Staff");
-            NewTask(a, "Fix the door", "Bea Staff");      // waits for the owner's approval
-
-            var requests = Run(o, "tap Requests");
-            Run(o, "net off", "tap " + HandleOn(requests, "Fix the door", "label"), "answer Yes");
-            Assert.Contains("Your Task  is Approved offline", o.AnswerAll());
-            Approval request;
-            lock (Server.Store.Lock)
-            {
-                request = Server.Store.Approvals.Single(x => x.UserId == bea.Id);
-                Assert.Equal(0, request.Status);
-            }
-            Run(o, "net on", "wait 1");
-            lock (Server.Store.Lock)
-            {
-                Assert.Equal(1, request.Status);
-                Assert.False(Server.Store.Assignments.Single(x => x.UserId == bea.Id).Pending);
-            }
-        }
     }
 }
