@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -8,10 +7,6 @@ namespace ObreRel.Tests
     public class AccountTests : AppTest
     {
         public AccountTests(ServerFixture server) : base(server) { }
-
-        static int folders;
-        /// <summary>A data folder of its own, so the phone can be started again on it (a restart).</summary>
-        static string NewFolder() => Path.Combine(Path.GetTempPath(), "obrerel-tests", System.Environment.ProcessId.ToString(), "account-" + ++folders);
 
         /// <summary>Logs in from the login page; returns the alerts it raised and the screen after them.</summary>
         static string LogIn(TestPhone phone, string number, string password)

@@ -114,8 +114,11 @@ namespace ObreRel.Tests
             folder = Path.Combine(Path.GetTempPath(), "obrerel-tests", Environment.ProcessId.ToString(), GetType().Name);
         }
 
+        /// <summary>A data folder of its own (not made yet), so a phone can be started on it again (a restart).</summary>
+        protected string NewFolder() => folder + "-" + ++phones;
+
         /// <summary>A new phone with an empty data folder, started (or the same folder again: a restart).</summary>
-        protected TestPhone StartPhone(string dataFolder = null) => new TestPhone(dataFolder ?? folder + "-" + ++phones);
+        protected TestPhone StartPhone(string dataFolder = null) => new TestPhone(dataFolder ?? NewFolder());
 
         /// <summary>Runs the Host's commands, one per line, and returns the screen as the Host prints it.</summary>
         protected static string Run(TestPhone phone, params string[] commands) => phone.Run(commands);

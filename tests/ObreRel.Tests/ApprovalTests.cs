@@ -13,10 +13,7 @@ namespace ObreRel.Tests
     {
         public ApprovalTests(ServerFixture server) : base(server) { }
 
-        static int folders;
-        static string NewFolder() => Path.Combine(Path.GetTempPath(), "obrerel-tests", Environment.ProcessId.ToString(), "approval-" + ++folders);
-
-        static string NewFile(string name, byte[] bytes)
+        string NewFile(string name, byte[] bytes)
         {
             var path = Path.Combine(NewFolder(), name);
             Directory.CreateDirectory(Path.GetDirectoryName(path));

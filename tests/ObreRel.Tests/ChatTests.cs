@@ -16,9 +16,9 @@ namespace ObreRel.Tests
         static readonly string Dir = Path.Combine(Path.GetTempPath(), "obrerel-tests", Environment.ProcessId.ToString());
 
         /// <summary>A phone whose address book holds these lines ("name;number").</summary>
-        static TestPhone PhoneWithBook(params string[] book)
+        TestPhone PhoneWithBook(params string[] book)
         {
-            var folder = Path.Combine(Dir, "ChatTests-" + Guid.NewGuid().ToString("N"));
+            var folder = NewFolder();
             Directory.CreateDirectory(folder);
             File.WriteAllLines(Path.Combine(folder, "contacts.txt"), book);
             return new TestPhone(folder);

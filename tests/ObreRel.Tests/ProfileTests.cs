@@ -26,7 +26,7 @@ namespace ObreRel.Tests
         [Fact]
         public void J33_EditMyProfileNameEmailAndPhotoShowInTheDrawer()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "obrerel-tests-" + System.Guid.NewGuid().ToString("N"));
+            var folder = NewFolder();
             var phone = StartPhone(folder);
             var owner = Owner(phone);
             var photo = Photo("my new face");

@@ -249,7 +249,7 @@ namespace ObreRel.Tests
             Assert.Equal(0, Copies());
 
             // Bob signs in on a new phone: the first start of the day asks for today's repeats
-            var folder = Path.Combine(Path.GetTempPath(), "obrerel-tests", System.Environment.ProcessId.ToString(), "TaskTests-j10");
+            var folder = NewFolder();
             var phone = StartPhone(folder);
             Run(phone, "type usernameEntry " + member.Phone, "type passwordEntry secret1", "tap login");
             AnswerAll(phone);
