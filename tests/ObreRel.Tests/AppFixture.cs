@@ -105,17 +105,28 @@ namespace ObreRel.Tests
     public abstract class AppTest : IDisposable
     {
         protected readonly ServerFixture Server;
-        static int phones;
+        static readonly string Root = Path.Combine(Path.GetTempPath(), "obrerel-tests", Environment.ProcessId.ToString());
+        static int phones, files;
         readonly string folder;
 
         protected AppTest(ServerFixture server)
         {
             Server = server;
-            folder = Path.Combine(Path.GetTempPath(), "obrerel-tests", Environment.ProcessId.ToString(), GetType().Name);
+            folder = Path.Combine(Root, GetType().Name);
         }
 
         /// <summary>A data folder of its own (not made yet), so a phone can be started on it again (a restart).</summary>
         protected string NewFolder() => folder + "-" + ++phones;
+
+        /// <summary>A file of these bytes, under this name in a folder of its own, to hand to the phone's pickers or commands.</summary>
+        protected static string TempFile(string name, byte[] bytes)
+        {
+            var dir = Path.Combine(Root, "files-" + ++files);
+            Directory.CreateDirectory(dir);
+            var path = Path.Combine(dir, name);
+            File.WriteAllBytes(path, bytes);
+            return path;
+        }
 
         /// <summary>A new phone with an empty data folder, started (or the same folder again: a restart).</summary>
         protected TestPhone StartPhone(string dataFolder = null) => new TestPhone(dataFolder ?? NewFolder());

@@ -13,14 +13,6 @@ namespace ObreRel.Tests
     {
         public ApprovalTests(ServerFixture server) : base(server) { }
 
-        string NewFile(string name, byte[] bytes)
-        {
-            var path = Path.Combine(NewFolder(), name);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllBytes(path, bytes);
-            return path;
-        }
-
         /// <summary>Half a second of 8 kHz mono PCM.</summary>
         static byte[] Wav()
         {
@@ -72,7 +64,7 @@ namespace ObreRel.Tests
             var samUser = Staff(sam, owner, "Sam Staff");
 
             // a member's task for the owner needs no approval; it carries a voice note and a file
-            NewTask(sam, "Read the plan", "Olga", NewFile("note.wav", Wav()), NewFile("plan.txt", System.Text.Encoding.UTF8.GetBytes("the plan")));
+            NewTask(sam, "Read the plan", "Olga", TempFile("note.wav", Wav()), TempFile("plan.txt", System.Text.Encoding.UTF8.GetBytes("the plan")));
             Home(sam, answerAlerts: true);
 
             var screen = Run(olga, "tap Tasks", "item ToTaskListView 0", "tap Files");
@@ -111,9 +103,9 @@ namespace ObreRel.Tests
             Run(olga, "tap Add New Task", "tap Files", "tap Add attatch", "answer Attach File");
             Assert.Contains("list SessionsList: (0 rows)", olga.Render());
             Home(olga, answerAlerts: true);
-            NewTask(olga, "Buy paint", "Sam", null, NewFile("paint.txt", new byte[] { 1 }));
+            NewTask(olga, "Buy paint", "Sam", null, TempFile("paint.txt", new byte[] { 1 }));
             Home(olga, answerAlerts: true);
-            NewTask(olga, "Buy brushes", "Sam", null, NewFile("brushes.txt", new byte[] { 2 }), NewFile("rollers.txt", new byte[] { 3 }));
+            NewTask(olga, "Buy brushes", "Sam", null, TempFile("brushes.txt", new byte[] { 2 }), TempFile("rollers.txt", new byte[] { 3 }));
             Assert.Contains("(1 rows)", SentFiles(olga, "Buy paint"));
             Home(olga, answerAlerts: true);
             Assert.Contains("(2 rows)", SentFiles(olga, "Buy brushes"));

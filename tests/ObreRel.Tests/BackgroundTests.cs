@@ -1,7 +1,5 @@
 // Background jobs: the offline queues replayed when the network comes back (J38), and sleep and
 // resume closing and reopening the live connections (J39).
-using System;
-using System.IO;
 using System.Linq;
 using ObreRelServer;
 using ObreRelServer.SignalR;
@@ -64,8 +62,7 @@ namespace ObreRel.Tests
             Run(o, "item ListView1 " + RowOf(o.Render(), "Sam Staff"));
             Run(o, "item ToTaskListView " + RowOf(o.Render(), "Paint the wall"));
             Home(o);
-            var file = Path.Combine(Path.GetTempPath(), "spec-" + Guid.NewGuid().ToString("N") + ".txt");
-            File.WriteAllText(file, "blue, two coats");
+            var file = TempFile("spec.txt", System.Text.Encoding.UTF8.GetBytes("blue, two coats"));
             var screen = Run(o, "tap Add New Task", "type arCompanyNameEntry Offline task", "pick tasktypepik 0", "pick PriorityPicker 0", "tap Staff");
             Run(o, "pick " + HandleOn(screen, "Sam Staff", "checkbox") + " on", "tap Files", "file " + file, "tap Add attatch", "answer Attach File",
                 "net off", "tap Save");

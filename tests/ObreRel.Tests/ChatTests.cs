@@ -13,8 +13,6 @@ namespace ObreRel.Tests
     {
         public ChatTests(ServerFixture server) : base(server) { }
 
-        static readonly string Dir = Path.Combine(Path.GetTempPath(), "obrerel-tests", Environment.ProcessId.ToString());
-
         /// <summary>A phone whose address book holds these lines ("name;number").</summary>
         TestPhone PhoneWithBook(params string[] book)
         {
@@ -22,15 +20,6 @@ namespace ObreRel.Tests
             Directory.CreateDirectory(folder);
             File.WriteAllLines(Path.Combine(folder, "contacts.txt"), book);
             return new TestPhone(folder);
-        }
-
-        /// <summary>A file to hand to the phone's pickers.</summary>
-        static string Sample(string name, byte[] bytes)
-        {
-            Directory.CreateDirectory(Dir);
-            var path = Path.Combine(Dir, name);
-            File.WriteAllBytes(path, bytes);
-            return path;
         }
 
         static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
@@ -151,7 +140,7 @@ namespace ObreRel.Tests
             var s = StartPhone();
             var sam = Staff(s, owner, "Sam Staff");
             NewTask(o, "Fix the pump", "Sam Staff");
-            var pdf = Sample("report.pdf", System.Text.Encoding.UTF8.GetBytes("%PDF report"));
+            var pdf = TempFile("report.pdf", System.Text.Encoding.UTF8.GetBytes("%PDF report"));
 
             Assert.Contains("ChatPage \"Sam Staff\"", OpenChat(o, "Sam Staff"));
             Assert.Contains("ChatPage \"Olga Acme\"", OpenChat(s, "Olga Acme"));
@@ -167,8 +156,8 @@ namespace ObreRel.Tests
             Assert.Contains("Hi Olga", Until(o, "Hi Olga"));
 
             Run(o, "file " + pdf, "tap Add attatch", "answer Attach File");
-            Run(o, "file " + Sample("photo.png", Png), "tap Add attatch", "answer Send Image");
-            Run(o, "file " + Sample("voice.wav", new byte[64]), "tap recording", "tap recording");
+            Run(o, "file " + TempFile("photo.png", Png), "tap Add attatch", "answer Send Image");
+            Run(o, "file " + TempFile("voice.wav", new byte[64]), "tap recording", "tap recording");
             screen = Run(o, "tap Add attatch", "answer Attach Task");
             Assert.Contains("ChatTasks", screen);
             screen = Run(o, "item ToTaskListView " + RowOf(screen, "Fix the pump"));
@@ -213,7 +202,7 @@ namespace ObreRel.Tests
             screen = Run(o, "item ListView1 " + RowOf(screen, "Sam Staff"), "item ToTaskListView 0", "tap Chat");
             Assert.Contains("> ChatPageForTaskSent", screen);
             Run(o, "type Msg Use the new seal", "tap EnterButton");
-            Run(o, "file " + Sample("plan.pdf", new byte[] { 1, 2, 3 }), "tap Add attatch", "answer Attach File");
+            Run(o, "file " + TempFile("plan.pdf", new byte[] { 1, 2, 3 }), "tap Add attatch", "answer Attach File");
 
             // Sam: Tasks > the task > Chat (ChatPageForTaskInbox).
             screen = Run(s, "tap Tasks", "item ToTaskListView 0", "tap Chat");
@@ -224,8 +213,8 @@ namespace ObreRel.Tests
             Run(s, "type Msg Got it");
             Assert.Contains("typing...", Until(o, "typing..."));
             Run(s, "tap EnterButton");
-            Run(s, "file " + Sample("done.png", Png), "tap Add attatch", "answer Send Image");
-            Run(s, "file " + Sample("note.wav", new byte[64]), "tap recording", "tap recording");
+            Run(s, "file " + TempFile("done.png", Png), "tap Add attatch", "answer Send Image");
+            Run(s, "file " + TempFile("note.wav", new byte[64]), "tap recording", "tap recording");
 
             screen = Until(o, "list ChatListView: (5 rows)");
             Assert.Contains("list ChatListView: (5 rows)", screen);
@@ -259,7 +248,7 @@ namespace ObreRel.Tests
             lock (Server.Store.Lock)
                 Assert.DoesNotContain(Server.Store.Chats, c => c.Kind == "Group" && c.OwnerId == owner.Id);
 
-            Run(o, "file " + Sample("icon.png", Png), "tap gIcon", "type entry#1 " + title, "tap EnterButton");
+            Run(o, "file " + TempFile("icon.png", Png), "tap gIcon", "type entry#1 " + title, "tap EnterButton");
             Assert.Contains("Group created", o.AnswerAll());
             screen = o.Render();
             Assert.Contains("> GroupList", screen);
@@ -295,9 +284,9 @@ namespace ObreRel.Tests
             Run(s, "type Msg Thanks", "tap EnterButton");
             Assert.Contains("by: Sam Staff", Until(o, "by: Sam Staff"));
 
-            Run(o, "file " + Sample("rota.pdf", new byte[] { 7, 7 }), "tap Add attatch", "answer Attach File");
-            Run(o, "file " + Sample("crew.png", Png), "tap Add attatch", "answer Send Image");
-            Run(o, "file " + Sample("brief.wav", new byte[64]), "tap recording", "tap recording");
+            Run(o, "file " + TempFile("rota.pdf", new byte[] { 7, 7 }), "tap Add attatch", "answer Attach File");
+            Run(o, "file " + TempFile("crew.png", Png), "tap Add attatch", "answer Send Image");
+            Run(o, "file " + TempFile("brief.wav", new byte[64]), "tap recording", "tap recording");
             Assert.Contains("list groupchatList: (5 rows)", Until(s, "list groupchatList: (5 rows)"));
             var group = GroupOf(owner);
             var messages = MessagesOf(group);

@@ -37,12 +37,8 @@ namespace ObreRel.Tests
         }
 
         /// <summary>A push arrives on the phone (the Host's push command with the payload in a file).</summary>
-        protected static string Push(TestPhone phone, string json)
-        {
-            var file = System.IO.Path.GetTempFileName();
-            System.IO.File.WriteAllText(file, json);
-            return Run(phone, "push " + file);
-        }
+        protected static string Push(TestPhone phone, string json) =>
+            Run(phone, "push " + TempFile("push.json", System.Text.Encoding.UTF8.GetBytes(json)));
 
         /// <summary>Now as the pushes write NotificationDate (en-US).</summary>
         protected static string PushDate => DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);

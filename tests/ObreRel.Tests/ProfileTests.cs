@@ -10,12 +10,8 @@ namespace ObreRel.Tests
         public ProfileTests(ServerFixture server) : base(server) { }
 
         /// <summary>A picture file the phone's pickers return next.</summary>
-        static string Photo(string text)
-        {
-            var path = Path.Combine(Path.GetTempPath(), "obrerel-tests-" + System.Guid.NewGuid().ToString("N") + ".jpg");
-            File.WriteAllBytes(path, new byte[] { 0xff, 0xd8 }.Concat(System.Text.Encoding.ASCII.GetBytes(text)).ToArray());
-            return path;
-        }
+        static string Photo(string text) =>
+            TempFile("photo.jpg", new byte[] { 0xff, 0xd8 }.Concat(System.Text.Encoding.ASCII.GetBytes(text)).ToArray());
 
         /// <summary>From the home page: the drawer header's picture opens my profile (the drawer stays open behind it).</summary>
         static string OpenProfile(TestPhone phone) => Run(phone, "tap menu", "tap image");

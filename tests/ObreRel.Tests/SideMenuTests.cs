@@ -2,7 +2,6 @@
 // my performance (J29), Task Manager Web QR login (J30), share / invite (J31), about (J32).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Runtime.Loader;
 using ObreRelServer;
@@ -204,8 +203,7 @@ namespace ObreRel.Tests
             var phone = StartPhone();
             var owner = Owner(phone);
             var code = "web-" + Guid.NewGuid().ToString("N");
-            var qr = Path.Combine(Path.GetTempPath(), code + ".txt");
-            File.WriteAllText(qr, code);
+            var qr = TempFile("qr.txt", System.Text.Encoding.UTF8.GetBytes(code));
 
             var screen = Menu(phone, "Task Manager Web");
             Shows(screen, "ZXingScannerPage");
@@ -216,7 +214,7 @@ namespace ObreRel.Tests
             Assert.Equal(owner.Id, SignalRServer.WebSessions[code]);
 
             var offline = "web-" + Guid.NewGuid().ToString("N");
-            File.WriteAllText(qr, offline);
+            qr = TempFile("qr.txt", System.Text.Encoding.UTF8.GetBytes(offline));
             Menu(phone, "Task Manager Web");
             Run(phone, "wait 1");
             AnswerAll(phone);

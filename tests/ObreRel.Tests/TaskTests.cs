@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using ObreRelServer;
 using Xunit;
@@ -28,14 +27,6 @@ namespace ObreRel.Tests
             return Run(phone, "tap Save");
         }
 
-        string NewFile(string name, string text)
-        {
-            var path = Path.Combine(Path.GetTempPath(), "obrerel-tests", name);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, text);
-            return path;
-        }
-
         [Fact]
         public void J13_OwnerCreatesATaskWithTwoMembersTwoTodosAndAFile()
         {
@@ -44,7 +35,7 @@ namespace ObreRel.Tests
             var bob = Staff(StartPhone(), owner, "Bob");
             var carol = Staff(StartPhone(), owner, "Carol");
 
-            var screen = CreateTask(olga, "Paint the wall", new[] { 0, 1 }, new[] { "Buy paint", "Paint" }, NewFile("colours.txt", "blue, white"));
+            var screen = CreateTask(olga, "Paint the wall", new[] { 0, 1 }, new[] { "Buy paint", "Paint" }, TempFile("colours.txt", System.Text.Encoding.UTF8.GetBytes("blue, white")));
             Shows(screen, "Task created");
             AnswerAll(olga);
             lock (Server.Store.Lock)
