@@ -160,7 +160,7 @@ namespace ObreRel.Tests
         /// <summary>Types the code the server sent by SMS on the activation page.</summary>
         protected string Activate(TestPhone phone, string number)
         {
-            var screen = Run(phone, "type ActivationCode " + UserOf(number).ActivationCode, "tap ActivateButton");
+            Run(phone, "type ActivationCode " + UserOf(number).ActivationCode, "tap ActivateButton");
             AnswerAll(phone);
             return phone.Render();
         }
