@@ -533,9 +533,16 @@ namespace Host.Headless
                     case Stepper stepper:
                         stepper.Value = double.Parse(value, CultureInfo.InvariantCulture);
                         break;
-                    default:
-                        PickOther(e, value);
+                    // the package stand-ins: a checkbox toggles as a user's touch does, a rating selects
+                    case Messier16.Forms.Controls.Checkbox box:
+                        if (box.Checked != On(value))
+                            box.Toggle();
                         break;
+                    case Laavor.RatingImage rating:
+                        rating.Select(int.Parse(value, CultureInfo.InvariantCulture));
+                        break;
+                    default:
+                        throw new PhoneException("cannot pick on " + e.GetType().Name);
                 }
             });
         }
@@ -548,32 +555,6 @@ namespace Host.Headless
                 case "off": case "false": case "0": case "no": case "unchecked": return false;
                 default: throw new PhoneException("say on or off, not " + value);
             }
-        }
-
-        /// <summary>Controls of the package stand-ins: a checkbox toggles as a user's touch does, a rating selects.</summary>
-        static void PickOther(Element e, string value)
-        {
-            var type = e.GetType();
-            var toggle = type.GetMethod("Toggle", System.Type.EmptyTypes);
-            var checkedProperty = type.GetProperty("Checked");
-            if (checkedProperty != null && checkedProperty.PropertyType == typeof(bool))
-            {
-                var want = On(value);
-                if ((bool)checkedProperty.GetValue(e) == want)
-                    return;
-                if (toggle != null)
-                    toggle.Invoke(e, null);
-                else
-                    checkedProperty.SetValue(e, want);
-                return;
-            }
-            var select = type.GetMethods().FirstOrDefault(m => m.Name == "Select" && m.GetParameters().Length == 1);
-            if (select != null)
-            {
-                select.Invoke(e, new[] { Convert.ChangeType(value, select.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) });
-                return;
-            }
-            throw new PhoneException("cannot pick on " + type.Name);
         }
 
         /// <summary>Taps row INDEX of a list (rows numbered as Render shows them, across groups).</summary>

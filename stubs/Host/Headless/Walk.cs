@@ -169,13 +169,11 @@ namespace Host.Headless
                     return new Phone.Node { Element = e, Kind = "pie", Value = string.Join(" | ", pie.Slices.Select(sl => sl.Key + " " + sl.Value.ToString("0.#", System.Globalization.CultureInfo.InvariantCulture) + "%")) };
                 case Image im when HasTap(e):
                     return new Phone.Node { Element = e, Kind = "image", Text = (im.Source as FileImageSource)?.File ?? Picture(im.Source as StreamImageSource) };
+                case Messier16.Forms.Controls.Checkbox c:
+                    return new Phone.Node { Element = e, Kind = "checkbox", Value = c.Checked ? "on" : "off", Pickable = true };
+                case Laavor.RatingImage r:
+                    return new Phone.Node { Element = e, Kind = "rating", Value = r.Value.ToString(System.Globalization.CultureInfo.InvariantCulture), Pickable = true };
             }
-            var type = e.GetType();
-            var checkedProperty = type.GetProperty("Checked");
-            if (e is View && checkedProperty != null && checkedProperty.PropertyType == typeof(bool))
-                return new Phone.Node { Element = e, Kind = "checkbox", Value = (bool)checkedProperty.GetValue(e) ? "on" : "off", Pickable = true };
-            if (e is View && type.GetMethods().Any(m => m.Name == "Select" && m.GetParameters().Length == 1) && type.GetProperty("Value") is PropertyInfo value)
-                return new Phone.Node { Element = e, Kind = "rating", Value = Convert.ToString(value.GetValue(e), System.Globalization.CultureInfo.InvariantCulture), Pickable = true };
             if (HasTap(e))
                 return new Phone.Node { Element = e, Kind = "tap", Tappable = true };
             return null;
