@@ -454,8 +454,9 @@ namespace Host.Headless
         public void Tap(string name)
         {
             NoDialog();
+            var nodes = Nodes(true);
             if (string.Equals(name, "menu", StringComparison.OrdinalIgnoreCase) && Chain(false).FirstOrDefault(p => p is MasterDetailPage || p is FlyoutPage) is Page menuPage
-                && Nodes(true).All(n => n.Name != name))
+                && nodes.All(n => n.Name != name))
             {
                 Act(() =>
                 {
@@ -464,9 +465,9 @@ namespace Host.Headless
                 });
                 return;
             }
-            if (Nodes(true).All(n => n.Name != name && n.Handle != name) && TapNotice(name))
+            if (nodes.All(n => n.Name != name && n.Handle != name) && TapNotice(name))
                 return;
-            var node = Find(name, n => n.Tappable, "something to tap");
+            var node = Find(nodes, name, n => n.Tappable, "something to tap");
             if (node.Element is VisualElement ve && !ve.IsEnabled || node.Element is MenuItem mi && !mi.IsEnabled)
                 throw new PhoneException(node.Label + " is disabled");
             Act(() =>
@@ -701,7 +702,10 @@ namespace Host.Headless
         /// <summary>Finds a control by x:Name (NAME@ROW inside a list row), handle (kind#n) or text.</summary>
         public Element Find(string name) => Find(name, n => true, "anything").Element;
 
-        Node Find(string name, Func<Node, bool> fits, string what)
+        Node Find(string name, Func<Node, bool> fits, string what) => Find(Nodes(true), name, fits, what);
+
+        /// <summary>Finds a control among the nodes of a screen already read.</summary>
+        Node Find(List<Node> screen, string name, Func<Node, bool> fits, string what)
         {
             if (string.IsNullOrWhiteSpace(name))
                 throw new PhoneException("which one? name " + what);
@@ -713,7 +717,7 @@ namespace Host.Headless
                 name = name.Substring(0, at);
             }
             // without a row, what stands outside the lists comes first (the page's record button before a row's)
-            var nodes = Nodes(true).Where(n => row < 0 || n.Row == row).OrderBy(n => row < 0 && n.Row >= 0 ? 1 : 0).ToList();
+            var nodes = screen.Where(n => row < 0 || n.Row == row).OrderBy(n => row < 0 && n.Row >= 0 ? 1 : 0).ToList();
             var found =
                 nodes.FirstOrDefault(n => fits(n) && n.Handle == name) ??
                 nodes.FirstOrDefault(n => fits(n) && n.Name == name) ??

@@ -69,7 +69,9 @@ namespace Host.Headless
                 return;
             if (e is BindableObject b)
                 TakeNames(b);
-            var node = Describe(e);
+            // a list's rows are read once, for its count and its rows
+            var rows = e is ListView listView ? Phone.Rows(listView) : null;
+            var node = Describe(e, rows);
             if (node != null)
             {
                 node.Name = NameOf(e);
@@ -89,7 +91,7 @@ namespace Host.Headless
             }
             if (e is ListView lv)
             {
-                VisitRows(lv, inMenu);
+                VisitRows(lv, rows, inMenu);
                 return;
             }
             // a control drawn from views of its own (stars, a box) is one thing to the user; a pie shows the view placed in it
@@ -130,7 +132,7 @@ namespace Host.Headless
             }
         }
 
-        Phone.Node Describe(Element e)
+        Phone.Node Describe(Element e, List<Phone.Row> rows)
         {
             switch (e)
             {
@@ -162,7 +164,7 @@ namespace Host.Headless
                 case ActivityIndicator ai:
                     return ai.IsRunning ? new Phone.Node { Element = e, Kind = "busy" } : null;
                 case ListView lv:
-                    return new Phone.Node { Element = e, Kind = "list", Value = "(" + Phone.Rows(lv).Count + " rows" + (lv.IsRefreshing ? ", refreshing" : "") + ")", Tappable = lv.IsPullToRefreshEnabled };
+                    return new Phone.Node { Element = e, Kind = "list", Value = "(" + rows.Count + " rows" + (lv.IsRefreshing ? ", refreshing" : "") + ")", Tappable = lv.IsPullToRefreshEnabled };
                 case WebView wv:
                     return new Phone.Node { Element = e, Kind = "web", Text = (wv.Source as UrlWebViewSource)?.Url };
                 case Cross.Pie.Forms.CrossPie pie:
@@ -210,11 +212,10 @@ namespace Host.Headless
             return parts.Count > 0 ? string.Join(" ", parts) : null;
         }
 
-        void VisitRows(ListView list, bool inMenu)
+        void VisitRows(ListView list, List<Phone.Row> rows, bool inMenu)
         {
             var lines = new List<string>();
             rowLines[list] = lines;
-            var rows = Phone.Rows(list);
             string group = null;
             for (var i = 0; i < rows.Count; i++)
             {
