@@ -22,7 +22,6 @@ namespace Host.Headless
     /// <summary>An alert, action sheet or prompt the app is waiting on.</summary>
     public class Dialog
     {
-        public Page Page;
         public string Kind;
         public string Title;
         public string Message;
@@ -129,20 +128,20 @@ namespace Host.Headless
             PropertiesFile.FilePath = Path.Combine(DataFolder, "properties.json");
             DependencyService.Register<IDeserializer, PropertiesFile>();
 
-            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, a) => AddDialog(new Dialog
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (_, a) => AddDialog(new Dialog
             {
-                Page = page, Kind = "alert", Title = a.Title, Message = a.Message, Accept = a.Accept, Cancel = a.Cancel,
+                Kind = "alert", Title = a.Title, Message = a.Message, Accept = a.Accept, Cancel = a.Cancel,
                 answer = text => a.SetResult(a.Accept != null && string.Equals(text, a.Accept, StringComparison.OrdinalIgnoreCase)),
             }));
-            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, a) => AddDialog(new Dialog
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (_, a) => AddDialog(new Dialog
             {
-                Page = page, Kind = "sheet", Title = a.Title, Cancel = a.Cancel, Destruction = a.Destruction,
+                Kind = "sheet", Title = a.Title, Cancel = a.Cancel, Destruction = a.Destruction,
                 Buttons = (a.Buttons ?? Enumerable.Empty<string>()).Where(b => b != null).ToList(),
                 answer = text => a.SetResult(text),
             }));
-            MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, a) => AddDialog(new Dialog
+            MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (_, a) => AddDialog(new Dialog
             {
-                Page = page, Kind = "prompt", Title = a.Title, Message = a.Message, Accept = a.Accept, Cancel = a.Cancel, FreeText = true,
+                Kind = "prompt", Title = a.Title, Message = a.Message, Accept = a.Accept, Cancel = a.Cancel, FreeText = true,
                 answer = text => a.SetResult(string.Equals(text, a.Cancel, StringComparison.OrdinalIgnoreCase) ? null : text),
             }));
 
@@ -326,12 +325,6 @@ namespace Host.Headless
             }
         }
 
-        /// <summary>The pages on screen, outermost first: top modal (else MainPage) and the pages it shows.</summary>
-        public IReadOnlyList<Page> VisiblePages => Chain(false);
-
-        /// <summary>The innermost page on screen.</summary>
-        public Page CurrentPage => Chain(false).LastOrDefault(p => !(p is IPageContainer<Page>) && !(p is MasterDetailPage)) ?? Chain(false).LastOrDefault();
-
         Page Top()
         {
             var main = App?.MainPage;
@@ -341,6 +334,7 @@ namespace Host.Headless
             return modals.Count > 0 ? modals[modals.Count - 1] : main;
         }
 
+        /// <summary>The pages on screen, outermost first: top modal (else MainPage) and the pages it shows.</summary>
         List<Page> Chain(bool withMenu)
         {
             var chain = new List<Page>();
@@ -700,11 +694,9 @@ namespace Host.Headless
         }
 
         /// <summary>Finds a control by x:Name (NAME@ROW inside a list row), handle (kind#n) or text.</summary>
-        public Element Find(string name) => Find(name, n => true, "anything").Element;
-
         Node Find(string name, Func<Node, bool> fits, string what) => Find(Nodes(true), name, fits, what);
 
-        /// <summary>Finds a control among the nodes of a screen already read.</summary>
+        /// <summary>As Find, among the nodes of a screen already read.</summary>
         Node Find(List<Node> screen, string name, Func<Node, bool> fits, string what)
         {
             if (string.IsNullOrWhiteSpace(name))
