@@ -112,11 +112,11 @@ namespace Host.Headless
         {
             Directory.CreateDirectory(DataFolder);
             if (Current != null)
+            {
                 MessagingCenter.Unsubscribe<Page, AlertArguments>(Current, Page.AlertSignalName);
-            if (Current != null)
                 MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(Current, Page.ActionSheetSignalName);
-            if (Current != null)
                 MessagingCenter.Unsubscribe<Page, PromptArguments>(Current, Page.PromptSignalName);
+            }
             Current = this;
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = Culture;
             CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = Culture;
@@ -726,14 +726,14 @@ namespace Host.Headless
         /// <summary>Everything on screen (with the side menu even when closed, for finding).</summary>
         public List<Node> Nodes(bool withMenu = false) => Loop.Use(() => ReadNodes(withMenu));
 
-        List<Node> ReadNodes(bool withMenu)
+        List<Node> ReadNodes(bool withMenu) => WalkPages(Chain(withMenu)).Nodes;
+
+        static Walk WalkPages(List<Page> chain)
         {
             var walk = new Walk();
-            foreach (var page in Chain(withMenu))
-            {
+            foreach (var page in chain)
                 walk.Page(page, IsMenu(page));
-            }
-            return walk.Nodes;
+            return walk;
         }
 
         /// <summary>The screen as text: pages, controls with x:Name and value, list rows, toolbar, open dialogs.</summary>
@@ -746,11 +746,7 @@ namespace Host.Headless
             if (chain.Count == 0)
                 return "(no page)\n";
             var modals = App.MainPage.Navigation.ModalStack.Count;
-            var walk = new Walk();
-            foreach (var page in chain)
-            {
-                walk.Page(page, IsMenu(page));
-            }
+            var walk = WalkPages(chain);
             var header = string.Join(" > ", chain.Where(p => !IsMenu(p)).Select(PageLabel));
             text.Append("== ").Append(header).Append(modals > 0 ? "  (modal " + modals + ")" : "").Append(" ==\n");
             foreach (var page in chain)
