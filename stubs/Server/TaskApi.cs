@@ -28,16 +28,28 @@ namespace ObreRelServer
             Route("api/Company/GetTasksOfCurUser", InboxTasks);
             Route("api/Company/GetUserCreatedTasks", r => Reply.Ok(r.S.Tasks.Where(t => t.OwnerId == r.User.Id && !t.Deleted)
                 .OrderByDescending(t => t.Created).Select(t => OwnerRow(r.S, t)).ToList())); // every page: the app drops the rows a reply leaves out
-            Route("api/Company/GetTasksOfTeamMemebr", r => Reply.Ok(Live(r.S).Where(a => r.S.TaskById(a.TaskId).OwnerId == r.User.Id
-                && (r.Int("mineLastRowId") == 0 || a.UserId == r.Int("mineLastRowId"))).OrderByDescending(a => a.Assigned).Select(a => AssignRow(r.S, a)).ToList()));
+            Route("api/Company/GetTasksOfTeamMemebr", r =>
+            {
+                var member = r.Int("mineLastRowId");
+                return Reply.Ok(Live(r.S).Where(a => r.S.TaskById(a.TaskId).OwnerId == r.User.Id && (member == 0 || a.UserId == member))
+                    .OrderByDescending(a => a.Assigned).Select(a => AssignRow(r.S, a)).ToList());
+            });
             Route("api/Company/GetMyTeamTasks", r => Reply.Ok(TeamOf(r.S, r.User).SelectMany(u => Live(r.S).Where(a => a.UserId == u.Id))
                 .OrderByDescending(a => a.Assigned).Select(a => AssignRow(r.S, a)).ToList()));
             Route("api/Company/GetUserTaskDeatail", TaskDetail);
             Route("api/Company/GetTaskByID", r => One(r.S, r.Has("loc") ? AssignmentOf(r.S, r.Int("tid"), r.User.Id) : AssignmentOf(r.S, r.Int("tid"), r.Int("id"))));
             Route("api/Company/GetUserOwnerTaskDetail", r => r.S.TaskById(TaskIdOf(r.S, r.Int("id"))) is TaskItem t ? Reply.Ok(new[] { OwnerRow(r.S, t) }) : NoTask());
-            Route("api/Company/GetUsersOfAtaskState", r => Reply.Ok(Live(r.S).Where(a => a.TaskId == TaskIdOf(r.S, r.Int("userId", "id"))).Select(a => StateRow(r.S, a)).ToList()));
-            Route("api/Company/GetOwnerTaskDetailTeamMemebrs", r => Reply.Ok(Live(r.S).Where(a => a.TaskId == TaskIdOf(r.S, r.Int("id"))).Select(a => r.S.UserById(a.UserId))
-                .Select(u => new { AccId = u.Id, ArName = u.ArName ?? "", EnglishName = u.Name ?? "", Pic = u.PicPath ?? "" }).ToList()));
+            Route("api/Company/GetUsersOfAtaskState", r =>
+            {
+                var taskId = TaskIdOf(r.S, r.Int("userId", "id"));
+                return Reply.Ok(Live(r.S).Where(a => a.TaskId == taskId).Select(a => StateRow(r.S, a)).ToList());
+            });
+            Route("api/Company/GetOwnerTaskDetailTeamMemebrs", r =>
+            {
+                var taskId = TaskIdOf(r.S, r.Int("id"));
+                return Reply.Ok(Live(r.S).Where(a => a.TaskId == taskId).Select(a => r.S.UserById(a.UserId))
+                    .Select(u => new { AccId = u.Id, ArName = u.ArName ?? "", EnglishName = u.Name ?? "", Pic = u.PicPath ?? "" }).ToList());
+            });
             Route("api/Company/AddUserToTask", r => AddAssignees(r, r.Int("taskId"), new List<int> { r.Int("userId") }, null));
             Route("api/Company/RemoveUserfromTask", RemoveAssignee);
             Route("api/Company/ForwardTask", r => AddAssignees(r, r.Int("Item2", "TaskID"), r.Ids("Item3", "teams"), r.IntN("Item1", "ForWordID")));
@@ -45,9 +57,13 @@ namespace ObreRelServer
             Route("api/Company/ChangeISDeltedTask", ChangeIsDeleted);
             Route("api/Staff/CreateTasksNotFinished", RepeatTasks);
 
-            Route("api/Company/GetTodo", r => Reply.Ok(r.S.Todos.Where(d => d.UserId == null && d.TaskId == TaskIdOf(r.S, r.Int("taskid", "id"))).Select(d => r.Has("taskid")
-                ? (object)new { ToDoListId = d.Id, Id = d.TaskId, ToDoTextAR = d.Title, ToDoTextEn = d.Title, TaskId = d.TaskId, Title = d.Title }
-                : new { Id = d.Id, TaskId = d.TaskId, Title = d.Title, ToDoListId = d.Id, ToDoTextAR = d.Title }).ToList()));
+            Route("api/Company/GetTodo", r =>
+            {
+                var taskId = TaskIdOf(r.S, r.Int("taskid", "id"));
+                return Reply.Ok(r.S.Todos.Where(d => d.UserId == null && d.TaskId == taskId).Select(d => r.Has("taskid")
+                    ? (object)new { ToDoListId = d.Id, Id = d.TaskId, ToDoTextAR = d.Title, ToDoTextEn = d.Title, TaskId = d.TaskId, Title = d.Title }
+                    : new { Id = d.Id, TaskId = d.TaskId, Title = d.Title, ToDoListId = d.Id, ToDoTextAR = d.Title }).ToList());
+            });
             Route("api/Company/GetUserTodoList", UserTodos);
             Route("api/Company/AddToDo", r => AddTodo(r, r.Int("taskId"), null));
             Route("api/Company/AddNewToDoToUser", r => AddTodo(r, r.Int("taskId"), r.Int("userId")));
@@ -56,8 +72,7 @@ namespace ObreRelServer
             Route("api/Company/RemoveToDoOfUser", r => RemoveTodo(r, r.Int("todoId")));
             Route("api/Company/UpdateTodoState", TodoState);
 
-            Route("api/Company/GetUserReviews", r => Reply.Ok(r.S.Reviews.Where(v => v.TaskId == TaskIdOf(r.S, r.Int("id")) && (r.Int("userid") == 0 || v.UserId == r.Int("userid")))
-                .OrderByDescending(v => v.Date).Select(v => new { Id = v.Id, TaskId = v.TaskId, CommentText = v.Text, DateOfComment = v.Date, Rate = v.Rate, ByName = r.S.UserById(v.ById)?.Name, ByPic = Base64Of(r.S, "ProfilePictures", r.S.UserById(v.ById)?.PicPath) }).ToList()));
+            Route("api/Company/GetUserReviews", UserReviews);
             Route("api/Company/AddReview", AddReview);
             Route("api/Company/DeleteReview", DeleteReview);
 
@@ -68,7 +83,11 @@ namespace ObreRelServer
             Route("api/Company/RejectUserTask", r => Reject(r, r.Int("Id"), r.Int("RejectorId"), r.Str("RejectedReason")));
             Route("api/Company/RejectTask", r => Reject(r, r.Int("id"), r.Int("userID"), r.Str("reason")));
 
-            Route("api/Company/GetAttachments", r => Reply.Ok(r.S.Attachments.Where(x => x.TaskId == TaskIdOf(r.S, r.Int("ID"))).Select(AttachRow).ToList()));
+            Route("api/Company/GetAttachments", r =>
+            {
+                var taskId = TaskIdOf(r.S, r.Int("ID"));
+                return Reply.Ok(r.S.Attachments.Where(x => x.TaskId == taskId).Select(AttachRow).ToList());
+            });
             Route("api/Company/DeleteAttachments", DeleteAttachment);
             Route("api/Company/UploadFiles", Upload);
             Route("api/Company/AttatchTask", Upload);
@@ -188,7 +207,7 @@ namespace ObreRelServer
             var members = r.Ids("AssignToList");
             if (members.Count == 0) members.Add(r.User.Id);
             foreach (var id in members.Distinct())
-                if (r.S.UserById(id) is User m && m.CompanyId == r.User.CompanyId) Assign(r, t, m);
+                if (r.S.Colleague(r.User, id) is User m) Assign(r, t, m);
             foreach (var text in TodoTexts(r.Str("TodoList")))
                 r.S.Todos.Add(new Todo { Id = r.S.NextId(), TaskId = t.Id, Title = text });
             return Reply.Ok(new[] { CreatedRow(t) }, "Task created", "تم إنشاء المهمة");
@@ -299,10 +318,10 @@ namespace ObreRelServer
         {
             var t = r.S.TaskById(TaskIdOf(r.S, taskId));
             if (t == null) return NoTask();
-            var request = requestId == null ? null : r.S.Approvals.FirstOrDefault(x => x.Id == requestId && x.ApproverId == r.User.Id && x.Status == 0);
+            var request = requestId == null ? null : OpenRequests(r).FirstOrDefault(x => x.Id == requestId);
             if (!CanEdit(r, t) && request == null && !r.S.Assignments.Any(a => a.TaskId == t.Id && a.UserId == r.User.Id && !a.Deleted))
                 return Reply.Fail("This task is not yours", "هذه المهمة ليست لك");
-            var users = members.Distinct().Select(r.S.UserById).Where(u => u != null && u.CompanyId == r.User.CompanyId).ToList();
+            var users = members.Distinct().Select(id => r.S.Colleague(r.User, id)).Where(u => u != null).ToList();
             if (users.Count == 0) return Reply.Fail("Please select at least one member", "اختر عضوا واحدا على الأقل");
             if (request != null)
             {
@@ -445,6 +464,17 @@ namespace ObreRelServer
             return Reply.Ok("", "Comment added", "تمت إضافة التعليق");
         }
 
+        static Reply UserReviews(Req r)
+        {
+            var taskId = TaskIdOf(r.S, r.Int("id"));
+            var user = r.Int("userid");
+            return Reply.Ok(r.S.Reviews.Where(v => v.TaskId == taskId && (user == 0 || v.UserId == user)).OrderByDescending(v => v.Date).Select(v =>
+            {
+                var by = r.S.UserById(v.ById);
+                return new { Id = v.Id, TaskId = v.TaskId, CommentText = v.Text, DateOfComment = v.Date, Rate = v.Rate, ByName = by?.Name, ByPic = Base64Of(r.S, "ProfilePictures", by?.PicPath) };
+            }).ToList());
+        }
+
         static Reply DeleteReview(Req r)
         {
             var v = r.S.Reviews.FirstOrDefault(x => x.Id == r.Int("reviewId"));
@@ -454,7 +484,13 @@ namespace ObreRelServer
             return Reply.Ok("", "Comment deleted", "تم حذف التعليق");
         }
 
-        static List<object> WaitingApprovals(Req r) => r.S.Approvals.Where(x => x.ApproverId == r.User.Id && x.Status == 0 && r.S.TaskById(x.TaskId) != null)
+        /// <summary>The approval requests waiting for the caller's answer.</summary>
+        static IEnumerable<Approval> OpenRequests(Req r) => r.S.Approvals.Where(x => x.ApproverId == r.User.Id && x.Status == 0);
+
+        /// <summary>The assignment that waits for this request's answer.</summary>
+        static Assignment PendingOf(Store s, Approval ap) => s.Assignments.FirstOrDefault(x => x.TaskId == ap.TaskId && x.UserId == ap.UserId && x.Pending && !x.Deleted);
+
+        static List<object> WaitingApprovals(Req r) => OpenRequests(r).Where(x => r.S.TaskById(x.TaskId) != null)
             .OrderByDescending(x => x.Date).Select(x => (object)new
             {
                 Id = x.Id, TaskId = (int?)x.TaskId, UserId = (int?)x.UserId, title = r.S.TaskById(x.TaskId).Title, Assigneddate = (DateTime?)x.Date,
@@ -463,12 +499,11 @@ namespace ObreRelServer
 
         static Reply Approve(Req r, int id)
         {
-            var ap = r.S.Approvals.FirstOrDefault(x => x.Id == id && x.ApproverId == r.User.Id && x.Status == 0)
-                ?? r.S.Approvals.FirstOrDefault(x => x.TaskId == id && x.ApproverId == r.User.Id && x.Status == 0);
+            var ap = OpenRequests(r).FirstOrDefault(x => x.Id == id) ?? OpenRequests(r).FirstOrDefault(x => x.TaskId == id);
             if (ap == null) return Reply.Fail("This request doesn't exist", "هذا الطلب غير موجود");
             ap.Status = 1;
             var t = r.S.TaskById(ap.TaskId);
-            var a = r.S.Assignments.FirstOrDefault(x => x.TaskId == ap.TaskId && x.UserId == ap.UserId && x.Pending && !x.Deleted);
+            var a = PendingOf(r.S, ap);
             if (a != null) { a.Pending = false; a.Assigned = Now(); a.Changed = Now(); }
             if (t != null)
             {
@@ -480,11 +515,10 @@ namespace ObreRelServer
 
         static Reply Reject(Req r, int taskId, int userId, string reason)
         {
-            var ap = r.S.Approvals.FirstOrDefault(x => x.TaskId == taskId && x.UserId == userId && x.ApproverId == r.User.Id && x.Status == 0)
-                ?? r.S.Approvals.FirstOrDefault(x => x.Id == taskId && x.ApproverId == r.User.Id && x.Status == 0);
+            var ap = OpenRequests(r).FirstOrDefault(x => x.TaskId == taskId && x.UserId == userId) ?? OpenRequests(r).FirstOrDefault(x => x.Id == taskId);
             if (ap == null) return Reply.Fail("This request doesn't exist", "هذا الطلب غير موجود");
             ap.Status = 2; ap.Reason = reason;
-            var a = r.S.Assignments.FirstOrDefault(x => x.TaskId == ap.TaskId && x.UserId == ap.UserId && x.Pending && !x.Deleted);
+            var a = PendingOf(r.S, ap);
             if (a != null) { a.Deleted = true; a.Changed = Now(); }
             var t = r.S.TaskById(ap.TaskId);
             Notify(r.S, ap.ById, r.User, "2", $"{r.User.Name} rejected \"{t?.Title}\" for {r.S.UserById(ap.UserId)?.Name}: {reason}", taskType: "1", taskId: ap.TaskId, userId: ap.UserId);
@@ -530,22 +564,16 @@ namespace ObreRelServer
             TaskType = n.TaskType, TaskId = n.TaskId, UserId = n.UserId, Message = n.Text, NotificationDate = n.Date, NotificationState = n.Seen ? 2 : 1,
         }).ToList());
 
-        /// <summary>Called with every new notification (the live connection's push sets it).</summary>
-        public static Action<Notification> NotificationAdded;
-
         /// <summary>Stores a notification for one user. ActionType: 0 private chat, 1 group chat, 2 task, 3 task chat, 4 approval request;
         /// TaskType: "1" a task the receiver assigned to UserId, "2" a task assigned to the receiver.</summary>
-        static Notification Notify(Store s, int to, User from, string action, string text, int? groupId = null, string groupTitle = null,
+        static void Notify(Store s, int to, User from, string action, string text, int? groupId = null, string groupTitle = null,
             string taskType = null, int? taskId = null, int? userId = null)
         {
-            var n = new Notification
+            s.Notifications.Add(new Notification
             {
                 Id = s.NextId(), ToUserId = to, ActionType = action, IdFrom = from?.Id, FromName = from?.Name, GroupId = groupId, GroupTitle = groupTitle,
                 TaskType = taskType, TaskId = taskId, UserId = userId, Text = text, Date = Now(),
-            };
-            s.Notifications.Add(n);
-            NotificationAdded?.Invoke(n);
-            return n;
+            });
         }
     }
 }

@@ -129,14 +129,7 @@ namespace ObreRel.ViewModel
                 {
                     return;
                 }
-                if (chatTask)
-                {
-                    await LoadChatTask(SendToID);
-                }
-                else
-                {
-                    await LoadChat(SendToID);
-                }
+                await Load(SendToID, chatTask);
                 MessagingCenter.Send(this, "scroll");
             }
             catch (Exception ex)
@@ -185,38 +178,31 @@ namespace ObreRel.ViewModel
         /// Loads the private chat with sendTo from the server (stored in SQLite on the way), or
         /// from SQLite when offline.
         /// </summary>
-        public async Task LoadChat(int sendTo)
+        public Task LoadChat(int sendTo)
         {
-            SendToID = loadedSendTo = sendTo;
-            chatTask = loadedTask = false;
-            chatVM = this;
-            IsLoading = IsVisible = true;
-            try
-            {
-                List<MessageDetials> list = null;
-                if (CrossConnectivity.Current.IsConnected)
-                {
-                    list = await chatDS.GetChatList(sendTo);
-                }
-                var messages = list ?? sql.GetPRIVMessages(Utilities.SQlLiteMobileUser.Accid, sendTo);
-                // An empty chat comes as one row with ChatMsgId -1 that only carries the chat's id.
-                CurrChatID = chatid = messages.Select(t => t.ChatId).FirstOrDefault(t => t != 0);
-                Chatlist = new ObservableCollection<MessageDetials>(messages.Where(t => t.ChatMsgId != -1));
-            }
-            finally
-            {
-                IsLoading = IsVisible = false;
-            }
+            return Load(sendTo, false);
         }
 
         /// <summary>
         /// Loads the chat with sendTo about the task TaskID.
         /// </summary>
-        public async Task LoadChatTask(int sendTo)
+        public Task LoadChatTask(int sendTo)
+        {
+            return Load(sendTo, true);
+        }
+
+        /// <summary>
+        /// Loads the chat with sendTo, about the task TaskID when task is set, and makes it the
+        /// open one.
+        /// </summary>
+        private async Task Load(int sendTo, bool task)
         {
             SendToID = loadedSendTo = sendTo;
-            loadedTaskID = TaskID;
-            chatTask = loadedTask = true;
+            if (task)
+            {
+                loadedTaskID = TaskID;
+            }
+            chatTask = loadedTask = task;
             chatVM = this;
             IsLoading = IsVisible = true;
             try
@@ -224,9 +210,10 @@ namespace ObreRel.ViewModel
                 List<MessageDetials> list = null;
                 if (CrossConnectivity.Current.IsConnected)
                 {
-                    list = await chatDS.GetChatTaskList(sendTo, TaskID);
+                    list = task ? await chatDS.GetChatTaskList(sendTo, TaskID) : await chatDS.GetChatList(sendTo);
                 }
-                var messages = list ?? sql.GetTaskPRIVMessages(Utilities.SQlLiteMobileUser.Accid, sendTo, TaskID);
+                var messages = list ?? (task ? sql.GetTaskPRIVMessages(Utilities.SQlLiteMobileUser.Accid, sendTo, TaskID)
+                    : sql.GetPRIVMessages(Utilities.SQlLiteMobileUser.Accid, sendTo));
                 // An empty chat comes as one row with ChatMsgId -1 that only carries the chat's id.
                 CurrChatID = chatid = messages.Select(t => t.ChatId).FirstOrDefault(t => t != 0);
                 Chatlist = new ObservableCollection<MessageDetials>(messages.Where(t => t.ChatMsgId != -1));
@@ -310,7 +297,7 @@ namespace ObreRel.ViewModel
                 }
                 else
                 {
-                    KeepOffline(Chatlist, SendToID, CurrChatID, chatType, taskId, type, text, img, null);
+                    KeepOffline(SendToID, CurrChatID, chatType, taskId, type, text, img, null);
                 }
                 MessagingCenter.Send(this, "scroll");
             }
@@ -339,7 +326,7 @@ namespace ObreRel.ViewModel
                 }
                 else
                 {
-                    KeepOffline(Chatlist, sendTo, chatId, chatTask ? ChatType.TaskPRV : ChatType.PRV, chatTask ? TaskID : (int?)null, type, fileName, null, data);
+                    KeepOffline(sendTo, chatId, chatTask ? ChatType.TaskPRV : ChatType.PRV, chatTask ? TaskID : (int?)null, type, fileName, null, data);
                 }
                 MessagingCenter.Send(this, "scroll");
             }
@@ -347,37 +334,6 @@ namespace ObreRel.ViewModel
             {
                 await ShowMessage(ex.Message);
             }
-        }
-
-        /// <summary>
-        /// Offline, a message (text, image or task; or a file's name with its data) is kept in
-        /// SQLite with IsOffline set, for the App to send when the network comes back, and shown
-        /// in list at once.
-        /// </summary>
-        internal static void KeepOffline(ObservableCollection<MessageDetials> list, int to, int chatId, ChatType chatType, int? taskId, MsgType type, string text, string img, byte[] data)
-        {
-            var msg = new MessageDetials
-            {
-                ChatFrom = Utilities.SQlLiteMobileUser.Accid,
-                ChatTo = to,
-                ChatId = chatId,
-                ChatType = chatType,
-                TaskId = taskId,
-                MsgType = type,
-                Message = data == null ? text : null,
-                Value = text,
-                ImgFile = img,
-                Stream = data,
-                MsgDate = DateTime.Now,
-                IsText = type == MsgType.Text,
-                IsImage = type == MsgType.Image,
-                IsTask = type == MsgType.Task,
-                IsFile = type == MsgType.Attachment,
-                IsVoice = type == MsgType.Voice,
-                IsOffline = true
-            };
-            SQlLiteDataSource.SQlLiteDataSourceTon.AddMessage(msg);
-            list.Add(msg);
         }
 
         private void AddSent(IEnumerable<MessageDetials> sent)
@@ -406,14 +362,7 @@ namespace ObreRel.ViewModel
                     await ShowMessage(chatDS.fullresult.ArabicMessage + "\n" + chatDS.fullresult.EnglishMessage);
                     return;
                 }
-                if (chatTask)
-                {
-                    await LoadChatTask(SendToID);
-                }
-                else
-                {
-                    await LoadChat(SendToID);
-                }
+                await Load(SendToID, chatTask);
             }
             catch (Exception ex)
             {
