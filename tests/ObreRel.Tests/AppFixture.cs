@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Loader;
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using ObreRelServer;
 using Xunit;
@@ -104,17 +105,31 @@ namespace ObreRel.Tests
     public abstract class AppTest : IDisposable
     {
         protected readonly ServerFixture Server;
-        static int phones;
+        static readonly string Root = Path.Combine(Path.GetTempPath(), "obrerel-tests", Environment.ProcessId.ToString());
+        static int phones, files;
         readonly string folder;
 
         protected AppTest(ServerFixture server)
         {
             Server = server;
-            folder = Path.Combine(Path.GetTempPath(), "obrerel-tests", Environment.ProcessId.ToString(), GetType().Name);
+            folder = Path.Combine(Root, GetType().Name);
+        }
+
+        /// <summary>A data folder of its own (not made yet), so a phone can be started on it again (a restart).</summary>
+        protected string NewFolder() => folder + "-" + ++phones;
+
+        /// <summary>A file of these bytes, under this name in a folder of its own, to hand to the phone's pickers or commands.</summary>
+        protected static string TempFile(string name, byte[] bytes)
+        {
+            var dir = Path.Combine(Root, "files-" + ++files);
+            Directory.CreateDirectory(dir);
+            var path = Path.Combine(dir, name);
+            File.WriteAllBytes(path, bytes);
+            return path;
         }
 
         /// <summary>A new phone with an empty data folder, started (or the same folder again: a restart).</summary>
-        protected TestPhone StartPhone(string dataFolder = null) => new TestPhone(dataFolder ?? folder + "-" + ++phones);
+        protected TestPhone StartPhone(string dataFolder = null) => new TestPhone(dataFolder ?? NewFolder());
 
         /// <summary>Runs the Host's commands, one per line, and returns the screen as the Host prints it.</summary>
         protected static string Run(TestPhone phone, params string[] commands) => phone.Run(commands);
@@ -145,7 +160,7 @@ namespace ObreRel.Tests
         /// <summary>Types the code the server sent by SMS on the activation page.</summary>
         protected string Activate(TestPhone phone, string number)
         {
-            var screen = Run(phone, "type ActivationCode " + UserOf(number).ActivationCode, "tap ActivateButton");
+            Run(phone, "type ActivationCode " + UserOf(number).ActivationCode, "tap ActivateButton");
             AnswerAll(phone);
             return phone.Render();
         }
@@ -159,8 +174,46 @@ namespace ObreRel.Tests
             return UserOf(number);
         }
 
+        /// <summary>A staff member who joined the manager's company with its member code (J5) and activated, on the home page.</summary>
+        protected User Staff(TestPhone phone, User manager, string name, string position = "Dev")
+        {
+            var number = NewNumber();
+            Run(phone, "tap registerNewStuff", "type mangcode " + manager.MemberCode, "type enCompanyNameEntry " + name,
+                "type Postion " + position, "type usernameEntry " + number, "type email " + name.Split(' ')[0].ToLowerInvariant() + "@acme.test",
+                "type passwordEntry secret1", "type RpasswordEntry secret1", "tap CreateCompanyBtn");
+            AnswerAll(phone);
+            Activate(phone, number);
+            return UserOf(number);
+        }
+
         /// <summary>Answers every open alert with its first button.</summary>
         protected static void AnswerAll(TestPhone phone) => phone.AnswerAll();
+
+        /// <summary>Back to the home tabs (answering, when asked, the alerts each step back raises).</summary>
+        protected static string Home(TestPhone phone, bool answerAlerts = false)
+        {
+            for (var i = 0; i < 6 && phone.Render().Contains("stack: "); i++)
+            {
+                Run(phone, "back");
+                if (answerAlerts)
+                    AnswerAll(phone);
+            }
+            return phone.Render();
+        }
+
+        /// <summary>The nth Host handle (kind#n) on the screen line that holds text.</summary>
+        protected static string HandleOn(string screen, string text, string kind, int nth = 0)
+        {
+            var line = screen.Split('\n').First(l => l.Contains(text));
+            return Regex.Matches(line, kind + @"#\d+").Cast<Match>().ElementAt(nth).Value;
+        }
+
+        /// <summary>The index of the list row that holds text.</summary>
+        protected static int RowOf(string screen, string text) =>
+            int.Parse(Regex.Match(screen.Split('\n').First(l => l.TrimStart().StartsWith("[") && l.Contains(text)), @"\[(\d+)\]").Groups[1].Value);
+
+        /// <summary>Asserts the screen shows text; the failure message is the whole screen.</summary>
+        protected static void Shows(string screen, string text) => Assert.True(screen.Contains(text), "not on screen: " + text + "\n" + screen);
 
         public virtual void Dispose() { }
     }

@@ -13,40 +13,6 @@ namespace ObreRel.Tests
     {
         public ApprovalTests(ServerFixture server) : base(server) { }
 
-        static int folders;
-        static string NewFolder() => Path.Combine(Path.GetTempPath(), "obrerel-tests", Environment.ProcessId.ToString(), "approval-" + ++folders);
-
-        /// <summary>A staff member who joined the manager's company (J5) and activated.</summary>
-        User Join(TestPhone phone, User manager, string name)
-        {
-            var number = NewNumber();
-            Run(phone, "tap registerNewStuff", "type mangcode " + manager.MemberCode, "type enCompanyNameEntry " + name, "type Postion Dev",
-                "type usernameEntry " + number, "type email " + name.Split(' ')[0].ToLowerInvariant() + "@acme.test",
-                "type passwordEntry secret1", "type RpasswordEntry secret1", "tap CreateCompanyBtn");
-            AnswerAll(phone);
-            Activate(phone, number);
-            return UserOf(number);
-        }
-
-        /// <summary>The first Host handle (kind#n) on the screen line that holds text.</summary>
-        static string HandleOn(string screen, string text, string kind, int nth = 0)
-        {
-            var line = screen.Split('\n').First(l => l.Contains(text));
-            return Regex.Matches(line, kind + @"#\d+").Cast<Match>().ElementAt(nth).Value;
-        }
-
-        /// <summary>The index of the list row that holds text.</summary>
-        static int RowOf(string screen, string text) =>
-            int.Parse(Regex.Match(screen.Split('\n').First(l => l.TrimStart().StartsWith("[") && l.Contains(text)), @"\[(\d+)\]").Groups[1].Value);
-
-        static string NewFile(string name, byte[] bytes)
-        {
-            var path = Path.Combine(NewFolder(), name);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllBytes(path, bytes);
-            return path;
-        }
-
         /// <summary>Half a second of 8 kHz mono PCM.</summary>
         static byte[] Wav()
         {
@@ -88,16 +54,6 @@ namespace ObreRel.Tests
             return Run(phone, "tap Files");
         }
 
-        static string Home(TestPhone phone)
-        {
-            for (var i = 0; i < 6 && phone.Render().Contains("stack: "); i++)
-            {
-                Run(phone, "back");
-                AnswerAll(phone);
-            }
-            return phone.Render();
-        }
-
         [Fact]
         public void J17_FilesOfATaskAreListedOpenedPlayedAndDeleted()
         {
@@ -105,11 +61,11 @@ namespace ObreRel.Tests
             var olga = StartPhone(olgaFolder);
             var owner = Owner(olga);
             var sam = StartPhone();
-            var samUser = Join(sam, owner, "Sam Staff");
+            var samUser = Staff(sam, owner, "Sam Staff");
 
             // a member's task for the owner needs no approval; it carries a voice note and a file
-            NewTask(sam, "Read the plan", "Olga", NewFile("note.wav", Wav()), NewFile("plan.txt", System.Text.Encoding.UTF8.GetBytes("the plan")));
-            Home(sam);
+            NewTask(sam, "Read the plan", "Olga", TempFile("note.wav", Wav()), TempFile("plan.txt", System.Text.Encoding.UTF8.GetBytes("the plan")));
+            Home(sam, answerAlerts: true);
 
             var screen = Run(olga, "tap Tasks", "item ToTaskListView 0", "tap Files");
             Assert.Contains("list SessionsList: (2 rows)", screen);
@@ -141,19 +97,19 @@ namespace ObreRel.Tests
         {
             var olga = StartPhone();
             var owner = Owner(olga);
-            Join(StartPhone(), owner, "Sam Staff");
+            Staff(StartPhone(), owner, "Sam Staff");
 
             // a cancelled pick adds nothing
             Run(olga, "tap Add New Task", "tap Files", "tap Add attatch", "answer Attach File");
             Assert.Contains("list SessionsList: (0 rows)", olga.Render());
-            Home(olga);
-            NewTask(olga, "Buy paint", "Sam", null, NewFile("paint.txt", new byte[] { 1 }));
-            Home(olga);
-            NewTask(olga, "Buy brushes", "Sam", null, NewFile("brushes.txt", new byte[] { 2 }), NewFile("rollers.txt", new byte[] { 3 }));
+            Home(olga, answerAlerts: true);
+            NewTask(olga, "Buy paint", "Sam", null, TempFile("paint.txt", new byte[] { 1 }));
+            Home(olga, answerAlerts: true);
+            NewTask(olga, "Buy brushes", "Sam", null, TempFile("brushes.txt", new byte[] { 2 }), TempFile("rollers.txt", new byte[] { 3 }));
             Assert.Contains("(1 rows)", SentFiles(olga, "Buy paint"));
-            Home(olga);
+            Home(olga, answerAlerts: true);
             Assert.Contains("(2 rows)", SentFiles(olga, "Buy brushes"));
-            Home(olga);
+            Home(olga, answerAlerts: true);
 
             Run(olga, "net off");
             AnswerAll(olga);
@@ -162,7 +118,7 @@ namespace ObreRel.Tests
             screen = Run(olga, "tap " + HandleOn(screen, ".txt", "image"));
             Assert.Contains("No connection", screen);
             AnswerAll(olga);
-            Home(olga);
+            Home(olga, answerAlerts: true);
             Assert.Contains("list SessionsList: (2 rows)", SentFiles(olga, "Buy brushes"));
             lock (Server.Store.Lock)
                 Assert.Equal(3, Server.Store.Attachments.Count(a => a.ById == owner.Id));
@@ -174,14 +130,14 @@ namespace ObreRel.Tests
             var olga = StartPhone();
             var owner = Owner(olga);
             var samPhone = StartPhone();
-            var sam = Join(samPhone, owner, "Sam Staff");
-            var bea = Join(StartPhone(), owner, "Bea Staff");
+            var sam = Staff(samPhone, owner, "Sam Staff");
+            var bea = Staff(StartPhone(), owner, "Bea Staff");
 
             // a member's tasks for another member wait for their manager, the owner
             foreach (var title in new[] { "Fix the door", "Paint the wall", "Clean the yard" })
             {
                 NewTask(samPhone, title, "Bea", null);
-                Home(samPhone);
+                Home(samPhone, answerAlerts: true);
             }
 
             var screen = Run(olga, "tap Requests");
@@ -241,10 +197,10 @@ namespace ObreRel.Tests
             Run(olga, "tap arb");
             var owner = Owner(olga);
             var samPhone = StartPhone();
-            var sam = Join(samPhone, owner, "Sam Staff");
-            Join(StartPhone(), owner, "Bea Staff");
+            var sam = Staff(samPhone, owner, "Sam Staff");
+            var bea = Staff(StartPhone(), owner, "Bea Staff");
             NewTask(samPhone, "Wash the car", "Bea", null);
-            Home(samPhone);
+            Home(samPhone, answerAlerts: true);
             NewTask(samPhone, "Mop the floor", "Bea", null);
 
             // Arabic: the right-to-left row (the date before the hourglass)
@@ -266,13 +222,16 @@ namespace ObreRel.Tests
 
             // approved offline: the row goes at once, the server hears of it when the network is back
             Run(olga, "net off", "tap " + HandleOn(screen, "Mop the floor", "label", 0), "answer Yes");
-            Assert.Contains("Approved offline", olga.AnswerAll());
+            Assert.Contains("Your Task  is Approved offline", olga.AnswerAll());
             Assert.Contains("(1 rows)", olga.Render());
             lock (Server.Store.Lock)
                 Assert.All(Server.Store.Approvals.Where(a => a.ById == sam.Id), a => Assert.Equal(0, a.Status));
             Run(olga, "net on", "wait 3");
             lock (Server.Store.Lock)
+            {
                 Assert.Equal(new[] { "Mop the floor" }, Server.Store.Approvals.Where(a => a.ById == sam.Id && a.Status == 1).Select(a => Server.Store.TaskById(a.TaskId).Title));
+                Assert.False(Server.Store.Assignments.Single(a => a.UserId == bea.Id && Server.Store.TaskById(a.TaskId).Title == "Mop the floor").Pending);
+            }
         }
     }
 }

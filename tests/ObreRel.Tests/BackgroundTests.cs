@@ -1,7 +1,5 @@
 // Background jobs: the offline queues replayed when the network comes back (J38), and sleep and
 // resume closing and reopening the live connections (J39).
-using System;
-using System.IO;
 using System.Linq;
 using ObreRelServer;
 using ObreRelServer.SignalR;
@@ -64,8 +62,7 @@ namespace ObreRel.Tests
             Run(o, "item ListView1 " + RowOf(o.Render(), "Sam Staff"));
             Run(o, "item ToTaskListView " + RowOf(o.Render(), "Paint the wall"));
             Home(o);
-            var file = Path.Combine(Path.GetTempPath(), "spec-" + Guid.NewGuid().ToString("N") + ".txt");
-            File.WriteAllText(file, "blue, two coats");
+            var file = TempFile("spec.txt", System.Text.Encoding.UTF8.GetBytes("blue, two coats"));
             var screen = Run(o, "tap Add New Task", "type arCompanyNameEntry Offline task", "pick tasktypepik 0", "pick PriorityPicker 0", "tap Staff");
             Run(o, "pick " + HandleOn(screen, "Sam Staff", "checkbox") + " on", "tap Files", "file " + file, "tap Add attatch", "answer Attach File",
                 "net off", "tap Save");
@@ -150,35 +147,6 @@ namespace ObreRel.Tests
             var screen = Run(o, "wait 1");
             Assert.Contains("ChatPage \"Sam Staff\"", screen);
             Assert.Contains("Welcome back", screen);
-        }
-    
-
-        [Fact]
-        public void J38_AnApprovalGivenOfflineIsSentWhenTheNetworkComesBack()
-        {
-            var o = StartPhone();
-            var owner = Owner(o);
-            var a = StartPhone();
-            Staff(a, owner, "Sam Staff");
-            var b = StartPhone();
-            var bea = Staff(b, owner, "Bea Staff");
-            NewTask(a, "Fix the door", "Bea Staff");      // waits for the owner's approval
-
-            var requests = Run(o, "tap Requests");
-            Run(o, "net off", "tap " + HandleOn(requests, "Fix the door", "label"), "answer Yes");
-            Assert.Contains("Your Task  is Approved offline", o.AnswerAll());
-            Approval request;
-            lock (Server.Store.Lock)
-            {
-                request = Server.Store.Approvals.Single(x => x.UserId == bea.Id);
-                Assert.Equal(0, request.Status);
-            }
-            Run(o, "net on", "wait 1");
-            lock (Server.Store.Lock)
-            {
-                Assert.Equal(1, request.Status);
-                Assert.False(Server.Store.Assignments.Single(x => x.UserId == bea.Id).Pending);
-            }
         }
     }
 }

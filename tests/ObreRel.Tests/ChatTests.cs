@@ -9,72 +9,20 @@ using Xunit;
 
 namespace ObreRel.Tests
 {
-    public class ChatTests : AppTest
+    public class ChatTests : CompanyTest
     {
         public ChatTests(ServerFixture server) : base(server) { }
 
-        static readonly string Dir = Path.Combine(Path.GetTempPath(), "obrerel-tests", Environment.ProcessId.ToString());
-
         /// <summary>A phone whose address book holds these lines ("name;number").</summary>
-        static TestPhone PhoneWithBook(params string[] book)
+        TestPhone PhoneWithBook(params string[] book)
         {
-            var folder = Path.Combine(Dir, "ChatTests-" + Guid.NewGuid().ToString("N"));
+            var folder = NewFolder();
             Directory.CreateDirectory(folder);
             File.WriteAllLines(Path.Combine(folder, "contacts.txt"), book);
             return new TestPhone(folder);
         }
 
-        /// <summary>A file to hand to the phone's pickers.</summary>
-        static string Sample(string name, byte[] bytes)
-        {
-            Directory.CreateDirectory(Dir);
-            var path = Path.Combine(Dir, name);
-            File.WriteAllBytes(path, bytes);
-            return path;
-        }
-
         static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
-
-        /// <summary>A member who joined the manager's company (J5) and activated, on the home page.</summary>
-        User Member(TestPhone phone, User manager, string name)
-        {
-            var number = NewNumber();
-            Run(phone, "tap registerNewStuff", "type mangcode " + manager.MemberCode, "type enCompanyNameEntry " + name,
-                "type Postion Fitter", "type usernameEntry " + number, "type email " + name.Split(' ')[0].ToLowerInvariant() + "@acme.test",
-                "type passwordEntry secret1", "type RpasswordEntry secret1", "tap CreateCompanyBtn");
-            AnswerAll(phone);
-            Activate(phone, number);
-            return UserOf(number);
-        }
-
-        /// <summary>Back to the home tabs.</summary>
-        static string Home(TestPhone phone)
-        {
-            for (var i = 0; i < 6 && phone.Render().Contains("stack: "); i++)
-                Run(phone, "back");
-            return phone.Render();
-        }
-
-        /// <summary>The nth Host handle (kind#n) on the screen line that holds text.</summary>
-        static string HandleOn(string screen, string text, string kind, int nth = 0)
-        {
-            var line = screen.Split('\n').First(l => l.Contains(text));
-            return Regex.Matches(line, kind + @"#\d+").Cast<Match>().ElementAt(nth).Value;
-        }
-
-        /// <summary>The index of the list row that holds text.</summary>
-        static int RowOf(string screen, string text) =>
-            int.Parse(Regex.Match(screen.Split('\n').First(l => l.TrimStart().StartsWith("[") && l.Contains(text)), @"\[(\d+)\]").Groups[1].Value);
-
-        /// <summary>Creates a task from the home page's toolbar for one member (J13).</summary>
-        static void NewTask(TestPhone phone, string title, string member)
-        {
-            var screen = Run(phone, "tap Add New Task", "type arCompanyNameEntry " + title,
-                "pick dateTo " + DateTime.Today.AddDays(20).ToString("yyyy-MM-dd"), "pick tasktypepik 0", "pick PriorityPicker 0", "tap Staff");
-            Run(phone, "pick " + HandleOn(screen, member, "checkbox") + " on", "tap Save");
-            AnswerAll(phone);
-            Home(phone);
-        }
 
         /// <summary>From the contacts tab (refreshed), the private chat with the member named.</summary>
         static string OpenChat(TestPhone phone, string name)
@@ -155,8 +103,8 @@ namespace ObreRel.Tests
             var o = StartPhone();
             var owner = Owner(o);
             var s = PhoneWithBook("Boss Olga;+20 " + owner.Phone.Substring(1), "Mum;0123456789", "Anne;0777", "No number;");
-            var sam = Member(s, owner, "Sam Staff");
-            Member(StartPhone(), owner, "Tara Third");
+            var sam = Staff(s, owner, "Sam Staff");
+            Staff(StartPhone(), owner, "Tara Third");
 
             var screen = Run(s, "tap ListView1");
             Assert.Contains("list ListView1: (4 rows)", screen);   // two members, then the two contacts with a number who are no members
@@ -190,9 +138,9 @@ namespace ObreRel.Tests
             var o = StartPhone();
             var owner = Owner(o);
             var s = StartPhone();
-            var sam = Member(s, owner, "Sam Staff");
+            var sam = Staff(s, owner, "Sam Staff");
             NewTask(o, "Fix the pump", "Sam Staff");
-            var pdf = Sample("report.pdf", System.Text.Encoding.UTF8.GetBytes("%PDF report"));
+            var pdf = TempFile("report.pdf", System.Text.Encoding.UTF8.GetBytes("%PDF report"));
 
             Assert.Contains("ChatPage \"Sam Staff\"", OpenChat(o, "Sam Staff"));
             Assert.Contains("ChatPage \"Olga Acme\"", OpenChat(s, "Olga Acme"));
@@ -208,8 +156,8 @@ namespace ObreRel.Tests
             Assert.Contains("Hi Olga", Until(o, "Hi Olga"));
 
             Run(o, "file " + pdf, "tap Add attatch", "answer Attach File");
-            Run(o, "file " + Sample("photo.png", Png), "tap Add attatch", "answer Send Image");
-            Run(o, "file " + Sample("voice.wav", new byte[64]), "tap recording", "tap recording");
+            Run(o, "file " + TempFile("photo.png", Png), "tap Add attatch", "answer Send Image");
+            Run(o, "file " + TempFile("voice.wav", new byte[64]), "tap recording", "tap recording");
             screen = Run(o, "tap Add attatch", "answer Attach Task");
             Assert.Contains("ChatTasks", screen);
             screen = Run(o, "item ToTaskListView " + RowOf(screen, "Fix the pump"));
@@ -246,7 +194,7 @@ namespace ObreRel.Tests
             var o = StartPhone();
             var owner = Owner(o);
             var s = StartPhone();
-            var sam = Member(s, owner, "Sam Staff");
+            var sam = Staff(s, owner, "Sam Staff");
             NewTask(o, "Fix the pump", "Sam Staff");
 
             // Olga: Contacts > Sam's tasks > the task > Chat (ChatPageForTaskSent).
@@ -254,7 +202,7 @@ namespace ObreRel.Tests
             screen = Run(o, "item ListView1 " + RowOf(screen, "Sam Staff"), "item ToTaskListView 0", "tap Chat");
             Assert.Contains("> ChatPageForTaskSent", screen);
             Run(o, "type Msg Use the new seal", "tap EnterButton");
-            Run(o, "file " + Sample("plan.pdf", new byte[] { 1, 2, 3 }), "tap Add attatch", "answer Attach File");
+            Run(o, "file " + TempFile("plan.pdf", new byte[] { 1, 2, 3 }), "tap Add attatch", "answer Attach File");
 
             // Sam: Tasks > the task > Chat (ChatPageForTaskInbox).
             screen = Run(s, "tap Tasks", "item ToTaskListView 0", "tap Chat");
@@ -265,8 +213,8 @@ namespace ObreRel.Tests
             Run(s, "type Msg Got it");
             Assert.Contains("typing...", Until(o, "typing..."));
             Run(s, "tap EnterButton");
-            Run(s, "file " + Sample("done.png", Png), "tap Add attatch", "answer Send Image");
-            Run(s, "file " + Sample("note.wav", new byte[64]), "tap recording", "tap recording");
+            Run(s, "file " + TempFile("done.png", Png), "tap Add attatch", "answer Send Image");
+            Run(s, "file " + TempFile("note.wav", new byte[64]), "tap recording", "tap recording");
 
             screen = Until(o, "list ChatListView: (5 rows)");
             Assert.Contains("list ChatListView: (5 rows)", screen);
@@ -287,9 +235,9 @@ namespace ObreRel.Tests
             var o = StartPhone();
             var owner = Owner(o);
             var s = StartPhone();
-            var sam = Member(s, owner, "Sam Staff");
+            var sam = Staff(s, owner, "Sam Staff");
             var t = StartPhone();
-            Member(t, owner, "Tara Third");
+            Staff(t, owner, "Tara Third");
             var title = "Pump crew";
 
             var screen = Run(o, "tap Groups", "tap create");
@@ -300,7 +248,7 @@ namespace ObreRel.Tests
             lock (Server.Store.Lock)
                 Assert.DoesNotContain(Server.Store.Chats, c => c.Kind == "Group" && c.OwnerId == owner.Id);
 
-            Run(o, "file " + Sample("icon.png", Png), "tap gIcon", "type entry#1 " + title, "tap EnterButton");
+            Run(o, "file " + TempFile("icon.png", Png), "tap gIcon", "type entry#1 " + title, "tap EnterButton");
             Assert.Contains("Group created", o.AnswerAll());
             screen = o.Render();
             Assert.Contains("> GroupList", screen);
@@ -319,7 +267,7 @@ namespace ObreRel.Tests
             var o = StartPhone();
             var owner = Owner(o);
             var s = StartPhone();
-            var sam = Member(s, owner, "Sam Staff");
+            var sam = Staff(s, owner, "Sam Staff");
             CreateGroup(o, "Night shift", "Sam Staff");
 
             Assert.Contains("GroupChatPage \"Night shift\"", OpenGroup(o, "Night shift"));
@@ -336,9 +284,9 @@ namespace ObreRel.Tests
             Run(s, "type Msg Thanks", "tap EnterButton");
             Assert.Contains("by: Sam Staff", Until(o, "by: Sam Staff"));
 
-            Run(o, "file " + Sample("rota.pdf", new byte[] { 7, 7 }), "tap Add attatch", "answer Attach File");
-            Run(o, "file " + Sample("crew.png", Png), "tap Add attatch", "answer Send Image");
-            Run(o, "file " + Sample("brief.wav", new byte[64]), "tap recording", "tap recording");
+            Run(o, "file " + TempFile("rota.pdf", new byte[] { 7, 7 }), "tap Add attatch", "answer Attach File");
+            Run(o, "file " + TempFile("crew.png", Png), "tap Add attatch", "answer Send Image");
+            Run(o, "file " + TempFile("brief.wav", new byte[64]), "tap recording", "tap recording");
             Assert.Contains("list groupchatList: (5 rows)", Until(s, "list groupchatList: (5 rows)"));
             var group = GroupOf(owner);
             var messages = MessagesOf(group);
@@ -358,9 +306,9 @@ namespace ObreRel.Tests
             var o = StartPhone();
             var owner = Owner(o);
             var s = StartPhone();
-            var sam = Member(s, owner, "Sam Staff");
+            var sam = Staff(s, owner, "Sam Staff");
             var t = StartPhone();
-            var tara = Member(t, owner, "Tara Third");
+            var tara = Staff(t, owner, "Tara Third");
             CreateGroup(o, "Yard", "Sam Staff");
             var group = GroupOf(owner);
 
@@ -406,7 +354,7 @@ namespace ObreRel.Tests
             var o = StartPhone();
             var owner = Owner(o);
             var s = StartPhone();
-            Member(s, owner, "Sam Staff");
+            Staff(s, owner, "Sam Staff");
             NewTask(o, "Fix the pump", "Sam Staff");
             CreateGroup(o, "Pump crew", "Sam Staff");
 

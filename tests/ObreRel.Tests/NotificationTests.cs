@@ -7,41 +7,10 @@ using Xunit;
 
 namespace ObreRel.Tests
 {
-    /// <summary>What the notification and background tests share: staff, tasks, chats and pushes from the Host's commands.</summary>
+    /// <summary>What the notification, background and chat tests share: tasks, chats and pushes from the Host's commands.</summary>
     public abstract class CompanyTest : AppTest
     {
         protected CompanyTest(ServerFixture server) : base(server) { }
-
-        /// <summary>A staff member who joined the manager's company (J5) and activated, on the home page.</summary>
-        protected User Staff(TestPhone phone, User manager, string name)
-        {
-            var number = NewNumber();
-            Run(phone, "tap registerNewStuff", "type mangcode " + manager.MemberCode, "type enCompanyNameEntry " + name,
-                "type Postion Dev", "type usernameEntry " + number, "type email " + name.Split(' ')[0].ToLowerInvariant() + "@acme.test",
-                "type passwordEntry secret1", "type RpasswordEntry secret1", "tap CreateCompanyBtn");
-            AnswerAll(phone);
-            Activate(phone, number);
-            return UserOf(number);
-        }
-
-        /// <summary>Back to the home tabs.</summary>
-        protected static string Home(TestPhone phone)
-        {
-            for (var i = 0; i < 6 && phone.Render().Contains("stack: "); i++)
-                Run(phone, "back");
-            return phone.Render();
-        }
-
-        /// <summary>The first Host handle (kind#n) on the screen line that holds text.</summary>
-        protected static string HandleOn(string screen, string text, string kind, int nth = 0)
-        {
-            var line = screen.Split('\n').First(l => l.Contains(text));
-            return Regex.Matches(line, kind + @"#\d+").Cast<Match>().ElementAt(nth).Value;
-        }
-
-        /// <summary>The index of the list row that holds text.</summary>
-        protected static int RowOf(string screen, string text) =>
-            int.Parse(Regex.Match(screen.Split('\n').First(l => l.TrimStart().StartsWith("[") && l.Contains(text)), @"\[(\d+)\]").Groups[1].Value);
 
         /// <summary>Creates a task from the home page's toolbar for one member (J13).</summary>
         protected static void NewTask(TestPhone phone, string title, string member, params string[] todos)
@@ -68,12 +37,8 @@ namespace ObreRel.Tests
         }
 
         /// <summary>A push arrives on the phone (the Host's push command with the payload in a file).</summary>
-        protected static string Push(TestPhone phone, string json)
-        {
-            var file = System.IO.Path.GetTempFileName();
-            System.IO.File.WriteAllText(file, json);
-            return Run(phone, "push " + file);
-        }
+        protected static string Push(TestPhone phone, string json) =>
+            Run(phone, "push " + TempFile("push.json", System.Text.Encoding.UTF8.GetBytes(json)));
 
         /// <summary>Now as the pushes write NotificationDate (en-US).</summary>
         protected static string PushDate => DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);

@@ -10,12 +10,8 @@ namespace ObreRel.Tests
         public ProfileTests(ServerFixture server) : base(server) { }
 
         /// <summary>A picture file the phone's pickers return next.</summary>
-        static string Photo(string text)
-        {
-            var path = Path.Combine(Path.GetTempPath(), "obrerel-tests-" + System.Guid.NewGuid().ToString("N") + ".jpg");
-            File.WriteAllBytes(path, new byte[] { 0xff, 0xd8 }.Concat(System.Text.Encoding.ASCII.GetBytes(text)).ToArray());
-            return path;
-        }
+        static string Photo(string text) =>
+            TempFile("photo.jpg", new byte[] { 0xff, 0xd8 }.Concat(System.Text.Encoding.ASCII.GetBytes(text)).ToArray());
 
         /// <summary>From the home page: the drawer header's picture opens my profile (the drawer stays open behind it).</summary>
         static string OpenProfile(TestPhone phone) => Run(phone, "tap menu", "tap image");
@@ -26,7 +22,7 @@ namespace ObreRel.Tests
         [Fact]
         public void J33_EditMyProfileNameEmailAndPhotoShowInTheDrawer()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "obrerel-tests-" + System.Guid.NewGuid().ToString("N"));
+            var folder = NewFolder();
             var phone = StartPhone(folder);
             var owner = Owner(phone);
             var photo = Photo("my new face");
@@ -171,12 +167,7 @@ namespace ObreRel.Tests
         {
             var owner = Owner(StartPhone());
             var phone = StartPhone();
-            var number = NewNumber();
-            Run(phone, "tap registerNewStuff", "type mangcode " + owner.MemberCode, "type enCompanyNameEntry Sam Staff",
-                "type Postion Dev", "type usernameEntry " + number, "type email sam@acme.test",
-                "type passwordEntry secret1", "type RpasswordEntry secret1", "tap CreateCompanyBtn");
-            AnswerAll(phone);
-            Activate(phone, number);
+            var sam = Staff(phone, owner, "Sam Staff");
             var photo = Photo("sam's face");
             OpenProfile(phone);
             var settings = Run(phone, "tap settings");
@@ -187,7 +178,7 @@ namespace ObreRel.Tests
             Assert.Contains("Profile saved", phone.AnswerAll());
             Assert.Contains("menu image image: \"picture " + new FileInfo(photo).Length + " bytes", phone.Render());
             lock (Server.Store.Lock)
-                Assert.NotNull(UserOf(number).PicPath);
+                Assert.NotNull(UserOf(sam.Phone).PicPath);
         }
 
         [Fact]

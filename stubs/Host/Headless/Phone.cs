@@ -22,7 +22,6 @@ namespace Host.Headless
     /// <summary>An alert, action sheet or prompt the app is waiting on.</summary>
     public class Dialog
     {
-        public Page Page;
         public string Kind;
         public string Title;
         public string Message;
@@ -113,11 +112,11 @@ namespace Host.Headless
         {
             Directory.CreateDirectory(DataFolder);
             if (Current != null)
+            {
                 MessagingCenter.Unsubscribe<Page, AlertArguments>(Current, Page.AlertSignalName);
-            if (Current != null)
                 MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(Current, Page.ActionSheetSignalName);
-            if (Current != null)
                 MessagingCenter.Unsubscribe<Page, PromptArguments>(Current, Page.PromptSignalName);
+            }
             Current = this;
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = Culture;
             CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = Culture;
@@ -129,20 +128,20 @@ namespace Host.Headless
             PropertiesFile.FilePath = Path.Combine(DataFolder, "properties.json");
             DependencyService.Register<IDeserializer, PropertiesFile>();
 
-            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, a) => AddDialog(new Dialog
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (_, a) => AddDialog(new Dialog
             {
-                Page = page, Kind = "alert", Title = a.Title, Message = a.Message, Accept = a.Accept, Cancel = a.Cancel,
+                Kind = "alert", Title = a.Title, Message = a.Message, Accept = a.Accept, Cancel = a.Cancel,
                 answer = text => a.SetResult(a.Accept != null && string.Equals(text, a.Accept, StringComparison.OrdinalIgnoreCase)),
             }));
-            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, a) => AddDialog(new Dialog
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (_, a) => AddDialog(new Dialog
             {
-                Page = page, Kind = "sheet", Title = a.Title, Cancel = a.Cancel, Destruction = a.Destruction,
+                Kind = "sheet", Title = a.Title, Cancel = a.Cancel, Destruction = a.Destruction,
                 Buttons = (a.Buttons ?? Enumerable.Empty<string>()).Where(b => b != null).ToList(),
                 answer = text => a.SetResult(text),
             }));
-            MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, a) => AddDialog(new Dialog
+            MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (_, a) => AddDialog(new Dialog
             {
-                Page = page, Kind = "prompt", Title = a.Title, Message = a.Message, Accept = a.Accept, Cancel = a.Cancel, FreeText = true,
+                Kind = "prompt", Title = a.Title, Message = a.Message, Accept = a.Accept, Cancel = a.Cancel, FreeText = true,
                 answer = text => a.SetResult(string.Equals(text, a.Cancel, StringComparison.OrdinalIgnoreCase) ? null : text),
             }));
 
@@ -326,12 +325,6 @@ namespace Host.Headless
             }
         }
 
-        /// <summary>The pages on screen, outermost first: top modal (else MainPage) and the pages it shows.</summary>
-        public IReadOnlyList<Page> VisiblePages => Chain(false);
-
-        /// <summary>The innermost page on screen.</summary>
-        public Page CurrentPage => Chain(false).LastOrDefault(p => !(p is IPageContainer<Page>) && !(p is MasterDetailPage)) ?? Chain(false).LastOrDefault();
-
         Page Top()
         {
             var main = App?.MainPage;
@@ -341,6 +334,7 @@ namespace Host.Headless
             return modals.Count > 0 ? modals[modals.Count - 1] : main;
         }
 
+        /// <summary>The pages on screen, outermost first: top modal (else MainPage) and the pages it shows.</summary>
         List<Page> Chain(bool withMenu)
         {
             var chain = new List<Page>();
@@ -454,8 +448,9 @@ namespace Host.Headless
         public void Tap(string name)
         {
             NoDialog();
+            var nodes = Nodes(true);
             if (string.Equals(name, "menu", StringComparison.OrdinalIgnoreCase) && Chain(false).FirstOrDefault(p => p is MasterDetailPage || p is FlyoutPage) is Page menuPage
-                && Nodes(true).All(n => n.Name != name))
+                && nodes.All(n => n.Name != name))
             {
                 Act(() =>
                 {
@@ -464,9 +459,9 @@ namespace Host.Headless
                 });
                 return;
             }
-            if (Nodes(true).All(n => n.Name != name && n.Handle != name) && TapNotice(name))
+            if (nodes.All(n => n.Name != name && n.Handle != name) && TapNotice(name))
                 return;
-            var node = Find(name, n => n.Tappable, "something to tap");
+            var node = Find(nodes, name, n => n.Tappable, "something to tap");
             if (node.Element is VisualElement ve && !ve.IsEnabled || node.Element is MenuItem mi && !mi.IsEnabled)
                 throw new PhoneException(node.Label + " is disabled");
             Act(() =>
@@ -533,9 +528,16 @@ namespace Host.Headless
                     case Stepper stepper:
                         stepper.Value = double.Parse(value, CultureInfo.InvariantCulture);
                         break;
-                    default:
-                        PickOther(e, value);
+                    // the package stand-ins: a checkbox toggles as a user's touch does, a rating selects
+                    case Messier16.Forms.Controls.Checkbox box:
+                        if (box.Checked != On(value))
+                            box.Toggle();
                         break;
+                    case Laavor.RatingImage rating:
+                        rating.Select(int.Parse(value, CultureInfo.InvariantCulture));
+                        break;
+                    default:
+                        throw new PhoneException("cannot pick on " + e.GetType().Name);
                 }
             });
         }
@@ -548,32 +550,6 @@ namespace Host.Headless
                 case "off": case "false": case "0": case "no": case "unchecked": return false;
                 default: throw new PhoneException("say on or off, not " + value);
             }
-        }
-
-        /// <summary>Controls of the package stand-ins: a checkbox toggles as a user's touch does, a rating selects.</summary>
-        static void PickOther(Element e, string value)
-        {
-            var type = e.GetType();
-            var toggle = type.GetMethod("Toggle", System.Type.EmptyTypes);
-            var checkedProperty = type.GetProperty("Checked");
-            if (checkedProperty != null && checkedProperty.PropertyType == typeof(bool))
-            {
-                var want = On(value);
-                if ((bool)checkedProperty.GetValue(e) == want)
-                    return;
-                if (toggle != null)
-                    toggle.Invoke(e, null);
-                else
-                    checkedProperty.SetValue(e, want);
-                return;
-            }
-            var select = type.GetMethods().FirstOrDefault(m => m.Name == "Select" && m.GetParameters().Length == 1);
-            if (select != null)
-            {
-                select.Invoke(e, new[] { Convert.ChangeType(value, select.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) });
-                return;
-            }
-            throw new PhoneException("cannot pick on " + type.Name);
         }
 
         /// <summary>Taps row INDEX of a list (rows numbered as Render shows them, across groups).</summary>
@@ -718,9 +694,10 @@ namespace Host.Headless
         }
 
         /// <summary>Finds a control by x:Name (NAME@ROW inside a list row), handle (kind#n) or text.</summary>
-        public Element Find(string name) => Find(name, n => true, "anything").Element;
+        Node Find(string name, Func<Node, bool> fits, string what) => Find(Nodes(true), name, fits, what);
 
-        Node Find(string name, Func<Node, bool> fits, string what)
+        /// <summary>As Find, among the nodes of a screen already read.</summary>
+        Node Find(List<Node> screen, string name, Func<Node, bool> fits, string what)
         {
             if (string.IsNullOrWhiteSpace(name))
                 throw new PhoneException("which one? name " + what);
@@ -732,7 +709,7 @@ namespace Host.Headless
                 name = name.Substring(0, at);
             }
             // without a row, what stands outside the lists comes first (the page's record button before a row's)
-            var nodes = Nodes(true).Where(n => row < 0 || n.Row == row).OrderBy(n => row < 0 && n.Row >= 0 ? 1 : 0).ToList();
+            var nodes = screen.Where(n => row < 0 || n.Row == row).OrderBy(n => row < 0 && n.Row >= 0 ? 1 : 0).ToList();
             var found =
                 nodes.FirstOrDefault(n => fits(n) && n.Handle == name) ??
                 nodes.FirstOrDefault(n => fits(n) && n.Name == name) ??
@@ -749,14 +726,14 @@ namespace Host.Headless
         /// <summary>Everything on screen (with the side menu even when closed, for finding).</summary>
         public List<Node> Nodes(bool withMenu = false) => Loop.Use(() => ReadNodes(withMenu));
 
-        List<Node> ReadNodes(bool withMenu)
+        List<Node> ReadNodes(bool withMenu) => WalkPages(Chain(withMenu)).Nodes;
+
+        static Walk WalkPages(List<Page> chain)
         {
             var walk = new Walk();
-            foreach (var page in Chain(withMenu))
-            {
+            foreach (var page in chain)
                 walk.Page(page, IsMenu(page));
-            }
-            return walk.Nodes;
+            return walk;
         }
 
         /// <summary>The screen as text: pages, controls with x:Name and value, list rows, toolbar, open dialogs.</summary>
@@ -769,11 +746,7 @@ namespace Host.Headless
             if (chain.Count == 0)
                 return "(no page)\n";
             var modals = App.MainPage.Navigation.ModalStack.Count;
-            var walk = new Walk();
-            foreach (var page in chain)
-            {
-                walk.Page(page, IsMenu(page));
-            }
+            var walk = WalkPages(chain);
             var header = string.Join(" > ", chain.Where(p => !IsMenu(p)).Select(PageLabel));
             text.Append("== ").Append(header).Append(modals > 0 ? "  (modal " + modals + ")" : "").Append(" ==\n");
             foreach (var page in chain)

@@ -69,7 +69,9 @@ namespace Host.Headless
                 return;
             if (e is BindableObject b)
                 TakeNames(b);
-            var node = Describe(e);
+            // a list's rows are read once, for its count and its rows
+            var rows = e is ListView listView ? Phone.Rows(listView) : null;
+            var node = Describe(e, rows);
             if (node != null)
             {
                 node.Name = NameOf(e);
@@ -89,7 +91,7 @@ namespace Host.Headless
             }
             if (e is ListView lv)
             {
-                VisitRows(lv, inMenu);
+                VisitRows(lv, rows, inMenu);
                 return;
             }
             // a control drawn from views of its own (stars, a box) is one thing to the user; a pie shows the view placed in it
@@ -130,7 +132,7 @@ namespace Host.Headless
             }
         }
 
-        Phone.Node Describe(Element e)
+        Phone.Node Describe(Element e, List<Phone.Row> rows)
         {
             switch (e)
             {
@@ -162,20 +164,18 @@ namespace Host.Headless
                 case ActivityIndicator ai:
                     return ai.IsRunning ? new Phone.Node { Element = e, Kind = "busy" } : null;
                 case ListView lv:
-                    return new Phone.Node { Element = e, Kind = "list", Value = "(" + Phone.Rows(lv).Count + " rows" + (lv.IsRefreshing ? ", refreshing" : "") + ")", Tappable = lv.IsPullToRefreshEnabled };
+                    return new Phone.Node { Element = e, Kind = "list", Value = "(" + rows.Count + " rows" + (lv.IsRefreshing ? ", refreshing" : "") + ")", Tappable = lv.IsPullToRefreshEnabled };
                 case WebView wv:
                     return new Phone.Node { Element = e, Kind = "web", Text = (wv.Source as UrlWebViewSource)?.Url };
                 case Cross.Pie.Forms.CrossPie pie:
                     return new Phone.Node { Element = e, Kind = "pie", Value = string.Join(" | ", pie.Slices.Select(sl => sl.Key + " " + sl.Value.ToString("0.#", System.Globalization.CultureInfo.InvariantCulture) + "%")) };
                 case Image im when HasTap(e):
                     return new Phone.Node { Element = e, Kind = "image", Text = (im.Source as FileImageSource)?.File ?? Picture(im.Source as StreamImageSource) };
+                case Messier16.Forms.Controls.Checkbox c:
+                    return new Phone.Node { Element = e, Kind = "checkbox", Value = c.Checked ? "on" : "off", Pickable = true };
+                case Laavor.RatingImage r:
+                    return new Phone.Node { Element = e, Kind = "rating", Value = r.Value.ToString(System.Globalization.CultureInfo.InvariantCulture), Pickable = true };
             }
-            var type = e.GetType();
-            var checkedProperty = type.GetProperty("Checked");
-            if (e is View && checkedProperty != null && checkedProperty.PropertyType == typeof(bool))
-                return new Phone.Node { Element = e, Kind = "checkbox", Value = (bool)checkedProperty.GetValue(e) ? "on" : "off", Pickable = true };
-            if (e is View && type.GetMethods().Any(m => m.Name == "Select" && m.GetParameters().Length == 1) && type.GetProperty("Value") is PropertyInfo value)
-                return new Phone.Node { Element = e, Kind = "rating", Value = Convert.ToString(value.GetValue(e), System.Globalization.CultureInfo.InvariantCulture), Pickable = true };
             if (HasTap(e))
                 return new Phone.Node { Element = e, Kind = "tap", Tappable = true };
             return null;
@@ -212,11 +212,10 @@ namespace Host.Headless
             return parts.Count > 0 ? string.Join(" ", parts) : null;
         }
 
-        void VisitRows(ListView list, bool inMenu)
+        void VisitRows(ListView list, List<Phone.Row> rows, bool inMenu)
         {
             var lines = new List<string>();
             rowLines[list] = lines;
-            var rows = Phone.Rows(list);
             string group = null;
             for (var i = 0; i < rows.Count; i++)
             {
