@@ -937,7 +937,7 @@ namespace ObreRel
                     }
 
                 }
-                // Team and inbox to-do state changes both go to UpdateTodoState with the same id,
+                // Team and inbox to-do state changes both go to UpdateTodo with the same id,
                 // user and state, and differ only in which local table is updated afterwards.
                 if (sql.GetTodoTeamOffline() != null)
                 {
@@ -971,7 +971,7 @@ namespace ObreRel
                     }
 
                 }
-                // Offline rating changes go to UpdateTaskAmeter; each nullable Ameter, TaskId,
+                // Offline rating changes go to UpdateTaskAmeterOfMemeber; each nullable Ameter, TaskId,
                 // UserId and Rate must hold a value or .Value throws. The team variant passes
                 // GroupTaskType to the local update and the inbox variant does not.
                 if (sql.GetTeamOfflineDetails() != null)

@@ -32,6 +32,9 @@ namespace ObreRel.Tests
             return Run(phone, "tap " + HandleOn(screen, name, "image", 1));
         }
 
+        /// <summary>The file the phone last opened with the device's viewer.</summary>
+        static string Opened(TestPhone phone) => Regex.Matches(phone.Log, @"\(open (.*)\)").Last().Groups[1].Value;
+
         /// <summary>Lets the phone take what the server pushed.</summary>
         static string Later(TestPhone phone) => Run(phone, "wait 1");
 
@@ -175,9 +178,11 @@ namespace ObreRel.Tests
             screen = Until(s, "list ChatListView: (6 rows)");
             Assert.Contains("list ChatListView: (6 rows)", screen);
             Run(s, "tap " + HandleOn(screen, "[2]", "image"));
-            var opened = Regex.Match(s.Log, @"\(open (.*)\)").Groups[1].Value;
+            var opened = Opened(s);
             Assert.EndsWith("/TaskManager/" + messages[2].Id + ".pdf", opened);
             Assert.Equal(File.ReadAllBytes(pdf), File.ReadAllBytes(opened));
+            Run(o, "tap " + HandleOn(o.Render(), "[3]", "image"));
+            Assert.Equal(Png, File.ReadAllBytes(Opened(o)));
 
             // The task bubble opens the task; back in the chat, Olga deletes her first message.
             Assert.Contains("TeamMemberTaskDetailsTabs", Run(o, "tap " + HandleOn(o.Render(), "[5]", "image")));
@@ -203,12 +208,15 @@ namespace ObreRel.Tests
             Assert.Contains("> ChatPageForTaskSent", screen);
             Run(o, "type Msg Use the new seal", "tap EnterButton");
             Run(o, "file " + TempFile("plan.pdf", new byte[] { 1, 2, 3 }), "tap Add attatch", "answer Attach File");
+            Run(o, "file " + TempFile("order.wav", new byte[64]), "tap recording", "tap recording");
 
             // Sam: Tasks > the task > Chat (ChatPageForTaskInbox).
             screen = Run(s, "tap Tasks", "item ToTaskListView 0", "tap Chat");
             Assert.Contains("> ChatPageForTaskInbox", screen);
-            Assert.Contains("list ChatListView: (2 rows)", screen);
+            Assert.Contains("list ChatListView: (3 rows)", screen);
             Assert.Contains("Use the new seal", screen);
+            Run(s, "tap " + HandleOn(screen, "[1]", "image"));
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Opened(s)));
             Connected(s);
             Run(s, "type Msg Got it");
             Assert.Contains("typing...", Until(o, "typing..."));
@@ -216,14 +224,16 @@ namespace ObreRel.Tests
             Run(s, "file " + TempFile("done.png", Png), "tap Add attatch", "answer Send Image");
             Run(s, "file " + TempFile("note.wav", new byte[64]), "tap recording", "tap recording");
 
-            screen = Until(o, "list ChatListView: (5 rows)");
-            Assert.Contains("list ChatListView: (5 rows)", screen);
+            screen = Until(o, "list ChatListView: (6 rows)");
+            Assert.Contains("list ChatListView: (6 rows)", screen);
             Assert.Contains("Got it", screen);
             var chat = ChatOf("TaskPRV", owner.Id, sam.Id);
             lock (Server.Store.Lock)
                 Assert.Equal(Server.Store.Tasks.Single(t => t.Title == "Fix the pump" && t.OwnerId == owner.Id).Id, chat.TaskId);
-            Assert.Equal(new[] { "Text", "Attachment", "Text", "Attachment", "Voice" }, MessagesOf(chat).Select(m => m.MsgType));
+            Assert.Equal(new[] { "Text", "Attachment", "Voice", "Text", "Attachment", "Voice" }, MessagesOf(chat).Select(m => m.MsgType));
             Assert.All(MessagesOf(chat), m => Assert.Equal(chat.TaskId, m.TaskId));
+            Run(o, "tap pin to top@0");
+            Assert.True(MessagesOf(chat)[0].Deleted);
 
             // The private chat stays apart from the task's.
             Assert.Contains("list ChatListView: (0 rows)", OpenChat(o, "Sam Staff"));
@@ -292,6 +302,9 @@ namespace ObreRel.Tests
             var messages = MessagesOf(group);
             Assert.Equal(new[] { "Text", "Text", "Attachment", "Image", "Voice" }, messages.Select(m => m.MsgType));
             Assert.All(messages, m => Assert.Equal(-1, m.To));
+            screen = Run(s, "tap groupchatList");
+            Run(s, "tap " + HandleOn(screen, "[2]", "image"));
+            Assert.Equal(new byte[] { 7, 7 }, File.ReadAllBytes(Opened(s)));
 
             Run(s, "tap pin to top@1");
             Assert.Contains("This Message is deleted", s.Render());

@@ -118,6 +118,7 @@ namespace ObreRel.Tests
             var page = Setting(phone, "Edit company");
             Assert.Contains("== EditCompanyProfile", page);
             Assert.Contains("entry enCompanyNameEntry: \"Acme\"", page);
+            Assert.Contains("picker NumberOfEmployeePkr: \"From 1 to 5\"", page);
 
             Run(phone, "type enCompanyNameEntry Acme Works", "type arCompanyNameEntry أكمي للأعمال", "type hremail people@acme.test",
                 "pick country Jordan", "pick companyFieldPkr Trade", "pick daily on", "file " + logo, "tap image", "tap Edit company");
@@ -131,6 +132,7 @@ namespace ObreRel.Tests
                 Assert.Equal("people@acme.test", c.HREmail);
                 Assert.Equal(4, c.CountryId);
                 Assert.Equal(2, c.CategoryId);
+                Assert.Equal(1, c.NumberOfEmployee);
                 Assert.True(c.IsAutomatedDailyReport);
                 Assert.NotNull(c.LogoPath);
             }

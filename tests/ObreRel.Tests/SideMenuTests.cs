@@ -148,14 +148,14 @@ namespace ObreRel.Tests
         }
 
         [Fact]
-        public void J28_SearchAndSortByDate_OfflineTheListComesFromThePhoneAndDetailsNeedTheNetwork()
+        public void J28_SearchAndSortByDateAndPriority_OfflineTheListComesFromThePhoneAndDetailsNeedTheNetwork()
         {
             var phone = StartPhone();
             var owner = Owner(phone);
             Staff(StartPhone(), owner, "Mona", "Designer");
             NewTask(phone, "Alpha", "0", new[] { "Mona" });
             Run(phone, "wait 1"); // the server keeps whole seconds
-            NewTask(phone, "Beta", "0", new[] { "Mona" });
+            NewTask(phone, "Beta", "2", new[] { "Mona" });
 
             var screen = Menu(phone, "My team's tasks");
             Assert.True(screen.IndexOf("Alpha") < screen.IndexOf("Beta"), screen);
@@ -163,6 +163,8 @@ namespace ObreRel.Tests
             Shows(screen, "(1 rows)");
             Shows(screen, "Alpha");
             screen = Run(phone, "type search#1 ", "tap imgpicker", "answer Date");
+            Assert.True(screen.IndexOf("Beta") < screen.IndexOf("Alpha"), screen);
+            screen = Run(phone, "tap imgpicker", "answer Priority");
             Assert.True(screen.IndexOf("Beta") < screen.IndexOf("Alpha"), screen);
 
             Run(phone, "net off");

@@ -47,6 +47,15 @@ namespace ObreRel.Tests
                 Assert.Equal(new[] { "Buy paint", "Paint" }, Server.Store.Todos.Where(d => d.TaskId == task.Id).Select(d => d.Title));
                 Assert.Equal("blue, white", System.Text.Encoding.UTF8.GetString(Server.Store.GetFile("/Attachments" + Server.Store.Attachments.Single(x => x.TaskId == task.Id).Path)));
             }
+            // the next task starts from the form's own values, not the last task's
+            Run(olga, "tap Add New Task", "type arCompanyNameEntry Wash the van", "tap Staff", "pick checkbox#1 on", "tap Save");
+            AnswerAll(olga);
+            lock (Server.Store.Lock)
+            {
+                var next = Server.Store.Tasks.Single(t => t.Title == "Wash the van");
+                Assert.Equal(0, next.Priority);
+                Assert.Equal(System.DateTime.Today, next.End?.Date);
+            }
             screen = Run(olga, "tap Tasks", "tap Sent");
             Shows(screen, "Assigned to 2 members | Paint the wall");
         }
@@ -168,6 +177,9 @@ namespace ObreRel.Tests
                 Assert.Equal(4f, a.Rate);
                 Assert.Equal(90f, a.Ameter);
             }
+            Shows(Run(olga, "tap To-do", "pick checkbox#1 on", "answer Yes"), "To-do saved");
+            lock (Server.Store.Lock)
+                Assert.Equal(2, Server.Store.Todos.First(d => d.States.ContainsKey(member.Id)).States[member.Id]);
         }
 
         [Fact]

@@ -320,11 +320,7 @@ namespace ObreRel.DataSource
                                                 string urll = Utilities.API_URL + "Uploads/Attachments" + msg.Value;
                                                 var filetypee = urll.Substring(urll.LastIndexOf('.'), urll.Length - urll.LastIndexOf('.'));
                                                 DependencyService.Get<IPicture>().DownloadImage(System.IO.Path.GetFileNameWithoutExtension(msg.Value), urll, filetypee);
-                                                // The storage root is a fixed literal here, while
-                                                // GetChatList and AddAttach read it from
-                                                // ExternalStorageDirectory. Both produce Value as
-                                                // root + "/TaskManager" + server path.
-                                                msg.Value = "/storage/emulated/0/TaskManager" + msg.Value;
+                                                msg.Value = System.Environment.GetEnvironmentVariable("EXTERNAL_STORAGE") + "/TaskManager" + msg.Value;
                                             }
                                             else
                                             {
@@ -503,7 +499,7 @@ namespace ObreRel.DataSource
                                             var url = Utilities.API_URL + "Uploads/Attachments" + msg.Value;
                                             var filetype = url.Substring(url.LastIndexOf('.'), url.Length - url.LastIndexOf('.'));
                                             DependencyService.Get<IPicture>().DownloadImage(System.IO.Path.GetFileNameWithoutExtension(msg.Value), url, filetype);
-                                            msg.Value = "/storage/emulated/0/TaskManager" + msg.Value;
+                                            msg.Value = System.Environment.GetEnvironmentVariable("EXTERNAL_STORAGE") + "/TaskManager" + msg.Value;
                                         }
                                         else
                                         {
@@ -1062,7 +1058,7 @@ namespace ObreRel.DataSource
                                                 string url = Utilities.API_URL + "Uploads/Attachments" + msg.Value;
                                                 var filetype = url.Substring(url.LastIndexOf('.'), url.Length - url.LastIndexOf('.'));
                                                 DependencyService.Get<IPicture>().DownloadImage(System.IO.Path.GetFileNameWithoutExtension(msg.Value), url, filetype);
-                                                msg.Value = "/storage/emulated/0/TaskManager" + msg.Value;
+                                                msg.Value = System.Environment.GetEnvironmentVariable("EXTERNAL_STORAGE") + "/TaskManager" + msg.Value;
                                             }
                                             else
                                             {

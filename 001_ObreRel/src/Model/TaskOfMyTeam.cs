@@ -15,6 +15,7 @@ namespace ObreRel.Model
         public string Title { get; set; }
         public DateTime? Assigneddate { get; set; }
         public float? Ameter { get; set; }
+        public int? Priority { get; set; }
         public string TaskState { get; set; }
         public string ColorHex { get; set; }
         public string OwnerName { get; set; }

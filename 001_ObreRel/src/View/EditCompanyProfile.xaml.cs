@@ -216,9 +216,9 @@ namespace ObreRel.View
                     country.SelectedItem = CountriesList.FirstOrDefault(t => t.Id == ProfileViewModel.ContID);
                     
                     companyFieldPkr.SelectedItem = CategoryList.FirstOrDefault(t => t.Id == ProfileViewModel.CatID);
-                    // The employee picker is selected by position, while its stored values are the
-                    // band ids 1 to 5.
-                    NumberOfEmployeePkr.SelectedIndex = ProfileViewModel.NoEmp;
+                    // The employee picker lists the bands in order, so band id N stands at
+                    // position N - 1.
+                    NumberOfEmployeePkr.SelectedIndex = ProfileViewModel.NoEmp - 1;
                 }
             }
 

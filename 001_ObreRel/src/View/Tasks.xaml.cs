@@ -15,6 +15,8 @@ using System.Threading.Tasks;
 
 namespace ObreRel.View
 {
+    // Inside the namespace, so that SQlLiteMobileUser names the signed-in user, not the ObreRel.SQLite type.
+    using static ObreRel.Helper.Utilities;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Tasks : ContentPage
     {
@@ -151,9 +153,9 @@ namespace ObreRel.View
             loadNotifiy.IsVisible = true;
             try
             {
-                if (!((sql.EmptyData()) || (!Utilities.SQlLiteMobileUser.IsActivated)))
+                if (!((sql.EmptyData()) || (!SQlLiteMobileUser.IsActivated)))
                 {
-                    ObreRel.ViewModel.ToAndByUserTasksVM.UserID = Utilities.SQlLiteMobileUser.Accid;
+                    ObreRel.ViewModel.ToAndByUserTasksVM.UserID = SQlLiteMobileUser.Accid;
                     var vm = this.BindingContext as ToAndByUserTasksVM;
                     if (vm != null)
                     {
@@ -178,9 +180,9 @@ namespace ObreRel.View
 
                 try
                 {
-                    if (!(sql.EmptyData() || (!Utilities.SQlLiteMobileUser.IsActivated)))
+                    if (!(sql.EmptyData() || (!SQlLiteMobileUser.IsActivated)))
                     {
-                        ObreRel.ViewModel.ToAndByUserTasksVM.UserID = Utilities.SQlLiteMobileUser.Accid;
+                        ObreRel.ViewModel.ToAndByUserTasksVM.UserID = SQlLiteMobileUser.Accid;
                         var vm = this.BindingContext as ToAndByUserTasksVM;
                         if (vm != null)
                         {

@@ -251,6 +251,11 @@ namespace ObreRel.ViewModel
             TaskDesciption = "";
             Repeated = false;
             ByAdmin = false;
+            From = To = EndRepeat = DateTime.Today;
+            TimeTo = fromTime = toTime = default(TimeSpan);
+            taskType = GroupTaskType.Task;
+            priority = default(Priority);
+            taskRepeatedPeriod = default(TaskRepeatedPeriod);
             toDoItems.Clear();
             TaskAttachment.Clear();
             foreach (var m in teamMemebrs)

@@ -977,10 +977,11 @@ namespace ObreRel.ViewModel
 
         public async Task LoadTeamMemberTasksTraceSorting()
         {
-            // The team list carries no priority, so that choice keeps the list as shown.
             await Task.Run(() =>
             {
-                if (Sort.Equals(AppResources.Date))
+                if (Sort.Equals(AppResources.Priority))
+                    newListTrace = TeamMemberTaskTrace.OrderByDescending(t => t.Priority).ToList();
+                else if (Sort.Equals(AppResources.Date))
                     newListTrace = TeamMemberTaskTrace.OrderByDescending(t => t.Assigneddate).ToList();
                 else if (Sort.Equals(AppResources.Progress))
                     newListTrace = TeamMemberTaskTrace.OrderByDescending(t => t.Ameter).ToList();

@@ -356,9 +356,6 @@ namespace ObreRel.View.ContactsPages
                                     loadNotifiy.IsVisible = false;
                                     loadNotifiy.IsRunning = false;
                                 }
-                                // After the view model send, the same bytes are also passed to the
-                                // REST caller.
-                                WScaller.SendAttatch(soundbytes, viewmodel.CurrChatID, "Voice.wav", MsgType.Voice, SignalRClient.SendToID);
                                 soundbytes = null;
                             }
                         }

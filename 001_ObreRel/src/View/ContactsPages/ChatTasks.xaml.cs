@@ -10,6 +10,8 @@ using ObreRel.SQLite;
 
 namespace ObreRel.View.ContactsPages
 {
+    // Inside the namespace, so that SQlLiteMobileUser names the signed-in user, not the ObreRel.SQLite type.
+    using static ObreRel.Helper.Utilities;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChatTasks : ContentPage
     {
@@ -43,7 +45,7 @@ namespace ObreRel.View.ContactsPages
             {
                 loadNotifiy.IsRunning = true;
                 loadNotifiy.IsVisible = true;
-                if (!sql.EmptyData() && Utilities.SQlLiteMobileUser.IsActivated && BindingContext is SignalRClient)
+                if (!sql.EmptyData() && SQlLiteMobileUser.IsActivated && BindingContext is SignalRClient)
                 {
                     ToTaskListView.ItemsSource = vmmm;
                     loadNotifiy.IsRunning = false;

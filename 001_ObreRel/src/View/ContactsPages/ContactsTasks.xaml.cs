@@ -1,12 +1,13 @@
 using System;
 using System.Threading.Tasks;
-using ObreRel.Helper;
 using ObreRel.SQLite;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ObreRel.View.ContactsPages
 {
+    // Inside the namespace, so that SQlLiteMobileUser names the signed-in user, not the ObreRel.SQLite type.
+    using static ObreRel.Helper.Utilities;
    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ContactsTasks : ContentPage
     {
@@ -54,9 +55,9 @@ namespace ObreRel.View.ContactsPages
             {
                
 
-                if (!sql.EmptyData() && Utilities.SQlLiteMobileUser.IsActivated)
+                if (!sql.EmptyData() && SQlLiteMobileUser.IsActivated)
                 {
-                    ViewModel.ToAndByUserTasksVM.UserID = Utilities.SQlLiteMobileUser.Accid;
+                    ViewModel.ToAndByUserTasksVM.UserID = SQlLiteMobileUser.Accid;
 
 
                     ViewModel.ToAndByUserTasksVM HomeVM = this.BindingContext as ViewModel.ToAndByUserTasksVM;

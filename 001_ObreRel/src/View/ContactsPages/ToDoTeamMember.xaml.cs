@@ -93,9 +93,9 @@ namespace ObreRel.View.ContactsPages
                     if (CrossConnectivity.Current.IsConnected)
                     {
                         await teamMemberDS.UpdateTodo(ToData.Id, ToAndByUserTasksVM.uid, (int)ToData.State);
-                        if (WScaller.fullresult.Success)
+                        if (teamMemberDS.fullresult.Success)
                         {
-                            await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", WScaller.fullresult.ArabicMessage + "\n" + WScaller.fullresult.EnglishMessage, "OK");
+                            await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", teamMemberDS.fullresult.ArabicMessage + "\n" + teamMemberDS.fullresult.EnglishMessage, "OK");
                         }
                     }
                     else //offline
@@ -134,9 +134,9 @@ namespace ObreRel.View.ContactsPages
                             ToData.IsSelected = true;
                         }
                         await teamMemberDS.UpdateTodo(ToData.Id, ToAndByUserTasksVM.uid, (int)ToData.State);
-                        if (WScaller.fullresult.Success)
+                        if (teamMemberDS.fullresult.Success)
                         {
-                            await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", WScaller.fullresult.ArabicMessage + "\n" + WScaller.fullresult.EnglishMessage, "OK");
+                            await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", teamMemberDS.fullresult.ArabicMessage + "\n" + teamMemberDS.fullresult.EnglishMessage, "OK");
                         }
                     }
                     else

@@ -6,10 +6,11 @@ using ObreRel.ViewModel;
 using ObreRel.Helpers;
 using System.Threading.Tasks;
 using ObreRel.SQLite;
-using ObreRel.Helper;
 
 namespace ObreRel.View.SideMenu.MyTeamMembersTrace
 {
+    // Inside the namespace, so that SQlLiteMobileUser names the signed-in user, not the ObreRel.SQLite type.
+    using static ObreRel.Helper.Utilities;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MyTeamMembersTasks : ContentPage
     {
@@ -85,9 +86,9 @@ namespace ObreRel.View.SideMenu.MyTeamMembersTrace
 
                 if (!sql.EmptyData()) { }
                 else { return; }
-                if (Utilities.SQlLiteMobileUser.IsActivated)
+                if (SQlLiteMobileUser.IsActivated)
                 {
-                    ToAndByUserTasksVM.UserID = Utilities.SQlLiteMobileUser.Accid;
+                    ToAndByUserTasksVM.UserID = SQlLiteMobileUser.Accid;
 
                 }
                 else { return; }
