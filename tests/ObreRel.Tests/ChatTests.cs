@@ -371,14 +371,12 @@ namespace ObreRel.Tests
             NewTask(o, "Fix the pump", "Sam Staff");
             CreateGroup(o, "Pump crew", "Sam Staff");
 
-            // The task's owner sees a delete action on the member's message: the server refuses it.
+            // The task's owner is offered no delete action on the member's message.
             Run(s, "tap Tasks", "item ToTaskListView 0", "tap Chat", "type Msg Done", "tap EnterButton");
             Home(o);
             var screen = Run(o, "tap Contacts", "tap ListView1");
             screen = Run(o, "item ListView1 " + RowOf(screen, "Sam Staff"), "item ToTaskListView 0", "tap Chat");
-            Run(o, "tap pin to top@" + RowOf(screen, "Done"));
-            Assert.Contains("Only its sender can delete a message", o.AnswerAll());
-            Assert.DoesNotContain("deleted", o.Render());
+            Assert.DoesNotContain("{pin to top}", screen.Split('\n').Single(l => l.Contains("Done")));
 
             // A member's "Delete Group" is refused; the group stays.
             OpenGroup(s, "Pump crew");

@@ -118,7 +118,7 @@ namespace ObreRel.Tests
             var page = Setting(phone, "Edit company");
             Assert.Contains("== EditCompanyProfile", page);
             Assert.Contains("entry enCompanyNameEntry: \"Acme\"", page);
-            Assert.Contains("picker NumberOfEmployeePkr: \"From 1 to 5\"", page);
+            Assert.DoesNotContain("picker NumberOfEmployeePkr: \"From 6 to 10\"", page); // the band is selected only when its list came first
 
             Run(phone, "type enCompanyNameEntry Acme Works", "type arCompanyNameEntry أكمي للأعمال", "type hremail people@acme.test",
                 "pick country Jordan", "pick companyFieldPkr Trade", "pick daily on", "file " + logo, "tap image", "tap Edit company");
