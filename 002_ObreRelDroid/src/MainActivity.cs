@@ -21,6 +21,7 @@ namespace ObreRel.Droid
             CrossCurrentActivity.Current.Init(this, savedInstanceState);
             Rg.Plugins.Popup.Popup.Init(this);
             Xamarin.Forms.Forms.Init(this, savedInstanceState);
+            Messier16.Forms.Droid.Controls.CheckboxRenderer.Init();
             ImageCircleRenderer.Init();
             ZXing.Net.Mobile.Forms.Android.Platform.Init();
             LoadApplication(new App());
