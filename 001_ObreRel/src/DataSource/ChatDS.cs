@@ -34,6 +34,11 @@ namespace ObreRel.DataSource
         /// server's messages after a null or empty result.
         /// </summary>
         public DataServiceResponse fullresult { get; set; }
+        /// <summary>
+        /// Where IPicture.DownloadImage saves attachments on Android: the phone's external storage
+        /// (EXTERNAL_STORAGE) plus "/TaskManager". A stored Value is this folder + server path.
+        /// </summary>
+        static string DownloadFolder => System.Environment.GetEnvironmentVariable("EXTERNAL_STORAGE") + "/TaskManager";
         #region Chat
 
         /// <summary>
@@ -116,7 +121,7 @@ namespace ObreRel.DataSource
                                                     // is rewritten below, because both the name and the
                                                     // URL come from the server-relative Value.
                                                     DependencyService.Get<IPicture>().DownloadImage(System.IO.Path.GetFileNameWithoutExtension(msg.Value), url, filetype);
-                                                    var path = System.Environment.GetEnvironmentVariable("EXTERNAL_STORAGE") + "/TaskManager";
+                                                    var path = DownloadFolder;
                                                     // From here on, the stored Value is a local file
                                                     // path under external storage plus "/TaskManager",
                                                     // not a server path. Later code cannot rebuild the
@@ -320,7 +325,7 @@ namespace ObreRel.DataSource
                                                 string urll = Utilities.API_URL + "Uploads/Attachments" + msg.Value;
                                                 var filetypee = urll.Substring(urll.LastIndexOf('.'), urll.Length - urll.LastIndexOf('.'));
                                                 DependencyService.Get<IPicture>().DownloadImage(System.IO.Path.GetFileNameWithoutExtension(msg.Value), urll, filetypee);
-                                                msg.Value = System.Environment.GetEnvironmentVariable("EXTERNAL_STORAGE") + "/TaskManager" + msg.Value;
+                                                msg.Value = DownloadFolder + msg.Value;
                                             }
                                             else
                                             {
@@ -499,7 +504,7 @@ namespace ObreRel.DataSource
                                             var url = Utilities.API_URL + "Uploads/Attachments" + msg.Value;
                                             var filetype = url.Substring(url.LastIndexOf('.'), url.Length - url.LastIndexOf('.'));
                                             DependencyService.Get<IPicture>().DownloadImage(System.IO.Path.GetFileNameWithoutExtension(msg.Value), url, filetype);
-                                            msg.Value = System.Environment.GetEnvironmentVariable("EXTERNAL_STORAGE") + "/TaskManager" + msg.Value;
+                                            msg.Value = DownloadFolder + msg.Value;
                                         }
                                         else
                                         {
@@ -609,7 +614,7 @@ namespace ObreRel.DataSource
                                             var filetype = url.Substring(url.LastIndexOf('.'), url.Length - url.LastIndexOf('.'));
                                             DependencyService.Get<IPicture>().DownloadImage(System.IO.Path.GetFileNameWithoutExtension(msg.Value), url, filetype);
 
-                                            var path = System.Environment.GetEnvironmentVariable("EXTERNAL_STORAGE") + "/TaskManager";
+                                            var path = DownloadFolder;
                                             msg.Value = path + msg.Value;
                                         }
                                         else
@@ -1058,7 +1063,7 @@ namespace ObreRel.DataSource
                                                 string url = Utilities.API_URL + "Uploads/Attachments" + msg.Value;
                                                 var filetype = url.Substring(url.LastIndexOf('.'), url.Length - url.LastIndexOf('.'));
                                                 DependencyService.Get<IPicture>().DownloadImage(System.IO.Path.GetFileNameWithoutExtension(msg.Value), url, filetype);
-                                                msg.Value = System.Environment.GetEnvironmentVariable("EXTERNAL_STORAGE") + "/TaskManager" + msg.Value;
+                                                msg.Value = DownloadFolder + msg.Value;
                                             }
                                             else
                                             {
