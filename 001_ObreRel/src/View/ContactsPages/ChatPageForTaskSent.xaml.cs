@@ -52,7 +52,6 @@ namespace ObreRel.View.ContactsPages
         public SignalRClient SignalRClient = new SignalRClient(Utilities.API_URL + "signalr/hubs");
         private SQlLiteDataSource sql = SQlLiteDataSource.SQlLiteDataSourceTon;
         SQLiteConnection sqlconn;
-        public static MRestService WScaller;
         private ObservableCollection<MessageDetials> mm;
         /// <summary>
         /// Set from the picker's current label and reused on each selection.
@@ -70,7 +69,6 @@ namespace ObreRel.View.ContactsPages
         public ChatPageForTaskSent()
         {
             InitializeComponent();
-            WScaller = new MRestService();
             // On iOS the bordered custom editor is hidden and the plain MsgiOS editor is shown
             // instead; both bind to ChatMessage, so only the visible one receives input.
             if (Device.OS == TargetPlatform.iOS)

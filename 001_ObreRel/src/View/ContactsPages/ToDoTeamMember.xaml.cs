@@ -30,7 +30,6 @@ namespace ObreRel.View.ContactsPages
                 stack.IsVisible = true;
             }
             ToDo();
-            WScaller = new ObreRel.Helper.MRestService();
         }
 
         protected override void OnAppearing()
@@ -154,6 +153,5 @@ namespace ObreRel.View.ContactsPages
                 await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", "No Internet connection", "OK");
             }
         }
-        public static ObreRel.Helper.MRestService WScaller;
     }
 }
