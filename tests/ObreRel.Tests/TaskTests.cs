@@ -47,7 +47,9 @@ namespace ObreRel.Tests
                 Assert.Equal(new[] { "Buy paint", "Paint" }, Server.Store.Todos.Where(d => d.TaskId == task.Id).Select(d => d.Title));
                 Assert.Equal("blue, white", System.Text.Encoding.UTF8.GetString(Server.Store.GetFile("/Attachments" + Server.Store.Attachments.Single(x => x.TaskId == task.Id).Path)));
             }
-            // the next task starts from the form's own values, not the last task's
+            // the next task starts from the form's own values, not the last task's nor a form left unsaved
+            Run(olga, "tap Add New Task", "pick dateTo 2030-02-20", "pick tasktypepik Event", "pick PriorityPicker Critical", "pick Switch on", "pick PeriodicPicker Monthly",
+                "tap Staff", "pick checkbox#2 on", "tap To-do", "type TaskDescriptio Sweep", "tap image#1", "back");
             Run(olga, "tap Add New Task", "type arCompanyNameEntry Wash the van", "tap Staff", "pick checkbox#1 on", "tap Save");
             AnswerAll(olga);
             lock (Server.Store.Lock)
@@ -55,6 +57,8 @@ namespace ObreRel.Tests
                 var next = Server.Store.Tasks.Single(t => t.Title == "Wash the van");
                 Assert.Equal(0, next.Priority);
                 Assert.Equal(System.DateTime.Today, next.End?.Date);
+                Assert.Equal((1, false, 0), (next.GroupTaskType, next.Repeated ?? false, Server.Store.Todos.Count(d => d.TaskId == next.Id)));
+                Assert.Equal(new[] { bob.Id }, Server.Store.Assignments.Where(a => a.TaskId == next.Id).Select(a => a.UserId));
             }
             screen = Run(olga, "tap Tasks", "tap Sent");
             Shows(screen, "Assigned to 2 members | Paint the wall");

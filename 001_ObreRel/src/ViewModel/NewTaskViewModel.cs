@@ -251,6 +251,19 @@ namespace ObreRel.ViewModel
             TaskDesciption = "";
             Repeated = false;
             ByAdmin = false;
+            ResetForm();
+            ToAndByUserTasksVM.IsCopy = false;
+            ToAndByUserTasksVM.update = true;
+        }
+
+        /// <summary>
+        /// The shared values start where the form's controls start; AddNewTask calls this before
+        /// it builds its tabs, so a form left without saving leaves nothing behind.
+        /// </summary>
+        public static void ResetForm()
+        {
+            taskTitle = taskDesciption = "";
+            repeated = byAdmin = false;
             From = To = EndRepeat = DateTime.Today;
             TimeTo = fromTime = toTime = default(TimeSpan);
             taskType = GroupTaskType.Task;
@@ -260,8 +273,6 @@ namespace ObreRel.ViewModel
             TaskAttachment.Clear();
             foreach (var m in teamMemebrs)
                 m.Selected = false;
-            ToAndByUserTasksVM.IsCopy = false;
-            ToAndByUserTasksVM.update = true;
         }
     }
 }

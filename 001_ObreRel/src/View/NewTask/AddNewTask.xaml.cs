@@ -33,6 +33,7 @@ namespace ObreRel.View.NewTask
 
         public AddNewTask()
         {
+            ViewModel.NewTaskViewModel.ResetForm();
             // Only iOS tabs get icons; on platforms other than iOS and Android no tabs are added.
             if (Device.OS == TargetPlatform.iOS)
             {
