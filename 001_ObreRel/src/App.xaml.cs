@@ -497,12 +497,9 @@ namespace ObreRel
             string type = payload.additionalData["ActionType"].ToString();
             string NotificationDate = payload.additionalData["NotificationDate"].ToString();
             DateTimeFormatInfo enUSDateTimeFormat = new CultureInfo("en-US").DateTimeFormat;
-            DateTimeFormatInfo gbDateTimeFormat = new CultureInfo("en-GB").DateTimeFormat;
-            // NotificationDate is read month-first (en-US), written back as an en-GB short date
-            // string (day-first, no time), then parsed again with the device's current culture; so
-            // the time of day is always dropped, and day and month come out right only when the
-            // current culture reads dates day-first.
-            DateTime d2 = Convert.ToDateTime(Convert.ToDateTime(NotificationDate, enUSDateTimeFormat).ToString(gbDateTimeFormat.ShortDatePattern));
+            // NotificationDate is read month-first (en-US), whatever the device's culture, with its
+            // time of day.
+            DateTime d2 = Convert.ToDateTime(NotificationDate, enUSDateTimeFormat);
  
             if (!type.Equals("-1") && !string.IsNullOrEmpty(type))
             {
@@ -704,7 +701,7 @@ namespace ObreRel
                         }
                         else if (chat.MsgType == MsgType.Image)
                         {
-                           ObservableCollection<MessageDetials> newslist= await chatDS.AddNewMessage(true, chat.ChatTo, ObreRel.Model.MsgType.Text, chat.Message, chat.ChatId, chat.ImgFile,null, ChatType.PRV);
+                           ObservableCollection<MessageDetials> newslist= await chatDS.AddNewMessage(true, chat.ChatTo, ObreRel.Model.MsgType.Image, chat.Message, chat.ChatId, chat.ImgFile,null, ChatType.PRV);
 
                         }
                         else if (chat.MsgType == MsgType.Attachment)
@@ -778,7 +775,7 @@ namespace ObreRel
                         {
                             // Task chats pass the stored TaskId, where private and group chats
                             // pass null.
-                            ObservableCollection<MessageDetials> newslist = await chatDS.AddNewMessage(true, chat.ChatTo, ObreRel.Model.MsgType.Text, chat.Message, chat.ChatId, chat.ImgFile, chat.TaskId, ChatType.TaskPRV);
+                            ObservableCollection<MessageDetials> newslist = await chatDS.AddNewMessage(true, chat.ChatTo, ObreRel.Model.MsgType.Image, chat.Message, chat.ChatId, chat.ImgFile, chat.TaskId, ChatType.TaskPRV);
 
                         }
                         else if (chat.MsgType == MsgType.Attachment)

@@ -106,7 +106,6 @@ namespace ObreRelServer
             var typeNo = EnumOf(r.Str("MsgType"), MsgTypeNames) ?? 1;
             var file = r.Files.FirstOrDefault();
             var bytes = file.Bytes ?? FromBase64(r.Str("img"));
-            if (bytes != null && typeNo == 1) typeNo = 2; // an image sent with the Text type
             var m = new Message
             {
                 Id = r.S.NextId(), ChatId = c.Id, From = r.User.Id, To = c.Kind == "Group" ? -1 : c.Members.First(x => x != r.User.Id),

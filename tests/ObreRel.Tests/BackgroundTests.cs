@@ -70,7 +70,8 @@ namespace ObreRel.Tests
             Home(o);
             o.AnswerAll();
             Run(o, "tap Contacts");
-            Run(o, "tap " + HandleOn(o.Render(), "Sam Staff", "image", 1), "type Msg See you offline", "tap EnterButton");
+            Run(o, "tap " + HandleOn(o.Render(), "Sam Staff", "image", 1), "type Msg See you offline", "tap EnterButton",
+                "file " + TempFile("wall.png", new byte[] { 1, 2, 3 }), "tap Add attatch", "answer Send Image");
             Home(o);
             o.AnswerAll();
             Run(o, "tap " + HandleOn(Sent(o), "Old task", "image", 1), "answer Yes");
@@ -108,6 +109,7 @@ namespace ObreRel.Tests
                 Assert.Contains(store.Assignments, a => a.TaskId == created.Id && a.UserId == sam.Id);
                 Assert.Equal("blue, two coats", System.Text.Encoding.UTF8.GetString(store.GetFile("/Attachments" + store.Attachments.Single(a => a.TaskId == created.Id).Path)));
                 Assert.Contains(store.Messages, m => m.From == owner.Id && m.To == sam.Id && m.Text == "See you offline");
+                Assert.Contains(store.Messages, m => m.From == owner.Id && m.To == sam.Id && m.MsgType == "Image");
                 Assert.True(old.Deleted);
                 Assert.Equal("Paint the wall blue", paint.Title);
                 Assert.Equal(new[] { "Buy blue paint", "Clean up" }, store.Todos.Where(d => d.TaskId == paint.Id).Select(d => d.Title).OrderBy(t => t));

@@ -79,12 +79,14 @@ namespace ObreRel.Tests
             return phone.Render();
         }
 
-        /// <summary>From the Groups tab (refreshed), the group's chat.</summary>
+        /// <summary>From the Groups tab (refreshed), the group's chat, once it says it is connected.</summary>
         static string OpenGroup(TestPhone phone, string title)
         {
             Home(phone);
             var screen = Run(phone, "tap Groups", "tap GroupList1");
-            return Run(phone, "item GroupList1 " + RowOf(screen, title));
+            screen = Run(phone, "item GroupList1 " + RowOf(screen, title), "wait 1");
+            Assert.Contains("Done — Connected to SignalR.", phone.AnswerAll());
+            return screen;
         }
 
         /// <summary>The one group this owner made.</summary>
@@ -221,6 +223,8 @@ namespace ObreRel.Tests
             Run(s, "type Msg Got it");
             Assert.Contains("typing...", Until(o, "typing..."));
             Run(s, "tap EnterButton");
+            Run(s, "tap Add attatch", "answer Send Image");     // no file picked: nothing is sent
+            Assert.DoesNotContain("app error", s.Log);
             Run(s, "file " + TempFile("done.png", Png), "tap Add attatch", "answer Send Image");
             Run(s, "file " + TempFile("note.wav", new byte[64]), "tap recording", "tap recording");
 

@@ -119,7 +119,7 @@ namespace ObreRel.Tests
                 Assert.Equal("Recivied", m.State);
 
             var panel = Run(o, "tap Notifications");
-            Assert.Matches(@"\[\d\] Hi boss \|", panel);
+            Assert.Matches(@"\[\d\] Hi boss \| now", panel);   // the push's own date and time
 
             // offline the chat shows what the phone keeps: the pushed message, then its deletion
             string ChatOffline()

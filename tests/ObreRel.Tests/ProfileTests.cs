@@ -66,6 +66,11 @@ namespace ObreRel.Tests
             var overlay = Setting(phone, "Change password");
             Assert.Contains("Save New Password", overlay);
 
+            // a change the server refuses keeps the stored password: secret1 still passes below
+            Run(phone, "type entry#1 secret1", "tap Save New Password");
+            Assert.Contains("أدخل كلمة المرور الجديدة", phone.AnswerAll());
+            Setting(phone, "Change password");
+
             Run(phone, "type entry#1 wrong1", "type entry#2 newpass2", "type entry#3 newpass2", "tap Save New Password");
             Assert.Contains("old password is incorrect", phone.AnswerAll());
             lock (Server.Store.Lock)

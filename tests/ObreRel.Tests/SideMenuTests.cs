@@ -106,6 +106,8 @@ namespace ObreRel.Tests
                 Assert.DoesNotContain(Server.Store.Reports, r => r.UserId == owner.Id);
             screen = Menu(phone, "Team members");
             Shows(screen, "no internet connection");
+            AnswerAll(phone);
+            Shows(Run(phone, "pick from " + Day(month.AddDays(1))), "no internet connection");
         }
 
         [Fact]

@@ -214,18 +214,17 @@ namespace ObreRel.DataSource
                 {
                     string response = await rs.MakePostRequestByHttpClient("api/Company/ChangePassword", MRestService.SerializeContent(new { NewPassword,oldpass}), true, true);
                     fullresult = rs.fullresult;
-                    // A response containing "404" is treated as an expired token: log in again,
-                    // store the new token, then repeat the same request once. Any other response,
-                    // including other failures, returns its ArabicMessage directly.
-                    if (response.Contains("404"))
+                    // A failed response containing "404" is treated as an expired token: log in
+                    // again, store the new token, then repeat the same request once. Any other
+                    // response returns its ArabicMessage directly.
+                    if (!rs.fullresult.Success && response.Contains("404"))
                     {
-                        await rs.LogIn(Utilities.SQlLiteMobileUser.PhoneNumber, Utilities.SQlLiteMobileUser.StrPassword);
-                        // The success check and token read use the first response, not the result
-                        // of LogIn, because LogIn's return value is not kept.
-                        if (new DynamicData(response).Success.ToLower().Equals("true"))
+                        var login = await rs.LogIn(Utilities.SQlLiteMobileUser.PhoneNumber, Utilities.SQlLiteMobileUser.StrPassword);
+                        // The success check and the new token come from the login's result.
+                        if (login.Result.Count > 0)
                         {
                             var muser = Utilities.SQlLiteMobileUser;
-                            muser.AccessToken = ((JToken)new DynamicData(response).List).SelectToken("AccessToken").ToString();
+                            muser.AccessToken = login.Result[0].AccessToken;
                             // Persisting the user record keeps the new token for later sessions,
                             // not just for this call.
                             getdata.UpdateMobileuser(muser);
@@ -237,6 +236,7 @@ namespace ObreRel.DataSource
                         // Only one retry is made; if it also fails, its ArabicMessage is returned
                         // without another attempt.
                         response = await rs.MakePostRequestByHttpClient("api/Company/ChangePassword", MRestService.SerializeContent(new { NewPassword ,  oldpass }), true, true);
+                        fullresult = rs.fullresult;
                         ret = new DynamicData(response).ArabicMessage;
                     }
                     else

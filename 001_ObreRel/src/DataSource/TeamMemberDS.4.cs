@@ -221,9 +221,9 @@ namespace ObreRel.DataSource
 					// Sets the token from the stored user before the first request, so it uses the
 					// latest saved token.
 					MRestService.Token = Utilities.SQlLiteMobileUser.AccessToken;
-					// A response containing "404" is treated as an expired access token. Only in
-					// that case is the token renewed and the request retried once.
-					if ((await RestService.MakePostRequestByHttpClient("api/Company/RemoveUserfromTask", MRestService.SerializeContent(new { taskId = taskid, UserId = userid }), true, true)).Contains("404"))
+					// A failed response containing "404" is treated as an expired access token. Only
+					// in that case is the token renewed and the request retried once.
+					if ((await RestService.MakePostRequestByHttpClient("api/Company/RemoveUserfromTask", MRestService.SerializeContent(new { taskId = taskid, UserId = userid }), true, true)).Contains("404") && !RestService.fullresult.Success)
 					{
 						// Logs in again with the stored phone number, password, mobile key and
 						// type to get a fresh access token. The last argument is false here,
@@ -253,8 +253,12 @@ namespace ObreRel.DataSource
 						backMessage = d.ArabicMessage;
 
 					}
-					// When the first response does not contain "404", backMessage is still empty
-					// here, so the caller gets an empty string.
+					else
+					{
+						// Any other first response is the answer: its result and Arabic message.
+						fullresult = RestService.fullresult;
+						backMessage = RestService.fullresult.ArabicMessage;
+					}
 					return backMessage;
 				}
 			}

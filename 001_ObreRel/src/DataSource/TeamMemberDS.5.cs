@@ -25,11 +25,11 @@ namespace ObreRel.DataSource
                     string resultFatch = "";
                     MRestService.Token = Utilities.SQlLiteMobileUser.AccessToken;
                     var result = await restService.MakePostRequestByHttpClient("api/Company/ADDTeamMemebr", MRestService.SerializeContent(new { code = code }));
-                    // A response whose text contains "404" is taken as an expired session. The
-                    // code then logs in again with the stored phone number, password and device
-                    // key, and retries the add once. Any other first response skips this block,
-                    // and the empty string is returned.
-                    if (result.ToString().Contains("404"))
+                    // A failed response whose text contains "404" is taken as an expired session.
+                    // The code then logs in again with the stored phone number, password and
+                    // device key, and retries the add once. Any other first response is the
+                    // answer, and its Arabic message is returned.
+                    if (!restService.fullresult.Success && result.ToString().Contains("404"))
                     {
                         var result1 = await restService.MakePostRequestByHttpClient("api/Company/Login", MRestService.SerializeContent(new { MobileNumber = Utilities.SQlLiteMobileUser.PhoneNumber, Password = Utilities.SQlLiteMobileUser.StrPassword, MobileKey = Utilities.SQlLiteMobileUser.MobileKey, MobileType = Utilities.SQlLiteMobileUser.MobileType }), true, false);
                         DynamicData responsFatch = new DynamicData(result1);
@@ -51,9 +51,13 @@ namespace ObreRel.DataSource
                         // inspect the retry's outcome after this method returns.
                         fullresult = restService.fullresult;
                         DynamicData responsFatch2 = new DynamicData(res);
-                        // Only the Arabic message of the retried call is returned. The result of
-                        // the first call is never parsed.
+                        // Only the Arabic message of the retried call is returned.
                         resultFatch = responsFatch2.ArabicMessage;
+                    }
+                    else
+                    {
+                        fullresult = restService.fullresult;
+                        resultFatch = restService.fullresult.ArabicMessage;
                     }
                   
                     return resultFatch;
@@ -78,9 +82,10 @@ namespace ObreRel.DataSource
                     string resultFatch = "";
                     MRestService.Token = Utilities.SQlLiteMobileUser.AccessToken;
                     var result = await restService.MakePostRequestByHttpClient("api/Company/RemoveTeamMemebr", MRestService.SerializeContent(new { memberId = memeberId }));
-                    // This follows the same expired-session rule as AddMember: on "404" it logs in
-                    // again and retries the removal once. Otherwise it returns the empty string.
-                    if (result.ToString().Contains("404"))
+                    // This follows the same expired-session rule as AddMember: on a failed "404" it
+                    // logs in again and retries the removal once. Otherwise it returns the first
+                    // response's Arabic message.
+                    if (!restService.fullresult.Success && result.ToString().Contains("404"))
                     {
                         var result1 = await restService.MakePostRequestByHttpClient("api/Company/Login", MRestService.SerializeContent(new { MobileNumber = Utilities.SQlLiteMobileUser.PhoneNumber, Password = Utilities.SQlLiteMobileUser.StrPassword, MobileKey = Utilities.SQlLiteMobileUser.MobileKey, MobileType = Utilities.SQlLiteMobileUser.MobileType }), true, false);
                         DynamicData responsFatch = new DynamicData(result1);
@@ -95,6 +100,8 @@ namespace ObreRel.DataSource
                         DynamicData responsFatch2 = new DynamicData(result2);
                         resultFatch = responsFatch2.ArabicMessage;
                     }
+                    else
+                        resultFatch = restService.fullresult.ArabicMessage;
                     return resultFatch;
                 }
             }

@@ -134,15 +134,12 @@ namespace ObreRel.DataSource
                     if (JSON_result.Contains("404"))
                     {
 
-                        // The result of LogIn is discarded. Dresult is parsed from the earlier
-                        // reply text, so the token update below depends on that reply and not on
-                        // the login.
-                        await client.LogIn(Utilities.SQlLiteMobileUser.PhoneNumber, Utilities.SQlLiteMobileUser.StrPassword);
-                        DynamicData Dresult = new DynamicData(JSON_result);
-                        if (Dresult.Success.ToLower().Equals("true"))
+                        // The token update below depends on the login's result.
+                        var login = await client.LogIn(Utilities.SQlLiteMobileUser.PhoneNumber, Utilities.SQlLiteMobileUser.StrPassword);
+                        if (login.Result.Count > 0)
                         {
                             SQlLiteMobileUser mobileuser = Utilities.SQlLiteMobileUser;
-                            mobileuser.AccessToken = ((JToken)Dresult.List).SelectToken("AccessToken").ToString();
+                            mobileuser.AccessToken = login.Result[0].AccessToken;
                             sql.UpdateMobileuser(mobileuser);
                         }
                         MRestService.Token = Utilities.SQlLiteMobileUser.AccessToken;
@@ -213,17 +210,17 @@ namespace ObreRel.DataSource
 
                     HttpContent formContent = MRestService.SerializeContent(new { taskId = taskId, userId = userid });
                     JSON_result = await client.MakePostRequestByHttpClient("api/Company/AddUserToTask", formContent, true, true);
-                    if (JSON_result.Contains("404"))
+                    // Only a failed add is taken as an expired token: a successful reply that
+                    // contains "404" is not sent again.
+                    if (!client.fullresult.Success && JSON_result.Contains("404"))
                     {
 
-                        // result is not used. As in GetTeamMembersAsync, Dresult is built from the
-                        // reply to the first request.
+                        // As in GetTeamMembersAsync, the token comes from the login's result.
                         var result = await client.LogIn(Utilities.SQlLiteMobileUser.PhoneNumber, Utilities.SQlLiteMobileUser.StrPassword);
-                        DynamicData Dresult = new DynamicData(JSON_result);
-                        if (Dresult.Success.ToLower().Equals("true"))
+                        if (result.Result.Count > 0)
                         {
                             SQlLiteMobileUser mobileuser = Utilities.SQlLiteMobileUser;
-                            mobileuser.AccessToken = ((JToken)Dresult.List).SelectToken("AccessToken").ToString();
+                            mobileuser.AccessToken = result.Result[0].AccessToken;
                             sql.UpdateMobileuser(mobileuser);
                         }
                         MRestService.Token = Utilities.SQlLiteMobileUser.AccessToken;

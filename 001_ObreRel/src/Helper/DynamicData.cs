@@ -43,7 +43,7 @@ namespace ObreRel.Helper
                 Count = 0;
             }
             else
-             if(!str.Contains("["))
+             if(!(JsonData["Data"] is JArray))
             {
                     List = JObject.Parse(JsonData.SelectToken("Data").ToString());
                 // For an object, Count is its number of properties, not of items.

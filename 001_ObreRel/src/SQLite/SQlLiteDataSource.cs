@@ -1589,13 +1589,13 @@ namespace ObreRel.SQLite
         #region Messages
 
         /// <summary>
-        /// Matches only on ChatMsgId, without ChatId. If two chats share a message id, the first
-        /// row found is the one updated. The call throws if no row matches.
+        /// Matches on ChatMsgId within the message's own chat (ChatId). The call throws if no row
+        /// matches.
         /// </summary>
         public void UpdateChat(MessageDetials chat)
         {
             var msg = sqlconnection.Table<MessageDetials>().
-        FirstOrDefault(t => t.ChatMsgId == chat.ChatMsgId);
+        FirstOrDefault(t => t.ChatMsgId == chat.ChatMsgId && t.ChatId == chat.ChatId);
             msg.MSGState = chat.MSGState;
             msg.Message = chat.Message;
             msg.Seen = chat.Seen;

@@ -41,7 +41,17 @@ namespace ObreRel.ViewCells
             var tapGestureRecognizer = new TapGestureRecognizer();
             tapGestureRecognizer.Tapped += Arabic_Tapped;
 
-            var list = await GetImageListAsync();
+            ImageList list;
+            try
+            {
+                list = await GetImageListAsync();
+            }
+            catch (Exception ex)
+            {
+                // Offline or a failed feed: the page stays empty and says why.
+                await DisplayAlert("Task Manager", ex.Message, "OK");
+                return;
+            }
             foreach (string photo in list.Photos)
             {
                 // The size query is 120 on UWP and 240 elsewhere, so a URL ends in

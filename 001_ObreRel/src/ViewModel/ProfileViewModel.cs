@@ -306,7 +306,7 @@ namespace ObreRel.ViewModel
         /// Runs two local checks before any network call. First, the old password must equal the
         /// cached one. Second, the new password and its confirmation must match. Only then does it
         /// call ProfileDS.ChangePassword and show the returned text. After that, the cached user's
-        /// password is replaced and persisted whatever that text says. Any exception, including a
+        /// password is replaced and persisted when the server accepted it. Any exception, including a
         /// null OldPassowrd reaching Equals, ends in the catch and is shown as an alert.
         /// </summary>
         private async void ApplyChangePassword(object obj = null)
@@ -336,8 +336,11 @@ namespace ObreRel.ViewModel
                 // Updating the cached password means the next change compares the old password
                 // against this new value. Without UpdateMobileuser, the change would be lost when
                 // the app restarts.
-                user.StrPassword = NewPass;
-                sql.UpdateMobileuser(user);
+                if (profileDs.fullresult.Success)
+                {
+                    user.StrPassword = NewPass;
+                    sql.UpdateMobileuser(user);
+                }
                 IsVisible = false;
                 IsLoading = false;
                 user = null;

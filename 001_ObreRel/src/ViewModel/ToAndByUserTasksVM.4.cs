@@ -30,8 +30,8 @@ namespace ObreRel.ViewModel
                 TeamMemberDS teamMemberDS = new TeamMemberDS();
                 await teamMemberDS.GetUserTaskDeatail(tid, uid);
                 List<TaskOfCurUser> taskDetails = null;
-                // The local details are emptied before the read, so the read below reflects only
-                // what this refresh stored.
+                // EmptyInboxTaskDetails only tells whether rows are stored; it deletes nothing, so
+                // the read below finds the details the inbox sync stored.
                 sql.EmptyInboxTaskDetails(tid, uid);
                 taskDetails = sql.GetInboxTaskDetails(tid, uid);
                 TaskRepeatedPeriod? ff = null;

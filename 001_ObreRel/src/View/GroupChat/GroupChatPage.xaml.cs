@@ -125,13 +125,14 @@ namespace ObreRel.View.GroupChat
             // while it connects.
             SignalRClient.Start().ContinueWith(task =>
             {
+                // The continuation runs off the main thread, so the alerts are shown on it.
                 if (task.IsFaulted)
                 {
-                    DisplayAlert("Error", "An error occurred when trying to connect to SignalR: " + task.Exception.Message, "OK");
+                    Device.BeginInvokeOnMainThread(() => DisplayAlert("Error", "An error occurred when trying to connect to SignalR: " + task.Exception.Message, "OK"));
                 }
                 else
                 {
-                    DisplayAlert("Done", "An error occurred when trying to connect to SignalR: " + task.Exception.Message, "OK");
+                    Device.BeginInvokeOnMainThread(() => DisplayAlert("Done", "Connected to SignalR.", "OK"));
                 }
             });
 

@@ -119,14 +119,21 @@ namespace ObreRel.View.SideMenu
             }
             else
             {
-                var vm = this.BindingContext as ContactsViweModel;
-                if (vm != null)
+                try
                 {
-                    vm.IsLoading = true;
-                    await vm.LoadMyTeamMember(From, To);
-                    vm.IsLoading = false;
-                    loadNotifiy.IsRunning = false;
-                    loadNotifiy.IsVisible = false;
+                    var vm = this.BindingContext as ContactsViweModel;
+                    if (vm != null)
+                    {
+                        vm.IsLoading = true;
+                        await vm.LoadMyTeamMember(From, To);
+                        vm.IsLoading = false;
+                        loadNotifiy.IsRunning = false;
+                        loadNotifiy.IsVisible = false;
+                    }
+                }
+                catch (Exception exc)
+                {
+                    await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", exc.Message, "OK");
                 }
             }
         }
@@ -140,14 +147,21 @@ namespace ObreRel.View.SideMenu
             }
             else
             {
-                var vm = this.BindingContext as ContactsViweModel;
-                if (vm != null)
+                try
                 {
-                    vm.IsLoading = true;
-                    await vm.LoadMyTeamMember(From, To);
-                    vm.IsLoading = false;
-                    loadNotifiy.IsRunning = false;
-                    loadNotifiy.IsVisible = false;
+                    var vm = this.BindingContext as ContactsViweModel;
+                    if (vm != null)
+                    {
+                        vm.IsLoading = true;
+                        await vm.LoadMyTeamMember(From, To);
+                        vm.IsLoading = false;
+                        loadNotifiy.IsRunning = false;
+                        loadNotifiy.IsVisible = false;
+                    }
+                }
+                catch (Exception exc)
+                {
+                    await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", exc.Message, "OK");
                 }
             }
         }

@@ -101,9 +101,11 @@ namespace ObreRel.View.SideMenu
                         {
                             try
                             {
-                                // The login is sent only once the client reports Connected.
+                                // The login is sent only once the client reports Connected; the wait
+                                // yields the main thread.
                                 while (SignalRClient.ConnectionState != Microsoft.AspNet.SignalR.Client.ConnectionState.Connected)
                                 {
+                                    await System.Threading.Tasks.Task.Delay(100);
                                 }
 
                                 SignalRClient.QRLogin(this.Code);

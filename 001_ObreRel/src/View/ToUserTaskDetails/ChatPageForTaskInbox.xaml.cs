@@ -155,23 +155,23 @@ namespace ObreRel.View.ToUserTaskDetails
                         viewmodel.PageInbox = this;
                         SignalRClient.InboxScreen = true;
                         // This handles "scroll" messages sent by a SignalRClient and scrolls to
-                        // that client's last message. Last() throws when Chatlist is empty.
+                        // that client's last message, if any.
                         MessagingCenter.Subscribe<SignalRClient>(this, "scroll", (sender) =>
                         {
-                            ChatListView.ScrollTo(viewmodel.Chatlist.Last(), ScrollToPosition.End, true);
+                            ChatListView.ScrollTo(viewmodel.Chatlist.LastOrDefault(), ScrollToPosition.End, true);
                         });
                         loadNotifiy.IsRunning = false;
                         loadNotifiy.IsVisible = false;
                     }
                 }
                 // This handles "scroll" messages sent by this page and scrolls to the last item of
-                // whatever collection the list currently shows.
+                // whatever collection the list currently shows; an empty list has none.
                 MessagingCenter.Subscribe<ChatPageForTaskInbox>(this, "scroll", (sender) =>
                 {
-                    ChatListView.ScrollTo(((ChatListView.ItemsSource as ObservableCollection<MessageDetials>)).Last(), ScrollToPosition.End, true);
+                    ChatListView.ScrollTo(((ChatListView.ItemsSource as ObservableCollection<MessageDetials>)).LastOrDefault(), ScrollToPosition.End, true);
                 });
-                // Send runs the handler synchronously, so an empty list throws here and lands in
-                // the catch below, which hides the spinner.
+                // Send runs the handler synchronously, so a list with no source throws here and
+                // lands in the catch below, which hides the spinner.
                 MessagingCenter.Send<ChatPageForTaskInbox>(this, "scroll");
 
             }
@@ -369,9 +369,8 @@ namespace ObreRel.View.ToUserTaskDetails
                             try
                             {
                                 var file = await CrossFilePicker.Current.PickFile();
-                                // PickFile returns null when the user cancels. Touching
-                                // file.FileName then throws a NullReferenceException, which the
-                                // outer catch shows as an alert.
+                                // PickFile returns null when the user cancels: nothing is sent.
+                                if (file == null) { attachPicker.SelectedIndex = -1; return; }
                                 if (!string.IsNullOrEmpty(file.FileName))
                                 {
                                     foreach (byte a in file.DataArray)
@@ -415,6 +414,7 @@ namespace ObreRel.View.ToUserTaskDetails
                     try
                     {
                         var file = await CrossFilePicker.Current.PickFile();
+                        if (file == null) { attachPicker.SelectedIndex = -1; return; }
                         if (!string.IsNullOrEmpty(file.FileName))
                         {
                             foreach (byte a in file.DataArray)
