@@ -39,9 +39,8 @@ namespace ObreRel.Droid.Renderer
         {
             base.OnSizeChanged(w, h, oldw, oldh);
 
-            // The bounds are replaced only when both width and height change; if only one changes,
-            // the old bounds are kept.
-            if (w != oldw && h != oldh)
+            // The bounds are replaced when the width or the height changes.
+            if (w != oldw || h != oldh)
             {
                 _bounds = new RectF(0, 0, w, h);
             }
