@@ -16,8 +16,8 @@ namespace ObreRel.Droid.Renderer
 {
 
     /// <summary>
-    /// Page transitions follow the TransitionType property, which is read only when that property
-    /// changes.
+    /// Page transitions follow the TransitionType property, which is read when the page is attached
+    /// and whenever that property changes.
     /// </summary>
     public class TransitionNavigationPageRenderer : NavigationPageRenderer
     {
@@ -28,12 +28,21 @@ namespace ObreRel.Droid.Renderer
         {
         }
 
+        protected override void OnElementChanged(ElementChangedEventArgs<NavigationPage> e)
+        {
+            base.OnElementChanged(e);
+
+            // A transition type set before the renderer attaches is read here.
+            if (e.NewElement != null)
+            {
+                UpdateTransitionType();
+            }
+        }
+
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             base.OnElementPropertyChanged(sender, e);
 
-            // Only changes to TransitionType are tracked; until the first change, the field keeps
-            // the enum's default value.
             if (e.PropertyName == TransitionNavigationPage.TransitionTypeProperty.PropertyName)
             {
                 UpdateTransitionType();
