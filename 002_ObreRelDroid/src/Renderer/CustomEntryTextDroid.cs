@@ -32,9 +32,9 @@ namespace ObreRel.Droid.Renderer
         gd.SetColor(Android.Graphics.Color.Transparent);
         Control.SetBackgroundDrawable(gd);
 
-        // Setting only the raw input type keeps the key listener and the multi-line behavior of
-        // the editor.
-        Control.SetRawInputType(InputTypes.ClassText);
+        // Setting only the raw input type keeps the key listener; it starts from the editor's own
+        // type (its keyboard) and keeps the multi-line flag, so the keyboard offers a newline.
+        Control.SetRawInputType(Control.InputType | InputTypes.TextFlagMultiLine);
         
         // Hint color mostly used for control without BackgroundColor property - like Entry (or if you want different colors)
         Control.SetHintTextColor(Android.Content.Res.ColorStateList.ValueOf(Android.Graphics.Color.Black));
