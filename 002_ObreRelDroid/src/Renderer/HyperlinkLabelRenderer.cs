@@ -3,6 +3,7 @@ using ObreRel.Droid.Renderer;
 using Xamarin.Forms;
 using ObreRel.UiCustom;
 using Android.Text.Util;
+using System.ComponentModel;
 
 
 [assembly: ExportRenderer(typeof(HyperlinkLabel), typeof(HyperlinkLabelRenderer))]
@@ -19,6 +20,17 @@ namespace ObreRel.Droid.Renderer
             base.OnElementChanged(e);
 
             Linkify.AddLinks(Control, MatchOptions.All);
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+
+            // New text replaces the links, so they are added again.
+            if (e.PropertyName == Label.TextProperty.PropertyName)
+            {
+                Linkify.AddLinks(Control, MatchOptions.All);
+            }
         }
     }
 }
