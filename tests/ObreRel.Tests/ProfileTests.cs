@@ -31,6 +31,7 @@ namespace ObreRel.Tests
             Assert.Contains("entry email: \"olga@acme.test\"", profile);
 
             Assert.Contains("[Camera] [Gallery]", Run(phone, "tap image"));
+            Run(phone, "answer Camera", "tap image"); // cancelled, then the same choice again
             Run(phone, "file " + photo, "answer Camera",
                 "type NameEntry Olga Petrova", "type ownerNameEntry Director", "type email olga.p@acme.test", "tap Update profile");
             Assert.Contains("Profile saved", phone.AnswerAll());
@@ -68,6 +69,7 @@ namespace ObreRel.Tests
 
             Run(phone, "type entry#1 wrong1", "type entry#2 newpass2", "type entry#3 newpass2", "tap Save New Password");
             Assert.Contains("old password is incorrect", phone.AnswerAll());
+            Assert.DoesNotContain("busy", phone.Render());
             lock (Server.Store.Lock)
                 Assert.Equal("secret1", owner.Password);
 
@@ -93,6 +95,9 @@ namespace ObreRel.Tests
             var newNumber = NewNumber();
             OpenProfile(phone);
             Assert.Contains("== ChangePhoneNumber", Setting(phone, "Change phone number"));
+            Run(phone, "type usernameEntry " + newNumber, "type passwordEntry wrong1", "tap Change phone number");
+            Assert.Contains("كلمة المرور غير صحيحة", phone.AnswerAll());
+            Assert.DoesNotContain("busy", phone.Render());
 
             Run(phone, "type usernameEntry " + newNumber, "type passwordEntry secret1", "tap Change phone number");
             phone.AnswerAll();
@@ -118,7 +123,9 @@ namespace ObreRel.Tests
             var page = Setting(phone, "Edit company");
             Assert.Contains("== EditCompanyProfile", page);
             Assert.Contains("entry enCompanyNameEntry: \"Acme\"", page);
-            Assert.DoesNotContain("picker NumberOfEmployeePkr: \"From 6 to 10\"", page); // the band is selected only when its list came first
+            Assert.Contains("picker NumberOfEmployeePkr: \"From 1 to 5\"", page);
+            Assert.Contains("picker country: \"Egypt\"", page);
+            Assert.Contains("picker companyFieldPkr: \"Information Technology\"", page);
 
             Run(phone, "type enCompanyNameEntry Acme Works", "type arCompanyNameEntry أكمي للأعمال", "type hremail people@acme.test",
                 "pick country Jordan", "pick companyFieldPkr Trade", "pick daily on", "file " + logo, "tap image", "tap Edit company");

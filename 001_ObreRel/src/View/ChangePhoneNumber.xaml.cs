@@ -49,9 +49,8 @@ namespace ObreRel.View
                         using (MRestService _MRestServ = new MRestService())
                         {
                             TeamMemberDS _teamMember = new TeamMemberDS();
-                            // The indicator is hidden again only on success, on the
-                            // offline-service branch and in the catch; a failed change or failed
-                            // re-login leaves it spinning.
+                            // The indicator is hidden again before every alert below and in the
+                            // catch.
                             loadNotifiy.IsRunning = true;
                             loadNotifiy.IsVisible = true;
                             if (_MRestServ.isConnectedToInternet)
@@ -74,9 +73,17 @@ namespace ObreRel.View
 
                                             await Navigation.PushModalAsync(new ActivationPage("1"));
                                     }
+                                    else
+                                    {
+                                        loadNotifiy.IsVisible = false;
+                                        loadNotifiy.IsRunning = false;
+                                        await DisplayAlert("Task Manager", _MRestServ.fullresult.ArabicMessage, "try again");
+                                    }
                                 }
                                 else
                                 {
+                                    loadNotifiy.IsVisible = false;
+                                    loadNotifiy.IsRunning = false;
                                     await DisplayAlert("Task Manager", _teamMember.fullresult.ArabicMessage, "try again");
                                 }
                             }

@@ -156,6 +156,10 @@ namespace ObreRel.View
                             country.ItemsSource = oResponse.Countries;
                             country.ItemDisplayBinding = new Binding("EnName");
                             country.SetBinding(Picker.SelectedItemProperty, "Id");
+                            // Profile may have loaded first; its saved country and category are
+                            // selected now that the lists are here.
+                            country.SelectedItem = CountriesList.FirstOrDefault(t => t.Id == ProfileViewModel.ContID);
+                            companyFieldPkr.SelectedItem = CategoryList.FirstOrDefault(t => t.Id == ProfileViewModel.CatID);
                             
 
                         }
@@ -183,6 +187,7 @@ namespace ObreRel.View
 
                                 NumberOfEmployeePkr.Items.Add(item);
                             }
+                            NumberOfEmployeePkr.SelectedIndex = ProfileViewModel.NoEmp - 1;
 
                         }
                     }
@@ -192,8 +197,11 @@ namespace ObreRel.View
                 }
             }
 
-            catch (Exception)
+            catch (Exception ex)
             {
+                loadNotifiy.IsVisible = false;
+                loadNotifiy.IsRunning = false;
+                await DisplayAlert("Task Manager", ex.Message, "OK");
             }
 
 
@@ -212,7 +220,8 @@ namespace ObreRel.View
                     daily.IsToggled= ProfileViewModel.IsDailyReport;
 
                     // Profile is started from the constructor, so these lists may still be empty
-                    // here; FirstOrDefault then yields null and the picker keeps no selection.
+                    // here; FirstOrDefault then yields null, and OnAppearing selects them once the
+                    // lists arrive.
                     country.SelectedItem = CountriesList.FirstOrDefault(t => t.Id == ProfileViewModel.ContID);
                     
                     companyFieldPkr.SelectedItem = CategoryList.FirstOrDefault(t => t.Id == ProfileViewModel.CatID);

@@ -235,6 +235,7 @@ namespace ObreRel.View
                         // ownerpic stay unchanged.
                         if (taken == null)
                         {
+                            picker.SelectedIndex = -1;
                             return;
                         }
                         this.logobase64 = taken;
@@ -257,6 +258,7 @@ namespace ObreRel.View
                         var selected = await Helper.Utilities.SelectImage();
                         if (selected == null)
                         {
+                            picker.SelectedIndex = -1;
                             return;
                         }
                         this.logobase64 = selected;
@@ -269,9 +271,8 @@ namespace ObreRel.View
                         await ((RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
                     }
                 }
-                // Reset so the same source can be chosen again. This line is skipped when the user
-                // cancels (early return above), so picking the same source straight after a cancel
-                // raises no event.
+                // Reset so the same source can be chosen again; a cancel (early return above)
+                // resets it before returning.
                 picker.SelectedIndex = -1;
 
             }

@@ -321,11 +321,13 @@ namespace ObreRel.ViewModel
                 // as different passwords.
                 if (OldPassowrd.Equals(user.StrPassword) == false)
                 {
+                    IsLoading = false;
                     await ((RootPage)(App.CustomePage ?? App.Current.MainPage)).Detail.DisplayAlert("Task Manager", "Opps sorry the old password is incorrect", "Ok");
                     return;
                 }
                 if (NewPass != RetypePass)
                 {
+                    IsLoading = false;
                     await ((RootPage)(App.CustomePage ?? App.Current.MainPage)).Detail.DisplayAlert("Task Manager", "New Password not match the confirm password", "Ok");
                     return;
                 }
@@ -344,6 +346,7 @@ namespace ObreRel.ViewModel
             }
             catch (Exception ex)
             {
+                IsLoading = false;
                 await ((RootPage)(App.CustomePage ?? App.Current.MainPage)).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
             }
         }
@@ -511,6 +514,8 @@ namespace ObreRel.ViewModel
             }
             catch (Exception ex)
             {
+                UIsVisible = false;
+                UIsLoading = false;
                 await ((RootPage)(App.CustomePage ?? App.Current.MainPage)).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
             }
         }
@@ -655,6 +660,8 @@ namespace ObreRel.ViewModel
             }
             catch (Exception ex)
             {
+                UIsVisible = false;
+                UIsLoading = false;
                 await ((RootPage)(App.CustomePage ?? App.Current.MainPage)).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
             }
         }
@@ -699,6 +706,8 @@ namespace ObreRel.ViewModel
             }
             catch (Exception ex)
             {
+                UIsVisible = false;
+                UIsLoading = false;
                 await ((RootPage)(App.CustomePage ?? App.Current.MainPage)).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
             }
         }
