@@ -177,7 +177,15 @@ namespace ObreRel.Tests
             Assert.Contains("SelectTeamForward", screen);
             Assert.Contains("Please Select at least one Employee", Run(olga, "tap Forward Task"));
             AnswerAll(olga);
+            // a request answered meanwhile on another phone is refused, and the page says so
+            lock (Server.Store.Lock)
+                RequestFor("Clean the yard").Status = 1;
             Run(olga, "tap " + HandleOn(olga.Render(), "Sam Staff", "image"), "tap Forward Task");
+            Assert.Contains("This task is not yours", olga.AnswerAll());
+            Assert.DoesNotContain("busy", olga.Render());
+            lock (Server.Store.Lock)
+                RequestFor("Clean the yard").Status = 0;
+            Run(olga, "tap Forward Task");
             Assert.Contains("The task was sent to the members", olga.AnswerAll());
             screen = olga.Render();
             Assert.Contains("RequestsTasks", screen);

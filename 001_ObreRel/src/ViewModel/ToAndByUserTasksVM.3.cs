@@ -43,8 +43,8 @@ namespace ObreRel.ViewModel
                         await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", teamMemberDS.fullresult.ArabicMessage + "\n" + teamMemberDS.fullresult.EnglishMessage, "Yes");
                         attach = null;
                     }
-                    // isLoading is reset only when no exception is thrown. Any failure above is
-                    // swallowed and leaves isLoading true.
+                    // isLoading is reset here when no exception is thrown, else in the catch,
+                    // which shows the failure.
                     isLoading = false;
                     teamMemberDS = null;
 
@@ -52,7 +52,8 @@ namespace ObreRel.ViewModel
                 }
                 catch (Exception ex)
                 {
-
+                    isLoading = false;
+                    await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
 
                 }
             }
@@ -101,12 +102,13 @@ namespace ObreRel.ViewModel
                             }
                         }
                     }
+                    isLoading = false;
 
 
                 }
                 catch (Exception ex)
                 {
-
+                    isLoading = false;
 
                 }
             }

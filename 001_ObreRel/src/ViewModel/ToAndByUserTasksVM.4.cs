@@ -192,10 +192,17 @@ namespace ObreRel.ViewModel
                             await ((RootPage)App.CustomePage ?? (RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", msgToShow, "OK");
                             await ((RootPage)App.CustomePage ?? (RootPage)Application.Current.MainPage).Detail.Navigation.PopModalAsync();
                         }
+                        else
+                        {
+                            IsLoading = false;
+                            await ((RootPage)App.CustomePage ?? (RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", ToAndByUserTasksVM.WScaller.fullresult.ArabicMessage + "\n" + ToAndByUserTasksVM.WScaller.fullresult.EnglishMessage, "OK");
+                        }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    IsLoading = false;
+                    await ((RootPage)App.CustomePage ?? (RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
                 }
             }
             else

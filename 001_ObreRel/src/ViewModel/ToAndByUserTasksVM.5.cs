@@ -32,7 +32,7 @@ namespace ObreRel.ViewModel
 
           // The dialog is shown on the Detail of the custom page when one is set, otherwise on the
           // main page. Either one must be a RootPage, or the cast throws and the catch below
-          // swallows it.
+          // shows the error on that page itself.
           var rel = await ((RootPage)(App.CustomePage ?? Xamarin.Forms.Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", $"are you sure to Approve Task ?", "Yes", "No");
             if (bool.Parse(rel.ToString()))
             {
@@ -61,13 +61,14 @@ namespace ObreRel.ViewModel
                 }               
             }
 
-            // This is not reached when an exception is thrown, so IsLoading stays true after any
-            // failure.
+            // This is not reached when an exception is thrown; the catch resets IsLoading then.
             IsLoading = false;
             ds = null;
         }
             catch (Exception ex)
             {
+                IsLoading = false;
+                await (App.CustomePage ?? Xamarin.Forms.Application.Current.MainPage).DisplayAlert("Task Manager", ex.Message, "OK");
             }
         }
 
@@ -82,8 +83,9 @@ namespace ObreRel.ViewModel
                 if (SoundDescriptions != null)
                     streamToReadFrom = Utilities.ConvertByteToStream(SoundDescriptions);
             ISimpleAudioPlayer player = CrossSimpleAudioPlayer.Current;
-            // The handler subscribes again on every call to the shared player instance, so each
-            // call adds one more subscription.
+            // The handler is removed before it subscribes again, so the shared player instance
+            // holds one subscription however often this runs.
+            player.PlaybackEnded -= Player_PlaybackEnded;
             player.PlaybackEnded += Player_PlaybackEnded;
             player.Load(streamToReadFrom);
 
@@ -147,6 +149,8 @@ namespace ObreRel.ViewModel
             }
             catch (Exception ex)
             {
+                IsLoading = false;
+                await (App.CustomePage ?? Xamarin.Forms.Application.Current.MainPage).DisplayAlert("Task Manager", ex.Message, "OK");
             }
         }
     }

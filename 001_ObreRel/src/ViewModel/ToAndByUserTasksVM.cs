@@ -38,8 +38,13 @@ namespace ObreRel.ViewModel
                     {
                         data = sql.GetSentTaskDetails(tid);
                     }
-                    // If the cache holds no details for tid, data stays null and this throws; the
-                    // empty catch below then leaves every property unchanged.
+                    // If the cache holds no details for tid, the user is told so and every
+                    // property stays unchanged.
+                    if (data == null)
+                    {
+                        await Root.Detail.DisplayAlert("Task Manager", AppResources.NoData, "OK");
+                        return;
+                    }
                     var elements = data[0];
                     State? sss = default(State?);
                     TaskRepeatedPeriod? ff = default(TaskRepeatedPeriod?);
