@@ -164,6 +164,8 @@ namespace ObreRel.View
                         ByMeTaskListView.ItemsSource = vm.TasksListOwner;
                     }
                 }
+                loadNotifiy.IsRunning = false;
+                loadNotifiy.IsVisible = false;
             }
             catch (Exception ex)
             {

@@ -171,6 +171,8 @@ namespace ObreRel.View.ContactsPages
 						ChatListView.ItemsSource = user;
 					}
 				}
+				loadNotifiy.IsRunning = false;
+				loadNotifiy.IsVisible = false;
 				MessagingCenter.Subscribe<ChatPage>(this, "scrollview", (sender) =>
 				{
                     ChatListView.ScrollTo((ChatListView.ItemsSource as ObservableCollection<MessageDetials>).Last(), ScrollToPosition.End, true);

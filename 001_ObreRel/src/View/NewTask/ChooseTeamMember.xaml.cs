@@ -52,6 +52,7 @@ namespace ObreRel.View.NewTask
             {
                 model.IsLoading = true;
                 await model.LoadDataAsync(e.NewTextValue);
+                model.IsLoading = false;
             }
         }
     }

@@ -35,7 +35,7 @@ namespace ObreRel.View.SideMenu
 
             // Start is not awaited, so the constructor returns at once and the alert appears
             // whenever the task completes.
-            SignalRClient.Start().ContinueWith(task =>
+            SignalRClient.Start().ContinueWith(task => Device.BeginInvokeOnMainThread(() =>
             {
                 // Report the connection state if the connection attempt failed.
                 if (task.IsFaulted)
@@ -46,7 +46,7 @@ namespace ObreRel.View.SideMenu
                 {
                     DisplayAlert("Done", "Connected to SignalR.", "OK");
                 }
-            });
+            }));
 
             // Reconnect every 10 seconds
             Device.StartTimer(TimeSpan.FromSeconds(10), () =>
