@@ -321,11 +321,13 @@ namespace ObreRel.ViewModel
                 // as different passwords.
                 if (OldPassowrd.Equals(user.StrPassword) == false)
                 {
+                    IsLoading = false;
                     await ((RootPage)(App.CustomePage ?? App.Current.MainPage)).Detail.DisplayAlert("Task Manager", "Opps sorry the old password is incorrect", "Ok");
                     return;
                 }
                 if (NewPass != RetypePass)
                 {
+                    IsLoading = false;
                     await ((RootPage)(App.CustomePage ?? App.Current.MainPage)).Detail.DisplayAlert("Task Manager", "New Password not match the confirm password", "Ok");
                     return;
                 }
@@ -347,6 +349,7 @@ namespace ObreRel.ViewModel
             }
             catch (Exception ex)
             {
+                IsLoading = false;
                 await ((RootPage)(App.CustomePage ?? App.Current.MainPage)).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
             }
         }
@@ -514,6 +517,8 @@ namespace ObreRel.ViewModel
             }
             catch (Exception ex)
             {
+                UIsVisible = false;
+                UIsLoading = false;
                 await ((RootPage)(App.CustomePage ?? App.Current.MainPage)).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
             }
         }
@@ -658,6 +663,8 @@ namespace ObreRel.ViewModel
             }
             catch (Exception ex)
             {
+                UIsVisible = false;
+                UIsLoading = false;
                 await ((RootPage)(App.CustomePage ?? App.Current.MainPage)).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
             }
         }
@@ -702,6 +709,8 @@ namespace ObreRel.ViewModel
             }
             catch (Exception ex)
             {
+                UIsVisible = false;
+                UIsLoading = false;
                 await ((RootPage)(App.CustomePage ?? App.Current.MainPage)).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
             }
         }
