@@ -528,13 +528,13 @@ namespace ObreRel.ViewModel
         /// <summary>
         /// Only element 0 of the returned profile is read, so a non-null but empty result fails on
         /// indexing and is rethrown. A null result switches to the cached SQLite user. The
-        /// assignments run inside Task.Run, so PropertyChanged is raised on a thread-pool thread.
+        /// assignments run on the main thread, as PropertyChanged updates the bound controls.
         /// </summary>
         public async Task LoadDataAsync()
         {
             try {
                 var profile = await new ProfileDS().GetProfile();
-                await Task.Run(() =>
+                await Device.InvokeOnMainThreadAsync(() =>
                 {
                     if (profile != null)
                     {
@@ -799,7 +799,7 @@ namespace ObreRel.ViewModel
             try
             {
                 var profile = await new ProfileDS().GetStatistics();
-                await Task.Run(() =>
+                await Device.InvokeOnMainThreadAsync(() =>
                 {
                     if (profile != null)
                     {

@@ -100,7 +100,7 @@ namespace ObreRel.ViewModel
                     }
 
                 }
-                await Task.Run(() =>
+                await Device.InvokeOnMainThreadAsync(() =>
                 {
                     // An empty result leaves IsEmpty true and IsFull false.
                     if (todoitemsteam.Count > 0)

@@ -38,7 +38,7 @@ namespace ObreRel.ViewModel
                 Priority? fff = null;
                 State? sss = null;
                 TaskOfCurUser elements = taskDetails.FirstOrDefault();
-                await Task.Run(() =>
+                await Device.InvokeOnMainThreadAsync(() =>
                 {
                     Id = elements.Id;
                     TaskTitle = elements.Title;
@@ -110,7 +110,7 @@ namespace ObreRel.ViewModel
                 {
                     todoItems = sql.GetTodoInboxCurUser(tid).ToList();
                 }
-                await Task.Run(() =>
+                await Device.InvokeOnMainThreadAsync(() =>
                 {
                     if (todoItems.Count >= 0)
                     {
@@ -222,14 +222,14 @@ namespace ObreRel.ViewModel
                     if (bool.Parse(IsYesToD.ToString()))
                     {
                         // The new state comes from the selection before it is flipped. A selected
-                        // item becomes Done, and any other item becomes Pending.
+                        // item becomes Pending (unchecked), and any other item becomes Done.
                         if (todoItem.IsSelected.Value)
                         {
-                            todoItem.State = (int)ObreRel.Model.State.Done;
+                            todoItem.State = (int)ObreRel.Model.State.Pending;
                         }
                         else
                         {
-                            todoItem.State = (int)ObreRel.Model.State.Pending;
+                            todoItem.State = (int)ObreRel.Model.State.Done;
                         }
                         // IsSelected is nullable, so the flip also changes the value the next call
                         // reads.

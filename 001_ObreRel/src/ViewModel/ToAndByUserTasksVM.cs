@@ -44,7 +44,7 @@ namespace ObreRel.ViewModel
                     State? sss = default(State?);
                     TaskRepeatedPeriod? ff = default(TaskRepeatedPeriod?);
                     Priority? fff = default(Priority?);
-                    await Task.Run(() =>
+                    await Device.InvokeOnMainThreadAsync(() =>
                     {
                         Id = elements.Id;
                         TaskTitle = elements.Title;

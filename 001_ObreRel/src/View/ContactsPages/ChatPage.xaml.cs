@@ -246,17 +246,22 @@ namespace ObreRel.View.ContactsPages
 
 					if (resultpermmisionsrecord == PermissionStatus.Granted)
 					{
-						if (!recorder.IsRecording)
+						if (!recorder.IsRecording && audioRecordTask == null)
 						{
 							audioRecordTask = await recorder.StartRecording();
 
 							recording.Source = "stop";
 							await audioRecordTask;
+							// Still set when the recording ended by itself (silence or the timeout):
+							// it is sent as a second tap sends it.
+							if (audioRecordTask != null)
+								await RecordAudio();
 						}
 						else
 						{
-							if (recorder.IsRecording)
+							if (recorder.IsRecording || audioRecordTask.IsCompleted)
 							{
+								audioRecordTask = null;
 							  	await recorder.StopRecording();
 								recording.Source = "record";
                                 CrossSimpleAudioPlayer.Current.Load(recorder.GetAudioFileStream());

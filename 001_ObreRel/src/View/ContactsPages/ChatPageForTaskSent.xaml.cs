@@ -300,7 +300,7 @@ namespace ObreRel.View.ContactsPages
         /// Storage and then microphone permission must both be granted, or nothing happens. The
         /// first tap starts recording and shows the stop icon, and the await holds until recording
         /// ends. The next tap while recording stops it, plays it back locally, and sends the bytes
-        /// as a voice attachment.
+        /// as a voice attachment; a recording that ended by itself is sent the same way.
         /// </summary>
         private async Task RecordAudio()
         {
@@ -315,21 +315,23 @@ namespace ObreRel.View.ContactsPages
                         "Microphone Persmission \n you will need that Microphone Persmission");
                     if (status == PermissionStatus.Granted)
                     {
-                        // The outer check already shows the recorder is recording, so the inner
-                        // check in the else branch always passes.
-                        if (!recorder.IsRecording)
+                        // The else branch runs on a second tap while recording, or when a
+                        // recording that ended by itself (silence or the timeout) is still unsent.
+                        if (!recorder.IsRecording && audioRecordTask == null)
                         {
                             var recordTask = await recorder.StartRecording();
                             audioRecordTask = recordTask;
 
                             recording.Source = "stop";
                             await audioRecordTask;
-
+                            if (audioRecordTask != null)
+                                await RecordAudio();
                         }
                         else
                         {
-                            if (recorder.IsRecording)
+                            if (recorder.IsRecording || audioRecordTask.IsCompleted)
                             {
+                                audioRecordTask = null;
                                 await recorder.StopRecording(true);
                                 recording.Source = "record";
                                 var player = CrossSimpleAudioPlayer.Current;

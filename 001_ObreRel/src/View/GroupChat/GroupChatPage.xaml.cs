@@ -288,21 +288,25 @@ namespace ObreRel.View.GroupChat
                 {
                     try
                     {
-                        if (!recorder.IsRecording)
+                        if (!recorder.IsRecording && audioRecordTask == null)
                         {
                             // StartRecording returns a task that completes when recording ends, by
-                            // the 15-second timeout or by silence. Awaiting it holds this call
-                            // open until then.
+                            // the 15-second timeout, by silence or by a second tap. Awaiting it
+                            // holds this call open until then; a recording that ended by itself
+                            // is then sent as a second tap sends it.
                             audioRecordTask = await recorder.StartRecording();
                             recording.Source = "stop";
                             await audioRecordTask;
+                            if (audioRecordTask != null)
+                                await RecordAudio();
                         }
                         else
                         {
-                            if (recorder.IsRecording)
+                            if (recorder.IsRecording || audioRecordTask.IsCompleted)
                             {
-                                // This is a manual stop: the icon switches back, then the recorded
-                                // file is sent.
+                                // A manual stop, or a recording that ended by itself: the icon
+                                // switches back, then the recorded file is sent.
+                                audioRecordTask = null;
                                 await recorder.StopRecording();
                                 recording.Source = "record";
                                 CrossSimpleAudioPlayer.Current.Load(recorder.GetAudioFileStream());

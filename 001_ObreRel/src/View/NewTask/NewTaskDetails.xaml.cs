@@ -272,7 +272,8 @@ namespace ObreRel.View.NewTask
         }
 
         /// <summary>
-        /// Each call either starts or stops recording, depending on recorder.IsRecording. Any
+        /// Each call either starts or stops recording, depending on recorder.IsRecording and on
+        /// whether a recording that ended by itself is still unstored. Any
         /// exception, including a failed permission check, is shown as an alert.
         /// </summary>
         private async Task RecordAudio()
@@ -288,7 +289,7 @@ namespace ObreRel.View.NewTask
                 {
                    
 
-                    if (!recorder.IsRecording)
+                    if (!recorder.IsRecording && audioRecordTask == null)
                     {
                         RecordButton.IsEnabled = false;
                         PlayButton.IsEnabled = false;
@@ -301,17 +302,21 @@ namespace ObreRel.View.NewTask
 
                         // Completes when the recorder stops after the timeout or silence, or when
                         // a second tap stops it. That second tap runs its own RecordAudio call,
-                        // while this one stays suspended here until then.
+                        // while this one stays suspended here until then; a recording that ended
+                        // by itself is stored as that call stores it.
                         await audioRecordTask;
 
                         RecordButton.Text = "Record";
 
                         PlayButton.IsEnabled = true;
+                        if (audioRecordTask != null)
+                            await RecordAudio();
                     }
-                    else if (recorder.IsRecording == true)
+                    else if (recorder.IsRecording == true || audioRecordTask.IsCompleted)
                     {
 
                         RecordButton.IsEnabled = false;
+                        audioRecordTask = null;
 
                         // Once stopped, the recorder's audio file stream holds the finished
                         // recording used below.

@@ -265,7 +265,7 @@ namespace ObreRel.View.ToUserTaskDetails
 
                 if (status2 == PermissionStatus.Granted)
                 {
-                    if (!recorder.IsRecording)
+                    if (!recorder.IsRecording && audioRecordTask == null)
                     {
 
 
@@ -279,15 +279,19 @@ namespace ObreRel.View.ToUserTaskDetails
                         recording.Source = "stop";
 
                         // Awaiting keeps this handler pending for the whole recording. A second
-                        // tap runs a separate call that takes the IsRecording branch.
+                        // tap runs a separate call that takes the IsRecording branch; a recording
+                        // that ended by itself is sent through that branch too.
                         await recordTask;
+                        if (audioRecordTask != null)
+                            await RecordAudio();
 
                     }
-                    else if (recorder.IsRecording)
+                    else if (recorder.IsRecording || audioRecordTask.IsCompleted)
                     {
 
                         // The second tap stops recording. The voice note is sent as the byte array
                         // read from the recorder's file stream, always named "Voice.wav".
+                        audioRecordTask = null;
                         await recorder.StopRecording(true);
                         recording.Source = "record";
                         var audioPlayer = CrossSimpleAudioPlayer.Current;
