@@ -177,7 +177,7 @@ namespace ObreRel.View
         {
             try
             {
-                var gg = sender as ObreRel.Model.UserContact;
+                var gg = ((MenuItem)sender).CommandParameter as ObreRel.Model.UserContact;
                 var text = gg.Contact_Number;
                 Device.OpenUri(new Uri("tel:" + text));
             }

@@ -73,7 +73,7 @@ namespace ObreRel.View
 
         //------------------------------------------------------ Events -------------------------------------------------------------//
 
-        private void notifiList_ItemTapped(object sender, ItemTappedEventArgs e)
+        private async void notifiList_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             if (e.Item == null)
             {
@@ -133,9 +133,9 @@ namespace ObreRel.View
                         ToAndByUserTasksVM.tid = tID;
                         if (TaskType.Equals("1"))
                         {
-                            // The server fetch is not awaited here, so the local lookup that
-                            // follows may run before the fetch is done.
-                            TM.GetTaskOfTeamMemebrNotificatiom(uID, tID);
+                            // The server fetch is awaited, so the local lookup that follows finds
+                            // a task it stored; offline (it throws) the stored copy is looked up.
+                            try { await TM.GetTaskOfTeamMemebrNotificatiom(uID, tID); } catch { }
                             TaskOfTeamMember objTeam = sql.GetOneTaskOfTeamMember(uID, tID);
                             ToAndByUserTasksVM.uid = uID;//member id
                             if (objTeam == null)
@@ -154,7 +154,7 @@ namespace ObreRel.View
                         }
                         else if (TaskType.Equals("2"))
                         {
-                            TM.GetTaskByID(tID);
+                            try { await TM.GetTaskByID(tID); } catch { }
                             TaskOfCurUser objCurUser = sql.GetOneTaskOfInboxCurUser(tID);
                             // For by-user tasks, uid is the signed-in account.
                             ToAndByUserTasksVM.uid = Helper.Utilities.SQlLiteMobileUser.Accid;//cur user id

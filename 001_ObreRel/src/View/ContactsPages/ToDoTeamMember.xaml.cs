@@ -96,6 +96,11 @@ namespace ObreRel.View.ContactsPages
                         {
                             await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", teamMemberDS.fullresult.ArabicMessage + "\n" + teamMemberDS.fullresult.EnglishMessage, "OK");
                         }
+                        else
+                        {
+                            ToData.IsSelected = !ToData.IsSelected;
+                            await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", teamMemberDS.fullresult.ArabicMessage + "\n" + teamMemberDS.fullresult.EnglishMessage, "OK");
+                        }
                     }
                     else //offline
                     {
@@ -104,9 +109,12 @@ namespace ObreRel.View.ContactsPages
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                ;
+                // The check goes back to its saved value, and the user is told why.
+                if (ToData != null)
+                    ToData.IsSelected = !ToData.IsSelected;
+                await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
             }
         }
         private async void OnSelection2(object sender, EventArgs e)

@@ -96,6 +96,12 @@ namespace ObreRel.View.ToUserTaskDetails
                             else
                                 await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", ds.fullresult.ArabicMessage + "\n" + ds.fullresult.EnglishMessage, "OK");
                         }
+                        else
+                        {
+                            item.State = old_state;
+                            item.IsSelected = old_state == 2;
+                            await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", ds.fullresult.ArabicMessage + "\n" + ds.fullresult.EnglishMessage, "OK");
+                        }
                     }
                     else
                     {
@@ -108,7 +114,9 @@ namespace ObreRel.View.ToUserTaskDetails
             }
             catch(Exception ex)
             {
-
+                item.State = old_state;
+                item.IsSelected = old_state == 2;
+                await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
             }
           
         }
