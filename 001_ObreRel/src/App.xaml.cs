@@ -4,8 +4,8 @@
  * from the local database and the activation flag, and registers the OneSignal received and opened
  * handlers. HandleNotificationReceived parses the payload's additionalData by ActionType, saves
  * chat messages and a Notifications row locally, and keeps the parsed ids in instance fields. On
- * Android the opened result is kept in a static field and acted on in OnStart, while on iOS
- * HandleNotificationOpened navigates at once from the last received notification.
+ * Android the opened result is kept in a static field and acted on in OnStart (or OnResume),
+ * while on iOS HandleNotificationOpened navigates at once from the opened notification.
  * Current_ConnectivityChanged, once connected, replays offline chats, tasks, approvals, to-dos and
  * ratings to the server one category after another.
  */
@@ -65,12 +65,12 @@ namespace ObreRel
         public static bool isSleep;
         /// <summary>
         /// Only assigned in HandleNotificationOpened on Android; OnStart reads it to decide where
-        /// to navigate.
+        /// to navigate, then clears it.
         /// </summary>
         static OSNotificationOpenedResult results;
         /// <summary>
-        /// Last notification seen by HandleNotificationReceived; the iOS branch of
-        /// HandleNotificationOpened reads this instead of the opened result it is given.
+        /// Last notification seen by HandleNotificationReceived, or the one the iOS branch of
+        /// HandleNotificationOpened was given.
         /// </summary>
         static OSNotification notifications;
         /// <summary>
@@ -228,9 +228,9 @@ namespace ObreRel
 
                     Debug.WriteLine("Notification opened with text: " + message);
                     string type = results.notification.payload.additionalData["ActionType"].ToString();
-                    // Marks the notification seen both locally and on the server using the
-                    // IdNotifi field, which holds the panel id from the last received notification
-                    // rather than a value read from this opened result.
+                    // Marks the notification seen both locally and on the server by the panel id
+                    // read from this opened result.
+                    IdNotifi = int.Parse(results.notification.payload.additionalData["NotificationPanelID"].ToString());
                     sql.UpdateNotificationState(IdNotifi, NotificationState.Seen, "#70C0C0C0");
                     teamMemberDS.ChangeNotificationsState(IdNotifi, NotificationState.Seen);
                     // An ActionType of "-1" or empty stops here, after the seen marking but with
@@ -312,9 +312,8 @@ namespace ObreRel
                         }
                         else if (type.Equals("4"))
                         {
-                            // ActionType "4" navigates nowhere; it only refreshes IdNotifi and the
-                            // icon field, after the seen marking above has already used the old
-                            // IdNotifi.
+                            // ActionType "4" navigates nowhere; it only sets IdNotifi (the id
+                            // marked seen above) and the icon field.
                             string idnOti = results.notification.payload.additionalData["NotificationPanelID"].ToString();
                             IdNotifi = int.Parse(idnOti);
                             icon = "iconAproved.png";
@@ -329,6 +328,8 @@ namespace ObreRel
             {
                 
             }
+            // Handled once: a later start or resume does not open it again.
+            results = null;
         }
 
         /// <summary>
@@ -352,12 +353,15 @@ namespace ObreRel
         }
 
         /// <summary>
-        /// Only clears isSleep; the connections closed in OnSleep are not reopened in this method.
+        /// Clears isSleep and opens a notification tapped while the app was in the background, as
+        /// OnStart does; the connections closed in OnSleep are not reopened in this method.
         /// </summary>
         protected override void OnResume()
         {
             // Handle when your app resumes
             isSleep = false;
+            if (results != null)
+                OnStart();
             base.OnResume();
         }
         public void OnBackButtonPressed(object sender, EventArgs e)
@@ -366,9 +370,8 @@ namespace ObreRel
         }
        
         /// <summary>
-        /// On Android the result is only stored for OnStart to handle, so it acts when OnStart runs
-        /// next. On iOS it navigates immediately but reads the stored notifications field, so it
-        /// only acts when HandleNotificationReceived has already run.
+        /// On Android the result is only stored for OnStart (or OnResume, when the app was in the
+        /// background) to handle. On iOS it navigates immediately for the opened notification.
         /// </summary>
         private void HandleNotificationOpened(OSNotificationOpenedResult result)
         {
@@ -382,6 +385,7 @@ namespace ObreRel
                 try
                 {
                 TeamMemberDS teamMemberDS = new TeamMemberDS();
+                notifications = result.notification;
                 if (notifications != null)
                 {
                     var additionalData = notifications.payload.additionalData;
@@ -391,14 +395,14 @@ namespace ObreRel
 
                     Debug.WriteLine("Notification opened with text: " + message);
                     string type = notifications.payload.additionalData["ActionType"].ToString();
-                    // Same seen marking as OnStart: uses the IdNotifi field left by the received
-                    // handler.
+                    // Same seen marking as OnStart: by the opened notification's panel id.
+                    IdNotifi = int.Parse(notifications.payload.additionalData["NotificationPanelID"].ToString());
                     sql.UpdateNotificationState(IdNotifi, NotificationState.Seen, "#70C0C0C0");
                     teamMemberDS.ChangeNotificationsState(IdNotifi, NotificationState.Seen);
                     if (!type.Equals("-1") && !string.IsNullOrEmpty(type))
                     {
-                        // Unlike OnStart, NotificationPanelID is parsed once for every ActionType,
-                        // so a payload without it aborts all branches through the catch.
+                        // NotificationPanelID is parsed for every ActionType, so a payload
+                        // without it aborts all branches through the catch.
                         int NotificationPanelID = int.Parse(notifications.payload.additionalData["NotificationPanelID"].ToString());
                         if (type.Equals("0"))
                         {
@@ -464,8 +468,7 @@ namespace ObreRel
                         }
                         else if (type.Equals("4"))
                         {
-                            // ActionType "4" only sets the icon here; IdNotifi is not re-read on
-                            // this path.
+                            // ActionType "4" only sets the icon here.
                             icon = "iconAproved.png";
 
                         }
@@ -508,10 +511,11 @@ namespace ObreRel
             {
                 // ActionType "0" is a private chat: ChatMessagType "1" stores the message as new,
                 // "3" rewrites it as a deleted-message text entry and updates the stored copy, and
-                // any other value stores nothing; this branch leaves IdNotifi unchanged.
+                // any other value stores nothing; the row keeps this notification's panel id.
                 if (type.Equals("0"))
                 {
             string ChatMsgType = payload.additionalData["ChatMessagType"].ToString();
+                    IdNotifi = int.Parse(payload.additionalData["NotificationPanelID"].ToString());
                     ChatEnum = int.Parse(ChatMsgType);
                     string id = payload.additionalData["Id"].ToString();
                     IdFrom = int.Parse(id);

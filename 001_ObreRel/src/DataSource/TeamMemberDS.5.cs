@@ -130,9 +130,9 @@ namespace ObreRel.DataSource
                         else
                         {
                             // The format is month first on a 12-hour clock with an AM/PM marker,
-                            // and the tt designator follows the current culture. The server must
-                            // parse this exact format.
-                            CheckDate = mSQlLiteSource.GeLastActionDate(MethodType.Inbox).Value.ToString("MM/dd/yyyy hh:mm tt");
+                            // written in the invariant culture whatever the phone's region. The
+                            // server must parse this exact format.
+                            CheckDate = mSQlLiteSource.GeLastActionDate(MethodType.Inbox).Value.ToString("MM/dd/yyyy hh:mm tt", System.Globalization.CultureInfo.InvariantCulture);
                         }
 
 
