@@ -191,6 +191,10 @@ namespace ObreRel.Tests
             Assert.Contains("This Message was deleted", Run(s, "tap ChatListView"));
             lock (Server.Store.Lock)
                 Assert.True(messages[0].Deleted);
+
+            // A voice note that stops by itself (the 15-second limit) is sent as a second tap sends it.
+            Shows(Run(o, "file " + TempFile("long.wav", new byte[64]), "tap recording", "wait 16"), "image recording: \"record\"");
+            Assert.Equal(2, MessagesOf(chat).Count(m => m.MsgType == "Voice"));
         }
 
         [Fact]
@@ -234,6 +238,11 @@ namespace ObreRel.Tests
             Assert.All(MessagesOf(chat), m => Assert.Equal(chat.TaskId, m.TaskId));
             Run(o, "tap pin to top@0");
             Assert.True(MessagesOf(chat)[0].Deleted);
+            // Voice notes that stop by themselves (the 15-second limit) are sent on both task chats.
+            Run(o, "file " + TempFile("long1.wav", new byte[64]), "tap recording");
+            Shows(Run(s, "file " + TempFile("long2.wav", new byte[64]), "tap recording", "wait 16"), "image recording: \"record\"");
+            Shows(Later(o), "image recording: \"record\"");
+            Assert.Equal(4, MessagesOf(chat).Count(m => m.MsgType == "Voice"));
 
             // The private chat stays apart from the task's.
             Assert.Contains("list ChatListView: (0 rows)", OpenChat(o, "Sam Staff"));
@@ -311,6 +320,10 @@ namespace ObreRel.Tests
             Assert.Contains("This Message was deleted", Run(o, "tap groupchatList"));
             lock (Server.Store.Lock)
                 Assert.True(messages[1].Deleted);
+
+            // A voice note that stops by itself (the 15-second limit) is sent as a second tap sends it.
+            Shows(Run(o, "file " + TempFile("long.wav", new byte[64]), "tap recording", "wait 16"), "image recording: \"record\"");
+            Assert.Equal(2, MessagesOf(group).Count(m => m.MsgType == "Voice"));
         }
 
         [Fact]

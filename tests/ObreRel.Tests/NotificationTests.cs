@@ -133,6 +133,10 @@ namespace ObreRel.Tests
             Assert.Matches(@"\[0\] Hi boss \|", ChatOffline());
             Push(o, Payload("3"));
             Assert.Matches(@"\[0\] ⊘ This Message was deleted \|", ChatOffline());
+            // opened, the notification is marked read by its own panel id
+            Assert.Contains("> ChatPage", Run(o, "tap notification#1"));
+            lock (Server.Store.Lock)
+                Assert.True(n.Seen);
         }
 
         [Fact]

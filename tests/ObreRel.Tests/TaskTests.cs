@@ -50,7 +50,9 @@ namespace ObreRel.Tests
             // the next task starts from the form's own values, not the last task's nor a form left unsaved
             Run(olga, "tap Add New Task", "pick dateTo 2030-02-20", "pick tasktypepik Event", "pick PriorityPicker Critical", "pick Switch on", "pick PeriodicPicker Monthly",
                 "tap Staff", "pick checkbox#2 on", "tap To-do", "type TaskDescriptio Sweep", "tap image#1", "back");
-            Run(olga, "tap Add New Task", "type arCompanyNameEntry Wash the van", "tap Staff", "pick checkbox#1 on", "tap Save");
+            // a voice note that stops by itself (the 15-second limit) is attached as a second tap attaches it
+            Run(olga, "tap Add New Task", "type arCompanyNameEntry Wash the van", "file " + TempFile("van.wav", new byte[64]), "tap recording", "wait 16");
+            Run(olga, "tap Staff", "pick checkbox#1 on", "tap Save");
             AnswerAll(olga);
             lock (Server.Store.Lock)
             {
@@ -59,6 +61,7 @@ namespace ObreRel.Tests
                 Assert.Equal(System.DateTime.Today, next.End?.Date);
                 Assert.Equal((1, false, 0), (next.GroupTaskType, next.Repeated ?? false, Server.Store.Todos.Count(d => d.TaskId == next.Id)));
                 Assert.Equal(new[] { bob.Id }, Server.Store.Assignments.Where(a => a.TaskId == next.Id).Select(a => a.UserId));
+                Assert.Single(Server.Store.Attachments, x => x.TaskId == next.Id);
             }
             screen = Run(olga, "tap Tasks", "tap Sent");
             Shows(screen, "Assigned to 2 members | Paint the wall");
@@ -116,6 +119,12 @@ namespace ObreRel.Tests
             AnswerAll(bob);
             lock (Server.Store.Lock)
                 Assert.Equal(new[] { 2, 4 }, Server.Store.Todos.Where(d => Server.Store.Assignments.Any(a => a.TaskId == d.TaskId && a.UserId == member.Id)).Select(d => d.States[member.Id]));
+            // a to-do the owner has just removed: the server's refusal is shown and the tick put back
+            lock (Server.Store.Lock)
+                Server.Store.Todos.RemoveAll(d => d.Title == "Buy Paint the wall");
+            Shows(Run(bob, "pick checkbox#1 off", "answer Yes"), "This to-do doesn't exist");
+            AnswerAll(bob);
+            Shows(bob.Render(), "checkbox#1: on");
 
             screen = Run(bob, "tap Details", "pick slider 100", "tap Save", "answer Yes");
             Shows(screen, "Progress saved");
@@ -184,6 +193,12 @@ namespace ObreRel.Tests
             Shows(Run(olga, "tap To-do", "pick checkbox#1 on", "answer Yes"), "To-do saved");
             lock (Server.Store.Lock)
                 Assert.Equal(2, Server.Store.Todos.First(d => d.States.ContainsKey(member.Id)).States[member.Id]);
+            AnswerAll(olga);
+            lock (Server.Store.Lock)
+                Server.Store.Todos.RemoveAll(d => !d.States.ContainsKey(member.Id));
+            Shows(Run(olga, "pick checkbox#2 on", "answer Yes"), "This to-do doesn't exist");
+            AnswerAll(olga);
+            Shows(olga.Render(), "checkbox#2: off");
         }
 
         [Fact]
