@@ -158,7 +158,7 @@ namespace ObreRel.View.ContactsPages
 						SignalRClient.SentScreen = true;
 						MessagingCenter.Subscribe<SignalRClient>(this, "scroll", (sender) =>
 						{
-							ChatListView.ScrollTo(viewmodel.Chatlist.Last(), ScrollToPosition.End, true);
+							ChatListView.ScrollTo(viewmodel.Chatlist.LastOrDefault(), ScrollToPosition.End, true);
 						});
 
 						loadNotifiy.IsRunning = false;

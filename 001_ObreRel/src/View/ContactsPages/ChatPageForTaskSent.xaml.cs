@@ -186,10 +186,10 @@ namespace ObreRel.View.ContactsPages
                         viewmodel.PageSent = this;
                         SignalRClient.SentScreen = true;
                         // Lets the view model ask the page to scroll to its newest message with a
-                        // "scroll" message.
+                        // "scroll" message (an empty list has none).
                         MessagingCenter.Subscribe<SignalRClient>(this, "scroll", (sender) =>
                         {
-                            ChatListView.ScrollTo(viewmodel.Chatlist.Last(), ScrollToPosition.End, true);
+                            ChatListView.ScrollTo(viewmodel.Chatlist.LastOrDefault(), ScrollToPosition.End, true);
                         }, null);
 
                         loadNotifiy.IsRunning = false;

@@ -196,14 +196,13 @@ namespace ObreRel.View.GroupChat
                         {
                             await viewmodel.LoadChat(GroupID);
                             viewmodel.Page = this;
-                            // Last() throws on an empty list, so a "scroll" message must only be
-                            // sent when Chatlist has items.
+                            // An empty list has no last message to scroll to.
                             MessagingCenter.Subscribe<SignalRClient>(
                                  this,
                                  "scroll",
                                  (sender) =>
                                  {
-                                     this.groupchatList.ScrollTo(viewmodel.Chatlist.Last(), ScrollToPosition.End, true);
+                                     this.groupchatList.ScrollTo(viewmodel.Chatlist.LastOrDefault(), ScrollToPosition.End, true);
                                  }, null);
                             this.loadNotifiy.IsRunning = false;
                             this.loadNotifiy.IsVisible = false;
