@@ -1,4 +1,4 @@
-// Stand-in for the Android project's device side (002_ObreRelDroid: MainActivity's
+// Stand-in for the Android project's device side (ObreRel.Droid: MainActivity's
 // registrations and its services), done on this machine: the SQLite file, downloads, opening
 // files and the address book live in the Host's data folder; the package stand-ins get the
 // Host's files, network switch and pushes.

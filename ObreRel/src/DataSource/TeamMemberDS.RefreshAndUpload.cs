@@ -1,6 +1,6 @@
 /*
- * Two TeamMemberDS members the task view model calls that no piece holds: the background refresh
- * of the task lists after the sent list is shown, and the upload of a file to an existing task.
+ * The background refresh of the task lists after the sent list is shown, and the upload of a file
+ * to an existing task.
  */
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
