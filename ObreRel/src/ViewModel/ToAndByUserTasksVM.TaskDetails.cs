@@ -13,7 +13,6 @@ using static ObreRel.Helper.Utilities;
 using ObreRel.Model;
 using ObreRel.View;
 using Xamarin.Forms;
-using static ObreRel.Model.HelpModel;
 namespace ObreRel.ViewModel
 {
     public partial class ToAndByUserTasksVM : INotifyPropertyChanged
@@ -181,7 +180,7 @@ namespace ObreRel.ViewModel
                             // 9 give "5,9,".
                             teams = teams + t.AccId.ToString() + ",";
                         }
-                        await ToAndByUserTasksVM.WScaller.MakePostRequestByHttpClient("api/Company/ForwardTask", MRestService.SerializeContent(new be<int, int, string>(ForWordID, TaskID, teams)), true, true);
+                        await ToAndByUserTasksVM.WScaller.MakePostRequestByHttpClient("api/Company/ForwardTask", MRestService.SerializeContent(new Tuple<int, int, string>(ForWordID, TaskID, teams)), true, true);
 
                         // On success, the server's Arabic and English messages are shown on two
                         // lines and the page is closed.

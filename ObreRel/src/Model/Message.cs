@@ -1,0 +1,6 @@
+namespace ObreRel.Model
+{
+    public class Message
+    {
+    }
+}
