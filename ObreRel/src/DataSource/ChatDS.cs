@@ -121,12 +121,11 @@ namespace ObreRel.DataSource
                                                     // is rewritten below, because both the name and the
                                                     // URL come from the server-relative Value.
                                                     DependencyService.Get<IPicture>().DownloadImage(System.IO.Path.GetFileNameWithoutExtension(msg.Value), url, filetype);
-                                                    var path = DownloadFolder;
                                                     // From here on, the stored Value is a local file
                                                     // path under external storage plus "/TaskManager",
                                                     // not a server path. Later code cannot rebuild the
                                                     // download URL from it.
-                                                    msg.Value = path + msg.Value;
+                                                    msg.Value = DownloadFolder + msg.Value;
                                                 }
                                                 else
                                                 {
@@ -300,15 +299,11 @@ namespace ObreRel.DataSource
                             {
                                 foreach (var msg in messages1)
                                 {
-                                    SQlLiteDataSource SQL = SQ;
-                                    int msgv = msg.ChatMsgId;
-                                    int chatv = msg.ChatId;
-                                    var taskv = msg.TaskId;
                                     // TaskId is nullable, and .Value requires it to be set. A
                                     // message without a TaskId throws InvalidOperationException,
                                     // which the catch rethrows and which aborts the rest of the
                                     // batch.
-                                    var oldmsg = SQL.FindTaskMessageID(msgv, chatv, taskv.Value);
+                                    var oldmsg = SQ.FindTaskMessageID(msg.ChatMsgId, msg.ChatId, msg.TaskId.Value);
                                     if (oldmsg == null)
                                     {
                                         if (msg.MsgType == MsgType.Text || msg.MsgType == MsgType.Task)
@@ -614,8 +609,7 @@ namespace ObreRel.DataSource
                                             var filetype = url.Substring(url.LastIndexOf('.'), url.Length - url.LastIndexOf('.'));
                                             DependencyService.Get<IPicture>().DownloadImage(System.IO.Path.GetFileNameWithoutExtension(msg.Value), url, filetype);
 
-                                            var path = DownloadFolder;
-                                            msg.Value = path + msg.Value;
+                                            msg.Value = DownloadFolder + msg.Value;
                                         }
                                         else
                                         {
