@@ -58,7 +58,7 @@ namespace ObreRel.DataSource
                     using (MRestService restClient = new MRestService())
                     {
                         ObservableCollection<MessageDetials> messages = new ObservableCollection<MessageDetials>();
-                        List<MessageDetials> messages1 = null;
+                        List<MessageDetials> serverMessages = null;
 
                         SQlLiteDataSource SQ = SQlLiteDataSource.SQlLiteDataSourceTon;
                         // LastMsgID is sent as the current time, not as a message id, and TaskId
@@ -67,13 +67,13 @@ namespace ObreRel.DataSource
                         fullresult = restClient.fullresult;
                         if (restClient.fullresult.Success)
                         {
-                            messages1 = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
+                            serverMessages = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
 
                             // A ChatMsgId of -1 on the first element makes the whole batch skip
                             // the local sync. The list is still returned to the caller unchanged.
-                            if (messages1.Count != 0 && messages1[0].ChatMsgId != -1)
+                            if (serverMessages.Count != 0 && serverMessages[0].ChatMsgId != -1)
                             {
-                                foreach (var msg in messages1)
+                                foreach (var msg in serverMessages)
                                 {
 
                                     // Later elements are checked one by one as well, so any -1
@@ -247,7 +247,7 @@ namespace ObreRel.DataSource
 
                             // Returns the server's list after mutation, so attachment Values
                             // already hold local paths or full URLs.
-                            return new List<MessageDetials>(messages1);
+                            return new List<MessageDetials>(serverMessages);
                         }
                         else
                         {
@@ -280,7 +280,7 @@ namespace ObreRel.DataSource
                 using (MRestService restClient = new MRestService())
                 {
                     List<MessageDetials> messages = new List<MessageDetials>();
-                    List<MessageDetials> messages1 = null;
+                    List<MessageDetials> serverMessages = null;
 
                     try
                     {
@@ -290,14 +290,14 @@ namespace ObreRel.DataSource
                         fullresult = restClient.fullresult;
                         if (restClient.fullresult.Success)
                         {
-                            messages1 = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
+                            serverMessages = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
 
                             // The whole batch is skipped when the first element has ChatId -1 or
                             // ChatMsgId -1. No per-message -1 check follows, so later entries are
                             // all written.
-                            if (messages1.Count != 0 && messages1[0].ChatId != -1 && messages1[0].ChatMsgId != -1)
+                            if (serverMessages.Count != 0 && serverMessages[0].ChatId != -1 && serverMessages[0].ChatMsgId != -1)
                             {
-                                foreach (var msg in messages1)
+                                foreach (var msg in serverMessages)
                                 {
                                     // TaskId is nullable, and .Value requires it to be set. A
                                     // message without a TaskId throws InvalidOperationException,
@@ -420,7 +420,7 @@ namespace ObreRel.DataSource
                             }
                             // A null from the server's JSON would fail at Count above, not here,
                             // so reaching this line means the list is non-null.
-                            return new List<MessageDetials>(messages1);
+                            return new List<MessageDetials>(serverMessages);
                         }
                         else
                         {
@@ -452,7 +452,7 @@ namespace ObreRel.DataSource
                 using (MRestService restClient = new MRestService())
                 {
                     ObservableCollection<MessageDetials> messages = new ObservableCollection<MessageDetials>();
-                    List<MessageDetials> messages1 = null;
+                    List<MessageDetials> serverMessages = null;
 
 
                     try
@@ -476,11 +476,11 @@ namespace ObreRel.DataSource
                         fullresult = restClient.fullresult;
                         if (restClient.fullresult.Success)
                         {
-                            messages1 = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
+                            serverMessages = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
 
-                            if (messages1.Count != 0)
+                            if (serverMessages.Count != 0)
                             {
-                                foreach (var msg in messages1)
+                                foreach (var msg in serverMessages)
                                 {
                                     // Same attachment rule as the loaders: Text and Task keep
                                     // Value, and anything else is downloaded on Android or turned
@@ -545,7 +545,7 @@ namespace ObreRel.DataSource
                                     }
                                 }
                             }
-                            return new ObservableCollection<MessageDetials>(messages1);
+                            return new ObservableCollection<MessageDetials>(serverMessages);
                         }
                         else
                         {
@@ -579,7 +579,7 @@ namespace ObreRel.DataSource
                 using (MRestService restClient = new MRestService())
                 {
                     ObservableCollection<MessageDetials> messages = new ObservableCollection<MessageDetials>();
-                    List<MessageDetials> messages1 = null;
+                    List<MessageDetials> serverMessages = null;
 
                     try
                     {
@@ -590,12 +590,12 @@ namespace ObreRel.DataSource
                         fullresult = restClient.fullresult;
                         if (restClient.fullresult.Success)
                         {
-                            messages1 = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
+                            serverMessages = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
 
-                            if (messages1.Count != 0)
+                            if (serverMessages.Count != 0)
                             {
 
-                                foreach (var msg in messages1)
+                                foreach (var msg in serverMessages)
                                 {
                                     if (msg.MsgType == MsgType.Task)
                                     {
@@ -624,7 +624,7 @@ namespace ObreRel.DataSource
                             }
 
 
-                            return new ObservableCollection<MessageDetials>(messages1);
+                            return new ObservableCollection<MessageDetials>(serverMessages);
                         }
                         else
                         {
@@ -660,7 +660,7 @@ namespace ObreRel.DataSource
                 using (MRestService restClient = new MRestService())
                 {
                     ObservableCollection<MessageDetials> messages = new ObservableCollection<MessageDetials>();
-                    List<MessageDetials> messages1 = null;
+                    List<MessageDetials> serverMessages = null;
 
                     try
                     {
@@ -671,10 +671,10 @@ namespace ObreRel.DataSource
                         fullresult = restClient.fullresult;
                         if (restClient.fullresult.Success)
                         {
-                            messages1 = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
-                            if (messages1.Count != 0)
+                            serverMessages = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
+                            if (serverMessages.Count != 0)
                             {
-                                foreach (var msg in messages1)
+                                foreach (var msg in serverMessages)
                                 {
                                     if (msg.MsgType == MsgType.Task)
                                     {
@@ -688,7 +688,7 @@ namespace ObreRel.DataSource
                                     }
                                 }
                             }
-                            return new ObservableCollection<MessageDetials>(messages1);
+                            return new ObservableCollection<MessageDetials>(serverMessages);
                         }
                         else
                         {
@@ -1016,7 +1016,7 @@ namespace ObreRel.DataSource
                 using (MRestService restClient = new MRestService())
                 {
                     ObservableCollection<MessageDetials> messages = new ObservableCollection<MessageDetials>();
-                    List<MessageDetials> messages1 = null;
+                    List<MessageDetials> serverMessages = null;
 
                     try
                     {
@@ -1028,14 +1028,14 @@ namespace ObreRel.DataSource
                         fullresult = restClient.fullresult;
                         if (restClient.fullresult.Success)
                         {
-                            messages1 = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
+                            serverMessages = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
 
                             // As in the private loader, a -1 ChatMsgId on the first element skips
                             // the sync for the whole batch. There is no per-message check after
                             // that.
-                            if (messages1.Count != 0 && messages1[0].ChatMsgId != -1)
+                            if (serverMessages.Count != 0 && serverMessages[0].ChatMsgId != -1)
                             {
-                                foreach (var msg in messages1)
+                                foreach (var msg in serverMessages)
                                 {
                                     // Group messages are matched with FindMsgIDGroup on ChatMsgId
                                     // and ChatId, but saved through the same AddMessage and
@@ -1156,7 +1156,7 @@ namespace ObreRel.DataSource
 
 
                             }
-                            return new List<MessageDetials>(messages1);
+                            return new List<MessageDetials>(serverMessages);
                         }
                         else
                         {
