@@ -317,9 +317,9 @@ namespace ObreRel.DataSource
                                         {
                                             if (Device.RuntimePlatform.Equals("Android"))
                                             {
-                                                string urll = Utilities.API_URL + "Uploads/Attachments" + msg.Value;
-                                                var filetypee = urll.Substring(urll.LastIndexOf('.'), urll.Length - urll.LastIndexOf('.'));
-                                                DependencyService.Get<IPicture>().DownloadImage(System.IO.Path.GetFileNameWithoutExtension(msg.Value), urll, filetypee);
+                                                string url = Utilities.API_URL + "Uploads/Attachments" + msg.Value;
+                                                var filetype = url.Substring(url.LastIndexOf('.'), url.Length - url.LastIndexOf('.'));
+                                                DependencyService.Get<IPicture>().DownloadImage(System.IO.Path.GetFileNameWithoutExtension(msg.Value), url, filetype);
                                                 msg.Value = DownloadFolder + msg.Value;
                                             }
                                             else
