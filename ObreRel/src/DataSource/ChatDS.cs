@@ -769,15 +769,15 @@ namespace ObreRel.DataSource
                             // The same JSON is deserialised twice into two shapes. The
                             // GroupListDetails copy drives the local sync, and the MessageDetials
                             // copy is what the caller receives.
-                            var v = JsonConvert.DeserializeObject<List<GroupListDetails>>(result);
+                            var groups = JsonConvert.DeserializeObject<List<GroupListDetails>>(result);
                             // An empty server list skips the whole sync, including the delete
                             // pass, so local groups are kept rather than cleared.
-                            if (v.Count != 0)
+                            if (groups.Count != 0)
                             {
 
                                 // This loop variable hides the static field group inside the loop.
                                 // Here group is the server row, not the flag.
-                                foreach (var group in v)
+                                foreach (var group in groups)
                                 {
                                     // Rows with ChatId -1 are skipped individually rather than
                                     // ending the batch.
@@ -799,7 +799,7 @@ namespace ObreRel.DataSource
                                 // local group.
                                 foreach (var item in SQ.GetGroups())
                                 {
-                                    if (!v.Any(t => t.ChatId == item.ChatId))
+                                    if (!groups.Any(t => t.ChatId == item.ChatId))
                                     {
                                         SQ.DeleteGroup(item);
                                     }
