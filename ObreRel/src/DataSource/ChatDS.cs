@@ -847,20 +847,20 @@ namespace ObreRel.DataSource
                             List<UserContactGroup> mem = JsonConvert.DeserializeObject<List<UserContactGroup>>(result);
                             if (mem.Count != 0)
                             {
-                                foreach (var group in mem)
+                                foreach (var member in mem)
                                 {
                                     // GroupID is not in the server rows, so it is set from id on
                                     // both branches before saving. Without it, the row would not
                                     // be found by GetGroupMembers(id) in the delete pass.
-                                    if (SQ.FindIDGroupMember(group.Contact_ID, id) == null)
+                                    if (SQ.FindIDGroupMember(member.Contact_ID, id) == null)
                                     {
-                                        group.GroupID = id;
-                                        SQ.AddGroupMember(group);
+                                        member.GroupID = id;
+                                        SQ.AddGroupMember(member);
                                     }
                                     else
                                     {
-                                        group.GroupID = id;
-                                        SQ.UpdateGroupMembers(group);
+                                        member.GroupID = id;
+                                        SQ.UpdateGroupMembers(member);
                                     }
                                 }
                                 // Same rule as groups: an empty server list skips this pass, so
