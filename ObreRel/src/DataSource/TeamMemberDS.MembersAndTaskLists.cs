@@ -41,7 +41,7 @@ namespace ObreRel.DataSource
                             // The new token is written to the local user record so that later
                             // calls to Utilities.SQlLiteMobileUser pick it up. Line 42 relies on
                             // this before it sets MRestService.Token.
-                            AccountManagerControl.AccessToken = ((JToken)responsFatch.List).SelectToken("AccessToken").ToString();
+                            AccountManagerControl.AccessToken = responsFatch.List.SelectToken("AccessToken").ToString();
                             mSQlLiteSource.UpdateMobileuser(AccountManagerControl);
                         }
                         MRestService.Token = Utilities.SQlLiteMobileUser.AccessToken;
@@ -92,7 +92,7 @@ namespace ObreRel.DataSource
                         if (responsFatch.Success.ToLower().Equals("true"))
                         {
                             var AccountManagerControl = Utilities.SQlLiteMobileUser;
-                            AccountManagerControl.AccessToken = ((JToken)responsFatch.List).SelectToken("AccessToken").ToString();
+                            AccountManagerControl.AccessToken = responsFatch.List.SelectToken("AccessToken").ToString();
                             mSQlLiteSource.UpdateMobileuser(AccountManagerControl);
                         }
                         MRestService.Token = Utilities.SQlLiteMobileUser.AccessToken;

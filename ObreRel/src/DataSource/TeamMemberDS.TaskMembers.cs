@@ -56,7 +56,7 @@ namespace ObreRel.DataSource
                             // Setting the token on the shared user object and then writing it
                             // through sql keeps the in-memory copy and the SQLite row the same for
                             // later calls.
-                            mobileuser.AccessToken = ((JToken)Dresult.List).SelectToken("AccessToken").ToString();
+                            mobileuser.AccessToken = Dresult.List.SelectToken("AccessToken").ToString();
                             sql.UpdateMobileuser(mobileuser);
                         }
                         // The static token has to be set again before the retry, because it still
