@@ -46,11 +46,10 @@ namespace ObreRel.DataSource
                         }
                         MRestService.Token = Utilities.SQlLiteMobileUser.AccessToken;
                         var result2 = await restService.MakePostRequestByHttpClient("api/Company/ADDTeamMemebr", MRestService.SerializeContent(new { code = code }));
-                        var res = result2;
                         // Keeps the service's full result on the shared field, so callers can
                         // inspect the retry's outcome after this method returns.
                         fullresult = restService.fullresult;
-                        DynamicData responsFatch2 = new DynamicData(res);
+                        DynamicData responsFatch2 = new DynamicData(result2);
                         // Only the Arabic message of the retried call is returned.
                         resultFatch = responsFatch2.ArabicMessage;
                     }
@@ -145,11 +144,10 @@ namespace ObreRel.DataSource
 
                         // WorkerNumber 0 is sent as a fixed value with every inbox request.
                         var result = await restService.MakePostRequestByHttpClient("api/Company/GetTasksOfCurUser", MRestService.SerializeContent(new { Date = CheckDate, WorkerNumber = 0 }));
-                        var res = result;
                         fullresult = restService.fullresult;
                         if (restService.fullresult.Success)
                         {
-                            TasksListResult = JsonConvert.DeserializeObject<List<TaskOfCurUser>>(res);
+                            TasksListResult = JsonConvert.DeserializeObject<List<TaskOfCurUser>>(result);
                             // An empty server list leaves the local tables and the stored sync
                             // date unchanged, so the next call asks again from the same date.
                             if (TasksListResult.Count != 0)
@@ -169,7 +167,7 @@ namespace ObreRel.DataSource
                                             // on the server through its TaskId, and only then
                                             // removed locally. TaskId must have a value here, or
                                             // .Value throws.
-                                            var Loaddetails = await this.RemoveTaskOfOwner(item.TaskId.Value);
+                                            await this.RemoveTaskOfOwner(item.TaskId.Value);
                                             mSQlLiteSource.DeleteInboxTask(item);
                                         }
                                         else
@@ -242,11 +240,10 @@ namespace ObreRel.DataSource
                         // Only the first page of three sent tasks is requested, with page
                         // numbering starting at 0.
                         var result = await restService.MakePostRequestByHttpClient("api/Company/GetUserCreatedTasks", MRestService.SerializeContent(new { PageSize = 3, CurrentPage = 0 }));
-                        var res = result;
                         fullresult = restService.fullresult;
                         if (restService.fullresult.Success)
                         {
-                            TasksListResult = JsonConvert.DeserializeObject<List<TasksOfCurOwner>>(res);
+                            TasksListResult = JsonConvert.DeserializeObject<List<TasksOfCurOwner>>(result);
                             // When the server returns no tasks, the local sent-task table is left
                             // as it is.
                             if (TasksListResult.Count != 0)
@@ -300,7 +297,6 @@ namespace ObreRel.DataSource
                         // DeleteTaskOfOwner, which calls DeleteTask. GetInboxTask also calls it
                         // for tasks that arrive already flagged as deleted.
                         var result = await restService.MakePostRequestByHttpClient("api/Company/ChangeISDeltedTask", MRestService.SerializeContent(new { Id = Id }));
-                        var res = result;
                         fullresult = restService.fullresult;
                         if (restService.fullresult.Success)
                         {
@@ -332,7 +328,6 @@ namespace ObreRel.DataSource
                     using (var restService = new MRestService())
                     {
                         var result = await restService.MakePostRequestByHttpClient("api/Company/DeleteTask", MRestService.SerializeContent(new { Id = Id }));
-                        var res = result;
                         fullresult = restService.fullresult;
                         if (restService.fullresult.Success)
                         {

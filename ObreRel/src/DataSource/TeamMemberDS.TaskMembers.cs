@@ -31,8 +31,7 @@ namespace ObreRel.DataSource
                     string JSON_result = "";
                     MRestService.Token = Utilities.SQlLiteMobileUser.AccessToken;
 
-                    HttpContent formContent = MRestService.SerializeContent(new { taskid = id });
-                    JSON_result = await client.MakePostRequestByHttpClient("api/Company/GetTodo", formContent, true, true);
+                    JSON_result = await client.MakePostRequestByHttpClient("api/Company/GetTodo", MRestService.SerializeContent(new { taskid = id }), true, true);
                     // The check is a substring match on the whole reply text, so any body that
                     // contains "404" anywhere also takes the re-login path.
                     if (JSON_result.Contains("404"))
@@ -129,8 +128,7 @@ namespace ObreRel.DataSource
                     string JSON_result = "";
                     MRestService.Token = Utilities.SQlLiteMobileUser.AccessToken;
 
-                    HttpContent formContent = MRestService.SerializeContent(new { id = taskid });
-                    JSON_result = await client.MakePostRequestByHttpClient("api/Company/GetOwnerTaskDetailTeamMemebrs", formContent, true, true);
+                    JSON_result = await client.MakePostRequestByHttpClient("api/Company/GetOwnerTaskDetailTeamMemebrs", MRestService.SerializeContent(new { id = taskid }), true, true);
                     if (JSON_result.Contains("404"))
                     {
 
@@ -208,8 +206,7 @@ namespace ObreRel.DataSource
                     string messageResult = "";
                     MRestService.Token = Utilities.SQlLiteMobileUser.AccessToken;
 
-                    HttpContent formContent = MRestService.SerializeContent(new { taskId = taskId, userId = userid });
-                    JSON_result = await client.MakePostRequestByHttpClient("api/Company/AddUserToTask", formContent, true, true);
+                    JSON_result = await client.MakePostRequestByHttpClient("api/Company/AddUserToTask", MRestService.SerializeContent(new { taskId = taskId, userId = userid }), true, true);
                     // Only a failed add is taken as an expired token: a successful reply that
                     // contains "404" is not sent again.
                     if (!client.fullresult.Success && JSON_result.Contains("404"))
