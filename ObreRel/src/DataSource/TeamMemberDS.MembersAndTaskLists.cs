@@ -37,12 +37,12 @@ namespace ObreRel.DataSource
                         // the retry below still runs with that old token.
                         if (responsFatch.Success.ToLower().Equals("true"))
                         {
-                            var AccountManagerControl = Utilities.SQlLiteMobileUser;
+                            var mobileUser = Utilities.SQlLiteMobileUser;
                             // The new token is written to the local user record so that later
                             // calls to Utilities.SQlLiteMobileUser pick it up. Line 42 relies on
                             // this before it sets MRestService.Token.
-                            AccountManagerControl.AccessToken = responsFatch.List.SelectToken("AccessToken").ToString();
-                            mSQlLiteSource.UpdateMobileuser(AccountManagerControl);
+                            mobileUser.AccessToken = responsFatch.List.SelectToken("AccessToken").ToString();
+                            mSQlLiteSource.UpdateMobileuser(mobileUser);
                         }
                         MRestService.Token = Utilities.SQlLiteMobileUser.AccessToken;
                         var result2 = await restService.MakePostRequestByHttpClient("api/Company/ADDTeamMemebr", MRestService.SerializeContent(new { code = code }));
@@ -90,9 +90,9 @@ namespace ObreRel.DataSource
                         DynamicData responsFatch = new DynamicData(result1);
                         if (responsFatch.Success.ToLower().Equals("true"))
                         {
-                            var AccountManagerControl = Utilities.SQlLiteMobileUser;
-                            AccountManagerControl.AccessToken = responsFatch.List.SelectToken("AccessToken").ToString();
-                            mSQlLiteSource.UpdateMobileuser(AccountManagerControl);
+                            var mobileUser = Utilities.SQlLiteMobileUser;
+                            mobileUser.AccessToken = responsFatch.List.SelectToken("AccessToken").ToString();
+                            mSQlLiteSource.UpdateMobileuser(mobileUser);
                         }
                         MRestService.Token = Utilities.SQlLiteMobileUser.AccessToken;
                         var result2 = await restService.MakePostRequestByHttpClient("api/Company/RemoveTeamMemebr", MRestService.SerializeContent(new { memberId = memeberId }));
