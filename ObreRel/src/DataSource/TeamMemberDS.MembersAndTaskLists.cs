@@ -288,7 +288,7 @@ namespace ObreRel.DataSource
         {
             if (CrossConnectivity.Current.IsConnected)
             {
-                string TasksListResult = "";
+                string message = "";
                 try
                 {
                     using (var restService = new MRestService())
@@ -303,10 +303,10 @@ namespace ObreRel.DataSource
                             // On success the text is the Arabic message, then a newline, then the
                             // English message. On failure the empty string is returned and no
                             // exception is thrown.
-                            TasksListResult = restService.fullresult.ArabicMessage + "\n" + restService.fullresult.EnglishMessage;
+                            message = restService.fullresult.ArabicMessage + "\n" + restService.fullresult.EnglishMessage;
 
                         }
-                        return TasksListResult;
+                        return message;
                     }
                 }
                 catch (Exception ex)
@@ -322,7 +322,7 @@ namespace ObreRel.DataSource
         {
             if (CrossConnectivity.Current.IsConnected)
             {
-                string TasksListResult = "";
+                string message = "";
                 try
                 {
                     using (var restService = new MRestService())
@@ -334,10 +334,10 @@ namespace ObreRel.DataSource
                             // The result is built the same way as in RemoveTaskOfOwner: Arabic and
                             // English messages joined by a newline on success, and the empty
                             // string otherwise.
-                            TasksListResult = restService.fullresult.ArabicMessage + "\n" + restService.fullresult.EnglishMessage;
+                            message = restService.fullresult.ArabicMessage + "\n" + restService.fullresult.EnglishMessage;
 
                         }
-                        return TasksListResult;
+                        return message;
                     }
                 }
                 catch (Exception ex)
