@@ -39,8 +39,8 @@ namespace ObreRel.DataSource
                         {
                             var mobileUser = Utilities.SQlLiteMobileUser;
                             // The new token is written to the local user record so that later
-                            // calls to Utilities.SQlLiteMobileUser pick it up. Line 42 relies on
-                            // this before it sets MRestService.Token.
+                            // calls to Utilities.SQlLiteMobileUser pick it up. Setting
+                            // MRestService.Token below relies on this.
                             mobileUser.AccessToken = responsFatch.List.SelectToken("AccessToken").ToString();
                             mSQlLiteSource.UpdateMobileuser(mobileUser);
                         }
