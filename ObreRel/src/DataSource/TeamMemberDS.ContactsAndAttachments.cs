@@ -329,7 +329,7 @@ namespace ObreRel.DataSource
 
                     try
                     {
-                        var ErrorMSG = "";
+                        var message = "";
                         var result = await restService.MakePostRequestByHttpClient("api/Company/DeleteAttachments", MRestService.SerializeContent(new { ID = AttachId }));
 
                         fullresult = restService.fullresult;
@@ -338,11 +338,11 @@ namespace ObreRel.DataSource
                         {
                             // On success the result holds both the Arabic and English messages,
                             // joined by a newline. On failure an empty string is returned.
-                            ErrorMSG = restService.fullresult.ArabicMessage + "\n" + restService.fullresult.EnglishMessage;
+                            message = restService.fullresult.ArabicMessage + "\n" + restService.fullresult.EnglishMessage;
 
                         }
 
-                        return ErrorMSG;
+                        return message;
 
 
                     }
