@@ -27,7 +27,7 @@ namespace ObreRel.DataSource
                 if (CrossConnectivity.Current.IsConnected)
                 {
 
-                    List<TaskOfMyTeam> Dic = null;
+                    List<TaskOfMyTeam> tasks = null;
 
 
                     try
@@ -48,13 +48,13 @@ namespace ObreRel.DataSource
                             {
                                 // On a failed result nothing is deserialized and the method
                                 // returns null rather than an empty list.
-                                Dic = JsonConvert.DeserializeObject<List<TaskOfMyTeam>>(PostRequest);
+                                tasks = JsonConvert.DeserializeObject<List<TaskOfMyTeam>>(PostRequest);
 
-                                if (Dic.Count > 0)
+                                if (tasks.Count > 0)
                                 {
 
 
-                                    foreach (TaskOfMyTeam sentit in Dic)
+                                    foreach (TaskOfMyTeam sentit in tasks)
                                     {
                                         // Upsert by Id: a task already stored locally is
                                         // overwritten with the server copy, and a new one is
@@ -75,7 +75,7 @@ namespace ObreRel.DataSource
                                     // rows untouched.
                                     foreach (TaskOfMyTeam item in TodosDB.GetTaskOfTrace())
                                     {
-                                        if (!(Dic.Any(t => t.Id == item.Id)))
+                                        if (!(tasks.Any(t => t.Id == item.Id)))
                                         {
                                             TodosDB.DeleteTraceTask(item);
                                         }
@@ -92,7 +92,7 @@ namespace ObreRel.DataSource
                         // the original exception type.
                         throw new Exception(ex.Message);
                     }
-                    return Dic;
+                    return tasks;
                 }
                 else
                 {
@@ -120,7 +120,7 @@ namespace ObreRel.DataSource
                 if (CrossConnectivity.Current.IsConnected)
                 {
 
-                    string Dic = "";
+                    string message = "";
 
                     try
                     {
@@ -139,7 +139,7 @@ namespace ObreRel.DataSource
                               
 
                                 // Example: the messages "A" and "B" produce "A\nB".
-                                Dic = service.fullresult.ArabicMessage + "\n" + service.fullresult.EnglishMessage;
+                                message = service.fullresult.ArabicMessage + "\n" + service.fullresult.EnglishMessage;
 
                             }
                         }
@@ -149,7 +149,7 @@ namespace ObreRel.DataSource
                     {
                         throw new Exception(ex.Message);
                     }
-                    return Dic;
+                    return message;
                 }
                 else
                 {
@@ -175,7 +175,7 @@ namespace ObreRel.DataSource
                 if (CrossConnectivity.Current.IsConnected)
                 {
 
-                    string Dic = "";
+                    string message = "";
 
                     try
                     {
@@ -192,7 +192,7 @@ namespace ObreRel.DataSource
                             {
 
 
-                                Dic = service.fullresult.ArabicMessage + "\n" + service.fullresult.EnglishMessage;
+                                message = service.fullresult.ArabicMessage + "\n" + service.fullresult.EnglishMessage;
 
                             }
                         }
@@ -202,7 +202,7 @@ namespace ObreRel.DataSource
                     {
                         throw new Exception(ex.Message);
                     }
-                    return Dic;
+                    return message;
                 }
                 else
                 {
@@ -228,7 +228,7 @@ namespace ObreRel.DataSource
                 if (CrossConnectivity.Current.IsConnected)
                 {
 
-                    List<ToDoInbox> Dic = null;
+                    List<ToDoInbox> todos = null;
 
                     try
                     {
@@ -243,12 +243,12 @@ namespace ObreRel.DataSource
                             fullresult = service.fullresult;
                             if (service.fullresult.Success)
                             {
-                                Dic = JsonConvert.DeserializeObject<List<ToDoInbox>>(PostRequest);
+                                todos = JsonConvert.DeserializeObject<List<ToDoInbox>>(PostRequest);
 
-                                if (Dic.Count > 0)
+                                if (todos.Count > 0)
                                 {
 
-                                    foreach (ToDoInbox sentit in Dic)
+                                    foreach (ToDoInbox sentit in todos)
                                     {
                                         if (TodosDB.FindIDInboxTodo(sentit.Id) == null)
                                         {
@@ -275,7 +275,7 @@ namespace ObreRel.DataSource
                                     // deleted here.
                                     foreach (ToDoInbox item in TodosDB.GetTodoInboxCurUser(id))
                                     {
-                                        if (!(Dic.Any(t => t.Id == item.Id)))
+                                        if (!(todos.Any(t => t.Id == item.Id)))
                                         {
                                             TodosDB.DeleteInboxTodo(item);
                                         }
@@ -291,7 +291,7 @@ namespace ObreRel.DataSource
                     {
                         throw new Exception(ex.Message);
                     }
-                    return Dic;
+                    return todos;
                 }
                 else
                 {
@@ -316,7 +316,7 @@ namespace ObreRel.DataSource
                 if (CrossConnectivity.Current.IsConnected)
                 {
 
-                    List<TasksOfCurOwner> Dic = null;
+                    List<TasksOfCurOwner> details = null;
 
                     try
                     {
@@ -331,19 +331,19 @@ namespace ObreRel.DataSource
                             fullresult = service.fullresult;
                             if (service.fullresult.Success)
                             {
-                                Dic = JsonConvert.DeserializeObject<List<TasksOfCurOwner>>(PostRequest);
-                                if (Dic.Count > 0)
+                                details = JsonConvert.DeserializeObject<List<TasksOfCurOwner>>(PostRequest);
+                                if (details.Count > 0)
                                 {
                                     // Only the first returned element is stored, keyed by its
                                     // TaskId. TaskId.Value throws if that first element has no
                                     // task id.
-                                    if (TodosDB.FindIDSentTaskDetails(Dic[0].TaskId.Value) == null)
+                                    if (TodosDB.FindIDSentTaskDetails(details[0].TaskId.Value) == null)
                                     {
-                                        TodosDB.AddSentTaskDetails(Dic[0]);
+                                        TodosDB.AddSentTaskDetails(details[0]);
                                     }
                                     else
                                     {
-                                        TodosDB.UpdateSentTaskDetails(Dic[0]);
+                                        TodosDB.UpdateSentTaskDetails(details[0]);
                                     }
                                 }
                             }
@@ -355,7 +355,7 @@ namespace ObreRel.DataSource
                     {
                         throw new Exception(ex.Message);
                     }
-                    return Dic;
+                    return details;
                 }
                 else
                 {
@@ -376,7 +376,7 @@ namespace ObreRel.DataSource
         {
             try
             {
-                List<ToDoSent> Dic = null;
+                List<ToDoSent> todos = null;
                 var TodosDB = SQlLiteDataSource.SQlLiteDataSourceTon;
 
                 if (CrossConnectivity.Current.IsConnected)
@@ -396,11 +396,11 @@ namespace ObreRel.DataSource
                             fullresult = service.fullresult;
                             if (service.fullresult.Success)
                             {
-                                Dic = JsonConvert.DeserializeObject<List<ToDoSent>>(PostRequest);
+                                todos = JsonConvert.DeserializeObject<List<ToDoSent>>(PostRequest);
                                 var TodoSentdb = TodosDB.GetTodoSent(id);
-                                if (Dic.Count > 0)
+                                if (todos.Count > 0)
                                 {
-                                    foreach (ToDoSent sentit in Dic)
+                                    foreach (ToDoSent sentit in todos)
                                     {
                                         if (TodosDB.FindIDSentTodo(sentit.Id) == null)
                                         {
@@ -421,7 +421,7 @@ namespace ObreRel.DataSource
                                     // list is empty.
                                     foreach (ToDoSent item in TodosDB.GetTodoSent(id))
                                     {
-                                        if (!(Dic.Any(t => t.Id == item.Id)))
+                                        if (!(todos.Any(t => t.Id == item.Id)))
                                         {
                                             TodosDB.DeleteSentTodo(item);
                                         }
@@ -437,7 +437,7 @@ namespace ObreRel.DataSource
                     {
                         throw new Exception(ex.Message);
                     }
-                    return Dic;
+                    return todos;
                 }
                 else
                 {
@@ -462,7 +462,7 @@ namespace ObreRel.DataSource
 
                 if (CrossConnectivity.Current.IsConnected)
                 {
-                    List<CommentsTaskDetails> Dic = null;
+                    List<CommentsTaskDetails> reviews = null;
                     
                     try
                     {
@@ -478,7 +478,7 @@ namespace ObreRel.DataSource
                             fullresult = service.fullresult;
                             if (service.fullresult.Success)
                             {
-                                Dic = JsonConvert.DeserializeObject<List<CommentsTaskDetails>>(PostRequest);
+                                reviews = JsonConvert.DeserializeObject<List<CommentsTaskDetails>>(PostRequest);
                             }
 
 
@@ -489,7 +489,7 @@ namespace ObreRel.DataSource
                     {
                         throw new Exception(ex.Message);
                     }
-                    return Dic;
+                    return reviews;
                 }
                 else
                 {
