@@ -58,7 +58,7 @@ namespace ObreRel.DataSource
                     using (MRestService restClient = new MRestService())
                     {
                         ObservableCollection<MessageDetials> messages = new ObservableCollection<MessageDetials>();
-                        List<MessageDetials> messages1 = null;
+                        List<MessageDetials> serverMessages = null;
 
                         SQlLiteDataSource SQ = SQlLiteDataSource.SQlLiteDataSourceTon;
                         // LastMsgID is sent as the current time, not as a message id, and TaskId
@@ -67,13 +67,13 @@ namespace ObreRel.DataSource
                         fullresult = restClient.fullresult;
                         if (restClient.fullresult.Success)
                         {
-                            messages1 = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
+                            serverMessages = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
 
                             // A ChatMsgId of -1 on the first element makes the whole batch skip
                             // the local sync. The list is still returned to the caller unchanged.
-                            if (messages1.Count != 0 && messages1[0].ChatMsgId != -1)
+                            if (serverMessages.Count != 0 && serverMessages[0].ChatMsgId != -1)
                             {
-                                foreach (var msg in messages1)
+                                foreach (var msg in serverMessages)
                                 {
 
                                     // Later elements are checked one by one as well, so any -1
@@ -121,12 +121,11 @@ namespace ObreRel.DataSource
                                                     // is rewritten below, because both the name and the
                                                     // URL come from the server-relative Value.
                                                     DependencyService.Get<IPicture>().DownloadImage(System.IO.Path.GetFileNameWithoutExtension(msg.Value), url, filetype);
-                                                    var path = DownloadFolder;
                                                     // From here on, the stored Value is a local file
                                                     // path under external storage plus "/TaskManager",
                                                     // not a server path. Later code cannot rebuild the
                                                     // download URL from it.
-                                                    msg.Value = path + msg.Value;
+                                                    msg.Value = DownloadFolder + msg.Value;
                                                 }
                                                 else
                                                 {
@@ -248,7 +247,7 @@ namespace ObreRel.DataSource
 
                             // Returns the server's list after mutation, so attachment Values
                             // already hold local paths or full URLs.
-                            return new List<MessageDetials>(messages1);
+                            return new List<MessageDetials>(serverMessages);
                         }
                         else
                         {
@@ -281,7 +280,7 @@ namespace ObreRel.DataSource
                 using (MRestService restClient = new MRestService())
                 {
                     List<MessageDetials> messages = new List<MessageDetials>();
-                    List<MessageDetials> messages1 = null;
+                    List<MessageDetials> serverMessages = null;
 
                     try
                     {
@@ -291,24 +290,20 @@ namespace ObreRel.DataSource
                         fullresult = restClient.fullresult;
                         if (restClient.fullresult.Success)
                         {
-                            messages1 = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
+                            serverMessages = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
 
                             // The whole batch is skipped when the first element has ChatId -1 or
                             // ChatMsgId -1. No per-message -1 check follows, so later entries are
                             // all written.
-                            if (messages1.Count != 0 && messages1[0].ChatId != -1 && messages1[0].ChatMsgId != -1)
+                            if (serverMessages.Count != 0 && serverMessages[0].ChatId != -1 && serverMessages[0].ChatMsgId != -1)
                             {
-                                foreach (var msg in messages1)
+                                foreach (var msg in serverMessages)
                                 {
-                                    SQlLiteDataSource SQL = SQ;
-                                    int msgv = msg.ChatMsgId;
-                                    int chatv = msg.ChatId;
-                                    var taskv = msg.TaskId;
                                     // TaskId is nullable, and .Value requires it to be set. A
                                     // message without a TaskId throws InvalidOperationException,
                                     // which the catch rethrows and which aborts the rest of the
                                     // batch.
-                                    var oldmsg = SQL.FindTaskMessageID(msgv, chatv, taskv.Value);
+                                    var oldmsg = SQ.FindTaskMessageID(msg.ChatMsgId, msg.ChatId, msg.TaskId.Value);
                                     if (oldmsg == null)
                                     {
                                         if (msg.MsgType == MsgType.Text || msg.MsgType == MsgType.Task)
@@ -322,9 +317,9 @@ namespace ObreRel.DataSource
                                         {
                                             if (Device.RuntimePlatform.Equals("Android"))
                                             {
-                                                string urll = Utilities.API_URL + "Uploads/Attachments" + msg.Value;
-                                                var filetypee = urll.Substring(urll.LastIndexOf('.'), urll.Length - urll.LastIndexOf('.'));
-                                                DependencyService.Get<IPicture>().DownloadImage(System.IO.Path.GetFileNameWithoutExtension(msg.Value), urll, filetypee);
+                                                string url = Utilities.API_URL + "Uploads/Attachments" + msg.Value;
+                                                var filetype = url.Substring(url.LastIndexOf('.'), url.Length - url.LastIndexOf('.'));
+                                                DependencyService.Get<IPicture>().DownloadImage(System.IO.Path.GetFileNameWithoutExtension(msg.Value), url, filetype);
                                                 msg.Value = DownloadFolder + msg.Value;
                                             }
                                             else
@@ -425,7 +420,7 @@ namespace ObreRel.DataSource
                             }
                             // A null from the server's JSON would fail at Count above, not here,
                             // so reaching this line means the list is non-null.
-                            return new List<MessageDetials>(messages1);
+                            return new List<MessageDetials>(serverMessages);
                         }
                         else
                         {
@@ -457,7 +452,7 @@ namespace ObreRel.DataSource
                 using (MRestService restClient = new MRestService())
                 {
                     ObservableCollection<MessageDetials> messages = new ObservableCollection<MessageDetials>();
-                    List<MessageDetials> messages1 = null;
+                    List<MessageDetials> serverMessages = null;
 
 
                     try
@@ -481,11 +476,11 @@ namespace ObreRel.DataSource
                         fullresult = restClient.fullresult;
                         if (restClient.fullresult.Success)
                         {
-                            messages1 = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
+                            serverMessages = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
 
-                            if (messages1.Count != 0)
+                            if (serverMessages.Count != 0)
                             {
-                                foreach (var msg in messages1)
+                                foreach (var msg in serverMessages)
                                 {
                                     // Same attachment rule as the loaders: Text and Task keep
                                     // Value, and anything else is downloaded on Android or turned
@@ -550,7 +545,7 @@ namespace ObreRel.DataSource
                                     }
                                 }
                             }
-                            return new ObservableCollection<MessageDetials>(messages1);
+                            return new ObservableCollection<MessageDetials>(serverMessages);
                         }
                         else
                         {
@@ -584,7 +579,7 @@ namespace ObreRel.DataSource
                 using (MRestService restClient = new MRestService())
                 {
                     ObservableCollection<MessageDetials> messages = new ObservableCollection<MessageDetials>();
-                    List<MessageDetials> messages1 = null;
+                    List<MessageDetials> serverMessages = null;
 
                     try
                     {
@@ -595,12 +590,12 @@ namespace ObreRel.DataSource
                         fullresult = restClient.fullresult;
                         if (restClient.fullresult.Success)
                         {
-                            messages1 = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
+                            serverMessages = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
 
-                            if (messages1.Count != 0)
+                            if (serverMessages.Count != 0)
                             {
 
-                                foreach (var msg in messages1)
+                                foreach (var msg in serverMessages)
                                 {
                                     if (msg.MsgType == MsgType.Task)
                                     {
@@ -614,8 +609,7 @@ namespace ObreRel.DataSource
                                             var filetype = url.Substring(url.LastIndexOf('.'), url.Length - url.LastIndexOf('.'));
                                             DependencyService.Get<IPicture>().DownloadImage(System.IO.Path.GetFileNameWithoutExtension(msg.Value), url, filetype);
 
-                                            var path = DownloadFolder;
-                                            msg.Value = path + msg.Value;
+                                            msg.Value = DownloadFolder + msg.Value;
                                         }
                                         else
                                         {
@@ -630,7 +624,7 @@ namespace ObreRel.DataSource
                             }
 
 
-                            return new ObservableCollection<MessageDetials>(messages1);
+                            return new ObservableCollection<MessageDetials>(serverMessages);
                         }
                         else
                         {
@@ -666,7 +660,7 @@ namespace ObreRel.DataSource
                 using (MRestService restClient = new MRestService())
                 {
                     ObservableCollection<MessageDetials> messages = new ObservableCollection<MessageDetials>();
-                    List<MessageDetials> messages1 = null;
+                    List<MessageDetials> serverMessages = null;
 
                     try
                     {
@@ -677,10 +671,10 @@ namespace ObreRel.DataSource
                         fullresult = restClient.fullresult;
                         if (restClient.fullresult.Success)
                         {
-                            messages1 = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
-                            if (messages1.Count != 0)
+                            serverMessages = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
+                            if (serverMessages.Count != 0)
                             {
-                                foreach (var msg in messages1)
+                                foreach (var msg in serverMessages)
                                 {
                                     if (msg.MsgType == MsgType.Task)
                                     {
@@ -694,7 +688,7 @@ namespace ObreRel.DataSource
                                     }
                                 }
                             }
-                            return new ObservableCollection<MessageDetials>(messages1);
+                            return new ObservableCollection<MessageDetials>(serverMessages);
                         }
                         else
                         {
@@ -775,15 +769,15 @@ namespace ObreRel.DataSource
                             // The same JSON is deserialised twice into two shapes. The
                             // GroupListDetails copy drives the local sync, and the MessageDetials
                             // copy is what the caller receives.
-                            var v = JsonConvert.DeserializeObject<List<GroupListDetails>>(result);
+                            var groups = JsonConvert.DeserializeObject<List<GroupListDetails>>(result);
                             // An empty server list skips the whole sync, including the delete
                             // pass, so local groups are kept rather than cleared.
-                            if (v.Count != 0)
+                            if (groups.Count != 0)
                             {
 
                                 // This loop variable hides the static field group inside the loop.
                                 // Here group is the server row, not the flag.
-                                foreach (var group in v)
+                                foreach (var group in groups)
                                 {
                                     // Rows with ChatId -1 are skipped individually rather than
                                     // ending the batch.
@@ -805,7 +799,7 @@ namespace ObreRel.DataSource
                                 // local group.
                                 foreach (var item in SQ.GetGroups())
                                 {
-                                    if (!v.Any(t => t.ChatId == item.ChatId))
+                                    if (!groups.Any(t => t.ChatId == item.ChatId))
                                     {
                                         SQ.DeleteGroup(item);
                                     }
@@ -853,20 +847,20 @@ namespace ObreRel.DataSource
                             List<UserContactGroup> mem = JsonConvert.DeserializeObject<List<UserContactGroup>>(result);
                             if (mem.Count != 0)
                             {
-                                foreach (var group in mem)
+                                foreach (var member in mem)
                                 {
                                     // GroupID is not in the server rows, so it is set from id on
                                     // both branches before saving. Without it, the row would not
                                     // be found by GetGroupMembers(id) in the delete pass.
-                                    if (SQ.FindIDGroupMember(group.Contact_ID, id) == null)
+                                    if (SQ.FindIDGroupMember(member.Contact_ID, id) == null)
                                     {
-                                        group.GroupID = id;
-                                        SQ.AddGroupMember(group);
+                                        member.GroupID = id;
+                                        SQ.AddGroupMember(member);
                                     }
                                     else
                                     {
-                                        group.GroupID = id;
-                                        SQ.UpdateGroupMembers(group);
+                                        member.GroupID = id;
+                                        SQ.UpdateGroupMembers(member);
                                     }
                                 }
                                 // Same rule as groups: an empty server list skips this pass, so
@@ -1022,7 +1016,7 @@ namespace ObreRel.DataSource
                 using (MRestService restClient = new MRestService())
                 {
                     ObservableCollection<MessageDetials> messages = new ObservableCollection<MessageDetials>();
-                    List<MessageDetials> messages1 = null;
+                    List<MessageDetials> serverMessages = null;
 
                     try
                     {
@@ -1034,14 +1028,14 @@ namespace ObreRel.DataSource
                         fullresult = restClient.fullresult;
                         if (restClient.fullresult.Success)
                         {
-                            messages1 = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
+                            serverMessages = JsonConvert.DeserializeObject<List<MessageDetials>>(result);
 
                             // As in the private loader, a -1 ChatMsgId on the first element skips
                             // the sync for the whole batch. There is no per-message check after
                             // that.
-                            if (messages1.Count != 0 && messages1[0].ChatMsgId != -1)
+                            if (serverMessages.Count != 0 && serverMessages[0].ChatMsgId != -1)
                             {
-                                foreach (var msg in messages1)
+                                foreach (var msg in serverMessages)
                                 {
                                     // Group messages are matched with FindMsgIDGroup on ChatMsgId
                                     // and ChatId, but saved through the same AddMessage and
@@ -1162,7 +1156,7 @@ namespace ObreRel.DataSource
 
 
                             }
-                            return new List<MessageDetials>(messages1);
+                            return new List<MessageDetials>(serverMessages);
                         }
                         else
                         {

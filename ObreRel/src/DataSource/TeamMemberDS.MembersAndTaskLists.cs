@@ -37,20 +37,19 @@ namespace ObreRel.DataSource
                         // the retry below still runs with that old token.
                         if (responsFatch.Success.ToLower().Equals("true"))
                         {
-                            var AccountManagerControl = Utilities.SQlLiteMobileUser;
+                            var mobileUser = Utilities.SQlLiteMobileUser;
                             // The new token is written to the local user record so that later
-                            // calls to Utilities.SQlLiteMobileUser pick it up. Line 42 relies on
-                            // this before it sets MRestService.Token.
-                            AccountManagerControl.AccessToken = ((JToken)responsFatch.List).SelectToken("AccessToken").ToString();
-                            mSQlLiteSource.UpdateMobileuser(AccountManagerControl);
+                            // calls to Utilities.SQlLiteMobileUser pick it up. Setting
+                            // MRestService.Token below relies on this.
+                            mobileUser.AccessToken = responsFatch.List.SelectToken("AccessToken").ToString();
+                            mSQlLiteSource.UpdateMobileuser(mobileUser);
                         }
                         MRestService.Token = Utilities.SQlLiteMobileUser.AccessToken;
                         var result2 = await restService.MakePostRequestByHttpClient("api/Company/ADDTeamMemebr", MRestService.SerializeContent(new { code = code }));
-                        var res = result2;
                         // Keeps the service's full result on the shared field, so callers can
                         // inspect the retry's outcome after this method returns.
                         fullresult = restService.fullresult;
-                        DynamicData responsFatch2 = new DynamicData(res);
+                        DynamicData responsFatch2 = new DynamicData(result2);
                         // Only the Arabic message of the retried call is returned.
                         resultFatch = responsFatch2.ArabicMessage;
                     }
@@ -91,9 +90,9 @@ namespace ObreRel.DataSource
                         DynamicData responsFatch = new DynamicData(result1);
                         if (responsFatch.Success.ToLower().Equals("true"))
                         {
-                            var AccountManagerControl = Utilities.SQlLiteMobileUser;
-                            AccountManagerControl.AccessToken = ((JToken)responsFatch.List).SelectToken("AccessToken").ToString();
-                            mSQlLiteSource.UpdateMobileuser(AccountManagerControl);
+                            var mobileUser = Utilities.SQlLiteMobileUser;
+                            mobileUser.AccessToken = responsFatch.List.SelectToken("AccessToken").ToString();
+                            mSQlLiteSource.UpdateMobileuser(mobileUser);
                         }
                         MRestService.Token = Utilities.SQlLiteMobileUser.AccessToken;
                         var result2 = await restService.MakePostRequestByHttpClient("api/Company/RemoveTeamMemebr", MRestService.SerializeContent(new { memberId = memeberId }));
@@ -145,11 +144,10 @@ namespace ObreRel.DataSource
 
                         // WorkerNumber 0 is sent as a fixed value with every inbox request.
                         var result = await restService.MakePostRequestByHttpClient("api/Company/GetTasksOfCurUser", MRestService.SerializeContent(new { Date = CheckDate, WorkerNumber = 0 }));
-                        var res = result;
                         fullresult = restService.fullresult;
                         if (restService.fullresult.Success)
                         {
-                            TasksListResult = JsonConvert.DeserializeObject<List<TaskOfCurUser>>(res);
+                            TasksListResult = JsonConvert.DeserializeObject<List<TaskOfCurUser>>(result);
                             // An empty server list leaves the local tables and the stored sync
                             // date unchanged, so the next call asks again from the same date.
                             if (TasksListResult.Count != 0)
@@ -169,7 +167,7 @@ namespace ObreRel.DataSource
                                             // on the server through its TaskId, and only then
                                             // removed locally. TaskId must have a value here, or
                                             // .Value throws.
-                                            var Loaddetails = await this.RemoveTaskOfOwner(item.TaskId.Value);
+                                            await this.RemoveTaskOfOwner(item.TaskId.Value);
                                             mSQlLiteSource.DeleteInboxTask(item);
                                         }
                                         else
@@ -242,11 +240,10 @@ namespace ObreRel.DataSource
                         // Only the first page of three sent tasks is requested, with page
                         // numbering starting at 0.
                         var result = await restService.MakePostRequestByHttpClient("api/Company/GetUserCreatedTasks", MRestService.SerializeContent(new { PageSize = 3, CurrentPage = 0 }));
-                        var res = result;
                         fullresult = restService.fullresult;
                         if (restService.fullresult.Success)
                         {
-                            TasksListResult = JsonConvert.DeserializeObject<List<TasksOfCurOwner>>(res);
+                            TasksListResult = JsonConvert.DeserializeObject<List<TasksOfCurOwner>>(result);
                             // When the server returns no tasks, the local sent-task table is left
                             // as it is.
                             if (TasksListResult.Count != 0)
@@ -291,7 +288,7 @@ namespace ObreRel.DataSource
         {
             if (CrossConnectivity.Current.IsConnected)
             {
-                string TasksListResult = "";
+                string message = "";
                 try
                 {
                     using (var restService = new MRestService())
@@ -300,17 +297,16 @@ namespace ObreRel.DataSource
                         // DeleteTaskOfOwner, which calls DeleteTask. GetInboxTask also calls it
                         // for tasks that arrive already flagged as deleted.
                         var result = await restService.MakePostRequestByHttpClient("api/Company/ChangeISDeltedTask", MRestService.SerializeContent(new { Id = Id }));
-                        var res = result;
                         fullresult = restService.fullresult;
                         if (restService.fullresult.Success)
                         {
                             // On success the text is the Arabic message, then a newline, then the
                             // English message. On failure the empty string is returned and no
                             // exception is thrown.
-                            TasksListResult = restService.fullresult.ArabicMessage + "\n" + restService.fullresult.EnglishMessage;
+                            message = restService.fullresult.ArabicMessage + "\n" + restService.fullresult.EnglishMessage;
 
                         }
-                        return TasksListResult;
+                        return message;
                     }
                 }
                 catch (Exception ex)
@@ -326,23 +322,22 @@ namespace ObreRel.DataSource
         {
             if (CrossConnectivity.Current.IsConnected)
             {
-                string TasksListResult = "";
+                string message = "";
                 try
                 {
                     using (var restService = new MRestService())
                     {
                         var result = await restService.MakePostRequestByHttpClient("api/Company/DeleteTask", MRestService.SerializeContent(new { Id = Id }));
-                        var res = result;
                         fullresult = restService.fullresult;
                         if (restService.fullresult.Success)
                         {
                             // The result is built the same way as in RemoveTaskOfOwner: Arabic and
                             // English messages joined by a newline on success, and the empty
                             // string otherwise.
-                            TasksListResult = restService.fullresult.ArabicMessage + "\n" + restService.fullresult.EnglishMessage;
+                            message = restService.fullresult.ArabicMessage + "\n" + restService.fullresult.EnglishMessage;
 
                         }
-                        return TasksListResult;
+                        return message;
                     }
                 }
                 catch (Exception ex)

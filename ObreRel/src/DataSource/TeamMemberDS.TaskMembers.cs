@@ -31,8 +31,7 @@ namespace ObreRel.DataSource
                     string JSON_result = "";
                     MRestService.Token = Utilities.SQlLiteMobileUser.AccessToken;
 
-                    HttpContent formContent = MRestService.SerializeContent(new { taskid = id });
-                    JSON_result = await client.MakePostRequestByHttpClient("api/Company/GetTodo", formContent, true, true);
+                    JSON_result = await client.MakePostRequestByHttpClient("api/Company/GetTodo", MRestService.SerializeContent(new { taskid = id }), true, true);
                     // The check is a substring match on the whole reply text, so any body that
                     // contains "404" anywhere also takes the re-login path.
                     if (JSON_result.Contains("404"))
@@ -56,7 +55,7 @@ namespace ObreRel.DataSource
                             // Setting the token on the shared user object and then writing it
                             // through sql keeps the in-memory copy and the SQLite row the same for
                             // later calls.
-                            mobileuser.AccessToken = ((JToken)Dresult.List).SelectToken("AccessToken").ToString();
+                            mobileuser.AccessToken = Dresult.List.SelectToken("AccessToken").ToString();
                             sql.UpdateMobileuser(mobileuser);
                         }
                         // The static token has to be set again before the retry, because it still
@@ -129,8 +128,7 @@ namespace ObreRel.DataSource
                     string JSON_result = "";
                     MRestService.Token = Utilities.SQlLiteMobileUser.AccessToken;
 
-                    HttpContent formContent = MRestService.SerializeContent(new { id = taskid });
-                    JSON_result = await client.MakePostRequestByHttpClient("api/Company/GetOwnerTaskDetailTeamMemebrs", formContent, true, true);
+                    JSON_result = await client.MakePostRequestByHttpClient("api/Company/GetOwnerTaskDetailTeamMemebrs", MRestService.SerializeContent(new { id = taskid }), true, true);
                     if (JSON_result.Contains("404"))
                     {
 
@@ -208,8 +206,7 @@ namespace ObreRel.DataSource
                     string messageResult = "";
                     MRestService.Token = Utilities.SQlLiteMobileUser.AccessToken;
 
-                    HttpContent formContent = MRestService.SerializeContent(new { taskId = taskId, userId = userid });
-                    JSON_result = await client.MakePostRequestByHttpClient("api/Company/AddUserToTask", formContent, true, true);
+                    JSON_result = await client.MakePostRequestByHttpClient("api/Company/AddUserToTask", MRestService.SerializeContent(new { taskId = taskId, userId = userid }), true, true);
                     // Only a failed add is taken as an expired token: a successful reply that
                     // contains "404" is not sent again.
                     if (!client.fullresult.Success && JSON_result.Contains("404"))
