@@ -720,7 +720,7 @@ namespace ObreRel
                         }
 
                         // The row is marked sent and no longer offline right after the call
-                        // returns; the shown code does not check the call's result first.
+                        // returns; the call's result is not checked first.
                         chat.Seen = "✔";
                         chat.IsOffline = false;
 
