@@ -920,8 +920,8 @@ namespace ObreRel
                     var EditTask = sql.GetTodoSentOffline().ToList();
                     foreach (var a in EditTask)
                     {
-                        await teamMemberDS.EditToDo((int)a.Id, a.Title);
-                        sql.UpdateSentTodoOffline((int)a.Id, a.Title, false);
+                        await teamMemberDS.EditToDo(a.Id, a.Title);
+                        sql.UpdateSentTodoOffline(a.Id, a.Title, false);
                     }
 
                 }
@@ -933,7 +933,7 @@ namespace ObreRel
                     foreach (var a in DelList)
                     {
 
-                        await teamMemberDS.RemoveToDo((int)a.Id);
+                        await teamMemberDS.RemoveToDo(a.Id);
                         sql.DeleteSentTodo(a);
                     }
 
@@ -946,7 +946,7 @@ namespace ObreRel
                     foreach (var a in EditTask)
                     {
                         await teamMemberDS.UpdateTodo(a.Id, (int)a.UserId, (int)a.State);
-                        sql.UpdateTeamTodoPerTask((int)a.Id, (int)a.State, false);
+                        sql.UpdateTeamTodoPerTask(a.Id, (int)a.State, false);
                     }
 
                 }
@@ -956,7 +956,7 @@ namespace ObreRel
                     foreach (var a in EditTask)
                     {
                         await teamMemberDS.UpdateTodo(a.Id, (int)a.UserId, (int)a.State);
-                        sql.UpdateInboxTodoOffline((int)a.Id, (int)a.State, false);
+                        sql.UpdateInboxTodoOffline(a.Id, (int)a.State, false);
                     }
 
                 }
