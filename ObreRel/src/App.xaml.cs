@@ -887,7 +887,7 @@ namespace ObreRel
 
                 }
                 // Offline edits of sent tasks go to UpdateTask; a null GroupTaskType defaults to
-                // 1, while a null TaskId, From, To or EndTimeForRepeat throws on the cast or
+                // Task, while a null TaskId, From, To or EndTimeForRepeat throws on the cast or
                 // .Value and ends the sync. The local row is then rewritten with the same values
                 // and false as its last argument.
                 if (sql.GetSentOfflineDetails() != null)
@@ -896,8 +896,8 @@ namespace ObreRel
                     foreach (var a in EditTask)
                     {
 
-                        await teamMemberDS.UpdateTask((GroupTaskType)((int?)a.GroupTaskType ?? 1), a.TaskId.Value, a.Title, a.Decription, a.From.Value, a.To.Value, (Priority)a.Priority, a.Repeated, a.TaskRepeatedPeriod,(DateTime)a.EndTimeForRepeat);
-                        sql.EditDetailsOfflineSent((GroupTaskType)((int?)a.GroupTaskType ?? 1), a.TaskId.Value, a.Title, a.Decription, a.From.Value, a.To.Value, (int)a.Priority, a.Repeated, a.TaskRepeatedPeriod,(DateTime)a.EndTimeForRepeat, false);
+                        await teamMemberDS.UpdateTask(a.GroupTaskType ?? GroupTaskType.Task, a.TaskId.Value, a.Title, a.Decription, a.From.Value, a.To.Value, (Priority)a.Priority, a.Repeated, a.TaskRepeatedPeriod,(DateTime)a.EndTimeForRepeat);
+                        sql.EditDetailsOfflineSent(a.GroupTaskType ?? GroupTaskType.Task, a.TaskId.Value, a.Title, a.Decription, a.From.Value, a.To.Value, (int)a.Priority, a.Repeated, a.TaskRepeatedPeriod,(DateTime)a.EndTimeForRepeat, false);
                     }
 
                 }
@@ -980,9 +980,9 @@ namespace ObreRel
                     var TaskList = sql.GetTeamOfflineDetails().ToList();
                     foreach (var task in TaskList)
                     {
-                        await teamMemberDS.UpdateTaskAmeterOfMemeber((GroupTaskType)((int?)task.GroupTaskType ?? 1), task.TaskId.Value, task.UserId.Value, (int)task.Ameter.Value, task.Rate.Value);
+                        await teamMemberDS.UpdateTaskAmeterOfMemeber(task.GroupTaskType ?? GroupTaskType.Task, task.TaskId.Value, task.UserId.Value, (int)task.Ameter.Value, task.Rate.Value);
 
-                        sql.EditAmeterOfflineTeam((GroupTaskType)((int?)task.GroupTaskType ?? 1), (int)task.Ameter.Value, task.TaskId.Value, task.UserId.Value, task.Rate.Value, false);
+                        sql.EditAmeterOfflineTeam(task.GroupTaskType ?? GroupTaskType.Task, (int)task.Ameter.Value, task.TaskId.Value, task.UserId.Value, task.Rate.Value, false);
                     }
 
                 }
@@ -991,7 +991,7 @@ namespace ObreRel
                     var TaskList = sql.GetInboxOfflineDetails().ToList();
                     foreach (var task in TaskList)
                     {
-                        await teamMemberDS.UpdateTaskAmeterOfMemeber((GroupTaskType)((int?)task.GroupTaskType ?? 1), task.TaskId.Value, task.UserId.Value, (int)task.Ameter.Value, task.Rate.Value);
+                        await teamMemberDS.UpdateTaskAmeterOfMemeber(task.GroupTaskType ?? GroupTaskType.Task, task.TaskId.Value, task.UserId.Value, (int)task.Ameter.Value, task.Rate.Value);
 
                         sql.EditAmeterOfflineInbox((int)task.Ameter.Value, task.TaskId.Value, task.UserId.Value, task.Rate.Value, false);
                     }
