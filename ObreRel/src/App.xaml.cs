@@ -502,7 +502,7 @@ namespace ObreRel
             DateTimeFormatInfo enUSDateTimeFormat = new CultureInfo("en-US").DateTimeFormat;
             // NotificationDate is read month-first (en-US), whatever the device's culture, with its
             // time of day.
-            DateTime d2 = Convert.ToDateTime(NotificationDate, enUSDateTimeFormat);
+            DateTime notificationTime = Convert.ToDateTime(NotificationDate, enUSDateTimeFormat);
  
             if (!type.Equals("-1") && !string.IsNullOrEmpty(type))
             {
@@ -605,7 +605,7 @@ namespace ObreRel
 
             // The row is built from the instance fields, so ids for other ActionTypes keep earlier
             // values; it is stored with state Received and a fixed color.
-            var notification2 = new Notifications
+            var notificationRow = new Notifications
             {
 
                 ActionType = type,
@@ -619,14 +619,14 @@ namespace ObreRel
                 UserId = Iduser,
                 Message = message,
                 Icon = icon,
-                NotificationDate = d2,
+                NotificationDate = notificationTime,
                 NotificationState = NotificationState.Received,
                 Color = "#80039be6"
             };
             // Called for every ActionType with the current chatmsgid field, which ActionTypes 2
             // and 4 do not set, so it carries the id of the last chat notification.
             DBSeenStat(chatmsgid,IdFrom, Utilities.SQlLiteMobileUser.Accid);
-            sql.AddNotifications(notification2);
+            sql.AddNotifications(notificationRow);
             // Reports Received to the server for the same panel id just stored locally.
             tm.ChangeNotificationsState(IdNotifi, NotificationState.Received);
             // Setting the display type on the notification object makes OneSignal show it as a
