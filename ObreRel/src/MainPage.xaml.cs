@@ -126,11 +126,10 @@ namespace ObreRel
                         {
                             loadNotifiy.IsRunning = true;
                             loadNotifiy.IsVisible = true;
-                            var result = restService;
-                            if (result.isConnectedToInternet == true)
+                            if (restService.isConnectedToInternet == true)
                             {
                                 sql = SQlLiteDataSource.SQlLiteDataSourceTon;
-                                var logres = await result.LogIn(usernameEntry.Text, passwordEntry.Text);
+                                var logres = await restService.LogIn(usernameEntry.Text, passwordEntry.Text);
                                 // State reports whether the request itself went through.
                                 // fullresult.Success below reports whether the server accepted the
                                 // credentials.
@@ -138,7 +137,7 @@ namespace ObreRel
                                 {
                                     loadNotifiy.IsVisible = false;
                                     loadNotifiy.IsRunning = false;
-                                    if (result.fullresult.Success == true)
+                                    if (restService.fullresult.Success == true)
                                     {
                                         // This assumes the result holds at least one entry. An
                                         // empty list throws, and the catch below reports it.
@@ -169,7 +168,7 @@ namespace ObreRel
                                     {
                                         // The server's Arabic message is shown whatever language
                                         // the user picked.
-                                        await DisplayAlert("Task Manager", result.fullresult.ArabicMessage, "try again");
+                                        await DisplayAlert("Task Manager", restService.fullresult.ArabicMessage, "try again");
                                     }
                                 }
                                 else
