@@ -23,7 +23,7 @@ namespace ObreRel.ViewCells
         /// checkbox added.
         /// </summary>
         Image image;
-        CheckBox label;
+        CheckBox checkBox;
 
         public TestPhoto()
         {
@@ -39,7 +39,7 @@ namespace ObreRel.ViewCells
             // One recognizer serves every image, so the handler uses sender to tell which image
             // was tapped.
             var tapGestureRecognizer = new TapGestureRecognizer();
-            tapGestureRecognizer.Tapped += Arabic_Tapped;
+            tapGestureRecognizer.Tapped += Image_Tapped;
 
             ImageList list;
             try
@@ -62,21 +62,21 @@ namespace ObreRel.ViewCells
                 };
 
                 // added customcheckbox instead of label to allow user to select... 
-                label = new CheckBox();
+                checkBox = new CheckBox();
 
                 wrapLayout.Children.Add(image);
-                wrapLayout.Children.Add(label);
+                wrapLayout.Children.Add(checkBox);
                 image.GestureRecognizers.Add(tapGestureRecognizer);
             }
         }
 
-        private void Arabic_Tapped(object sender, EventArgs e)
+        private void Image_Tapped(object sender, EventArgs e)
         {
             // The cast holds because the recognizer is only ever attached to images.
-            var gastro = (Image)sender;
-            var s = gastro.Source;
+            var tappedImage = (Image)sender;
+            var s = tappedImage.Source;
             ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("thth", s.ToString(), "tpl");
-            gastro.Source = "checkedbox.png";
+            tappedImage.Source = "checkedbox.png";
         }
         async System.Threading.Tasks.Task<ImageList> GetImageListAsync()
         {
