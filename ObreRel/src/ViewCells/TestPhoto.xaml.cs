@@ -74,8 +74,7 @@ namespace ObreRel.ViewCells
         {
             // The cast holds because the recognizer is only ever attached to images.
             var tappedImage = (Image)sender;
-            var s = tappedImage.Source;
-            ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("thth", s.ToString(), "tpl");
+            ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("thth", tappedImage.Source.ToString(), "tpl");
             tappedImage.Source = "checkedbox.png";
         }
         async System.Threading.Tasks.Task<ImageList> GetImageListAsync()
