@@ -39,9 +39,7 @@ namespace ObreRel.UiCustom
 		{
 			if (value is string && (string)value != null)
 			{
-				var s = (string)value;
-				Color colorFromHex = Color.FromHex(s);
-				return colorFromHex;
+				return Color.FromHex((string)value);
 			}
 			else
 			{
