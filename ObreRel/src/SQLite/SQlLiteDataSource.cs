@@ -197,9 +197,9 @@ namespace ObreRel.SQLite
             return sqlconnection.Table<OfflineAttachments>().Count() == 0;
         }
 
-        public void AddOfflineAttachment(OfflineAttachments offlineTask)
+        public void AddOfflineAttachment(OfflineAttachments offlineAttachment)
         {
-            sqlconnection.Insert(offlineTask);
+            sqlconnection.Insert(offlineAttachment);
         }
         /// <summary>
         /// Matches on TaskAttchmentId, not on the row's own Id, so it returns every queued
@@ -228,14 +228,14 @@ namespace ObreRel.SQLite
         }
         #endregion Offline
         #region Attatchments
-        public void AddAttachment(AttatchTask TaskOfCurUser)
+        public void AddAttachment(AttatchTask attachment)
         {
-            sqlconnection.Insert(TaskOfCurUser);
+            sqlconnection.Insert(attachment);
         }
 
-        public void UpdateAttachment(AttatchTask tasksOfCurOwner)
+        public void UpdateAttachment(AttatchTask attachment)
         {
-            sqlconnection.Update(tasksOfCurOwner);
+            sqlconnection.Update(attachment);
         }
 
         public AttatchTask FindIDAttachment(int id)
@@ -255,9 +255,9 @@ namespace ObreRel.SQLite
             }
             return sqlconnection.Table<AttatchTask>().Where(t => t.TaskId == id);
         }
-        public void ClearAttatchTask(AttatchTask MobileUSer)
+        public void ClearAttatchTask(AttatchTask attachment)
         {
-            sqlconnection.Delete(MobileUSer);
+            sqlconnection.Delete(attachment);
             var d = sqlconnection.Table<AttatchTask>().Count();
         }
         public bool EmptyAttatchments(int id)
@@ -469,9 +469,9 @@ namespace ObreRel.SQLite
             sqlconnection.Delete(MobileUSer);
             var d = sqlconnection.Table<SQlLiteMobileUser>().Count();
         }
-        public void ClearContact(UserContact MobileUSer)
+        public void ClearContact(UserContact contact)
         {
-            sqlconnection.Delete(MobileUSer);
+            sqlconnection.Delete(contact);
             var d = sqlconnection.Table<UserContact>().Count();
         }
 
@@ -549,14 +549,14 @@ namespace ObreRel.SQLite
         #region ToDo Inbox
 
 
-        public void AddInboxTodo(ToDoInbox TaskOfCurUser)
+        public void AddInboxTodo(ToDoInbox toDoInbox)
         {
-            sqlconnection.Insert(TaskOfCurUser);
+            sqlconnection.Insert(toDoInbox);
 
         }
-        public void UpdateAllInboxTodo(ToDoInbox taskOfCurUser)
+        public void UpdateAllInboxTodo(ToDoInbox toDoInbox)
         {
-            sqlconnection.Update(taskOfCurUser);
+            sqlconnection.Update(toDoInbox);
         }
         public ToDoInbox FindIDInboxTodo(int id)
         {
@@ -693,9 +693,9 @@ namespace ObreRel.SQLite
 
 
         #region Sent Tasks
-        public void AddSentTasks(TasksOfCurOwner TaskOfCurUser)
+        public void AddSentTasks(TasksOfCurOwner tasksOfCurOwner)
         {
-            sqlconnection.Insert(TaskOfCurUser);
+            sqlconnection.Insert(tasksOfCurOwner);
         }
 
         public void UpdateAllSentTask(TasksOfCurOwner tasksOfCurOwner)
@@ -727,10 +727,10 @@ namespace ObreRel.SQLite
         #endregion Sent Task
         #region Task Sent Details
      
-        public void AddSentTaskDetails(TasksOfCurOwner taskOfCurUser)
+        public void AddSentTaskDetails(TasksOfCurOwner tasksOfCurOwner)
         {
             var c = sqlconnection.Table<TasksOfCurOwner>().Count();
-            sqlconnection.Insert(taskOfCurUser);
+            sqlconnection.Insert(tasksOfCurOwner);
         }
         /// <summary>
         /// Looks up by server TaskId. Setting off to true marks the edited task for upload by
@@ -769,13 +769,13 @@ namespace ObreRel.SQLite
             return sqlconnection.Table<TasksOfCurOwner>().Where(t => t.IsOffline == true);
         }
 
-        public void UpdateSentTaskDetails(TasksOfCurOwner taskOfCurUser)
+        public void UpdateSentTaskDetails(TasksOfCurOwner tasksOfCurOwner)
         {
-            sqlconnection.Update(taskOfCurUser);
+            sqlconnection.Update(tasksOfCurOwner);
         }
-        public void UpdateSentTaskDetailsOffline(TasksOfCurOwner taskOfCurUser)
+        public void UpdateSentTaskDetailsOffline(TasksOfCurOwner tasksOfCurOwner)
         {
-            sqlconnection.Update(taskOfCurUser);
+            sqlconnection.Update(tasksOfCurOwner);
         }
         public TasksOfCurOwner FindIDSentTaskDetails(int id)
         {
@@ -801,13 +801,13 @@ namespace ObreRel.SQLite
         }
         #endregion  Sent Tasks details
         #region ToDo Sent
-        public void AddSentTodo(ToDoSent TaskOfCurUser)
+        public void AddSentTodo(ToDoSent toDoSent)
         {
-            sqlconnection.Insert(TaskOfCurUser);
+            sqlconnection.Insert(toDoSent);
         }
-        public void UpdateAllSentTodo(ToDoSent taskOfCurUser)
+        public void UpdateAllSentTodo(ToDoSent toDoSent)
         {
-            sqlconnection.Update(taskOfCurUser);
+            sqlconnection.Update(toDoSent);
         }
         public ToDoSent FindIDSentTodo(int id)
         {
@@ -892,9 +892,9 @@ namespace ObreRel.SQLite
         }
         #endregion ToDo Sent
         #region ToDo Sent Offline
-        public void AddSentTodoOffline(ToDoSentOff toDoSent)
+        public void AddSentTodoOffline(ToDoSentOff toDoSentOff)
         {
-            sqlconnection.Insert(toDoSent);
+            sqlconnection.Insert(toDoSentOff);
 
         }
         public bool CheckTodoSentOfflineForAdd()
@@ -1091,17 +1091,17 @@ namespace ObreRel.SQLite
         #region Task Team Details
    
 
-        public void AddTeamTaskDetails(TaskOfTeamMember taskOfCurUser)
+        public void AddTeamTaskDetails(TaskOfTeamMember taskOfTeamMember)
         {
             var c = sqlconnection.Table<TaskOfTeamMember>().Count();
-            sqlconnection.Insert(taskOfCurUser);
+            sqlconnection.Insert(taskOfTeamMember);
         }
-        public void UpdateTeamTaskDetails(TaskOfTeamMember taskOfCurUser)
+        public void UpdateTeamTaskDetails(TaskOfTeamMember taskOfTeamMember)
         {
-            var listTTTT = (sqlconnection.Table<TaskOfTeamMember>().Where(t => t.UserId == taskOfCurUser.UserId).ToList());
+            var listTTTT = (sqlconnection.Table<TaskOfTeamMember>().Where(t => t.UserId == taskOfTeamMember.UserId).ToList());
 
 
-            sqlconnection.Update(taskOfCurUser);
+            sqlconnection.Update(taskOfTeamMember);
         }
         public TaskOfTeamMember FindIDTeamTaskDetails(int id, int uid)
         {
@@ -1146,14 +1146,14 @@ namespace ObreRel.SQLite
         #region ToDo Team
 
 
-        public void AddTeamTodo(ToDoTeamMembers TaskOfCurUser)
+        public void AddTeamTodo(ToDoTeamMembers toDoTeamMembers)
         {
-            sqlconnection.Insert(TaskOfCurUser);
+            sqlconnection.Insert(toDoTeamMembers);
 
         }
-        public void UpdateAllTeamTodo(ToDoTeamMembers taskOfCurUser)
+        public void UpdateAllTeamTodo(ToDoTeamMembers toDoTeamMembers)
         {
-            sqlconnection.Update(taskOfCurUser);
+            sqlconnection.Update(toDoTeamMembers);
         }
         public ToDoTeamMembers FindIDTeamTodo(int id)
         {
@@ -1195,9 +1195,9 @@ namespace ObreRel.SQLite
         }
         #endregion ToDo Team Task
         #region ToDoTeam ToDoMemberOff
-        public void AddTeamTodoOffline(ToDoMemberOff TaskOfCurUser)
+        public void AddTeamTodoOffline(ToDoMemberOff toDoMemberOff)
         {
-            sqlconnection.Insert(TaskOfCurUser);
+            sqlconnection.Insert(toDoMemberOff);
 
         }
         public bool CheckTodoTeamOfflineForAdd()
@@ -1253,14 +1253,14 @@ namespace ObreRel.SQLite
             return sqlconnection.Table<CommentsTaskDetails>().Select(t => t).ToList();
 
         }
-        public void AddTraceTasks(TaskOfMyTeam TaskOfCurUser)
+        public void AddTraceTasks(TaskOfMyTeam taskOfMyTeam)
         {
-            sqlconnection.Insert(TaskOfCurUser);
+            sqlconnection.Insert(taskOfMyTeam);
         }
 
-        public void UpdateAllTraceTask(TaskOfMyTeam taskOfCurUser)
+        public void UpdateAllTraceTask(TaskOfMyTeam taskOfMyTeam)
         {
-            sqlconnection.Update(taskOfCurUser);
+            sqlconnection.Update(taskOfMyTeam);
         }
 
         public TaskOfMyTeam FindIDTraceTasks(int id)
@@ -1485,9 +1485,9 @@ namespace ObreRel.SQLite
 
 
         #region Groups
-        public void AddGroups(GroupListDetails messageDetials)
+        public void AddGroups(GroupListDetails groupListDetails)
         {
-            sqlconnection.Insert(messageDetials);
+            sqlconnection.Insert(groupListDetails);
         }
         public IEnumerable<GroupListDetails> GetGroups()
         {
@@ -1520,9 +1520,9 @@ namespace ObreRel.SQLite
             return sqlconnection.Table<GroupListDetails>().FirstOrDefault(t => t.ChatId == id);
         }
 
-        public void UpdateGroups(GroupListDetails contact)
+        public void UpdateGroups(GroupListDetails groupListDetails)
         {
-            sqlconnection.Update(contact);
+            sqlconnection.Update(groupListDetails);
 
         }
         public bool EmptyGroups()
