@@ -438,12 +438,12 @@ namespace ObreRel.SQLite
         /// </summary>
         public void DeleteSentTaskOffline(int tid, bool off, bool delete)
         {
-            var user = sqlconnection.Table<TasksOfCurOwner>().FirstOrDefault(t => t.Id == tid);
-            user.IsDelete = delete;
-            user.IsOffline = off;
+            var task = sqlconnection.Table<TasksOfCurOwner>().FirstOrDefault(t => t.Id == tid);
+            task.IsDelete = delete;
+            task.IsOffline = off;
 
 
-            sqlconnection.Update(user);
+            sqlconnection.Update(task);
         }
         /// <summary>
         /// Returns true when nothing is pending. "Check" methods in this file mean "no matching
@@ -1611,12 +1611,12 @@ namespace ObreRel.SQLite
         }
 
         /// <summary>
-        /// Here msg is a ChatId. Every message in that chat is deleted.
+        /// Every message in the chat chatId is deleted.
         /// </summary>
-        public void DeleteChat(int msg)
+        public void DeleteChat(int chatId)
         {
             var cc = sqlconnection.Table<MessageDetials>().Count();
-            sqlconnection.Table<MessageDetials>().Delete(t => t.ChatId == msg);
+            sqlconnection.Table<MessageDetials>().Delete(t => t.ChatId == chatId);
             var d = sqlconnection.Table<MessageDetials>().Count();
         }
 
@@ -1799,18 +1799,18 @@ namespace ObreRel.SQLite
         /// </summary>
         public void UpdateNotification(Notifications notifications)
         {
-            var user = sqlconnection.Table<Notifications>().FirstOrDefault(t => t.NotificationPanelID == notifications.NotificationPanelID);
+            var stored = sqlconnection.Table<Notifications>().FirstOrDefault(t => t.NotificationPanelID == notifications.NotificationPanelID);
 
-            user.TaskId = notifications.TaskId;
-            user.ActionType = notifications.ActionType;
-            user.NotificationDate = notifications.NotificationDate;
-            user.NotificationState = notifications.NotificationState;
-            user.Date = notifications.Date;
-            user.TaskType = notifications.TaskType;
+            stored.TaskId = notifications.TaskId;
+            stored.ActionType = notifications.ActionType;
+            stored.NotificationDate = notifications.NotificationDate;
+            stored.NotificationState = notifications.NotificationState;
+            stored.Date = notifications.Date;
+            stored.TaskType = notifications.TaskType;
 
 
 
-            sqlconnection.Update(user);
+            sqlconnection.Update(stored);
         }
 
         public Notifications FindIDNotifications(int id)
@@ -1825,10 +1825,10 @@ namespace ObreRel.SQLite
         {
             if (sqlconnection.Table<Notifications>().FirstOrDefault(t => t.NotificationPanelID == tid) == null)
                 return;
-            var user = sqlconnection.Table<Notifications>().FirstOrDefault(t => t.NotificationPanelID == tid);
-            user.NotificationState = seen;
-            user.Color = color;
-            sqlconnection.Update(user);
+            var notification = sqlconnection.Table<Notifications>().FirstOrDefault(t => t.NotificationPanelID == tid);
+            notification.NotificationState = seen;
+            notification.Color = color;
+            sqlconnection.Update(notification);
         }
 
         public void ClearNotifications(Notifications notifications)
