@@ -502,7 +502,7 @@ namespace ObreRel
             DateTimeFormatInfo enUSDateTimeFormat = new CultureInfo("en-US").DateTimeFormat;
             // NotificationDate is read month-first (en-US), whatever the device's culture, with its
             // time of day.
-            DateTime d2 = Convert.ToDateTime(NotificationDate, enUSDateTimeFormat);
+            DateTime notificationTime = Convert.ToDateTime(NotificationDate, enUSDateTimeFormat);
  
             if (!type.Equals("-1") && !string.IsNullOrEmpty(type))
             {
@@ -605,7 +605,7 @@ namespace ObreRel
 
             // The row is built from the instance fields, so ids for other ActionTypes keep earlier
             // values; it is stored with state Received and a fixed color.
-            var notification2 = new Notifications
+            var notificationRow = new Notifications
             {
 
                 ActionType = type,
@@ -619,14 +619,14 @@ namespace ObreRel
                 UserId = Iduser,
                 Message = message,
                 Icon = icon,
-                NotificationDate = d2,
+                NotificationDate = notificationTime,
                 NotificationState = NotificationState.Received,
                 Color = "#80039be6"
             };
             // Called for every ActionType with the current chatmsgid field, which ActionTypes 2
             // and 4 do not set, so it carries the id of the last chat notification.
             DBSeenStat(chatmsgid,IdFrom, Utilities.SQlLiteMobileUser.Accid);
-            sql.AddNotifications(notification2);
+            sql.AddNotifications(notificationRow);
             // Reports Received to the server for the same panel id just stored locally.
             tm.ChangeNotificationsState(IdNotifi, NotificationState.Received);
             // Setting the display type on the notification object makes OneSignal show it as a
@@ -720,7 +720,7 @@ namespace ObreRel
                         }
 
                         // The row is marked sent and no longer offline right after the call
-                        // returns; the shown code does not check the call's result first.
+                        // returns; the call's result is not checked first.
                         chat.Seen = "✔";
                         chat.IsOffline = false;
 
@@ -887,7 +887,7 @@ namespace ObreRel
 
                 }
                 // Offline edits of sent tasks go to UpdateTask; a null GroupTaskType defaults to
-                // 1, while a null TaskId, From, To or EndTimeForRepeat throws on the cast or
+                // Task, while a null TaskId, From, To or EndTimeForRepeat throws on the cast or
                 // .Value and ends the sync. The local row is then rewritten with the same values
                 // and false as its last argument.
                 if (sql.GetSentOfflineDetails() != null)
@@ -896,8 +896,8 @@ namespace ObreRel
                     foreach (var a in EditTask)
                     {
 
-                        await teamMemberDS.UpdateTask((GroupTaskType)((int?)a.GroupTaskType ?? 1), a.TaskId.Value, a.Title, a.Decription, a.From.Value, a.To.Value, (Priority)a.Priority, a.Repeated, a.TaskRepeatedPeriod,(DateTime)a.EndTimeForRepeat);
-                        sql.EditDetailsOfflineSent((GroupTaskType)((int?)a.GroupTaskType ?? 1), a.TaskId.Value, a.Title, a.Decription, a.From.Value, a.To.Value, (int)a.Priority, a.Repeated, a.TaskRepeatedPeriod,(DateTime)a.EndTimeForRepeat, false);
+                        await teamMemberDS.UpdateTask(a.GroupTaskType ?? GroupTaskType.Task, a.TaskId.Value, a.Title, a.Decription, a.From.Value, a.To.Value, (Priority)a.Priority, a.Repeated, a.TaskRepeatedPeriod,(DateTime)a.EndTimeForRepeat);
+                        sql.EditDetailsOfflineSent(a.GroupTaskType ?? GroupTaskType.Task, a.TaskId.Value, a.Title, a.Decription, a.From.Value, a.To.Value, (int)a.Priority, a.Repeated, a.TaskRepeatedPeriod,(DateTime)a.EndTimeForRepeat, false);
                     }
 
                 }
@@ -920,8 +920,8 @@ namespace ObreRel
                     var EditTask = sql.GetTodoSentOffline().ToList();
                     foreach (var a in EditTask)
                     {
-                        await teamMemberDS.EditToDo((int)a.Id, a.Title);
-                        sql.UpdateSentTodoOffline((int)a.Id, a.Title, false);
+                        await teamMemberDS.EditToDo(a.Id, a.Title);
+                        sql.UpdateSentTodoOffline(a.Id, a.Title, false);
                     }
 
                 }
@@ -933,7 +933,7 @@ namespace ObreRel
                     foreach (var a in DelList)
                     {
 
-                        await teamMemberDS.RemoveToDo((int)a.Id);
+                        await teamMemberDS.RemoveToDo(a.Id);
                         sql.DeleteSentTodo(a);
                     }
 
@@ -946,7 +946,7 @@ namespace ObreRel
                     foreach (var a in EditTask)
                     {
                         await teamMemberDS.UpdateTodo(a.Id, (int)a.UserId, (int)a.State);
-                        sql.UpdateTeamTodoPerTask((int)a.Id, (int)a.State, false);
+                        sql.UpdateTeamTodoPerTask(a.Id, (int)a.State, false);
                     }
 
                 }
@@ -956,7 +956,7 @@ namespace ObreRel
                     foreach (var a in EditTask)
                     {
                         await teamMemberDS.UpdateTodo(a.Id, (int)a.UserId, (int)a.State);
-                        sql.UpdateInboxTodoOffline((int)a.Id, (int)a.State, false);
+                        sql.UpdateInboxTodoOffline(a.Id, (int)a.State, false);
                     }
 
                 }
@@ -980,9 +980,9 @@ namespace ObreRel
                     var TaskList = sql.GetTeamOfflineDetails().ToList();
                     foreach (var task in TaskList)
                     {
-                        await teamMemberDS.UpdateTaskAmeterOfMemeber((GroupTaskType)((int?)task.GroupTaskType ?? 1), task.TaskId.Value, task.UserId.Value, (int)task.Ameter.Value, task.Rate.Value);
+                        await teamMemberDS.UpdateTaskAmeterOfMemeber(task.GroupTaskType ?? GroupTaskType.Task, task.TaskId.Value, task.UserId.Value, (int)task.Ameter.Value, task.Rate.Value);
 
-                        sql.EditAmeterOfflineTeam((GroupTaskType)((int?)task.GroupTaskType ?? 1), (int)task.Ameter.Value, task.TaskId.Value, task.UserId.Value, task.Rate.Value, false);
+                        sql.EditAmeterOfflineTeam(task.GroupTaskType ?? GroupTaskType.Task, (int)task.Ameter.Value, task.TaskId.Value, task.UserId.Value, task.Rate.Value, false);
                     }
 
                 }
@@ -991,7 +991,7 @@ namespace ObreRel
                     var TaskList = sql.GetInboxOfflineDetails().ToList();
                     foreach (var task in TaskList)
                     {
-                        await teamMemberDS.UpdateTaskAmeterOfMemeber((GroupTaskType)((int?)task.GroupTaskType ?? 1), task.TaskId.Value, task.UserId.Value, (int)task.Ameter.Value, task.Rate.Value);
+                        await teamMemberDS.UpdateTaskAmeterOfMemeber(task.GroupTaskType ?? GroupTaskType.Task, task.TaskId.Value, task.UserId.Value, (int)task.Ameter.Value, task.Rate.Value);
 
                         sql.EditAmeterOfflineInbox((int)task.Ameter.Value, task.TaskId.Value, task.UserId.Value, task.Rate.Value, false);
                     }
