@@ -34,9 +34,6 @@ namespace ObreRel.ViewModel
                 // the read below finds the details the inbox sync stored.
                 sql.EmptyInboxTaskDetails(tid, uid);
                 taskDetails = sql.GetInboxTaskDetails(tid, uid);
-                TaskRepeatedPeriod? ff = null;
-                Priority? fff = null;
-                State? sss = null;
                 TaskOfCurUser elements = taskDetails.FirstOrDefault();
                 await Device.InvokeOnMainThreadAsync(() =>
                 {
@@ -57,11 +54,10 @@ namespace ObreRel.ViewModel
                     FromTime = elements.From.Value.ToLocalTime().TimeOfDay;
                     ToTime = elements.To.Value.ToLocalTime().TimeOfDay;
                     SoundDescriptions = elements.SoundDescriptionsbytes;
-                    // A null state stays null. The typed null locals give both branches of the
-                    // conditional the same nullable type.
-                    State = elements.State.HasValue ? (State)elements.State.Value : sss;
-                    TaskRepeatedPeriod = elements.TaskRepeatedPeriod.HasValue ? elements.TaskRepeatedPeriod.Value : ff;
-                    Priority = elements.Priority.HasValue ? (Priority)elements.Priority.Value : fff;
+                    // A null state stays null.
+                    State = elements.State.HasValue ? (State)elements.State.Value : default(State?);
+                    TaskRepeatedPeriod = elements.TaskRepeatedPeriod.HasValue ? elements.TaskRepeatedPeriod.Value : default(TaskRepeatedPeriod?);
+                    Priority = elements.Priority.HasValue ? (Priority)elements.Priority.Value : default(Priority?);
                     // A rating is shown only when IsRated is exactly true. Null or false shows 0.
                     if (elements.IsRated == true)
                     {

@@ -46,9 +46,6 @@ namespace ObreRel.ViewModel
                         return;
                     }
                     var elements = data[0];
-                    State? sss = default(State?);
-                    TaskRepeatedPeriod? ff = default(TaskRepeatedPeriod?);
-                    Priority? fff = default(Priority?);
                     await Device.InvokeOnMainThreadAsync(() =>
                     {
                         Id = elements.Id;
@@ -60,9 +57,9 @@ namespace ObreRel.ViewModel
                         taskType = elements.GroupTaskType ?? 0;
                         DateFinished = elements.Finishdate;
                         Ameter = elements.Ameter;
-                        State = elements.State == null ? sss : (State)elements.State;
-                        TaskRepeatedPeriod = elements.TaskRepeatedPeriod == null ? ff : (TaskRepeatedPeriod)elements.TaskRepeatedPeriod;
-                        Priority = elements.Priority == null ? fff : (Priority)elements.Priority;
+                        State = elements.State == null ? default(State?) : (State)elements.State;
+                        TaskRepeatedPeriod = elements.TaskRepeatedPeriod == null ? default(TaskRepeatedPeriod?) : (TaskRepeatedPeriod)elements.TaskRepeatedPeriod;
+                        Priority = elements.Priority == null ? default(Priority?) : (Priority)elements.Priority;
                         Repeated = elements.Repeated ?? false;
                         // From and To are assumed non-null; a null value throws here and abandons
                         // the assignments that follow.
