@@ -88,7 +88,6 @@ namespace ObreRel.ViewModel
                         {
                             using (var stream = await response.Content.ReadAsStreamAsync())
                             {
-                                var s = stream;
 
 
 
@@ -97,7 +96,7 @@ namespace ObreRel.ViewModel
 
                                 // The player loads from the response stream. The using blocks
                                 // dispose that stream as soon as Play returns.
-                                instance.Load(s);
+                                instance.Load(stream);
                                 instance.Play();
                             }
                         }

@@ -169,7 +169,6 @@ namespace ObreRel.ViewModel
                     }
                     else
                     {
-                        int k = TaskID;
                         string teams = "";
                         foreach (var t in teamMemebrsOfTask)
                         {

@@ -102,7 +102,6 @@ namespace ObreRel.ViewModel
             {
                 TeamMemberDS teamMemberDS = new TeamMemberDS();
                 Filter = folter;
-                var listsInfo = TasksListOwner.Count;
                 List<TasksOfCurOwner> data = null;
                 TasksListOwner.Clear();
 
