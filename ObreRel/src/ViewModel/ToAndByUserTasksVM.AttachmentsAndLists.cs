@@ -27,10 +27,9 @@ namespace ObreRel.ViewModel
                 {
                     isLoading = true;
                     var teamMemberDS = new TeamMemberDS();
-                    // The attachment is deleted only if the user picks Yes. The result is turned
-                    // into a bool by parsing its string form.
+                    // The attachment is deleted only if the user picks Yes.
                     var suuess = await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", "are you sure to Delete this File ?", "Yes", "No");
-                    if (bool.Parse(suuess.ToString()))
+                    if (suuess)
                     {
                         var attach = (AttatchTask)obj;
 

@@ -34,7 +34,7 @@ namespace ObreRel.ViewModel
           // main page. Either one must be a RootPage, or the cast throws and the catch below
           // shows the error on that page itself.
           var rel = await ((RootPage)(App.CustomePage ?? Xamarin.Forms.Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", $"are you sure to Approve Task ?", "Yes", "No");
-            if (bool.Parse(rel.ToString()))
+            if (rel)
             {
                 var comm = (UnApprovedTasks)obj;
 

@@ -221,7 +221,7 @@ namespace ObreRel.ViewModel
                     TeamMemberDS teamMemberDS = new TeamMemberDS();
                     TaskOfCurUser todoItem = (TaskOfCurUser)obj;
                     bool IsYesToD = await ((RootPage)App.CustomePage ?? (RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", "are you sure to change todo state ?", "Yes", "No");
-                    if (bool.Parse(IsYesToD.ToString()))
+                    if (IsYesToD)
                     {
                         // The new state comes from the selection before it is flipped. A selected
                         // item becomes Pending (unchecked), and any other item becomes Done.

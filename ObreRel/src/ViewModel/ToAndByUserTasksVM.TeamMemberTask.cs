@@ -167,7 +167,7 @@ namespace ObreRel.ViewModel
                     var changestate = await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", "are you sure to change todo state ?", "Yes", "No");
                     // DisplayAlert with two buttons gives true for "Yes", so "No" leaves the item
                     // untouched.
-                    if (bool.Parse(changestate.ToString()))
+                    if (changestate)
                     {
                         // The branch reads the state before the flip, so a selected item becomes 4
                         // (unchecked) and an unselected one becomes 2. IsSelected must not be null
@@ -223,7 +223,7 @@ namespace ObreRel.ViewModel
                     isLoading = true;
                     var issave = await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", "are you sure to save changes ?", "Yes", "No");
 
-                    if (bool.Parse(issave.ToString()))
+                    if (issave)
                     {
                         if (screen == 1 || screen == 3)
                         {
@@ -320,7 +320,7 @@ namespace ObreRel.ViewModel
                     // other handlers. If MainPage is not a RootPage, the null access is swallowed
                     // by the catch.
                     var result = await (Application.Current.MainPage as RootPage).Detail.DisplayAlert("Task Manager", "Are your sure to save attached file ?", "Yes", "No");
-                    if (bool.Parse(result.ToString()))
+                    if (result)
                     {
                         AttatchTask at = (AttatchTask)obj;
                         await teamMemberDS.AttatchTask(tid, uid, at.ServerFileStram);
