@@ -28,8 +28,8 @@ namespace ObreRel.ViewModel
                     isLoading = true;
                     var teamMemberDS = new TeamMemberDS();
                     // The attachment is deleted only if the user picks Yes.
-                    var suuess = await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", "are you sure to Delete this File ?", "Yes", "No");
-                    if (suuess)
+                    var sure = await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", "are you sure to Delete this File ?", "Yes", "No");
+                    if (sure)
                     {
                         var attach = (AttatchTask)obj;
 

@@ -33,8 +33,8 @@ namespace ObreRel.ViewModel
           // The dialog is shown on the Detail of the custom page when one is set, otherwise on the
           // main page. Either one must be a RootPage, or the cast throws and the catch below
           // shows the error on that page itself.
-          var rel = await ((RootPage)(App.CustomePage ?? Xamarin.Forms.Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", $"are you sure to Approve Task ?", "Yes", "No");
-            if (rel)
+          var sure = await ((RootPage)(App.CustomePage ?? Xamarin.Forms.Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", $"are you sure to Approve Task ?", "Yes", "No");
+            if (sure)
             {
                 var comm = (UnApprovedTasks)obj;
 

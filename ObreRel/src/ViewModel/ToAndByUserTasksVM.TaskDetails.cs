@@ -220,8 +220,8 @@ namespace ObreRel.ViewModel
                 {
                     TeamMemberDS teamMemberDS = new TeamMemberDS();
                     TaskOfCurUser todoItem = (TaskOfCurUser)obj;
-                    bool IsYesToD = await ((RootPage)App.CustomePage ?? (RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", "are you sure to change todo state ?", "Yes", "No");
-                    if (IsYesToD)
+                    bool sure = await ((RootPage)App.CustomePage ?? (RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", "are you sure to change todo state ?", "Yes", "No");
+                    if (sure)
                     {
                         // The new state comes from the selection before it is flipped. A selected
                         // item becomes Pending (unchecked), and any other item becomes Done.
