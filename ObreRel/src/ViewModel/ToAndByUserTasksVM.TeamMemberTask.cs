@@ -28,15 +28,15 @@ namespace ObreRel.ViewModel
             try
             {
 
-                TaskOfTeamMember fTM = (TaskOfTeamMember)obj;
-                teamMember = fTM;
+                TaskOfTeamMember task = (TaskOfTeamMember)obj;
+                teamMember = task;
                 // SignalRClient.TaskID and SendToID are set here too, so both the client and this
                 // view model point at the same task and member.
-                SignalRClient.TaskID = tid = fTM.TaskId.Value;
-                uid = fTM.UserId.Value;
+                SignalRClient.TaskID = tid = task.TaskId.Value;
+                uid = task.UserId.Value;
 
-                refid = fTM.Id;
-                SignalRClient.SendToID = fTM.UserId.Value;
+                refid = task.Id;
+                SignalRClient.SendToID = task.UserId.Value;
 
 
                 // screen 1 sends a later MakeMyTaskDone into the ameter and rate branch rather
@@ -45,7 +45,7 @@ namespace ObreRel.ViewModel
                 IsDelete = true;
                 // RDays of "Ended" locks the member's to-do items, and GetToDoiemsTeam copies
                 // IsEnabledTM onto each item.
-                if (fTM.RDays.Equals("Ended"))
+                if (task.RDays.Equals("Ended"))
                 {
 
                     IsEnabledTM = false;
