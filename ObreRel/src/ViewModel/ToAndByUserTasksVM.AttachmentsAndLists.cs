@@ -296,29 +296,29 @@ namespace ObreRel.ViewModel
                         // later Clear of newTasks also empties it.
                         restTasks = this.newTasks;
 
-                        GroupingTasks grouped1 = new GroupingTasks(this.newTasks);
-                        grouped1.Heading = AppResources.NewTasks;
+                        GroupingTasks newGroup = new GroupingTasks(this.newTasks);
+                        newGroup.Heading = AppResources.NewTasks;
 
                         // Groups are added in a fixed order: new, rated, finished, ended.
                         // InboxTaskList is not cleared in this method, and GroupInbox is then set
                         // to it.
-                        InboxTaskList.Add(grouped1);
+                        InboxTaskList.Add(newGroup);
 
-                        GroupingTasks grouped2 = new GroupingTasks(this.isRatedTasks);
-                        grouped2.Heading = AppResources.RatedTasks;
+                        GroupingTasks ratedGroup = new GroupingTasks(this.isRatedTasks);
+                        ratedGroup.Heading = AppResources.RatedTasks;
 
-                        InboxTaskList.Add(grouped2);
+                        InboxTaskList.Add(ratedGroup);
 
-                        GroupingTasks grouped4 = new GroupingTasks(this.finishedTasks);
-                        grouped4.Heading = AppResources.FinishedTasks;
+                        GroupingTasks finishedGroup = new GroupingTasks(this.finishedTasks);
+                        finishedGroup.Heading = AppResources.FinishedTasks;
 
-                        InboxTaskList.Add(grouped4);
+                        InboxTaskList.Add(finishedGroup);
 
 
-                        GroupingTasks grouped5 = new GroupingTasks(this.endedTasks);
-                        grouped5.Heading = AppResources.EndedTasks;
+                        GroupingTasks endedGroup = new GroupingTasks(this.endedTasks);
+                        endedGroup.Heading = AppResources.EndedTasks;
 
-                        InboxTaskList.Add(grouped5);
+                        InboxTaskList.Add(endedGroup);
 
                         GroupInbox = InboxTaskList;
 
@@ -327,10 +327,10 @@ namespace ObreRel.ViewModel
                     }
                     else
                     {
-                        GroupingTasks grouped1 = new GroupingTasks(this.TasksList.ToList());
-                        grouped1.Heading = "Searching for " + Filter + "..";
+                        GroupingTasks searchGroup = new GroupingTasks(this.TasksList.ToList());
+                        searchGroup.Heading = "Searching for " + Filter + "..";
 
-                        InboxTaskList.Add(grouped1);
+                        InboxTaskList.Add(searchGroup);
                         GroupInbox = InboxTaskList;
                     }
                 }
