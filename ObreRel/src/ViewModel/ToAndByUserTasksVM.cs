@@ -160,7 +160,7 @@ namespace ObreRel.ViewModel
 
 
 
-        async Task GetMyTask()
+        async Task LoadNotifications()
         {
             try
             {
@@ -698,7 +698,7 @@ namespace ObreRel.ViewModel
 
         public async Task GetNotifications()
         {
-            await GetMyTask();
+            await LoadNotifications();
         }
 
         /// <summary>
