@@ -122,7 +122,7 @@ namespace ObreRel.ViewModel
                                 item.IsEnabled = false;
                             }
                             // Only state 2 is shown as checked.
-                            if (item.State == 2)
+                            if (item.State == (int)ObreRel.Model.State.Done)
                             {
                                 item.IsSelected = true;
                             }

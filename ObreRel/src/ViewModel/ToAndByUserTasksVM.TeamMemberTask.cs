@@ -117,7 +117,7 @@ namespace ObreRel.ViewModel
                             }
                             // State 2 means checked here, matching CheckBoxChanged, which writes 2
                             // when checking and 4 when unchecking.
-                            if (item.State == 2)
+                            if (item.State == (int)ObreRel.Model.State.Done)
                             {
                                 item.IsSelected = true;
                             }
@@ -174,12 +174,12 @@ namespace ObreRel.ViewModel
                         // or .Value throws, and the catch then silences it.
                         if (todomodel.IsSelected.Value)
                         {
-                            todomodel.State = 4;
+                            todomodel.State = (int)ObreRel.Model.State.Pending;
                             todomodel.ImgSelected = "emptyunch.png";
                         }
                         else
                         {
-                            todomodel.State = 2;
+                            todomodel.State = (int)ObreRel.Model.State.Done;
                             todomodel.ImgSelected = "checkedbox.png";
                         }
                         todomodel.IsSelected = !todomodel.IsSelected;

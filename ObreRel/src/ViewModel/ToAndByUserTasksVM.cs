@@ -903,7 +903,7 @@ namespace ObreRel.ViewModel
             foreach (var item in items)
             {
                 item.IsEnabled = false;
-                item.IsSelected = item.State == 2;
+                item.IsSelected = item.State == (int)ObreRel.Model.State.Done;
                 ToDoItemsToUser.Add(item);
             }
             IsFull = ToDoItemsToUser.Count > 0;
