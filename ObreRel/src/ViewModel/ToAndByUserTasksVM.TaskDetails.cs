@@ -33,9 +33,6 @@ namespace ObreRel.ViewModel
                 // the read below finds the details the inbox sync stored.
                 sql.EmptyInboxTaskDetails(tid, uid);
                 taskDetails = sql.GetInboxTaskDetails(tid, uid);
-                TaskRepeatedPeriod? ff = null;
-                Priority? fff = null;
-                State? sss = null;
                 TaskOfCurUser elements = taskDetails.FirstOrDefault();
                 await Device.InvokeOnMainThreadAsync(() =>
                 {
@@ -56,11 +53,10 @@ namespace ObreRel.ViewModel
                     FromTime = elements.From.Value.ToLocalTime().TimeOfDay;
                     ToTime = elements.To.Value.ToLocalTime().TimeOfDay;
                     SoundDescriptions = elements.SoundDescriptionsbytes;
-                    // A null state stays null. The typed null locals give both branches of the
-                    // conditional the same nullable type.
-                    State = elements.State.HasValue ? (State)elements.State.Value : sss;
-                    TaskRepeatedPeriod = elements.TaskRepeatedPeriod.HasValue ? elements.TaskRepeatedPeriod.Value : ff;
-                    Priority = elements.Priority.HasValue ? (Priority)elements.Priority.Value : fff;
+                    // A null state stays null.
+                    State = elements.State.HasValue ? (State)elements.State.Value : default(State?);
+                    TaskRepeatedPeriod = elements.TaskRepeatedPeriod.HasValue ? elements.TaskRepeatedPeriod.Value : default(TaskRepeatedPeriod?);
+                    Priority = elements.Priority.HasValue ? (Priority)elements.Priority.Value : default(Priority?);
                     // A rating is shown only when IsRated is exactly true. Null or false shows 0.
                     if (elements.IsRated == true)
                     {
@@ -125,7 +121,7 @@ namespace ObreRel.ViewModel
                                 item.IsEnabled = false;
                             }
                             // Only state 2 is shown as checked.
-                            if (item.State == 2)
+                            if (item.State == (int)ObreRel.Model.State.Done)
                             {
                                 item.IsSelected = true;
                             }
@@ -172,7 +168,6 @@ namespace ObreRel.ViewModel
                     }
                     else
                     {
-                        int k = TaskID;
                         string teams = "";
                         foreach (var t in teamMemebrsOfTask)
                         {
@@ -224,8 +219,8 @@ namespace ObreRel.ViewModel
                 {
                     TeamMemberDS teamMemberDS = new TeamMemberDS();
                     TaskOfCurUser todoItem = (TaskOfCurUser)obj;
-                    bool IsYesToD = await ((RootPage)App.CustomePage ?? (RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", "are you sure to change todo state ?", "Yes", "No");
-                    if (bool.Parse(IsYesToD.ToString()))
+                    bool sure = await ((RootPage)App.CustomePage ?? (RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", "are you sure to change todo state ?", "Yes", "No");
+                    if (sure)
                     {
                         // The new state comes from the selection before it is flipped. A selected
                         // item becomes Pending (unchecked), and any other item becomes Done.

@@ -28,15 +28,15 @@ namespace ObreRel.ViewModel
             try
             {
 
-                TaskOfTeamMember fTM = (TaskOfTeamMember)obj;
-                teamMember = fTM;
+                TaskOfTeamMember task = (TaskOfTeamMember)obj;
+                teamMember = task;
                 // SignalRClient.TaskID and SendToID are set here too, so both the client and this
                 // view model point at the same task and member.
-                SignalRClient.TaskID = tid = fTM.TaskId.Value;
-                uid = fTM.UserId.Value;
+                SignalRClient.TaskID = tid = task.TaskId.Value;
+                uid = task.UserId.Value;
 
-                refid = fTM.Id;
-                SignalRClient.SendToID = fTM.UserId.Value;
+                refid = task.Id;
+                SignalRClient.SendToID = task.UserId.Value;
 
 
                 // screen 1 sends a later MakeMyTaskDone into the ameter and rate branch rather
@@ -45,7 +45,7 @@ namespace ObreRel.ViewModel
                 IsDelete = true;
                 // RDays of "Ended" locks the member's to-do items, and GetToDoiemsTeam copies
                 // IsEnabledTM onto each item.
-                if (fTM.RDays.Equals("Ended"))
+                if (task.RDays.Equals("Ended"))
                 {
 
                     IsEnabledTM = false;
@@ -117,7 +117,7 @@ namespace ObreRel.ViewModel
                             }
                             // State 2 means checked here, matching CheckBoxChanged, which writes 2
                             // when checking and 4 when unchecking.
-                            if (item.State == 2)
+                            if (item.State == (int)ObreRel.Model.State.Done)
                             {
                                 item.IsSelected = true;
                             }
@@ -167,19 +167,19 @@ namespace ObreRel.ViewModel
                     var changestate = await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", "are you sure to change todo state ?", "Yes", "No");
                     // DisplayAlert with two buttons gives true for "Yes", so "No" leaves the item
                     // untouched.
-                    if (bool.Parse(changestate.ToString()))
+                    if (changestate)
                     {
                         // The branch reads the state before the flip, so a selected item becomes 4
                         // (unchecked) and an unselected one becomes 2. IsSelected must not be null
                         // or .Value throws, and the catch then silences it.
                         if (todomodel.IsSelected.Value)
                         {
-                            todomodel.State = 4;
+                            todomodel.State = (int)ObreRel.Model.State.Pending;
                             todomodel.ImgSelected = "emptyunch.png";
                         }
                         else
                         {
-                            todomodel.State = 2;
+                            todomodel.State = (int)ObreRel.Model.State.Done;
                             todomodel.ImgSelected = "checkedbox.png";
                         }
                         todomodel.IsSelected = !todomodel.IsSelected;
@@ -223,7 +223,7 @@ namespace ObreRel.ViewModel
                     isLoading = true;
                     var issave = await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", "are you sure to save changes ?", "Yes", "No");
 
-                    if (bool.Parse(issave.ToString()))
+                    if (issave)
                     {
                         if (screen == 1 || screen == 3)
                         {
@@ -320,7 +320,7 @@ namespace ObreRel.ViewModel
                     // other handlers. If MainPage is not a RootPage, the null access is swallowed
                     // by the catch.
                     var result = await (Application.Current.MainPage as RootPage).Detail.DisplayAlert("Task Manager", "Are your sure to save attached file ?", "Yes", "No");
-                    if (bool.Parse(result.ToString()))
+                    if (result)
                     {
                         AttatchTask at = (AttatchTask)obj;
                         await teamMemberDS.AttatchTask(tid, uid, at.ServerFileStram);

@@ -46,9 +46,6 @@ namespace ObreRel.ViewModel
                         return;
                     }
                     var elements = data[0];
-                    State? sss = default(State?);
-                    TaskRepeatedPeriod? ff = default(TaskRepeatedPeriod?);
-                    Priority? fff = default(Priority?);
                     await Device.InvokeOnMainThreadAsync(() =>
                     {
                         Id = elements.Id;
@@ -60,9 +57,9 @@ namespace ObreRel.ViewModel
                         taskType = elements.GroupTaskType ?? 0;
                         DateFinished = elements.Finishdate;
                         Ameter = elements.Ameter;
-                        State = elements.State == null ? sss : (State)elements.State;
-                        TaskRepeatedPeriod = elements.TaskRepeatedPeriod == null ? ff : (TaskRepeatedPeriod)elements.TaskRepeatedPeriod;
-                        Priority = elements.Priority == null ? fff : (Priority)elements.Priority;
+                        State = elements.State == null ? default(State?) : (State)elements.State;
+                        TaskRepeatedPeriod = elements.TaskRepeatedPeriod == null ? default(TaskRepeatedPeriod?) : (TaskRepeatedPeriod)elements.TaskRepeatedPeriod;
+                        Priority = elements.Priority == null ? default(Priority?) : (Priority)elements.Priority;
                         Repeated = elements.Repeated ?? false;
                         // From and To are assumed non-null; a null value throws here and abandons
                         // the assignments that follow.
@@ -105,7 +102,6 @@ namespace ObreRel.ViewModel
             {
                 TeamMemberDS teamMemberDS = new TeamMemberDS();
                 Filter = folter;
-                var listsInfo = TasksListOwner.Count;
                 List<TasksOfCurOwner> data = null;
                 TasksListOwner.Clear();
 
@@ -164,7 +160,7 @@ namespace ObreRel.ViewModel
 
 
 
-        async Task GetMyTask()
+        async Task LoadNotifications()
         {
             try
             {
@@ -702,7 +698,7 @@ namespace ObreRel.ViewModel
 
         public async Task GetNotifications()
         {
-            await GetMyTask();
+            await LoadNotifications();
         }
 
         /// <summary>
@@ -907,7 +903,7 @@ namespace ObreRel.ViewModel
             foreach (var item in items)
             {
                 item.IsEnabled = false;
-                item.IsSelected = item.State == 2;
+                item.IsSelected = item.State == (int)ObreRel.Model.State.Done;
                 ToDoItemsToUser.Add(item);
             }
             IsFull = ToDoItemsToUser.Count > 0;
