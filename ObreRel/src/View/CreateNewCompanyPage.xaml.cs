@@ -187,12 +187,11 @@ namespace ObreRel.View {
 
                             loadNotifiy.IsVisible = true;
                             loadNotifiy.IsRunning = true;
-                            MRestService yy = restService;
                             // NumberOfEmployeesID is looked up from the picker's display text, so
                             // the dictionary keys must match the picker items exactly. The other
                             // IDs come from the fields set by the SelectedIndexChanged handlers
                             // and stay 0 until a choice is made.
-                            string result = await yy.MakePostRequestByHttpClient("api/Company/CreateCompany", MRestService.SerializeContent(
+                            string result = await restService.MakePostRequestByHttpClient("api/Company/CreateCompany", MRestService.SerializeContent(
                                 new
                                 {
                                     UserName = usernameEntry.Text,
@@ -262,8 +261,6 @@ namespace ObreRel.View {
         private async void picker_SelectedIndexChanged(object sender, EventArgs e) {
             if (picker.SelectedIndex != -1) {
                 selectedAttach = picker.Items[picker.SelectedIndex];
-
-                var value = picker.SelectedIndex;
 
                 // The value is 1 for Camera and 2 for Gallery, as set in the constructor; anything
                 // other than 1 falls through to the gallery branch.
