@@ -86,10 +86,10 @@ namespace ObreRel.View {
                     logobase64 = imagepath;
                     companylogo.Source = Utilities.ConvertToImageSource(logobase64);
                 }
-            } catch (Exception x) {
+            } catch (Exception ex) {
                 // Errors are shown through the RootPage detail page, so this handler expects
                 // MainPage to be a RootPage.
-                await ((RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", x.Message, "OK");
+                await ((RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
             }
 
         }
@@ -148,7 +148,7 @@ namespace ObreRel.View {
                     // visible, because these lines are skipped.
                     loadNotifiy.IsVisible = false;
                     loadNotifiy.IsRunning = false;
-                } catch (Exception ee) {
+                } catch (Exception ex) {
                 }
             }
         }
@@ -236,7 +236,7 @@ namespace ObreRel.View {
                             }
                         }
                     }
-                    catch (Exception ee)
+                    catch (Exception ex)
                     {
                         loadNotifiy.IsVisible = false;
                         loadNotifiy.IsRunning = false;
@@ -273,8 +273,8 @@ namespace ObreRel.View {
                             return;
                         ownerbase64 = imagepath;
                         ownerlogo.Source = Utilities.ConvertToImageSource(ownerbase64);
-                    } catch (Exception x) {
-                        await ((RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", x.Message, "OK");
+                    } catch (Exception ex) {
+                        await ((RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
                     }
 
                 } else {
@@ -284,8 +284,8 @@ namespace ObreRel.View {
                             return;
                         ownerbase64 = imagepath;
                         ownerlogo.Source = Utilities.ConvertToImageSource(ownerbase64);
-                    } catch (Exception x) {
-                        await ((RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", x.Message, "OK");
+                    } catch (Exception ex) {
+                        await ((RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
                     }
                 }
             }
