@@ -77,13 +77,13 @@ namespace ObreRel.View {
         }
         private async void CompanyLogo_Tapped(object sender, EventArgs e) {
             try {
-                var imagepath = await Utilities.SelectImage();
+                var imageBase64 = await Utilities.SelectImage();
 
-                if (imagepath != null) {
+                if (imageBase64 != null) {
                     // The value from SelectImage is stored as the logo's base64 string and sent as
                     // LogoByte64. A null value, such as a cancelled pick, leaves the earlier logo
                     // in place.
-                    logobase64 = imagepath;
+                    logobase64 = imageBase64;
                     companylogo.Source = Utilities.ConvertToImageSource(logobase64);
                 }
             } catch (Exception ex) {
@@ -268,10 +268,10 @@ namespace ObreRel.View {
 
                 if (key == 1) {
                     try {
-                        var imagepath = await Utilities.TakeImage();
-                        if (imagepath == null)
+                        var imageBase64 = await Utilities.TakeImage();
+                        if (imageBase64 == null)
                             return;
-                        ownerbase64 = imagepath;
+                        ownerbase64 = imageBase64;
                         ownerlogo.Source = Utilities.ConvertToImageSource(ownerbase64);
                     } catch (Exception ex) {
                         await ((RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
@@ -279,10 +279,10 @@ namespace ObreRel.View {
 
                 } else {
                     try {
-                        var imagepath = await Utilities.SelectImage();
-                        if (imagepath == null)
+                        var imageBase64 = await Utilities.SelectImage();
+                        if (imageBase64 == null)
                             return;
-                        ownerbase64 = imagepath;
+                        ownerbase64 = imageBase64;
                         ownerlogo.Source = Utilities.ConvertToImageSource(ownerbase64);
                     } catch (Exception ex) {
                         await ((RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", ex.Message, "OK");

@@ -62,13 +62,13 @@ namespace ObreRel.View
 
                 
 
-                    string x = await Utilities.SelectImage();
+                    string imageBase64 = await Utilities.SelectImage();
                     
                     // A null result leaves the current logo unchanged.
-                    if (x != null)
+                    if (imageBase64 != null)
                     {
 
-                        logobase64 = x;
+                        logobase64 = imageBase64;
                         // The picked image is kept as base64 in the static view-model field, and
                         // the bound source is replaced directly.
                         ProfileViewModel.comppic = logobase64;
