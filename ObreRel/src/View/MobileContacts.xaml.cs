@@ -61,7 +61,6 @@ namespace ObreRel.View
                     }
                     ObreRel.ViewModel.ContactsViweModel.mobileContacts = this;
                     ListView1.ItemsSource = null;
-                    var d = DataConText.ContactList;
                     ListView1.ItemsSource = DataConText.ContactList.OrderByDescending(t => t.IsPin).ThenByDescending(t => t.LastActionDate).ToList();
 
                     loadNotifiy.IsRunning = false;

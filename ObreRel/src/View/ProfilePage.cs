@@ -150,7 +150,6 @@ namespace ObreRel.View
                 if (pickersettings.SelectedIndex != -1)
                 {
                     selectedSetting = (string)pickersettings.Items[pickersettings.SelectedIndex];
-                    var cat = picker.SelectedIndex;
 
                     // The picker holds the dictionary's keys, so the lookup always succeeds. Two
                     // resource strings with the same text would throw on construction, not here.
@@ -223,7 +222,6 @@ namespace ObreRel.View
             if (picker.SelectedIndex != -1)
             {
                 selectedAttach = (string)picker.Items[picker.SelectedIndex];
-                var syscat = picker.SelectedIndex;
 
                 key = OwnerSelection[selectedAttach];
                 if (key == 1)

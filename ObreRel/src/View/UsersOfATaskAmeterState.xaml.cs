@@ -25,7 +25,6 @@ namespace ObreRel.View
 
 				ViewModelRefrence.IsLoading = true;
 				await ViewModelRefrence.LoadDataTaskRefrencesAsync();
-				var res =  ViewModelRefrence.TaskRefrences;
 				ViewModelRefrence.IsLoading = false;
 				ViewModelRefrence = null;
 			}
