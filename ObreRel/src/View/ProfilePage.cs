@@ -149,7 +149,7 @@ namespace ObreRel.View
                 // Skips the event raised when the index is reset to -1 at the end of this handler.
                 if (pickersettings.SelectedIndex != -1)
                 {
-                    selectedSetting = (string)pickersettings.Items[pickersettings.SelectedIndex];
+                    selectedSetting = pickersettings.Items[pickersettings.SelectedIndex];
 
                     // The picker holds the dictionary's keys, so the lookup always succeeds. Two
                     // resource strings with the same text would throw on construction, not here.
@@ -221,7 +221,7 @@ namespace ObreRel.View
         {
             if (picker.SelectedIndex != -1)
             {
-                selectedAttach = (string)picker.Items[picker.SelectedIndex];
+                selectedAttach = picker.Items[picker.SelectedIndex];
 
                 key = OwnerSelection[selectedAttach];
                 if (key == 1)
