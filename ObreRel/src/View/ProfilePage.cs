@@ -23,7 +23,7 @@ namespace ObreRel.View
         {
             InitializeComponent();
             Profile();
-            var sqllite = ObreRel.Helper.Utilities.SQlLiteMobileUser;
+            var mobileUser = ObreRel.Helper.Utilities.SQlLiteMobileUser;
             var TapGesture = new TapGestureRecognizer();
             TapGesture.Tapped += OwnerLogo_Tapped;
             image.GestureRecognizers.Add(TapGesture);
@@ -49,7 +49,7 @@ namespace ObreRel.View
                 };
             // Only AccountType 1 gets the third "edit company" option. Keys 1 to 3 must match the
             // branches in pickersettings_SelectedIndexChanged.
-            if (sqllite.AccountType.Value == 1)
+            if (mobileUser.AccountType.Value == 1)
             {
                 SettingsSelection = new Dictionary<string, int>()
             {
@@ -119,14 +119,14 @@ namespace ObreRel.View
                 // BindingContext is the ProfileViewModel resource set in XAML, which
                 // InitializeComponent assigns before this runs. If it is null or of another type,
                 // nothing loads.
-                var ba64 = BindingContext as ProfileViewModel;
-                if (ba64 != null)
+                var viewModel = BindingContext as ProfileViewModel;
+                if (viewModel != null)
                 {
                     // Copied before LoadDataAsync, so the entry shows whatever JobTitleStr held
                     // before loading. The binding then updates it as the load changes the
                     // property.
-                    ownerNameEntry.Text = ba64.JobTitleStr;
-                    await ba64.LoadDataAsync();
+                    ownerNameEntry.Text = viewModel.JobTitleStr;
+                    await viewModel.LoadDataAsync();
                 }
             }
             catch (Exception ex)
