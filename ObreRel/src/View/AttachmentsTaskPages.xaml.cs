@@ -20,12 +20,12 @@ namespace ObreRel.View
             try
             {
 
-                var lbl = this.BindingContext as ToAndByUserTasksVM;
-                if (lbl is null) { return; }
-                lbl.IsLoading = true;
-                await lbl.LoadAttachments();
+                var vm = this.BindingContext as ToAndByUserTasksVM;
+                if (vm is null) { return; }
+                vm.IsLoading = true;
+                await vm.LoadAttachments();
                 SessionsList.ItemsSource = ToAndByUserTasksVM.LoadTaskAttachment;
-                lbl.IsLoading = false;
+                vm.IsLoading = false;
 
             }
 

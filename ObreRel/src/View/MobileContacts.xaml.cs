@@ -176,8 +176,8 @@ namespace ObreRel.View
         {
             try
             {
-                var gg = ((MenuItem)sender).CommandParameter as ObreRel.Model.UserContact;
-                var text = gg.Contact_Number;
+                var contact = ((MenuItem)sender).CommandParameter as ObreRel.Model.UserContact;
+                var text = contact.Contact_Number;
                 Device.OpenUri(new Uri("tel:" + text));
             }
             catch (Exception ex)

@@ -102,8 +102,8 @@ namespace ObreRel.View
                 Sort.Add("Priority", 0);
                 Sort.Add("Date", 1);
                 Sort.Add("Title", 2);
-                foreach (string color in Sort.Keys)
-                    picker.Items.Add(color);
+                foreach (string sortKey in Sort.Keys)
+                    picker.Items.Add(sortKey);
                 CreateNewTask = new ToolbarItem()
                 {
                     Text = "Add New Task",
@@ -162,11 +162,11 @@ namespace ObreRel.View
                 return;
 
             var share = CrossShare.Current;
-            var ment = new ShareMessage();
-            ment.Title = "Task Managar invitation";
-            ment.Text = String.Format("please use this Managar Code {0} to join our Staff", sql.GetSQlLiteMobileUser().MemberCode);
-            ment.Url = "https://play.google.com/store/apps/details?id=com.example.taskmanager\n\nApple Store:\nhttps://itunes.apple.com/us/app/example-task-manager/id0000000000?mt=8";
-            share.Share(ment);
+            var message = new ShareMessage();
+            message.Title = "Task Managar invitation";
+            message.Text = String.Format("please use this Managar Code {0} to join our Staff", sql.GetSQlLiteMobileUser().MemberCode);
+            message.Url = "https://play.google.com/store/apps/details?id=com.example.taskmanager\n\nApple Store:\nhttps://itunes.apple.com/us/app/example-task-manager/id0000000000?mt=8";
+            share.Share(message);
         }
 
         protected override void OnAppearing()
