@@ -177,8 +177,7 @@ namespace ObreRel.View
             try
             {
                 var contact = ((MenuItem)sender).CommandParameter as ObreRel.Model.UserContact;
-                var text = contact.Contact_Number;
-                Device.OpenUri(new Uri("tel:" + text));
+                Device.OpenUri(new Uri("tel:" + contact.Contact_Number));
             }
             catch (Exception ex)
             {
