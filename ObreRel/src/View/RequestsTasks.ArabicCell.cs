@@ -70,7 +70,7 @@ namespace ObreRel.View
                 // The translated text is used as a binding StringFormat, so it needs a {0}
                 // placeholder for the owner name. The lookup runs once per cell the factory
                 // creates.
-                var sentByFormat = (string)((IMarkupExtension)new ObreRel.Helpers.TranslateExtension { Text = "SentBy" }).ProvideValue(null);
+                var sentByFormat = (string)new ObreRel.Helpers.TranslateExtension { Text = "SentBy" }.ProvideValue(null);
                 var ownerLabel = new Label
                 {
                     FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
@@ -81,7 +81,7 @@ namespace ObreRel.View
                 // Sam".
                 ownerLabel.SetBinding(Label.TextProperty, new Binding("OwnerName", stringFormat: sentByFormat));
 
-                var sentToFormat = (string)((IMarkupExtension)new ObreRel.Helpers.TranslateExtension { Text = "SentTo" }).ProvideValue(null);
+                var sentToFormat = (string)new ObreRel.Helpers.TranslateExtension { Text = "SentTo" }.ProvideValue(null);
                 var userLabel = new Label
                 {
                     FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),

@@ -259,7 +259,7 @@ namespace ObreRel.View
         {
             // The extension is asked for its value with no service provider, and the result is
             // cast to string. A non-string result would throw here.
-            return (string)((IMarkupExtension)new TranslateExtension { Text = text }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = text }.ProvideValue(null);
         }
 
         private static TapGestureRecognizer CreateTap(object viewModel, string commandPath)
