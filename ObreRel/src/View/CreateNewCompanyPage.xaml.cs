@@ -77,19 +77,19 @@ namespace ObreRel.View {
         }
         private async void CompanyLogo_Tapped(object sender, EventArgs e) {
             try {
-                var imagepath = await Utilities.SelectImage();
+                var imageBase64 = await Utilities.SelectImage();
 
-                if (imagepath != null) {
+                if (imageBase64 != null) {
                     // The value from SelectImage is stored as the logo's base64 string and sent as
                     // LogoByte64. A null value, such as a cancelled pick, leaves the earlier logo
                     // in place.
-                    logobase64 = imagepath;
+                    logobase64 = imageBase64;
                     companylogo.Source = Utilities.ConvertToImageSource(logobase64);
                 }
-            } catch (Exception x) {
+            } catch (Exception ex) {
                 // Errors are shown through the RootPage detail page, so this handler expects
                 // MainPage to be a RootPage.
-                await ((RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", x.Message, "OK");
+                await ((RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
             }
 
         }
@@ -148,7 +148,7 @@ namespace ObreRel.View {
                     // visible, because these lines are skipped.
                     loadNotifiy.IsVisible = false;
                     loadNotifiy.IsRunning = false;
-                } catch (Exception ee) {
+                } catch (Exception ex) {
                 }
             }
         }
@@ -187,12 +187,11 @@ namespace ObreRel.View {
 
                             loadNotifiy.IsVisible = true;
                             loadNotifiy.IsRunning = true;
-                            MRestService yy = restService;
                             // NumberOfEmployeesID is looked up from the picker's display text, so
                             // the dictionary keys must match the picker items exactly. The other
                             // IDs come from the fields set by the SelectedIndexChanged handlers
                             // and stay 0 until a choice is made.
-                            string result = await yy.MakePostRequestByHttpClient("api/Company/CreateCompany", MRestService.SerializeContent(
+                            string result = await restService.MakePostRequestByHttpClient("api/Company/CreateCompany", MRestService.SerializeContent(
                                 new
                                 {
                                     UserName = usernameEntry.Text,
@@ -237,7 +236,7 @@ namespace ObreRel.View {
                             }
                         }
                     }
-                    catch (Exception ee)
+                    catch (Exception ex)
                     {
                         loadNotifiy.IsVisible = false;
                         loadNotifiy.IsRunning = false;
@@ -263,32 +262,30 @@ namespace ObreRel.View {
             if (picker.SelectedIndex != -1) {
                 selectedAttach = picker.Items[picker.SelectedIndex];
 
-                var value = picker.SelectedIndex;
-
                 // The value is 1 for Camera and 2 for Gallery, as set in the constructor; anything
                 // other than 1 falls through to the gallery branch.
                 key = OwnerSelection[selectedAttach];
 
                 if (key == 1) {
                     try {
-                        var imagepath = await Utilities.TakeImage();
-                        if (imagepath == null)
+                        var imageBase64 = await Utilities.TakeImage();
+                        if (imageBase64 == null)
                             return;
-                        ownerbase64 = imagepath;
+                        ownerbase64 = imageBase64;
                         ownerlogo.Source = Utilities.ConvertToImageSource(ownerbase64);
-                    } catch (Exception x) {
-                        await ((RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", x.Message, "OK");
+                    } catch (Exception ex) {
+                        await ((RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
                     }
 
                 } else {
                     try {
-                        var imagepath = await Utilities.SelectImage();
-                        if (imagepath == null)
+                        var imageBase64 = await Utilities.SelectImage();
+                        if (imageBase64 == null)
                             return;
-                        ownerbase64 = imagepath;
+                        ownerbase64 = imageBase64;
                         ownerlogo.Source = Utilities.ConvertToImageSource(ownerbase64);
-                    } catch (Exception x) {
-                        await ((RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", x.Message, "OK");
+                    } catch (Exception ex) {
+                        await ((RootPage)Application.Current.MainPage).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
                     }
                 }
             }

@@ -61,7 +61,6 @@ namespace ObreRel.View
                     }
                     ObreRel.ViewModel.ContactsViweModel.mobileContacts = this;
                     ListView1.ItemsSource = null;
-                    var d = DataConText.ContactList;
                     ListView1.ItemsSource = DataConText.ContactList.OrderByDescending(t => t.IsPin).ThenByDescending(t => t.LastActionDate).ToList();
 
                     loadNotifiy.IsRunning = false;
@@ -177,9 +176,8 @@ namespace ObreRel.View
         {
             try
             {
-                var gg = ((MenuItem)sender).CommandParameter as ObreRel.Model.UserContact;
-                var text = gg.Contact_Number;
-                Device.OpenUri(new Uri("tel:" + text));
+                var contact = ((MenuItem)sender).CommandParameter as ObreRel.Model.UserContact;
+                Device.OpenUri(new Uri("tel:" + contact.Contact_Number));
             }
             catch (Exception ex)
             {
