@@ -409,9 +409,9 @@ namespace ObreRel.View.ContactsPages
 							}
 						}
 					}
-					catch (Exception e23)
+					catch (Exception ex)
 					{
-						await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", e23.Message, "OK");
+						await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
 					}
 				}
 				else if (key == 1)
@@ -436,9 +436,9 @@ namespace ObreRel.View.ContactsPages
 
 						MessagingCenter.Send(this, "scrollview");
 					}
-					catch (Exception e10)
+					catch (Exception ex)
 					{
-						Toast.LongMessage(e10.Message);
+						Toast.LongMessage(ex.Message);
 					}
 				}
 				else if (key == 2)
@@ -457,9 +457,9 @@ namespace ObreRel.View.ContactsPages
 						else
 						await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", "No Tasks", "OK");
 					}
-					catch (Exception e10)
+					catch (Exception ex)
 					{
-						Toast.LongMessage(e10.Message);
+						Toast.LongMessage(ex.Message);
 					}
 				}
 				else if (key == 3)
@@ -481,9 +481,9 @@ namespace ObreRel.View.ContactsPages
 
 						MessagingCenter.Send(this, "scrollview");
 					}
-					catch (Exception e10)
+					catch (Exception ex)
 					{
-						Toast.LongMessage(e10.Message);
+						Toast.LongMessage(ex.Message);
 					}
 				}
 				attachPicker.SelectedIndex = -1;

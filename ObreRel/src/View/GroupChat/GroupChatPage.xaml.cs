@@ -332,9 +332,9 @@ namespace ObreRel.View.GroupChat
                             }
                         }
                     }
-                    catch (Exception warning)
+                    catch (Exception ex)
                     {
-                        throw (warning);
+                        throw (ex);
                     }
                 }
             }
