@@ -406,13 +406,13 @@ namespace ObreRel.View.GroupChat
                         {
                             // On iOS, "Attach File" uses the image picker, which returns base64
                             // text, or null when cancelled.
-                            string stream = await Utilities.SelectImage();
-                            if (stream != null)
+                            string imageBase64 = await Utilities.SelectImage();
+                            if (imageBase64 != null)
                             {
-                                byte[] bytes = Convert.FromBase64String(stream);
-                                var path = Utilities.ConvertByteToStream(bytes);
+                                byte[] bytes = Convert.FromBase64String(imageBase64);
+                                var imageStream = Utilities.ConvertByteToStream(bytes);
                                 MultipartFormDataContent form = new MultipartFormDataContent();
-                                form.Add(new StreamContent(path), "\"file\"", "file ios");
+                                form.Add(new StreamContent(imageStream), "\"file\"", "file ios");
 
                                 loadNotifiy.IsVisible = true;
                                 loadNotifiy.IsRunning = true;
@@ -495,8 +495,8 @@ namespace ObreRel.View.GroupChat
                 else if (key == 1)
                 {//send Image
                     // Null means no image was chosen.
-                    string stream = await Utilities.SelectImage();
-                    if (stream == null)
+                    string imageBase64 = await Utilities.SelectImage();
+                    if (imageBase64 == null)
                     {
                         attachPicker.SelectedIndex = -1;
                         return;
@@ -504,14 +504,14 @@ namespace ObreRel.View.GroupChat
 
                     try
                     {
-                        byte[] bytes = Convert.FromBase64String(stream);
-                        var path = Utilities.ConvertByteToStream(bytes);
+                        byte[] bytes = Convert.FromBase64String(imageBase64);
+                        var imageStream = Utilities.ConvertByteToStream(bytes);
 
                         this.viewmodel = ((ContentPage)this).BindingContext as ChatGroupVM;
                         if (viewmodel != null)
                         {
                             // SendImage gets the base64 string itself, not the decoded bytes.
-                            await viewmodel.SendImage(stream);
+                            await viewmodel.SendImage(imageBase64);
                             viewmodel.Page = this;
                         }
                         MessagingCenter.Send<GroupChatPage>(this, "scroll");
@@ -532,20 +532,20 @@ namespace ObreRel.View.GroupChat
                     {
                         // This is the same flow as "Send Image", but the image comes from the
                         // camera.
-                        string stream = await Utilities.TakeImage();
-                        if (stream == null)
+                        string imageBase64 = await Utilities.TakeImage();
+                        if (imageBase64 == null)
                         {
                             attachPicker.SelectedIndex = -1;
                             return;
                         }
 
-                        byte[] bytes = Convert.FromBase64String(stream);
-                        var path = Utilities.ConvertByteToStream(bytes);
+                        byte[] bytes = Convert.FromBase64String(imageBase64);
+                        var imageStream = Utilities.ConvertByteToStream(bytes);
 
                         this.viewmodel = ((ContentPage)this).BindingContext as ChatGroupVM;
                         if (viewmodel != null)
                         {
-                            await viewmodel.SendImage(stream);
+                            await viewmodel.SendImage(imageBase64);
 
                             viewmodel.Page = this;
                         }
