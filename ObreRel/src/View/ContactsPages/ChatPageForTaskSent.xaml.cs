@@ -119,9 +119,9 @@ namespace ObreRel.View.ContactsPages
 
             // Taps on the page's record image go to RecordAudio as well as to the view model's
             // Record command set in XAML.
-            var pickerTab = new TapGestureRecognizer();
-            pickerTab.Tapped += Button_Clicked;
-            recording.GestureRecognizers.Add(pickerTab);
+            var recordTap = new TapGestureRecognizer();
+            recordTap.Tapped += Button_Clicked;
+            recording.GestureRecognizers.Add(recordTap);
 
             // The XAML gives these labels a binding to SignalRClient, but that is replaced here by
             // the field instance and explicit property bindings.

@@ -19,14 +19,14 @@ namespace ObreRel.View.ContactsPages
 
         int memberID;
         ToolbarItem CreateNewTask;
-        List<TaskOfTeamMember> vmmm;
-        public ChatTasks(List<TaskOfTeamMember>vm,int contactid)
+        List<TaskOfTeamMember> memberTasks;
+        public ChatTasks(List<TaskOfTeamMember>tasks,int contactid)
         {
             InitializeComponent();
             sql = SQlLiteDataSource.SQlLiteDataSourceTon;
             memberID = contactid;
             SignalRClient.SendToID = contactid;
-            vmmm = vm;
+            memberTasks = tasks;
             MemberTask();
         }
 
@@ -47,7 +47,7 @@ namespace ObreRel.View.ContactsPages
                 loadNotifiy.IsVisible = true;
                 if (!sql.EmptyData() && SQlLiteMobileUser.IsActivated && BindingContext is SignalRClient)
                 {
-                    ToTaskListView.ItemsSource = vmmm;
+                    ToTaskListView.ItemsSource = memberTasks;
                     loadNotifiy.IsRunning = false;
                     loadNotifiy.IsVisible = false;
                 }

@@ -222,9 +222,9 @@ namespace ObreRel.View.ContactsPages
         {
             // Same ordering as the priority handler: indexing happens before the -1 check, so the
             // else branch only runs if the lookup succeeds.
-            string selectedPriority = tasktypepik.Items[tasktypepik.SelectedIndex];
+            string selectedTaskType = tasktypepik.Items[tasktypepik.SelectedIndex];
             int selectedItemIndex = tasktypepik.SelectedIndex;
-            GroupTaskType key = TaskType[selectedPriority];
+            GroupTaskType key = TaskType[selectedTaskType];
             if (tasktypepik.SelectedIndex != -1)
             {
                 // Writes to a static member of the view model, so the chosen type is shared by
