@@ -507,7 +507,7 @@ namespace ObreRel.View.GroupChat
                         byte[] bytes = Convert.FromBase64String(imageBase64);
                         var imageStream = Utilities.ConvertByteToStream(bytes);
 
-                        this.viewmodel = ((ContentPage)this).BindingContext as ChatGroupVM;
+                        this.viewmodel = BindingContext as ChatGroupVM;
                         if (viewmodel != null)
                         {
                             // SendImage gets the base64 string itself, not the decoded bytes.
@@ -542,7 +542,7 @@ namespace ObreRel.View.GroupChat
                         byte[] bytes = Convert.FromBase64String(imageBase64);
                         var imageStream = Utilities.ConvertByteToStream(bytes);
 
-                        this.viewmodel = ((ContentPage)this).BindingContext as ChatGroupVM;
+                        this.viewmodel = BindingContext as ChatGroupVM;
                         if (viewmodel != null)
                         {
                             await viewmodel.SendImage(imageBase64);
