@@ -68,14 +68,13 @@ namespace ObreRel.View.ContactsPages
 				border.IsVisible = false;
 				stack.IsVisible = true;
 			}
-			var items = new Dictionary<string, int>()
+			AttachList = new Dictionary<string, int>()
 			{
 				 { "Attach File" , 0 },
 				 { "Send Image" , 1 },
 				 { "Attach Task" , 2 },
 				  { "Send Image By Camera" , 3 },
 			};
-			AttachList = items;
 			foreach (string attach in AttachList.Keys)
 			{
 				attachPicker.Items.Add(attach);
@@ -425,12 +424,11 @@ namespace ObreRel.View.ContactsPages
 					try
 					{
 						byte[] file = Convert.FromBase64String(res);
-						var str = res;
 						var image_source = Utilities.ConvertByteToStream(file);
 						viewmodel = this.BindingContext as SignalRClient;
 						if (viewmodel != null)
 						{
-							await viewmodel.SendImage(str);
+							await viewmodel.SendImage(res);
 							viewmodel.Page = this;
 						}
 
@@ -470,12 +468,11 @@ namespace ObreRel.View.ContactsPages
 						var res = await Utilities.TakeImage();
 						if (res == null) { attachPicker.SelectedIndex = -1; return; }
 						byte[] file = Convert.FromBase64String(res);
-						var str = res;
 						var image_source = Utilities.ConvertByteToStream(file);
 						viewmodel = this.BindingContext as SignalRClient;
 						if (viewmodel != null)
 						{
-							await viewmodel.SendImage(str);
+							await viewmodel.SendImage(res);
 							viewmodel.Page = this;
 						}
 

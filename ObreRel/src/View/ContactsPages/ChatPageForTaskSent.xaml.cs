@@ -319,8 +319,7 @@ namespace ObreRel.View.ContactsPages
                         // recording that ended by itself (silence or the timeout) is still unsent.
                         if (!recorder.IsRecording && audioRecordTask == null)
                         {
-                            var recordTask = await recorder.StartRecording();
-                            audioRecordTask = recordTask;
+                            audioRecordTask = await recorder.StartRecording();
 
                             recording.Source = "stop";
                             await audioRecordTask;
@@ -482,7 +481,6 @@ namespace ObreRel.View.ContactsPages
                         {
                             byte[] bytessoueces = Convert.FromBase64String(imageString);
 
-                            string imageCode = imageString;
                             var stream = Utilities.ConvertByteToStream(bytessoueces);
 
                             viewmodel = BindingContext as SignalRClient;
@@ -491,7 +489,7 @@ namespace ObreRel.View.ContactsPages
                             {
                                 // Sending the image and then scrolling to Chatlist.Last() needs at
                                 // least one message in the list.
-                                await viewmodel.SendTaskImage(imageCode);
+                                await viewmodel.SendTaskImage(imageString);
                                 viewmodel.PageSent = this;
                                 ChatListView.ScrollTo(viewmodel.Chatlist.Last(), ScrollToPosition.End, false);
                             }
@@ -522,7 +520,6 @@ namespace ObreRel.View.ContactsPages
                         {
                             byte[] bytessoueces = Convert.FromBase64String(imageString);
 
-                            string imageCode = imageString;
                             var stream = Utilities.ConvertByteToStream(bytessoueces);
 
 
@@ -530,7 +527,7 @@ namespace ObreRel.View.ContactsPages
 
                             if (viewmodel != null)
                             {
-                                await viewmodel.SendTaskImage(imageCode);
+                                await viewmodel.SendTaskImage(imageString);
                                 viewmodel.PageSent = this;
                                 ChatListView.ScrollTo(viewmodel.Chatlist.Last(), ScrollToPosition.End, false);
                             }

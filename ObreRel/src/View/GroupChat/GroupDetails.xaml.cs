@@ -53,12 +53,11 @@ namespace ObreRel.View.GroupChat
             if (pic != null)
             {
                 Convert.FromBase64String(pic);
-                var PicOrLogoBase64 = pic;
                 gIcon.Source = ImageSource.FromStream(() =>
                 {
-                    return new System.IO.MemoryStream(Convert.FromBase64String(PicOrLogoBase64));
+                    return new System.IO.MemoryStream(Convert.FromBase64String(pic));
                 });
-                ChatGroupVM.icon = PicOrLogoBase64;
+                ChatGroupVM.icon = pic;
             }
         }
         protected override void OnAppearing()
