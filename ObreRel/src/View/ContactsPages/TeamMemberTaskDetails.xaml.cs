@@ -172,29 +172,23 @@ namespace ObreRel.View.ContactsPages
                     // Bindings below are set only after the load finishes, so the pickers pick up
                     // the loaded values rather than defaults.
                     await vm.LoadTaskDetailsTeamMember();
-                    string dummy = "From";
-                    datefrom.SetBinding(DatePicker.DateProperty, dummy);
+                    datefrom.SetBinding(DatePicker.DateProperty, "From");
                     // Assigning Text replaces the XAML binding on this label with a one-time copy
                     // of the static value.
                     repeat.Text = ToAndByUserTasksVM.isrepeted;
-                    dummy = "FromTime";
-                    timeFrom.SetBinding(TimePicker.TimeProperty, dummy);
-                    dummy = "To";
-                    dateTo.SetBinding(DatePicker.DateProperty, dummy);
+                    timeFrom.SetBinding(TimePicker.TimeProperty, "FromTime");
+                    dateTo.SetBinding(DatePicker.DateProperty, "To");
 
                     // The picker holds Task, Event, Party at indexes 0..2, so this assumes the
                     // enum's integer values start at 1; e.g. taskType 2 selects index 1, Event. A
                     // value of 0 gives -1, which clears the selection.
                     tasktypepik.SelectedIndex = Convert.ToInt32(ToAndByUserTasksVM.taskType) - 1;
 
-                    dummy = "Rate";
-                    stars.SetBinding(RatingImage.InitialValueProperty, dummy);
-                    dummy = "RateView";
-                    stars.SetBinding(RatingImage.IsVisibleProperty, dummy);
+                    stars.SetBinding(RatingImage.InitialValueProperty, "Rate");
+                    stars.SetBinding(RatingImage.IsVisibleProperty, "RateView");
 
 
-                    dummy = "ToTime";
-                    timeTo.SetBinding(TimePicker.TimeProperty, dummy);
+                    timeTo.SetBinding(TimePicker.TimeProperty, "ToTime");
                     // The voice-note row is hidden when there is no recording; it is never made
                     // visible again here.
                     if (vm.SoundDescriptions == null)
