@@ -81,12 +81,12 @@ namespace ObreRel.View.ContactsPages
                 {
                     if (!(bool)ToData.IsSelected)
                     {
-                        ToData.State = 4;
+                        ToData.State = (int)State.Pending;
                         ToData.IsSelected = false;
                     }
                     else
                     {
-                        ToData.State = 2;
+                        ToData.State = (int)State.Done;
                         ToData.IsSelected = true;
                     }
                     if (CrossConnectivity.Current.IsConnected)
@@ -132,12 +132,12 @@ namespace ObreRel.View.ContactsPages
                     {
                         if (!(bool)ToData.IsSelected)
                         {
-                            ToData.State = 4;
+                            ToData.State = (int)State.Pending;
                             ToData.IsSelected = false;
                         }
                         else
                         {
-                            ToData.State = 2;
+                            ToData.State = (int)State.Done;
                             ToData.IsSelected = true;
                         }
                         await teamMemberDS.UpdateTodo(ToData.Id, ToAndByUserTasksVM.uid, (int)ToData.State);
