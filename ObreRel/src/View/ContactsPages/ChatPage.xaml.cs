@@ -68,14 +68,13 @@ namespace ObreRel.View.ContactsPages
 				border.IsVisible = false;
 				stack.IsVisible = true;
 			}
-			var items = new Dictionary<string, int>()
+			AttachList = new Dictionary<string, int>()
 			{
 				 { "Attach File" , 0 },
 				 { "Send Image" , 1 },
 				 { "Attach Task" , 2 },
 				  { "Send Image By Camera" , 3 },
 			};
-			AttachList = items;
 			foreach (string attach in AttachList.Keys)
 			{
 				attachPicker.Items.Add(attach);
@@ -409,9 +408,9 @@ namespace ObreRel.View.ContactsPages
 							}
 						}
 					}
-					catch (Exception e23)
+					catch (Exception ex)
 					{
-						await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", e23.Message, "OK");
+						await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
 					}
 				}
 				else if (key == 1)
@@ -425,20 +424,19 @@ namespace ObreRel.View.ContactsPages
 					try
 					{
 						byte[] file = Convert.FromBase64String(res);
-						var str = res;
 						var image_source = Utilities.ConvertByteToStream(file);
 						viewmodel = this.BindingContext as SignalRClient;
 						if (viewmodel != null)
 						{
-							await viewmodel.SendImage(str);
+							await viewmodel.SendImage(res);
 							viewmodel.Page = this;
 						}
 
 						MessagingCenter.Send(this, "scrollview");
 					}
-					catch (Exception e10)
+					catch (Exception ex)
 					{
-						Toast.LongMessage(e10.Message);
+						Toast.LongMessage(ex.Message);
 					}
 				}
 				else if (key == 2)
@@ -457,9 +455,9 @@ namespace ObreRel.View.ContactsPages
 						else
 						await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", "No Tasks", "OK");
 					}
-					catch (Exception e10)
+					catch (Exception ex)
 					{
-						Toast.LongMessage(e10.Message);
+						Toast.LongMessage(ex.Message);
 					}
 				}
 				else if (key == 3)
@@ -470,20 +468,19 @@ namespace ObreRel.View.ContactsPages
 						var res = await Utilities.TakeImage();
 						if (res == null) { attachPicker.SelectedIndex = -1; return; }
 						byte[] file = Convert.FromBase64String(res);
-						var str = res;
 						var image_source = Utilities.ConvertByteToStream(file);
 						viewmodel = this.BindingContext as SignalRClient;
 						if (viewmodel != null)
 						{
-							await viewmodel.SendImage(str);
+							await viewmodel.SendImage(res);
 							viewmodel.Page = this;
 						}
 
 						MessagingCenter.Send(this, "scrollview");
 					}
-					catch (Exception e10)
+					catch (Exception ex)
 					{
-						Toast.LongMessage(e10.Message);
+						Toast.LongMessage(ex.Message);
 					}
 				}
 				attachPicker.SelectedIndex = -1;
