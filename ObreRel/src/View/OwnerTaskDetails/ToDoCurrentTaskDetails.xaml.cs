@@ -31,17 +31,17 @@ namespace ObreRel.View.OwnerTaskDetails
             try
             {
                 loadNotifiy.IsRunning = loadNotifiy.IsVisible = true;
-                var BindingContext = this.BindingContext as ToAndByUserTasksVM;
+                var vm = this.BindingContext as ToAndByUserTasksVM;
 
-                if (BindingContext != null)
+                if (vm != null)
                 {
-                    await BindingContext.LoadToDoTasksByUser();
+                    await vm.LoadToDoTasksByUser();
 
-                    TodoList.ItemsSource = BindingContext.ToDoItems;
+                    TodoList.ItemsSource = vm.ToDoItems;
 
                     loadNotifiy.IsRunning = loadNotifiy.IsVisible = false;
                 }
-                BindingContext = null;
+                vm = null;
             }
             catch (Exception e)
             {
