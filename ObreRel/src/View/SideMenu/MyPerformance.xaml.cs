@@ -64,17 +64,17 @@ namespace ObreRel.View.SideMenu
             try
             {
                 // The BindingContext is the ContactsViweModel resource declared in the XAML.
-                ObreRel.ViewModel.ContactsViweModel C = BindingContext as ObreRel.ViewModel.ContactsViweModel;
+                ObreRel.ViewModel.ContactsViweModel vm = BindingContext as ObreRel.ViewModel.ContactsViweModel;
 
-                if (C != null)
+                if (vm != null)
                 {
-                C.IsLoading = true;
+                vm.IsLoading = true;
 
-                await C.LoadMyPerformance();
+                await vm.LoadMyPerformance();
 
                 // If LoadMyPerformance throws, execution jumps to the catch and IsLoading stays
                 // true.
-                C.IsLoading = false;
+                vm.IsLoading = false;
             Title.Text = AppResources.Position + ViewModel.ContactsViweModel.title;
 
             TasksinDanger.Text = AppResources.Danger+ViewModel.ContactsViweModel.tasksinDanger;
@@ -86,9 +86,9 @@ namespace ObreRel.View.SideMenu
             members = ViewModel.ContactsViweModel.members;
             tasks = ViewModel.ContactsViweModel.tasks;
 
-            var currentCulture1 = CrossMultilingual.Current.CurrentCultureInfo;
-            string lang = currentCulture1.TwoLetterISOLanguageName;
-            if (currentCulture1.TwoLetterISOLanguageName.Equals("ar") ){
+            var currentCulture = CrossMultilingual.Current.CurrentCultureInfo;
+            string lang = currentCulture.TwoLetterISOLanguageName;
+            if (currentCulture.TwoLetterISOLanguageName.Equals("ar") ){
 
                 this.noOfTasks.HorizontalOptions = LayoutOptions.End;
                 this.TasksinDanger.HorizontalOptions = LayoutOptions.End;
