@@ -34,15 +34,15 @@ namespace ObreRel.View.SideMenu.MyTeamMembersTrace
             {
                 loadNotifiy.IsRunning = true;
                 loadNotifiy.IsVisible = true;
-                var b = BindingContext as ToAndByUserTasksVM;
-                if (b != null)
+                var vm = BindingContext as ToAndByUserTasksVM;
+                if (vm != null)
                 {
-                    await b.LoadCommentTasksByUser();
-                    SessionsList.ItemsSource = b.Comments;
+                    await vm.LoadCommentTasksByUser();
+                    SessionsList.ItemsSource = vm.Comments;
                     loadNotifiy.IsRunning = false;
                     loadNotifiy.IsVisible = false;
                 }
-                b = null;
+                vm = null;
             }
             catch (Exception err)
             {
