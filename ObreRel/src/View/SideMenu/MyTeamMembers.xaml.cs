@@ -25,8 +25,8 @@ namespace ObreRel.View.SideMenu
         {
             InitializeComponent();
             var now = DateTime.Now;
-            DateTime d = DFrom = From = new DateTime(now.Year, now.Month, 1);
-            DateTime d2 = DTo = To = d.AddMonths(1).AddDays(-1);
+            DateTime monthStart = DFrom = From = new DateTime(now.Year, now.Month, 1);
+            DateTime monthEnd = DTo = To = monthStart.AddMonths(1).AddDays(-1);
             ViewMembers();
             Net = new ToolbarItem { Text = "back", Icon = "back.png" };
             this.ToolbarItems.Add(Net);
@@ -39,8 +39,8 @@ namespace ObreRel.View.SideMenu
 
             from.Format = "dd/MM/yyyy";
             to.Format = "dd/MM/yyyy";
-            from.Date = d;
-            to.Date = d2;
+            from.Date = monthStart;
+            to.Date = monthEnd;
         }
 
         async void ViewMembers()
