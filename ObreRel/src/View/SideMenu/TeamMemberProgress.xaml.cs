@@ -25,8 +25,8 @@ namespace ObreRel.View.SideMenu
             TotalProgress.Text = AppResources.TotalProg +TotalProg + "%"; ;
             noOfTasks.Text =AppResources.NoTasks + tasks;
             noOfTeam.Text = AppResources.MembersNumber+ members;
-            var isRTL = CrossMultilingual.Current.CurrentCultureInfo;
-            if (isRTL.TwoLetterISOLanguageName.Equals("ar"))
+            var culture = CrossMultilingual.Current.CurrentCultureInfo;
+            if (culture.TwoLetterISOLanguageName.Equals("ar"))
             {
                 TotalProgress.HorizontalOptions = LayoutOptions.End;
                 noOfTasks.HorizontalOptions = LayoutOptions.End;
