@@ -53,9 +53,9 @@ namespace ObreRel.View.OwnerTaskDetails
             };
             // Picker entries are the dictionary keys themselves, so each selected item can be
             // looked up again by its text.
-            foreach (string s1 in TaskType.Keys)
+            foreach (string typeName in TaskType.Keys)
             {
-                tasktypepik.Items.Add(s1);
+                tasktypepik.Items.Add(typeName);
 
             }
             foreach (string s in Periodiclist.Keys)
@@ -134,18 +134,18 @@ namespace ObreRel.View.OwnerTaskDetails
         {
             string selectedItem = tasktypepik.Items[tasktypepik.SelectedIndex];
             int selectedindex = tasktypepik.SelectedIndex;
-            GroupTaskType s = TaskType[selectedItem];
+            GroupTaskType selectedType = TaskType[selectedItem];
             if (tasktypepik.SelectedIndex != -1)
             {
                 // taskType is a static member, so the chosen type is shared across every instance
                 // of the view model, not only this page's.
-                ToAndByUserTasksVM.taskType = s;
+                ToAndByUserTasksVM.taskType = selectedType;
             }
             else
             {
-                if (BindingContext is ToAndByUserTasksVM group)
+                if (BindingContext is ToAndByUserTasksVM vm)
                 {
-                    group.TaskRepeatedPeriod = TaskRepeatedPeriod.Daliy;
+                    vm.TaskRepeatedPeriod = TaskRepeatedPeriod.Daliy;
                 }
             }
 
