@@ -261,9 +261,9 @@ namespace ObreRel.View.ToUserTaskDetails
 
             if (status == PermissionStatus.Granted)
             {
-                var status2 = await Helper.Utilities.PermissionsCheck(Plugin.Permissions.Abstractions.Permission.Microphone, "Microphone Persmission \n you will need that Microphone Persmission");
+                var microphoneStatus = await Helper.Utilities.PermissionsCheck(Plugin.Permissions.Abstractions.Permission.Microphone, "Microphone Persmission \n you will need that Microphone Persmission");
 
-                if (status2 == PermissionStatus.Granted)
+                if (microphoneStatus == PermissionStatus.Granted)
                 {
                     if (!recorder.IsRecording && audioRecordTask == null)
                     {
@@ -348,10 +348,10 @@ namespace ObreRel.View.ToUserTaskDetails
                         // base64 text that is decoded into the bytes to send.
                         if (Device.OS == TargetPlatform.iOS)
                         {
-                            var FileName = await Helper.Utilities.SelectImage();
-                            if (FileName != null)
+                            var base64 = await Helper.Utilities.SelectImage();
+                            if (base64 != null)
                             {
-                                byte[] fileData = Convert.FromBase64String(FileName); ;
+                                byte[] fileData = Convert.FromBase64String(base64); ;
                                 Stream stream = Helper.Utilities.ConvertByteToStream(fileData);
                                 var content = new MultipartFormDataContent();
                                 content.Add(new StreamContent(stream), "\"file\"", "file ios");
@@ -398,18 +398,18 @@ namespace ObreRel.View.ToUserTaskDetails
                                 }
                                 MessagingCenter.Send<ChatPageForTaskInbox>(this, "scroll");
                             }
-                            catch (InvalidOperationException eee)
+                            catch (InvalidOperationException ex)
                             {
-                                eee.ToString();
+                                ex.ToString();
                             }
                         }
                     }
-                    catch (Exception s)
+                    catch (Exception ex)
                     {
                         // The alert is shown on the Detail page of the root page, using
                         // App.CustomePage when it is set and the application's main page
                         // otherwise.
-                        await ((RootPage)(App.CustomePage ?? Xamarin.Forms.Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", s.Message, "OK");
+                        await ((RootPage)(App.CustomePage ?? Xamarin.Forms.Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
                     }
                 }
                 else if (key == 1)
@@ -443,9 +443,9 @@ namespace ObreRel.View.ToUserTaskDetails
                         MessagingCenter.Send<ChatPageForTaskInbox>(this, "scroll");
 
                     }
-                    catch (InvalidOperationException se)
+                    catch (InvalidOperationException ex)
                     {
-                        se.ToString();
+                        ex.ToString();
                     }
                 }
             }
@@ -456,11 +456,11 @@ namespace ObreRel.View.ToUserTaskDetails
                     // TakeImage returns the photo as base64, or null when no photo was taken. On
                     // null the picker is cleared and the method returns, since the reset at the
                     // end would not be reached.
-                    string FileName = await Helper.Utilities.TakeImage();
-                    if (FileName != null)
+                    string base64 = await Helper.Utilities.TakeImage();
+                    if (base64 != null)
                     {
-                        byte[] fileData = Convert.FromBase64String(FileName);
-                        string Imageto64 = FileName;
+                        byte[] fileData = Convert.FromBase64String(base64);
+                        string Imageto64 = base64;
                         Stream stream = Helper.Utilities.ConvertByteToStream(fileData);
                         viewmodel = BindingContext as SignalRClient;
                         if (viewmodel != null)
