@@ -460,14 +460,13 @@ namespace ObreRel.View.ToUserTaskDetails
                     if (base64 != null)
                     {
                         byte[] fileData = Convert.FromBase64String(base64);
-                        string Imageto64 = base64;
                         Stream stream = Helper.Utilities.ConvertByteToStream(fileData);
                         viewmodel = BindingContext as SignalRClient;
                         if (viewmodel != null)
                         {
                             // Camera photos go through SendTaskImage as base64 text, not through
                             // SendAttach as bytes.
-                            await viewmodel.SendTaskImage(Imageto64);
+                            await viewmodel.SendTaskImage(base64);
                             viewmodel.PageInbox = this;
                             // Last() throws if Chatlist is still empty. The catch below shows that
                             // as an alert.
