@@ -171,8 +171,7 @@ namespace ObreRel.View.NewTask
             // shows the period row.
             if (ViewModel.ToAndByUserTasksVM.IsCopy == true)
             {
-                var title = ViewModel.ToAndByUserTasksVM.titles;
-                arCompanyNameEntry.Text = title;
+                arCompanyNameEntry.Text = ViewModel.ToAndByUserTasksVM.titles;
                 PriorityPicker.SelectedItem = ViewModel.ToAndByUserTasksVM.PRIORITY;
                 Switch.IsToggled = ViewModel.ToAndByUserTasksVM.IsRepeated;
             }
