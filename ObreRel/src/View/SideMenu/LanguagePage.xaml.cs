@@ -94,7 +94,7 @@ namespace ObreRel.View.SideMenu
             var parent = this.Parent;
             // The as-cast gives null when the parent is not a TransitionNavigationPage, and then
             // nothing is pushed.
-            TransitionNavigationPage transitionpage = (object)this.Parent as TransitionNavigationPage;
+            TransitionNavigationPage transitionpage = this.Parent as TransitionNavigationPage;
             if (transitionpage != null)
             {
                 transitionpage.TransitionType = Model.TransitionType.SlideFromRight;
