@@ -74,12 +74,12 @@ namespace ObreRel.View.ToUserTaskDetails
 
                     if (!(bool)item.IsSelected)
                     {
-                        item.State = 4;
+                        item.State = (int)State.Pending;
                         item.IsSelected = false;
                     }
                     else
                     {
-                        item.State = 2;
+                        item.State = (int)State.Done;
                         item.IsSelected = true;
                     }
 
@@ -99,7 +99,7 @@ namespace ObreRel.View.ToUserTaskDetails
                         else
                         {
                             item.State = old_state;
-                            item.IsSelected = old_state == 2;
+                            item.IsSelected = old_state == (int)State.Done;
                             await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", ds.fullresult.ArabicMessage + "\n" + ds.fullresult.EnglishMessage, "OK");
                         }
                     }
@@ -115,7 +115,7 @@ namespace ObreRel.View.ToUserTaskDetails
             catch(Exception ex)
             {
                 item.State = old_state;
-                item.IsSelected = old_state == 2;
+                item.IsSelected = old_state == (int)State.Done;
                 await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", ex.Message, "OK");
             }
           
