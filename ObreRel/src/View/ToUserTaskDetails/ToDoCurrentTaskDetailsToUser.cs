@@ -67,9 +67,9 @@ namespace ObreRel.View.ToUserTaskDetails
             {
                 var ds = new TeamMemberDS();
 
-                var result_text = await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", $"are you sure to change todo state ?", "Yes", "No");
+                var confirmed = await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", $"are you sure to change todo state ?", "Yes", "No");
 
-                if (Boolean.Parse(result_text.ToString()))
+                if (Boolean.Parse(confirmed.ToString()))
                 {
 
                     if (!(bool)item.IsSelected)
