@@ -98,7 +98,7 @@ namespace ObreRel.Droid.Renderer
       var p = new Path();
       // The clip radius is the corner radius minus the thickest padding side in pixels; a 20
       // radius with 8 dp padding at density 2 gives 4.
-      var r = (float)br.Element.CornerRadius - (float)Xamarin.Forms.Platform.Android.ContextExtensions.ToPixels(br.Context, br.Element.Padding.ThickestSide());
+      var r = (float)br.Element.CornerRadius - Xamarin.Forms.Platform.Android.ContextExtensions.ToPixels(br.Context, br.Element.Padding.ThickestSide());
       var w = br.Width;
       var h = br.Height;
       p.AddRoundRect(
