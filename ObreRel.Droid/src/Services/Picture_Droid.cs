@@ -25,7 +25,7 @@ namespace ObreRel.Droid.Services
                 {
                     WebClient client = new WebClient();
                    
-                    Uri pdfuri = new Uri(imgurl);
+                    Uri fileUri = new Uri(imgurl);
 
                     client.DownloadDataCompleted += (s, e) =>
                     {
@@ -49,7 +49,7 @@ namespace ObreRel.Droid.Services
                         File.WriteAllBytes(Path.Combine(folder, name), bytes);
                       
                     };
-                    client.DownloadDataAsync(pdfuri);
+                    client.DownloadDataAsync(fileUri);
                 }
             }
             catch (Exception)
