@@ -76,8 +76,8 @@ namespace ObreRel.View.ContactsPages
             try
             {
                 TeamMemberDS teamMemberDS = new TeamMemberDS();
-                var rem = await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", "are you sure to change todo state ?", "Yes", "No");
-                if (bool.Parse(rem.ToString()))
+                var sure = await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", "are you sure to change todo state ?", "Yes", "No");
+                if (sure)
                 {
                     if (!(bool)ToData.IsSelected)
                     {
@@ -127,8 +127,8 @@ namespace ObreRel.View.ContactsPages
             {
                 try
                 {
-                    var rem = await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", "are you sure to change todo state ?", "Yes", "No");
-                    if (bool.Parse(rem.ToString()))
+                    var sure = await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", "are you sure to change todo state ?", "Yes", "No");
+                    if (sure)
                     {
                         if (!(bool)ToData.IsSelected)
                         {

@@ -69,7 +69,7 @@ namespace ObreRel.View.ToUserTaskDetails
 
                 var confirmed = await ((RootPage)(App.CustomePage ?? Application.Current.MainPage)).Detail.DisplayAlert("Task Manager", $"are you sure to change todo state ?", "Yes", "No");
 
-                if (Boolean.Parse(confirmed.ToString()))
+                if (confirmed)
                 {
 
                     if (!(bool)item.IsSelected)
