@@ -57,7 +57,7 @@ namespace ObreRel.View
                     }
                     else if (Device.RuntimePlatform.Equals("iOS"))
                     {
-                        await DataConText.AllContactsiOS2("");
+                        await DataConText.AllContactsiOS("");
                     }
                     ObreRel.ViewModel.ContactsViweModel.mobileContacts = this;
                     ListView1.ItemsSource = null;
@@ -156,7 +156,7 @@ namespace ObreRel.View
                     }
                     else if (Device.OS == TargetPlatform.iOS)
                     {
-                        await DataConText.AllContactsiOS2(e.NewTextValue);
+                        await DataConText.AllContactsiOS(e.NewTextValue);
                     }
 
                     ObreRel.ViewModel.ContactsViweModel.mobileContacts = this;

@@ -88,7 +88,7 @@ namespace ObreRel.ViewModel
             await LoadContacts(filter);
         }
 
-        public async Task AllContactsiOS2(string filter)
+        public async Task AllContactsiOS(string filter)
         {
             await LoadContacts(filter);
         }
