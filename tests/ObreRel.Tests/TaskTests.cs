@@ -126,7 +126,15 @@ namespace ObreRel.Tests
             AnswerAll(bob);
             Shows(bob.Render(), "checkbox#1: on");
 
-            screen = Run(bob, "tap Details", "pick slider 100", "tap Save", "answer Yes");
+            // a value off the slider's 10 % step settles on the step, and Save sends that
+            screen = Run(bob, "tap Details", "pick slider 35");
+            Shows(screen, "40 %");
+            Shows(screen, "slider slider: 40 ");
+            Shows(Run(bob, "tap Save", "answer Yes"), "Progress saved");
+            AnswerAll(bob);
+            lock (Server.Store.Lock)
+                Assert.Equal(40, Server.Store.Assignments.Single(a => a.UserId == member.Id).Ameter);
+            screen = Run(bob, "pick slider 100", "tap Save", "answer Yes");
             Shows(screen, "Progress saved");
             AnswerAll(bob);
             lock (Server.Store.Lock)
@@ -181,7 +189,10 @@ namespace ObreRel.Tests
             screen = Run(olga, "item ToTaskListView 0");
             Shows(screen, "TeamMemberTaskDetails");
             Shows(screen, "rating stars");
-            screen = Run(olga, "pick stars 4", "pick slider 90", "tap Save", "answer Yes");
+            screen = Run(olga, "pick stars 4", "pick slider 86");
+            Shows(screen, "90 %");
+            Shows(screen, "slider slider: 90 ");
+            screen = Run(olga, "tap Save", "answer Yes");
             Shows(screen, "Progress saved");
             AnswerAll(olga);
             lock (Server.Store.Lock)

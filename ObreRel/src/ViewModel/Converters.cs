@@ -8,8 +8,9 @@ using Xamarin.Forms;
 namespace ObreRel.ViewModel
 {
     /// <summary>
-    /// Between a float progress or rating and a 0-100 slider. The slider's value comes back
-    /// rounded to a step given as the parameter (10 gives 0, 10, 20 ... 100).
+    /// Between a float progress or rating and a 0-100 slider, both ways rounded to a step given as
+    /// the parameter (10 gives 0, 10, 20 ... 100), so that a page writing the slider's raw value
+    /// back settles on the step.
     /// </summary>
     public class FloatToIntConverter : IValueConverter
     {
@@ -17,7 +18,7 @@ namespace ObreRel.ViewModel
         {
             if (value == null)
                 return 0d;
-            return System.Convert.ToDouble(value, culture);
+            return (double)(float)ConvertBack(value, targetType, parameter, culture);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
